@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using USModels;
 using System.IO;
+using System.Linq;
 
 namespace IxlaRio
 {
@@ -16,6 +17,7 @@ namespace IxlaRio
         CalibrateInside = 2,//校准内部系数
         CalibrateOutside = 3, //校准外部系数
         Ready = 4, //准备完成
+        WAIT_CONFIRM = 5,
     }
 
     public class NKIxlaRio : INotifyPropertyChanged
@@ -174,9 +176,9 @@ namespace IxlaRio
             List<double> data = new List<double>();
 
             DirectoryInfo directory = new DirectoryInfo(PreferenceJsonFile);
-            FileInfo[] fileInfoArr = directory.GetFiles();
-            // Only files whose names have the shortest or the longest length are read. When all
-            // names have the same length, every file appears in both groups and is read twice.
+            // Sorted by name, so 1..9.txt and then 10..16.txt come in order on every file system.
+            FileInfo[] fileInfoArr = directory.GetFiles().OrderBy(f => f.Name, StringComparer.Ordinal).ToArray();
+            // Only files whose names have the shortest or the longest length are read.
             int minNameLength = 1000;
             int maxNameLength = 0;
             foreach (FileInfo fileInfo in fileInfoArr)
@@ -203,9 +205,12 @@ namespace IxlaRio
                     maxList.Add(fileInfo);
                 }
             }
-            // Shortest-name files come first and longest-name files after them, so the value order
-            // depends on name length and then on the order GetFiles returns.
-            minList.AddRange(maxList);
+            // Shortest-name files come first and longest-name files after them; when all names
+            // have the same length both lists hold the same files, which are read once.
+            if (maxNameLength != minNameLength)
+            {
+                minList.AddRange(maxList);
+            }
 
             foreach (FileInfo fileInfo in minList)
             {
