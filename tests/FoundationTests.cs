@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using CalroLin.Windowing;
+using IxlaRio;
+using USModels;
+using USModels.Enhance;
+using Xunit;
+
+namespace Tests
+{
+    public class FoundationTests
+    {
+        [Fact]
+        public void EnhancerLeavesLevelZeroAloneAndSharpensAtHigherLevels()
+        {
+            const int width = 128, height = 256;
+            byte[] frame = new byte[width * height];
+            Random random = new Random(7);
+            for (int i = 0; i < frame.Length; i++)
+            {
+                frame[i] = (byte)((i / height % 16 < 8 ? 60 : 160) + random.Next(40));
+            }
+            CSParallelEI enhancer = CSParallelEI.GetInstance();
+            enhancer.SetEnhanceMode(1);
+            enhancer.SetEnhanceLevel(0);
+            Assert.Same(frame, enhancer.EnhanceImage(frame, width, height));
+
+            byte[] original = (byte[])frame.Clone();
+            enhancer.SetEnhanceLevel(2);
+            byte[] enhanced = enhancer.EnhanceImage(frame, width, height);
+            Assert.Equal(original.Length, enhanced.Length);
+            Assert.NotEqual(original, enhanced);
+        }
+
+        [Fact]
+        public void DriverParamsListClonesAreIndependentAndSetByName()
+        {
+            BasicDriverParameters source = new BasicDriverParameters();
+            source.DopplerTGC_V = new int[] { 1, 2, 3 };
+            BasicDriverParamsList list = new BasicDriverParamsList(2, source);
+
+            list.USSaveParmetersByNameAction("DopplerPRF", "42");
+            list.DriverParamList[0].DopplerTGC_V[0] = 9;
+
+            Assert.Equal(42, list.DriverParamListItem.DopplerPRF);
+            Assert.NotEqual(42, list.DriverParamList[1].DopplerPRF);
+            Assert.Equal(1, list.DriverParamList[1].DopplerTGC_V[0]);
+            Assert.Equal(1, source.DopplerTGC_V[0]);
+        }
+
+        [Fact]
+        public void NeedleCalibrationStatesAndFolderLoading()
+        {
+            NKIxlaRio needle = NKIxlaRio.GetInstance();
+            needle.EnableInsideParamsCalibration();
+            int before = CalculateNeedleDLL.SensorParamsForInsideCalibrationList.Count;
+            needle.Parse(Enumerable.Repeat(1.0, 48).ToList());
+            Assert.Equal(Geomagnetic.CalibrateInside, needle.CurrentNeedleState);
+            Assert.Equal(Math.Min(before + 1, 2000), CalculateNeedleDLL.SensorParamsForInsideCalibrationList.Count);
+
+            needle.EnableGeomagneticFieldCalibration();
+            Assert.False(needle.EnableReady());
+            Assert.Equal(Geomagnetic.Unknown, needle.CurrentNeedleState);
+
+            string ssid = "TEST " + Guid.NewGuid().ToString("N");
+            string folder = Path.Combine(NKIxlaRio.basedirectory, ssid, "InsideParam");
+            Directory.CreateDirectory(folder);
+            for (int sensor = 16; sensor >= 1; sensor--)
+            {
+                File.WriteAllText(Path.Combine(folder, sensor + ".txt"), sensor + ",0.5\n" + (sensor + 100));
+            }
+            NKIxlaRio.ReloadInsideCalibrationDataFromLocal(ssid);
+            double[] expected = Enumerable.Range(1, 16).SelectMany(s => new double[] { s, 0.5, s + 100 }).ToArray();
+            Assert.Equal(expected, NKIxlaRio.InsideParas);
+            Assert.Null(NKIxlaRio.ReadDataFromFile(Path.Combine(folder, "missing")));
+        }
+
+        [Fact]
+        public void LineMeetsPlaneUnlessParallel()
+        {
+            NGlbPlane plane = new NGlbPlane(new NGlbVec3d(0, 0, 5), new NGlbVec3d(1, 0, 5), new NGlbVec3d(0, 1, 5));
+            NGlbVec3d hit = new NGlbVec3d();
+            Assert.True(NGlbTool.IsLineInterPlane(new[] { new NGlbVec3d(2, 3, 0), new NGlbVec3d(2, 3, 1) }, plane, hit));
+            Assert.Equal(new[] { 2.0, 3.0, 5.0 }, new[] { hit.x, hit.y, hit.z }.Select(v => Math.Round(v, 9)));
+            Assert.False(NGlbTool.IsLineInterPlane(new[] { new NGlbVec3d(0, 0, 0), new NGlbVec3d(1, 1, 0) }, plane, hit));
+        }
+
+        [Fact]
+        public void SaveLocationFolderRules()
+        {
+            string defaultFolder = SaveLocationManager.DefaultFolder;
+            Assert.Throws<IOException>(() => SaveLocationManager.SetSaveFolder(Path.Combine(defaultFolder, "inner")));
+
+            Directory.CreateDirectory(defaultFolder);
+            string kept = Path.Combine(defaultFolder, "kept.txt");
+            File.WriteAllText(kept, "exam");
+            string elsewhere = Path.Combine(Path.GetTempPath(), "save-" + Guid.NewGuid().ToString("N"));
+            Assert.Throws<ExistingSaveDataException>(() => SaveLocationManager.SetSaveFolder(elsewhere));
+            Assert.True(File.Exists(kept));
+
+            string sub = SaveLocationManager.GetSaveFolderPath("patients/2024:01");
+            Assert.Equal(SaveLocationManager.CurrentFolder, Path.GetDirectoryName(sub));
+            Assert.DoesNotContain("/", Path.GetFileName(sub));
+            Assert.True(Directory.Exists(sub));
+        }
+    }
+}
