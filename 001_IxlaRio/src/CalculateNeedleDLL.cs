@@ -1,5 +1,6 @@
+using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
+using System.Linq;
 using System.Runtime.ExceptionServices;
 
 namespace IxlaRio
@@ -14,29 +15,116 @@ namespace IxlaRio
 
 
 
+        // State of the solver (formerly the maker's NeedleLocation.dll); see NeedleSolver for the model.
+        private static readonly object SolverLock = new object();
+        private static double[] solverInside, solverPositions, solverDirections, solverLocation, lastMagnet;
+        private static readonly List<double[]> earthSamples = new List<double[]>();
+
         /// <summary>
         /// Expects BList and sensorRes of 48 values and result of 8; GetNeedleLocation checks these
-        /// lengths before calling.
+        /// lengths before calling. sensorRes = each sensor's K·(raw − b) less the same of the mean
+        /// earth sample; a dipole is fitted to it. result: tip x,y,z = magnet + Se·m̂, tail x,y,z =
+        /// tip − NeedleLength·m̂ (sensor frame, mm), |m| (magnetic factor), sum of squared residuals
+        /// (error, counts²). Returns 1; 0 when maxError > 0 is exceeded (tip and tail are then NaN,
+        /// which the views skip); -1 before SetSensorParam and SetLocationParam (nothing written).
         /// </summary>
-        [DllImport("NeedleLocation.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true, EntryPoint = "NeedleLocation")]
-        public static extern int CppNeedleLocation(double[] BList, double[] result, double[] sensorRes);
+        public static int CppNeedleLocation(double[] BList, double[] result, double[] sensorRes)
+        {
+            double[] inside, positions, directions, location, start, earth = null;
+            lock (SolverLock)
+            {
+                if (solverInside == null || solverLocation == null) { return -1; }
+                inside = solverInside; positions = solverPositions; directions = solverDirections; location = solverLocation; start = lastMagnet;
+                if (earthSamples.Count > 0)
+                {
+                    earth = Enumerable.Range(0, 48).Select(i => earthSamples.Average(sample => sample[i])).ToArray();
+                }
+            }
+            double[] field = Calibrate(inside, BList);
+            if (earth != null)
+            {
+                double[] earthField = Calibrate(inside, earth);
+                for (int i = 0; i < 48; i++) { field[i] -= earthField[i]; }
+            }
+            Array.Copy(field, sensorRes, 48);
 
-        [DllImport("NeedleLocation.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true, EntryPoint = "SensorCalibration")]
+            double error = NeedleSolver.Fit(positions, directions, field, start, out double[] magnet, out double[] moment);
+            double factor = Math.Sqrt(moment.Sum(v => v * v));
+            bool rejected = location[11] > 0 && error > location[11];
+            for (int i = 0; i < 3; i++)
+            {
+                double axis = moment[i] / factor;
+                double tip = magnet[i] + location[2] * axis;
+                result[i] = rejected ? double.NaN : tip;
+                result[3 + i] = rejected ? double.NaN : tip - location[1] * axis;
+            }
+            result[6] = factor;
+            result[7] = error;
+            lock (SolverLock) { lastMagnet = magnet; }
+            return rejected ? 0 : 1;
+        }
+
+        /// <summary>
+        /// K·(raw − b) per sensor, with b = inside[12s..12s+2] and K = inside[12s+3..12s+11] row-major.
+        /// </summary>
+        private static double[] Calibrate(double[] inside, double[] raw)
+        {
+            double[] calibrated = new double[48];
+            for (int s = 0; s < 16; s++)
+            {
+                for (int row = 0; row < 3; row++)
+                {
+                    for (int col = 0; col < 3; col++)
+                    {
+                        calibrated[3 * s + row] += inside[12 * s + 3 + 3 * row + col] * (raw[3 * s + col] - inside[12 * s + col]);
+                    }
+                }
+            }
+            return calibrated;
+        }
+
         //返回地磁数据
-        public static extern int SensorCalibration(double[] GeomagneticFieldSize);
+        /// <summary>
+        /// Keeps the last NKIxlaRio.MaxCalibrationCount raw readings taken with no needle near; their
+        /// mean, calibrated, is the earth field that CppNeedleLocation subtracts. Returns 1.
+        /// </summary>
+        public static int SensorCalibration(double[] GeomagneticFieldSize)
+        {
+            lock (SolverLock)
+            {
+                earthSamples.Add((double[])GeomagneticFieldSize.Clone());
+                while (earthSamples.Count > NKIxlaRio.MaxCalibrationCount) { earthSamples.RemoveAt(0); }
+            }
+            return 1;
+        }
 
         /// <summary>
         /// Sizes checked by SetCalibrationParams: 192 inside values, 144 positions (48 × 3) and 48
-        /// directions.
+        /// directions. Keeps copies; returns 1.
         /// </summary>
-        [DllImport("NeedleLocation.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true, EntryPoint = "SetSensorParam")]
-        private static extern int SetSensorParam_CPP(double[] InsideParas, double[] Positions, double[] Directions);
+        private static int SetSensorParam_CPP(double[] InsideParas, double[] Positions, double[] Directions)
+        {
+            lock (SolverLock)
+            {
+                solverInside = (double[])InsideParas.Clone();
+                solverPositions = (double[])Positions.Clone();
+                solverDirections = (double[])Directions.Clone();
+            }
+            return 1;
+        }
 
         /// <summary>
-        /// The last four arguments are always passed as -1 by SetLocationParam.
+        /// The last four arguments are always passed as -1 by SetLocationParam. Of these values the
+        /// solver uses NeedleLength, Se and maxError (see CppNeedleLocation); returns 1.
         /// </summary>
-        [DllImport("NeedleLocation.dll", CallingConvention = CallingConvention.Cdecl, SetLastError = true, EntryPoint = "SetLocationParam")]
-        private static extern int SetLocationParam_CPP(double L_S_E, double NeedleLength, double Se, double Sl, double lm, double lm2, double hd, double dh, double sd, double tipl, double st, double maxError, double minBp, double minLength, double maxLength, double maxDistance);
+        private static int SetLocationParam_CPP(double L_S_E, double NeedleLength, double Se, double Sl, double lm, double lm2, double hd, double dh, double sd, double tipl, double st, double maxError, double minBp, double minLength, double maxLength, double maxDistance)
+        {
+            lock (SolverLock)
+            {
+                solverLocation = new double[] { L_S_E, NeedleLength, Se, Sl, lm, lm2, hd, dh, sd, tipl, st, maxError, minBp, minLength, maxLength, maxDistance };
+            }
+            return 1;
+        }
 
 
         /// <summary>
@@ -104,7 +192,7 @@ namespace IxlaRio
         /// </summary>
         public static string MaxErrorStr { get; set; } = "needleParam_maxerror";
         /// <summary>
-        /// -1 is the default passed to the native side when no value has been loaded.
+        /// -1 is the default passed to the solver when no value has been loaded (no limit).
         /// </summary>
         public static double MaxError { get; set; } = -1;
 
@@ -136,8 +224,8 @@ namespace IxlaRio
         [HandleProcessCorruptedStateExceptions]
         public static int GetNeedleLocation(ref double[] BList, ref double[] result, ref double[] sensorRes)
         {
-            // Returns -1 without calling native code on a size mismatch, so callers cannot tell
-            // this apart from a native -1 result.
+            // Returns -1 without calling the solver on a size mismatch, so callers cannot tell
+            // this apart from the solver's own -1 result.
             if (BList.Length != 48 || result.Length != 8 || sensorRes.Length != 48)
             {
                 return -1;
@@ -152,7 +240,7 @@ namespace IxlaRio
         [HandleProcessCorruptedStateExceptions]
         public static int SensorCalibrationData(ref double[] GeomagneticFieldSize)
         {
-            // Only 48-value readings reach the native calibration; anything else returns -1.
+            // Only 48-value readings reach the earth-field calibration; anything else returns -1.
             if (GeomagneticFieldSize.Length != 48) { return -1; }
             return SensorCalibration(GeomagneticFieldSize);
         }
@@ -175,7 +263,7 @@ namespace IxlaRio
         [HandleProcessCorruptedStateExceptions]
         public static void SetLocationParam(double L_S_E, double NeedleLength, double Se, double Sl, double Lm, double Lm2, double Hd, double Dh, double Sd, double needleLengthen, double st, double maxError)
         {
-            // These four native limits are not exposed to callers and are fixed at -1.
+            // These four limits are not exposed to callers and are fixed at -1.
             double minBp = -1, minLength = -1, maxLength = -1, maxDistance = -1;
             SetLocationParam_CPP(L_S_E, NeedleLength, Se, Sl, Lm, Lm2, Hd, Dh, Sd, needleLengthen, st, maxError, minBp, minLength, maxLength, maxDistance);
         }
@@ -189,10 +277,10 @@ namespace IxlaRio
         [HandleProcessCorruptedStateExceptions]
         public static void SetCalibrationParams(double[] InsideParas, double[] Positions, double[] Directions)
         {
-            // The flag is set before the size check, so it turns true even when the native call is
+            // The flag is set before the size check, so it turns true even when the solver call is
             // skipped.
             ParamSetted = true;
-            // A size mismatch returns silently without passing the parameters to native code.
+            // A size mismatch returns silently without passing the parameters to the solver.
             if (InsideParas.Length != 192 || Positions.Length != 144 || Directions.Length != 48)
             {
                 return;
