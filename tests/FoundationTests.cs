@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("NKIxlaRio")]
     public class FoundationTests
     {
         [Fact]

@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("NKIxlaRio")]
     public class NeedleMathTests
     {
         [Fact]

@@ -6,11 +6,7 @@ using System.IO.Ports;
 using System.Linq;
 using System.Timers;
 using System.Windows;
-using USModels.DataModels;
-using USModels.正式使用的类;
-using USModels.Tools;
 using TorriLin.OldUSKit;
-using CyUSB;
 using OldUSKit.OldUSKit;
 using Oraycn.MPlayer;
 

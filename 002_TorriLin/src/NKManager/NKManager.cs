@@ -49,7 +49,7 @@ namespace TorriLin.NKManager
         /// inner test stops two threads that both saw null from each building one. The disp
         /// argument is not used.
         /// </summary>
-        public static NKManager GetInstance(Dispatcher disp = null)
+        public static NKManager GetInstance(object disp = null)
         {
 
             if (NKManager.instance == null)

@@ -92,7 +92,7 @@ namespace TorriLin.OldManager
         /// This is double-checked lazy creation. Only the first call's dispatcher is used, because
         /// later calls return the existing instance and ignore disp.
         /// </summary>
-        public static OldManager GetInstance(System.Windows.Threading.Dispatcher disp = null)
+        public static OldManager GetInstance(object disp = null)
         {
             if (instance == null)
             {
@@ -135,7 +135,7 @@ namespace TorriLin.OldManager
         /// The manager registers with the driver before theObservers exists. A driver callback
         /// arriving during this window would find the list still null.
         /// </summary>
-        internal OldManager(System.Windows.Threading.Dispatcher disp)
+        internal OldManager(object disp)
         {
             var usmanager = global::OldUSKit.OldUSKit.USManager.GetInstance(disp);
             usmanager.RegisteObserver(this);

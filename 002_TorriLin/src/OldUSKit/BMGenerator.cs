@@ -1,5 +1,4 @@
 using TorriLin.OldUSKit;
-using TorriLin.OldUSKit.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using IxlaRio;
-using IxlaRio.Entity;
 using System;
 
 namespace TorriLin.OldUSKit {

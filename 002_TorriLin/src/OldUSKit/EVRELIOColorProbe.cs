@@ -1,5 +1,4 @@
 using IxlaRio;
-using IxlaRio.Entity;
 using OldUSKit.OldUSKit;
 
 namespace TorriLin.OldUSKit {

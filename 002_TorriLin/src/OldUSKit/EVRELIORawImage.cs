@@ -452,6 +452,24 @@ namespace TorriLin.OldUSKit
             }
         }
 
+        /// <summary>
+        /// Frame header values: AdaptFocus is the PW focus depth in m (-0.001 when none).
+        /// </summary>
+        public EVRELIORawHeader RawHeader
+        {
+            get { return new EVRELIORawHeader { AdaptFocus = ProbeManual.GetPWExFocusPosition(this) / 1000 }; }
+        }
+
+        /// <summary>
+        /// Size of the converter the image is shown with (USDSCor.GetDSCRefValues).
+        /// </summary>
+        public System.Drawing.Size dscValues;
+
+        public EVRELIORawImage Clone()
+        {
+            return (EVRELIORawImage)MemberwiseClone();
+        }
+
         //用于operation获取扫查模式、灰度图
         private USParam param = new USParam();
 
@@ -520,5 +538,10 @@ namespace TorriLin.OldUSKit
             }
         }
 
+    }
+
+    public class EVRELIORawHeader
+    {
+        public double AdaptFocus;
     }
 }

@@ -1,28 +1,18 @@
-using Needle.Model;
 using NewKit.Control.Interfaces;
 using NewKit.Interfaces;
 using NewKit.NewKit;
 using NewKit.NKModel;
 using NewKit.NKUSB.UX2H;
-using NKNetwork.Interface;
 using TorriLin.AbstractOperation;
-using TorriLin.Interface;
 using TorriLin.OldUSKit;
 using OldUSKit;
 using OldUSKit.USDSC;
-using Oraycn.MFile;
 using Oraycn.MPlayer;
-using OutsideInterface;
-using SettingKit;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using USKitMediaManaged;
 using USModels;
-using USModels.DSC;
 using USModels.Geomagnetic;
-using USModels.TI;
-using USWifi;
 
 namespace TorriLin.OldUSKit
 {

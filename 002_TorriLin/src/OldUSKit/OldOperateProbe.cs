@@ -2536,7 +2536,7 @@ namespace TorriLin.OldUSKit
         public void SetMagCalibrationData(byte[] calibrationData) {
         }
 
-        public TelmeRa GetCalibrationDataFromDevice() {
+        public NKMagCalibrationDataModel GetCalibrationDataFromDevice() {
             return null;
         }
         public bool MagReadState()

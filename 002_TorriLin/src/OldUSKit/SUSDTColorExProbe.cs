@@ -167,7 +167,7 @@ namespace TorriLin.OldUSKit
             return CurrentProbe.DefaultExamination(transMark);
         }
 
-        public override EVRELIOProbe.IMAGING_PARAMETER getImagingParameterWithZoom(int zoom)
+        public override TorriLin.ImageStructs.SUSIMAGING_PARAMETER getImagingParameterWithZoom(int zoom)
         {
             return CurrentProbe.getImagingParameterWithZoom(zoom);
         }

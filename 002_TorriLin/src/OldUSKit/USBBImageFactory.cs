@@ -34,6 +34,26 @@ namespace TorriLin.OldUSKit
             RightImage = null;
         }
         public byte[] rawPwBData;
+
+        /// <summary>
+        /// The B image for a half view: the image itself when it is one, otherwise a B image made
+        /// of its data and settings.
+        /// </summary>
+        public System.Threading.Tasks.Task<EVRELIOEnhanceImage> CreateEnhanceHalfImage(EVRELIORawImage rawImage)
+        {
+            return System.Threading.Tasks.Task.Run(() =>
+            {
+                EVRELIOEnhanceImage enhanceImage = rawImage as EVRELIOEnhanceImage;
+                if (enhanceImage == null && rawImage != null && rawImage.RawData != null)
+                {
+                    enhanceImage = new EVRELIOEnhanceImage();
+                    rawImage.CopyGeneralParams(enhanceImage);
+                    enhanceImage.dscValues = rawImage.dscValues;
+                }
+                return enhanceImage;
+            });
+        }
+
         public SUSBBImage CreateUSBCDImage(EVRELIORawImage newImage)
         {
             

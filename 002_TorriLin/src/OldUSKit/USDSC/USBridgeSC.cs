@@ -107,7 +107,7 @@ namespace OldUSKit.USDSC
         /// <returns></returns>
         public static SCScanMode makeScanModeWithProbe(EVRELIOProbe probe, int zoom)
         {
-            EVRELIOProbe.IMAGING_PARAMETER parameter = probe.getImagingParameterWithZoom(zoom);
+            TorriLin.ImageStructs.SUSIMAGING_PARAMETER parameter = probe.getImagingParameterWithZoom(zoom);
 
             return SCScanModeFactory.makeScanModeWithDeadRadius(parameter.deadRegion,
                 parameter.sectorAngle,

@@ -84,6 +84,31 @@ namespace OldUSKit.USDSC
 
         }
 
+        /// <summary>
+        /// Zoom index of the image converted last; the scale changes with it.
+        /// </summary>
+        public double M_scaleIndex
+        {
+            get { return latestRawImage == null ? -1 : latestRawImage.Zoom; }
+        }
+
+        /// <summary>
+        /// Focus depth (m) of the image converted last.
+        /// </summary>
+        public double M_dbFocusInch
+        {
+            get { return latestRawImage == null ? -1 : latestRawImage.RawHeader.AdaptFocus; }
+        }
+
+        /// <summary>
+        /// The destination size the images are converted to, for converting a copy of an image
+        /// elsewhere at the same size.
+        /// </summary>
+        public Size GetDSCRefValues()
+        {
+            return new Size((int)destWidth, (int)destHeight);
+        }
+
         private Size ConstSize = new Size(-1, -1);
         private USDSCor()
         {
@@ -161,6 +186,15 @@ namespace OldUSKit.USDSC
 
             return SCPseudoColor.convert(bw, ThePCIndex);
         }
+        /// <summary>
+        /// The B image of a PW frame: bImage when given (the B frame shown with it), otherwise
+        /// the PW frame's own B data.
+        /// </summary>
+        public NKImageMetaBGRA DscPWImage(TorriLin.OldUSKit.SUSPWExImage pwImage, TorriLin.OldUSKit.EVRELIORawImage bImage)
+        {
+            return DscImage(bImage ?? pwImage);
+        }
+
         /// <summary>
         /// 返回血流的位图
         /// </summary>

@@ -1,12 +1,12 @@
 using System.IO;
 
-namespace FenvoDex.USTools
+namespace USCommon
 {
     /// <summary>
     /// Wrappers around File that swallow every exception. Failures are silent; the members that
     /// return a value give false or null.
     /// </summary>
-    static class USFile
+    public static class USFile
     {
         public static void Delete(string path)
         {
