@@ -176,6 +176,8 @@ namespace FenvoDex
             if (viewArea.Content is System.Windows.Controls.Frame frame)
             {
                 if (frame.Content == newViewer) return;
+                // The viewer leaves its frame, so it can be shown in a new one later.
+                frame.Content = null;
             }
             var fr = new System.Windows.Controls.Frame();
             fr.NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden;
@@ -700,7 +702,7 @@ namespace FenvoDex
             }
 
             // At most 4 measures are allowed per mark group. The 5th is refused with a message.
-            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.USMEASURE) >= 4)
+            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.MARK_MEASURE) >= 4)
             {
                 MessageBox.Show(FenvoDex.Properties.Resources.MaxMeasureCount);
                 return;

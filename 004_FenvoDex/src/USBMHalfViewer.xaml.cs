@@ -323,7 +323,7 @@ namespace FenvoDex
                 {
                     generalImage = rawImage;
                     bmImage = rawImage;
-                    USViewerTools.DrawTimeScaleM(CanvasTimescale, CurrentRawBM);
+                    drawTimeScale(CanvasTimescale, CurrentRawBM);
                 }
                 ImageLine.Source = CurrentRawBM.CreateBitmap();
                 imageView.Source = this.CurrentDSC.DscImage(rawImage)?.ToBitmapSource();
@@ -907,11 +907,11 @@ namespace FenvoDex
             }
             return hrText;
         }
-        private void drawTimeScale(Canvas canvas, SUSBMImage usBMImage)
+        private void drawTimeScale(Canvas canvas, USRawBM rawBM)
         {
             canvas.Children.Clear();
             Line currentLinename = new Line();
-            int bmLine = usBMImage.rawBM.GetbmRawLines();
+            int bmLine = rawBM.GetbmRawLines();
             // The baseline covers the recorded part of the trace: GetbmRawLines out of 100
             // columns, counted from the right edge.
             currentLinename.X1 = canvas.ActualWidth - (canvas.ActualWidth * bmLine) / 100.0D;
@@ -922,10 +922,10 @@ namespace FenvoDex
             currentLinename.Stroke = Brushes.White;
             currentLinename.StrokeThickness = 1;
             canvas.Children.Add(currentLinename);
-            float linecount1 = usBMImage.rawBM.GetbmRawLines();
+            float linecount1 = rawBM.GetbmRawLines();
             double averlineWid = canvas.ActualWidth / 100.0D;
             int sec = 1;
-            int currenttime = usBMImage.rawBM.GetbmRawLines();
+            int currenttime = rawBM.GetbmRawLines();
 
             if (currenttime < 1)
             {
@@ -1412,7 +1412,7 @@ namespace FenvoDex
             }
             // At most four measures per mark group; the fifth request shows a message and is
             // refused.
-            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.Measure) >= 4)
+            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.MARK_MEASURE) >= 4)
             {
                 MessageBox.Show(FenvoDex.Properties.Resources.MaxMeasureCount);
                 return;

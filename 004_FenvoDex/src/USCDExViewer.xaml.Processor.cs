@@ -1,11 +1,4 @@
-using IxlaRio.Utils;
-using TorriLin.NKAppLog;
-using TorriLin.ObjectPools;
 using TorriLin.OldUSKit;
-using TorriLin.OldUSKit.USWrapper;
-using TorriLin.USAlgorithm;
-using TorriLin.USAlgorithm.BionMeasure;
-using TorriLin.Utils;
 using FenvoDex.ExtensionMethods;
 using FenvoDex.Model;
 using FenvoDex.USMeasures;
@@ -792,7 +785,7 @@ namespace FenvoDex
             }
 
             // At most 4 measures per mark group.
-            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.MTMeasure) >= 4)
+            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.MARK_MEASURE) >= 4)
             {
                 MessageBox.Show(Properties.Resources.MaxMeasureCount);
                 return;
@@ -848,9 +841,9 @@ namespace FenvoDex
             }
 
             // Sets up the active area on the measure canvas for whichever mark was just created.
-            USViewer.MarkView.CreatingAnnotate?.InitActiveArea(MeasureCanvasView);
+            MarkView.CreatingAnnotate?.InitActiveArea(MeasureCanvasView);
 
-            USViewer.MarkView.CreatingMeasure?.InitActiveArea(MeasureCanvasView);
+            MarkView.CreatingMeasure?.InitActiveArea(MeasureCanvasView);
         }
 
         private void RectangleCanvas_MouseLeave(object sender, MouseEventArgs e)

@@ -1,11 +1,4 @@
-using IxlaRio.Utils;
-using TorriLin.NKAppLog;
-using TorriLin.ObjectPools;
 using TorriLin.OldUSKit;
-using TorriLin.OldUSKit.USWrapper;
-using TorriLin.USAlgorithm;
-using TorriLin.USAlgorithm.BionMeasure;
-using TorriLin.Utils;
 using FenvoDex.ExtensionMethods;
 using FenvoDex.Model;
 using FenvoDex.USMeasures;
@@ -13,7 +6,6 @@ using FenvoDex.USViewers;
 using FenvoDex.Utils;
 using FenvoDex.wirelessusg3;
 using FenvoDex.wirelessusg3.USBloodMeasures;
-using FenvoDex.wirelessusg3.USModels;
 using System;
 using System.Linq;
 using System.Runtime.ExceptionServices;
@@ -209,7 +201,7 @@ namespace FenvoDex
             else if (freeze == ViewerState.Live) Panel.SetZIndex(MeasureCanvasView, -100);
             else Panel.SetZIndex(MeasureCanvasView, 100);
 
-            if (freeze == ViewerState.Frozen)
+            if (freeze == ViewerState.Freeze)
             {
                 StateLabel.Content = Properties.Resources.StateFreeze;
             }
@@ -304,7 +296,8 @@ namespace FenvoDex
             await Task.Run(WaitForImageScreenLayout);
 
             #region Aquisondata
-            // Only PW frames are drawn. Any other image type leaves the display as it was.
+            // PW frames are drawn in full; colour frames (after Change2ColorMode) draw their overlay
+            // and colour box. Any other image type leaves the display as it was.
             if (usRawImage is SUSPWExImage pw)
             {
                 #region MyRegion
@@ -315,7 +308,7 @@ namespace FenvoDex
                 DrawContainerLine(pw);
 
                 OldUSKit.USDSC.USDSCor dsc2 = CDDsc;
-                NKImageMeta img;
+                NKImageMetaBGRA img;
 
                 //根据当前B超图像实际的宽度和高度对图像缩放
                 img = dsc2.DscPWImage(pw, UltrasoundFilter.BmimanImageFilter(pw, generalImage));
@@ -725,6 +718,10 @@ namespace FenvoDex
                     PWThreadHelper.OnPWUpdate(pw.rawPW.pwWaveData);
                 }
             }
+            else if (usRawImage is EVRELIOColorExImage colorEx)
+            {
+                PutColorImage(colorEx);
+            }
             #endregion
         }
 
@@ -884,6 +881,7 @@ namespace FenvoDex
             // converted from MHz to Hz. PRF 4000, f0 5 MHz and θ 0 give 616e6 / 20e6 = 30.8 cm/s.
             double p = Math.Cos(pwImage.rawPW.angle / 180f * Math.PI);
             double maxVelocity = c * PRF / (4 * f0 * p);
+            PWCurveHelper.ResolutionRatio = maxVelocity;
 
             int Spectrum_Width = pwImage.rawPW.GetWaveBitmap(pwImage.BaseLineIndex).PixelWidth;
             int WidthofCanvas = (int)WaveCanvas.ActualWidth - 90;

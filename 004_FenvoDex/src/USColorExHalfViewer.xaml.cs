@@ -280,7 +280,7 @@ namespace FenvoDex {
         /// </summary>
         public override void UpdateState(ViewerState freeze) {
 
-            if (freeze == ViewerState.Live) {
+            if (freeze == ViewerState.Unknown) {
                 StateLabel.Content = Properties.Resources.SavedImage;
             }
             else if (freeze == ViewerState.Freeze) {
@@ -335,6 +335,7 @@ namespace FenvoDex {
                     }
                 }
             });
+            ShowBImage(rawImage as EVRELIOEnhanceImage);
             // A frame matches at most one of the two types. The colour path clears powerExImage
             // and the power path clears colorExImage, so only one stays current.
             if (rawImage is EVRELIOColorExImage cmeta) {
@@ -387,6 +388,7 @@ namespace FenvoDex {
 
             _ = colorExImage.ColorExFocusPosition();
             focusposition = colorExImage.ColorExFocusPosition();
+            UpdateRectangle();
         }
         /// <summary>
         /// Power frames show no velocity limits, so the end labels are hidden; PutColorImage makes
@@ -1249,7 +1251,7 @@ namespace FenvoDex {
                 return;
 
             // A fifth measurement is refused with a message, and the mark is not added.
-            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.Measure) >= 4) {
+            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.MARK_MEASURE) >= 4) {
                 System.Windows.MessageBox.Show(Properties.Resources.MaxMeasureCount);
                 return;
             }

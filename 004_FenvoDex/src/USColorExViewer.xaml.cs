@@ -1,9 +1,10 @@
 using TorriLin.OldUSKit;
-using TorriLin.OldUSKit.USDSC;
+using USDSC = OldUSKit.USDSC;
 using FenvoDex.Model;
 using FenvoDex.USMeasures;
 using FenvoDex.USTools;
 using FenvoDex.USViewers;
+using FenvoDex.Utils;
 using FenvoDex.wirelessusg3;
 using FenvoDex.wirelessusg3.USArrowMeasures;
 using System;
@@ -23,7 +24,6 @@ using Brushes = System.Windows.Media.Brushes;
 using Path = System.Windows.Shapes.Path;
 using Point = System.Windows.Point;
 using Rectangle = System.Windows.Shapes.Rectangle;
-using Size = USModels.USSize;
 
 
 namespace FenvoDex
@@ -32,7 +32,7 @@ namespace FenvoDex
     {
         private EVRELIOEnhanceImage enhanceImage;
         private double oldScale;
-        private EVRELIOColorExImage colorExImage;
+        internal EVRELIOColorExImage colorExImage;
         private EVRELIOPowerExImage powerExImage;
 
         /// <summary>
@@ -95,7 +95,7 @@ namespace FenvoDex
         Rectangle rectangle2 = new Rectangle();
         Image ModifyColorSampleImage = new Image
         {
-            Source = new BitmapImage(new Uri("/SelnoLin;component/Resources/ResizeMarkCenter.png", UriKind.RelativeOrAbsolute)),
+            Source = new BitmapImage(new Uri("/Resources/ResizeMarkCenter.png", UriKind.RelativeOrAbsolute)),
             Opacity = 0.7,
         };
 
@@ -778,7 +778,7 @@ namespace FenvoDex
                 startPoint = new Point(mousePoint.X, mousePoint.Y);
                 MarkView.Deselect();
                 // 创建测量图层
-                if (base.MarkView.CreatingMeasure != null && !base.MarkView.CreatingMeasure.IsCreateYet() && !(base.MarkView.CreatingMeasure is USMeasures.USMeasureTrace))
+                if (base.MarkView.CreatingMeasure != null && !base.MarkView.CreatingMeasure.IsCreateYet() && !(base.MarkView.CreatingMeasure is USMeasureTrace))
                 {
                     if (base.MarkView.CreatingMeasure.IsTrace())
                     {
@@ -1124,7 +1124,7 @@ namespace FenvoDex
             {
                 return;
             }
-            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.Measure) >= 4)
+            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.MARK_MEASURE) >= 4)
             {
                 MessageBox.Show(Properties.Resources.MaxMeasureCount);
                 return;
@@ -1267,22 +1267,22 @@ namespace FenvoDex
             var h = (int)ColorCanvas.ActualHeight;
             // The general converter uses the full canvas size, truncated to whole pixels.
             dscor.SetDestSize(w, h);
-            dscor.SetDscorDictionarySize(TorriLin.USModels.NKDscKeys.GENERAL_VIEWER_DSCOR, new System.Drawing.Size(w, h));
+            dscor.SetDscorDictionarySize(NKDscKeys.GENERAL_VIEWER_DSCOR, new System.Drawing.Size(w, h));
 
             // The result box is placed 200 px from the right edge at 1/16 of the height. A
             // 1200×800 canvas puts it at (1000, 50) with size 100×73. It is set again below from
             // ColorCanvas, and that later value is the one that stays.
-            USMeasureGroup.SetTopResultRect(new TorriLin.USModels.USRect(MeasureCanvasView.ActualWidth - 200, MeasureCanvasView.ActualHeight / 16, 100, 73));
+            USMeasureGroup.SetTopResultRect(new USRect(MeasureCanvasView.ActualWidth - 200, MeasureCanvasView.ActualHeight / 16, 100, 73));
             var dscor2 = ColorDsc;
             var w2 = (int)ColorCanvas.ActualWidth;
             // The BM converter gets 60% of the canvas height. For example, a 1000×800 canvas gives
             // 1000×480.
             var h2 = (int)(ColorCanvas.ActualHeight*0.6);
-            dscor2.SetDscorDictionarySize(TorriLin.USModels.NKDscKeys.BM_DSCOR, new System.Drawing.Size(w2, h2));
+            dscor2.SetDscorDictionarySize(NKDscKeys.BM_DSCOR, new System.Drawing.Size(w2, h2));
 
             SetRawImage(generalImage);
             USScaleView.DrawScaleFocus(CanvasRuler, new double[] { focusposition }, dscor.M_dbScalePixel, Brushes.White);
-            USMeasureGroup.SetTopResultRect(new TorriLin.USModels.USRect(ColorCanvas.ActualWidth - 200, ColorCanvas.ActualHeight / 16, 100, 73));
+            USMeasureGroup.SetTopResultRect(new USRect(ColorCanvas.ActualWidth - 200, ColorCanvas.ActualHeight / 16, 100, 73));
             // Marks are redrawn only when frozen, because in live mode the measurement canvas is
             // cleared.
             if (MarkView != null && !USViewer.IsLive)

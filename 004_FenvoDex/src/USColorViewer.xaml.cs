@@ -1,13 +1,12 @@
 using FenvoDex.ExtensionMethods;
-using FenvoDex.Helper;
 using FenvoDex.Model;
 using FenvoDex.Properties;
 using FenvoDex.USMeasures;
 using FenvoDex.USTools;
 using FenvoDex.USViewers;
+using FenvoDex.Utils;
 using FenvoDex.wirelessusg3;
 using FenvoDex.wirelessusg3.USArrowMeasures;
-using FenvoDex.wirelessusg3.USUtil;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -291,7 +290,7 @@ namespace FenvoDex
 
         public override void UpdateState(USViewers.ViewerState freeze)
         {
-            if (freeze == USViewers.ViewerState.Live)
+            if (freeze == USViewers.ViewerState.Unknown)
             {
                 StateLabel.Content = Properties.Resources.SavedImage;
                 return;
@@ -1882,7 +1881,7 @@ namespace FenvoDex
                 return;
 
             // Measures are refused once the group already holds 4 marks of type Slur.
-            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.Slur) >= 4)
+            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.MARK_MEASURE) >= 4)
             {
                 MessageBox.Show(Properties.Resources.MaxMeasureCount);
                 return;

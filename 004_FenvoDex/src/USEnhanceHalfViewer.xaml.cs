@@ -1,10 +1,11 @@
 using TorriLin.OldUSKit;
 using OldUSKit;
-using OldUSKit.Measures;
 using OldUSKit.USDSC;
+using FenvoDex.ExtensionMethods;
 using FenvoDex.Model;
 using FenvoDex.USMeasures;
 using FenvoDex.USViewers;
+using FenvoDex.Utils;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,10 +20,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using USMarks;
 using USModels;
 using OldReportLoader;
-using TorriLin.Models;
 
 namespace FenvoDex
 {
@@ -282,7 +281,7 @@ namespace FenvoDex
                             MarkView.CreatingMeasure = null;
                             gridMoves.Visibility = this.Visibility;
                         }
-                        FenvoDex.USMarks.USMark selectItem = (MarkView as USMark).HitTest(mousePoint);
+                        FenvoDex.USMark selectItem = (MarkView as USMark).HitTest(mousePoint);
                         if (selectItem != null)
                         {
                             if (selectItem is USMeasure)
@@ -295,7 +294,7 @@ namespace FenvoDex
                 }
                 else if (MarkView.CreatingAnnotate != null && !(MarkView.CreatingAnnotate as USMark).IsCreateYet())
                 {
-                    FenvoDex.USMarks.USMark selectItem = (MarkView as USMark).HitTest(mousePoint);
+                    FenvoDex.USMark selectItem = (MarkView as USMark).HitTest(mousePoint);
                     double x = (double)mousePoint.X;
                     double y = (double)mousePoint.Y;
                     // rect is built but not used further in this branch.
@@ -310,7 +309,7 @@ namespace FenvoDex
                 }
                 else
                 {
-                    FenvoDex.USMarks.USMark hitItem = (MarkView as USMark).HitTest(mousePoint);
+                    FenvoDex.USMark hitItem = (MarkView as USMark).HitTest(mousePoint);
                     if (hitItem != null)
                     {
                         if (hitItem is USMeasure)
@@ -534,7 +533,7 @@ namespace FenvoDex
             }
             // At most four measures per mark group. A fifth request shows a message and adds
             // nothing.
-            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.Measure) >= 4)
+            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.MARK_MEASURE) >= 4)
             {
                 MessageBox.Show(FenvoDex.Properties.Resources.MaxMeasureCount);
                 return;
@@ -1031,6 +1030,56 @@ namespace FenvoDex
         private void UltrasoundView_MouseLeave(object sender, MouseEventArgs e)
         {
             HideMoveMeasureControls();
+        }
+
+        /// <summary>
+        /// Whether the viewer is loaded and laid out. The image is then converted at the size of
+        /// its area: imageView takes that size, which CurrentDSC reads.
+        /// </summary>
+        private bool IsHalfViewerAndLoadBuild()
+        {
+            if (!IsLoaded || imageScreen.ActualWidth <= 0 || imageScreen.ActualHeight <= 0)
+            {
+                return false;
+            }
+            imageView.Width = imageScreen.ActualWidth;
+            imageView.Height = imageScreen.ActualHeight;
+            return true;
+        }
+
+        /// <summary>
+        /// Fills the labels, the gray bar, the depth ruler with the focus marks and the green point
+        /// from the image shown (para tells where it stands in its list; the caller shows that).
+        /// </summary>
+        private void DisplayPara(EVRELIOLocalPara para)
+        {
+            EVRELIOEnhanceImage image = this.enhanceImage;
+            USDSCor dsc = this.CurrentDSC;
+            double depth = image.GetNominalDepth();
+            imagedepth = depth;
+            timeLabel.Text = image.TimeCap.ToString("yyyy-MM-dd HH:mm:ss");
+            gainLabel.Content = string.Format("GN:{0}dB", image.Gain);
+            depthLabel.Content = string.Format("D:{0}mm", depth);
+            USParam param = image.GetUSParam(ProbeMode.B, image.Harmonic);
+            MILabel.Content = param.MI.ToString("0.0");
+            TISLabel.Content = param.TIS.ToString("0.0");
+            ENHLabel.Content = "ENH: " + image.EnhanceLevel;
+            DRLabel.Content = "DR: " + image.DynamicRange;
+            FLabel.Content = (image.Harmonic ? "F: H" : "F: ") + image.Frequency.ToString("0.0") + " MHz";
+            GrayImage.Source = dsc.GetGrayBar()?.ToBitmapSource();
+            USScaleView.DrawScaleFocus(CanvasRuler, image.FocusList(), dsc.M_dbScalePixel, Brushes.White);
+            Canvas.SetLeft(GreenPoint, Math.Max(40, dsc.DscMap(new USPoint(0, 0)).X - 35));
+        }
+
+        /// <summary>
+        /// A frozen or saved image keeps its marks where they belong when the image area resizes.
+        /// </summary>
+        private void ImageView_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            if (!IsLive)
+            {
+                (MarkView as USMark)?.Draw(MeasureCanvasView);
+            }
         }
 
         /// <summary>

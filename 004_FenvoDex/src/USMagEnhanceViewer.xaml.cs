@@ -2,26 +2,19 @@ using AsyncCommandWpfApp.CustomNeedleSelectComboboxResource;
 using IxlaRio;
 using TorriLin;
 using TorriLin.OldUSKit;
-using OldReportLoader.WordExport;
-using Oraycn.MFile;
 using OxyPlot.Wpf;
 using FenvoDex.USCommands;
 using FenvoDex.Controls;
 using FenvoDex.ExtensionMethods;
 using FenvoDex.Factories;
-using FenvoDex.Libraries;
 using FenvoDex.Model;
 using FenvoDex.Properties;
-using FenvoDex.USControls;
 using FenvoDex.USMeasures;
 using FenvoDex.Utils;
 using FenvoDex.USPages;
 using FenvoDex.USPages.Magnetism;
-using FenvoDex.USPages.Prelook;
-using FenvoDex.USResources;
 using FenvoDex.USViewers;
 using FenvoDex.USWindows;
-using FenvoDex.USxls;
 using FenvoDex.USTools;
 using FenvoDex.wirelessusg3;
 using System;
@@ -38,15 +31,10 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using USMarks;
 using USModels;
-using USModels.Beans;
 using USMeasures;
 using OldUSKit.USDSC;
 using System.Windows.Documents;
-using FenvoDex.USPages.Assisthorizontal;
-using AsyncCommandWpfApp.SystemResource;
-using USMeasures.lib.weibo;
 using TorriLin.EVRELIOImages;
 
 namespace FenvoDex
@@ -260,10 +248,10 @@ namespace FenvoDex
             OutPlaneBottomLine.SetBinding(Line.X2Property, new Binding() { Path = new PropertyPath("OutPlaneBottomX2"), Source = Biopsy.GetInstance() });
             OutPlaneBottomLine.SetBinding(Line.Y1Property, new Binding() { Path = new PropertyPath("OutPlaneBottomY1"), Source = Biopsy.GetInstance() });
             OutPlaneBottomLine.SetBinding(Line.Y2Property, new Binding() { Path = new PropertyPath("OutPlaneBottomY2"), Source = Biopsy.GetInstance() });
-            StateLabel.Content = Resources.StateLive;
-            biopsyEnhanceCheck.Content = Resources.EnhanceTip;
-            CalibrationEnvironmentMag.Content = Resources.CalibrateGeoField;
-            CalibrationEnvironmentMag.ToolTip = Resources.CalibrateGeoFieldTooltip;
+            StateLabel.Content = Properties.Resources.StateLive;
+            biopsyEnhanceCheck.Content = Properties.Resources.EnhanceTip;
+            CalibrationEnvironmentMag.Content = Properties.Resources.CalibrateGeoField;
+            CalibrationEnvironmentMag.ToolTip = Properties.Resources.CalibrateGeoFieldTooltip;
             MeasureCanvas = MeasureCanvasView;
             MeasureMoveGrid = gridMoves;
             // The gray bar is built from the converter's current state. If it has no gray bar, the
@@ -282,6 +270,7 @@ namespace FenvoDex
         void InitNeedleParamComboboxData()
         {
             NeedleParamsComboBox.ItemsSource = NeedleParamsSetDataItemFactory.NeedleParamsDataForSetList;
+            NeedleParamsComboBox.SelectedItem = NeedleParamsSetDataItemFactory.SelectedNeedleParamsPreset;
         }
         void UpdateNeedleParams(double lse, double needleLength)
         {
@@ -358,12 +347,12 @@ namespace FenvoDex
             // as replay.
             if (freeze == ViewerState.Unknown)
             {
-                StateLabel.Content = Resources.SavedImage;
+                StateLabel.Content = Properties.Resources.SavedImage;
                 return;
             }
             if (freeze == ViewerState.Freeze)
             {
-                StateLabel.Content = Resources.StateFreeze;
+                StateLabel.Content = Properties.Resources.StateFreeze;
                 return;
             }
             if (freeze == ViewerState.Live)
@@ -371,10 +360,10 @@ namespace FenvoDex
                 MarkView.TheMarkGroup = null;
                 Clear(MeasureCanvasView);
                 CardiacAIEFView.Clear(AiCanvas);
-                StateLabel.Content = Resources.StateLive;
+                StateLabel.Content = Properties.Resources.StateLive;
                 return;
             }
-            StateLabel.Content = (Resources.StateReplay);
+            StateLabel.Content = (Properties.Resources.StateReplay);
         }
 
         void UpdateNeedlePreset(object selectedNeedleParamIndex)
@@ -601,6 +590,99 @@ namespace FenvoDex
             }
         }
         bool? oldHarmonic = null;
+
+        double[] oldFocuses = null;
+
+        /// <summary>
+        /// Shows a B frame: the scan-converted image, the gray bar, the depth ruler with the focus
+        /// marks and the image labels; a frame with needle sensor data goes on to the needle
+        /// views. Before the viewer has a size the frame is kept and Page_Loaded shows it.
+        /// </summary>
+        public override void SetRawImage(EVRELIORawImage rawImage)
+        {
+            if (rawImage == null)
+            {
+                return;
+            }
+            generalImage = rawImage;
+            if (MeasureCanvasView.ActualWidth <= 0 || MeasureCanvasView.ActualHeight <= 0)
+            {
+                NeedReloadImage = true;
+                return;
+            }
+            USDSCor dsCor = CurrentDSC;
+            imageView.Source = dsCor.DscImage(rawImage)?.ToBitmapSource();
+            GrayImage.Source = dsCor.GetGrayBar()?.ToBitmapSource();
+            EnhanceImage = rawImage as EVRELIOEnhanceImage;
+            if (EnhanceImage != null)
+            {
+                UpdateImageInfo(EnhanceImage);
+                double[] focuses = EnhanceImage.FocusList();
+                // The ruler and the biopsy guide are redrawn only when the scale or the focuses
+                // change.
+                if (LastDscor_M_dbScalePixel != dsCor.M_dbScalePixel || oldFocuses == null || !focuses.SequenceEqual(oldFocuses))
+                {
+                    oldFocuses = focuses;
+                    USScaleView.DrawScaleFocus(CanvasRuler, focuses, dsCor.M_dbScalePixel, Brushes.White);
+                    Biopsy.GetInstance().Update();
+                }
+            }
+            UpdateMarkPoint(dsCor);
+            MagneticImage = rawImage as EVRELIOMagneticImage;
+            if (MagneticImage != null && MagneticImage.IsMagneticSensorDataValid.Item1)
+            {
+                UpdateMagneticImage(MagneticImage);
+            }
+            if (!IsLive)
+            {
+                MarkView?.Draw(MeasureCanvasView);
+            }
+        }
+
+        /// <summary>
+        /// The needle sensor data of a frame: while calibrating, the sample goes to the calibration
+        /// (the earth-field samples are counted on the calibration button); the values go to the
+        /// sensor page, and the needle worked out from them to the needle views.
+        /// </summary>
+        private void UpdateMagneticImage(EVRELIOMagneticImage magneticImage)
+        {
+            if (NKIxlaRio.CurrentNeedleState != Geomagnetic.Ready)
+            {
+                try
+                {
+                    NKIxlaRio.Parse(magneticImage.MagneticSensorData);
+                }
+                catch (Exception)
+                {
+                    // Calibration parameters missing: the sample is not used.
+                }
+            }
+            if (NKIxlaRio.CurrentNeedleState == Geomagnetic.UpdateGeomagneticFieldSize)
+            {
+                earthcount = Math.Min(earthcount + 1, MaxEarthCount);
+                CalibrationEnvironmentMag.Content = Properties.Resources.CalibrateGeoField + " " + earthcount + "/" + MaxEarthCount;
+            }
+            else
+            {
+                CalibrationEnvironmentMag.Content = Properties.Resources.CalibrateGeoField;
+            }
+            MagneticSensor3ValuesPage.GetInstance().UpdateValues(magneticImage.MagneticSensorData.ToArray());
+            NeedleLengthDisplayUserControl.SetNeedleLength(CalculateNeedleDLL.NeedleLength);
+            if (magneticImage.NeedleLocationData != null)
+            {
+                IntersectionPointPage.Update(magneticImage.NeedleLocationData, magneticImage, CurrentDSC);
+            }
+        }
+
+        private void NeedleParamsComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (NeedleParamsComboBox.SelectedItem == null)
+            {
+                return;
+            }
+            NeedleParamsSetDataItemFactory.SelectedNeedleParamsPreset = NeedleParamsComboBox.SelectedItem;
+            UpdateNeedlePreset(NeedleParamsComboBox.SelectedItem);
+        }
 
         bool _IsMouseDown;
         private bool IsMouseDown
@@ -842,7 +924,7 @@ private void ultrasoundView_MouseUp(object sender, MouseButtonEventArgs e)
                     && MarkView.SelectedMeasure == null
                     && MarkView.CreatingAnnotate == null
                     && MarkView.CreatingMeasure == null
-                    && StateLabel.Content.ToString() == Resources.StateLive)
+                    && StateLabel.Content.ToString() == Properties.Resources.StateLive)
                 {
                     var mouseMove_Y = e.GetPosition(MeasureCanvasView).Y;
                     // In live mode with no mark in progress, a vertical swipe of more than 30
@@ -857,7 +939,7 @@ private void ultrasoundView_MouseUp(object sender, MouseButtonEventArgs e)
                     }
                 }
                 //画图
-                if (ImageChangeIsSliding && StateLabel.Content.ToString() == Resources.StateFreeze)
+                if (ImageChangeIsSliding && StateLabel.Content.ToString() == Properties.Resources.StateFreeze)
                 {
                     // In freeze mode, a horizontal swipe of more than 120 pixels changes the
                     // frame. For example, starting at x=100 and releasing at x=250 gives +150,
@@ -949,9 +1031,9 @@ private void ultrasoundView_MouseUp(object sender, MouseButtonEventArgs e)
                 return;
             }
             // At most four measures are allowed per image.
-            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.measure) >= 4)
+            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.MARK_MEASURE) >= 4)
             {
-                MessageBox.Show(Resources.MaxMeasureCount);
+                MessageBox.Show(Properties.Resources.MaxMeasureCount);
                 return;
             }
             // Only one trace and one cardiac AI measure may exist per image. A second request is

@@ -1,13 +1,13 @@
 using IxlaRio;
 using TorriLin.OldUSKit;
 using OldReportLoader;
-using OldUSAlgorithm;
 using OldUSKit;
 using OldUSKit.USDSC;
 using FenvoDex.Model;
 using FenvoDex.USMeasures;
 using FenvoDex.USTools;
 using FenvoDex.USViewers;
+using FenvoDex.Utils;
 using FenvoDex.wirelessusg3;
 using FenvoDex.wirelessusg3.USBloodMeasures;
 using System;
@@ -24,20 +24,15 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
-using USMarkLib;
 using USModels;
 using TorriLin;
-using USTools;
 using OldReportLoader;
 using TorriLin;
 using System.Windows.Threading;
 using TorriLin;
-using FeConvert;
 using TorriLin.OldUSKit;
-using USMarkLib;
 using TorriLin;
 using System.Threading.Tasks;
-using USMarkLib;
 
 namespace FenvoDex
 {
@@ -1418,7 +1413,7 @@ namespace FenvoDex
             {
                 return;
             }
-            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.MEASURE) >= 4)
+            if (mark is USMeasure && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.MARK_MEASURE) >= 4)
             {
                 MessageBox.Show(Properties.Resources.MaxMeasureCount);
                 return;

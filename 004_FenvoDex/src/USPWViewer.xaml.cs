@@ -1199,7 +1199,7 @@ namespace FenvoDex
             if (MarkView.CreatingMeasure != null)
                 return;
             // At most four measurements per image, and only one trace.
-            if ((mark is USMeasure) && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.MeasureTypeEnum) >= 4)
+            if ((mark is USMeasure) && MarkView.TheMarkGroup.MarkCount(MarkTypeEnum.MARK_MEASURE) >= 4)
             {
                 MessageBox.Show(Properties.Resources.MaxMeasureCount);
                 return;

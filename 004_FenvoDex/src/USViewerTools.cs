@@ -1,5 +1,3 @@
-using TorriLin.DataTools;
-using SmartUSKit;
 using System;
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;

@@ -242,17 +242,15 @@ namespace FenvoDex
 
         #region 绘制标记
         /// <summary>
-        /// Removes children from index 1 until the canvas has only one child left or a Grid sits at
-        /// index 1; index 0 is never removed.
+        /// Every child after index 0 is removed except Grids (the viewer's own controls).
         /// </summary>
         public override void Clear(Canvas canvas)
         {
-            if (canvas.Children.Count > 1)
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
-                    Clear(canvas);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
             }
         }

@@ -431,18 +431,16 @@ namespace FenvoDex
         }
 
         /// <summary>
-        /// Same cleanup as the AC measure: strips children from index 1 until one remains or a Grid
-        /// is reached.
+        /// Every child after index 0 is removed except Grids (the viewer's own controls).
         /// </summary>
         public override void Clear(Canvas canvas)
         {
 
-            if (canvas.Children.Count > 1)
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
-                    Clear(canvas);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
             }
         }

@@ -624,20 +624,14 @@ namespace FenvoDex
         /// <param name="canvas"></param>
         public override void Clear(Canvas canvas)
         {
-            // Children are removed one at a time from index 1 onward by recursion. Child 0 is
-            // always kept.
-            if (canvas.Children.Count > 1)
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
 
                 }
-                Clear(canvas);
-            }
-            else
-            {
-                return;
             }
         }
     }

@@ -734,27 +734,21 @@ namespace FenvoDex
         }
 
         /// <summary>
-        /// Canvas children from index 1 on are removed one at a time until only child 0 is left or
-        /// a Grid is reached at index 1. Child 0 is never removed.
+        /// Every child after index 0 is removed except Grids (the viewer's own controls).
         /// </summary>
         public override void Clear(Canvas canvas)     //从canvas中清除测量对象
         {
-            if (canvas.Children.Count > 1)
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (canvas.Children[1] is Grid)
+                if (canvas.Children[i] is Grid)
                 {
-                    return;
+                    continue;
                 }
                 else
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
 
-                Clear(canvas);
-            }
-            else
-            {
-                return;
             }
         }
 

@@ -478,19 +478,17 @@ namespace FenvoDex
         }
 
         /// <summary>
-        /// Child 0 is kept. Children from index 1 are removed one at a time, by recursing until
-        /// only one child remains.
+        /// Every child after index 0 is removed except Grids (the viewer's own controls).
         /// </summary>
         public override void Clear(Canvas canvas)
         {
-            if (canvas.Children.Count > 1)
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
                 // 第一个是视图
-                if (!(canvas.Children[1] is System.Windows.Controls.Grid))
+                if (!(canvas.Children[i] is System.Windows.Controls.Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
             }
 
         }

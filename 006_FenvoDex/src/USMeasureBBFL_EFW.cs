@@ -8,7 +8,6 @@ using ScanConversion;
 using TorriLin;
 using System.Resources;
 using USModels;
-using static TorriLin.FaceDetectionClass;
 using System.Windows.Media;
 
 namespace FenvoDex
@@ -145,18 +144,13 @@ namespace FenvoDex
 
         public override void Clear(Canvas canvas)
         {
-            // Child 0 is kept. Children from index 1 are removed one per call until one remains.
-            if (canvas.Children.Count > 1)
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
-            }
-            else
-            {
-                return;
             }
         }
 

@@ -8,7 +8,6 @@ using ScanConversion;
 using TorriLin;
 using System.Resources;
 using USModels;
-using static TorriLin.FaceDetectionClass;
 using System.Windows.Media;
 
 namespace FenvoDex
@@ -193,17 +192,12 @@ namespace FenvoDex
 
 		public override void Clear(Canvas canvas)
 		{
-			// Leaves child 0 and removes children from index 1 on, one per recursive call.
-			if (canvas.Children.Count > 1)
+			// Every child after index 0 is removed except Grids (the viewer's own controls).
+			for (int i = canvas.Children.Count - 1; i >= 1; i--)
 			{
-				if(!(canvas.Children[1] is Grid)){
-					canvas.Children.Remove(canvas.Children[1]);
+				if(!(canvas.Children[i] is Grid)){
+					canvas.Children.Remove(canvas.Children[i]);
 				}
-				Clear(canvas);
-			}
-			else
-			{
-				return;
 			}
 		}
 	}

@@ -529,18 +529,17 @@ namespace FenvoDex
         }
 
         /// <summary>
-        /// Removes children from index 1 one at a time by recursing. Child 0 is kept.
+        /// Every child after index 0 is removed except Grids (the viewer's own controls).
         /// </summary>
         public override void Clear(Canvas canvas)
         {
-            if (canvas.Children.Count > 1)
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
                 // 第一个是视图
-                if (!(canvas.Children[1] is System.Windows.Controls.Grid))
+                if (!(canvas.Children[i] is System.Windows.Controls.Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
             }
         }
     }

@@ -395,16 +395,13 @@ namespace FenvoDex
 
         public override void Clear(Canvas canvas)
         {
-            // Children at index 0 and index 1 when it is a Grid are kept, and each call removes at
-            // most one element before recursing. If a Grid sits at index 1 with further children
-            // after it, the recursion does not end.
-            if (canvas.Children.Count > 1)
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
             }
         }
 

@@ -813,22 +813,16 @@ namespace FenvoDex
         }
 
         /// <summary>
-        /// Removes canvas children from index 1 onward, one per recursive call, and leaves the
-        /// child at index 0 in place.
+        /// Every child after index 0 is removed except Grids (the viewer's own controls).
         /// </summary>
         public override void Clear(Canvas canvas)
         {
-            if (canvas.Children.Count > 1)
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
-            }
-            else
-            {
-                return;
             }
         }
 

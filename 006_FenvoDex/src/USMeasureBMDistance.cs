@@ -346,18 +346,13 @@ namespace FenvoDex
 
 		public override void Clear(Canvas canvas)
 		{
-			if (canvas.Children.Count > 1)
+			for (int i = canvas.Children.Count - 1; i >= 1; i--)
 			{
-				if (!(canvas.Children[1] is Grid))
+				if (!(canvas.Children[i] is Grid))
 				{
-					canvas.Children.Remove(canvas.Children[1]);
+					canvas.Children.Remove(canvas.Children[i]);
 				}
-				// Repeats until only one child remains or a Grid sits at index 1.
-				this.Clear(canvas);
-			}
-			else
-			{
-				return;
+				// Every child after index 0 is removed except Grids (the viewer's own controls).
 			}
 		}
 	}

@@ -1,6 +1,4 @@
 using TorriLin.OldUSKit;
-using SmartUSKit.ScanConversion;
-using FenvoDex.Classes;
 using FenvoDex.USMeasures;
 using System;
 using System.Collections.Generic;
@@ -447,17 +445,12 @@ namespace FenvoDex
         public override void Clear(Canvas canvas)
         {
             int count = canvas.Children.Count;
-            if (count > 1)
+            for (int i = count - 1; i >= 1; i--)
             {
-                if ((canvas.Children[1] is Grid) == false)
+                if ((canvas.Children[i] is Grid) == false)
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
-            }
-            else
-            {
-                return;
             }
         }
     }

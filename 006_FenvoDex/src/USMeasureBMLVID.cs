@@ -598,21 +598,14 @@ namespace FenvoDex
         //清除所有测量对象
         public override void Clear(Canvas canvas)
         {
-            // Removes children from index 1 onward, one per recursive call, until only one child
-            // remains or a Grid is found at index 1. Child 0 is always kept, and each removal
-            // shifts the next child into index 1.
-            if (canvas.Children.Count > 1)
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                //增加canvas.Children[1] 判断 
-                if (!(canvas.Children[1] is Grid))
+                //增加canvas.Children[i] 判断 
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
-                    Clear(canvas);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-            }
-            else
-            {
-                return;
             }
 
 

@@ -528,14 +528,11 @@ namespace FenvoDex
         /// <param name="canvas"></param>
         public override void Clear(Canvas canvas)
         {
-            // Removes every child except index 0 and any Grid sitting at index 1, one per
-            // recursive call. If index 1 is a Grid, the recursion never ends.
-            if (canvas.Children.Count > 1 )
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (canvas.Children[1] is Grid == false)
-                    canvas.Children.Remove(canvas.Children[1]);
-                Clear(canvas);
-                return;
+                if (canvas.Children[i] is Grid == false)
+                    canvas.Children.Remove(canvas.Children[i]);
             }
         }
     }

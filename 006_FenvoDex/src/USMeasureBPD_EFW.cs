@@ -134,13 +134,11 @@ namespace FenvoDex
         /// <param name="canvas"></param>
         public override void Clear(Canvas canvas)
         {
-            // Removes every child except index 0 and any Grid at index 1, one per recursive call.
-            if (canvas.Children.Count > 1)
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (canvas.Children[1] is Grid == false)
-                    canvas.Children.Remove(canvas.Children[1]);
-                Clear(canvas);
-                return;
+                if (canvas.Children[i] is Grid == false)
+                    canvas.Children.Remove(canvas.Children[i]);
             }
         }
 

@@ -316,23 +316,16 @@ namespace FenvoDex
         }
 
         /// <summary>
-        /// Recursively removes every child after index 0 except Grids. It stops only when one child
-        /// is left, so a Grid at index 1 with more children after it keeps the recursion from ever
-        /// ending.
+        /// Every child after index 0 is removed except Grids (the viewer's own controls).
         /// </summary>
         public override void Clear(Canvas canvas)
         {
-            if (canvas.Children.Count > 1)
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
-            }
-            else
-            {
-                return;
             }
         }
 

@@ -904,7 +904,7 @@ namespace FenvoDex
                 // of 4, so the locked rows have no padding and one contiguous copy matches the
                 // buffer.
                 sourceByte = new byte[3 * imageWidth * imageHeight];
-                using (System.Drawing.Bitmap bitmap = USImageConverter.BitmapSourceToBitmap(bitmapSource1))
+                using (System.Drawing.Bitmap bitmap = Converters.USImageConverter.ImageSourceToBitmap(bitmapSource1))
                 {
                     // GetThumbnailImage scales to 128x128 without keeping the aspect ratio.
                     using (System.Drawing.Bitmap result = (System.Drawing.Bitmap)bitmap.GetThumbnailImage(128, 128, null, System.IntPtr.Zero))
@@ -1466,16 +1466,13 @@ namespace FenvoDex
         /// </summary>
         public override void Clear(Canvas canvas)
         {
-            // Children from index 1 onward are removed one by one through recursion, and index 0
-            // is always kept.
-            if (canvas.Children.Count > 1)
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is System.Windows.Controls.Grid))
+                if (!(canvas.Children[i] is System.Windows.Controls.Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
-                return;
             }
         }
 

@@ -177,18 +177,16 @@ namespace FenvoDex
         }
 
         /// <summary>
-        /// Removes every child after index 0 except a Grid at index 1. The loop ends once only
-        /// index 0 remains, or when index 1 is a Grid.
+        /// Every child after index 0 is removed except Grids (the viewer's own controls).
         /// </summary>
         public override void Clear(Canvas canvas)
         {
-            if (canvas.Children.Count > 1)
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
             }
 
         }

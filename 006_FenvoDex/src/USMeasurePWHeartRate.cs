@@ -429,14 +429,12 @@ namespace FenvoDex
         }
         public override void Clear(Canvas canvas)
         {
-            // This removes the child at index 1 repeatedly until only one child remains or a Grid
-            // reaches index 1. Index 0 is always kept.
-            if (canvas.Children.Count > 1)
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is System.Windows.Controls.Grid))
+                if (!(canvas.Children[i] is System.Windows.Controls.Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);//清除  Path
-                    Clear(canvas);
+                    canvas.Children.Remove(canvas.Children[i]);//清除  Path
                 }
             }
         }

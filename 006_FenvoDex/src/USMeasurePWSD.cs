@@ -26,7 +26,6 @@ using System.Windows.Shapes;
 using System.Windows.Ink;
 using System.Windows.Media;
 using USModels;
-using USModels.Graphics;
 
 using FenvoDex.USMeasures;
 
@@ -584,15 +583,13 @@ namespace FenvoDex
         public override void Clear(Canvas canvas)
         {
 
-            // Repeatedly removes the child at index 1 until a Grid reaches that slot or only one
-            // child remains; index 0 is never touched.
-            if (canvas.Children.Count > 1)
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
 
-                    this.Clear(canvas);
                 }
             }
             

@@ -27,7 +27,6 @@ using System.Windows.Shapes;
 using System.Windows.Ink;
 using System.Windows.Media;
 using USModels;
-using USModels.Graphics;
 
 using FenvoDex.USMeasures;
 
@@ -469,15 +468,13 @@ namespace FenvoDex
         public override void Clear(Canvas canvas)
         {
 
-            // Strips children from index 1 until a Grid occupies that slot; the child at index 0
-            // always stays.
-            if (canvas.Children.Count > 1)
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
 
-                    this.Clear(canvas);
                 }
             }
         }

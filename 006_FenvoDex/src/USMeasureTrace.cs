@@ -38,8 +38,8 @@ namespace FenvoDex
                 ScanConversion.ScanConversionPackage.SCSpirit _currentSpirit = OldUSKit.USDSC.USDscStudio
                     .sharedInstance().GetSpirit(CurrentRawImage);
 
-                int tmp = CurrentCanvasWidth;
-                int tmpHeight = CurrentCanvasHeight;
+                int tmp = (int)CurrentCanvasWidth;
+                int tmpHeight = (int)CurrentCanvasHeight;
 
                 _currentSpirit.setDestSize(tmp, tmpHeight);
                 return _currentSpirit;
@@ -283,18 +283,13 @@ namespace FenvoDex
 
         public override void Clear(Canvas canvas)
         {
-            if (canvas.Children.Count > 1)
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
 
-            }
-            else
-            {
-                return;
             }
         }
 

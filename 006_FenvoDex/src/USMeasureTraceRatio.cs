@@ -275,20 +275,14 @@ namespace FenvoDex
 
         public override void Clear(Canvas canvas)
         {
-            // Removes the child at index 1 and recurses until only one child is left; a Grid at
-            // index 1 is kept, and then the recursion does not end.
-            if (canvas.Children.Count > 1)
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
 
-            }
-            else
-            {
-                return;
             }
         }
          

@@ -14,8 +14,8 @@ namespace FenvoDex
                 ScanConversion.ScanConversionPackage.SCSpirit _currentSpirit = OldUSKit.USDSC.USDscStudio
                     .sharedInstance().GetSpirit(CurrentRawImage);
 
-                int tmp = CurrentCanvasWidth;
-                int tmpHeight = CurrentCanvasHeight;
+                int tmp = (int)CurrentCanvasWidth;
+                int tmpHeight = (int)CurrentCanvasHeight;
 
                 _currentSpirit.setDestSize(tmp, tmpHeight);
                 return _currentSpirit;

@@ -354,19 +354,17 @@ namespace FenvoDex
             return false;
         }
         /// <summary>
-        /// Keeps removing the child at index 1 until only one child is left or a Grid sits at index
-        /// 1.
+        /// Every child after index 0 is removed except Grids (the viewer's own controls).
         /// </summary>
         public override void Clear(Canvas canvas)
         {
-            if (canvas.Children.Count > 1)
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
 
-                Clear(canvas);
             }
         }
 

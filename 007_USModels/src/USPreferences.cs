@@ -70,6 +70,21 @@ namespace USModels
             }
         }
 
+        /// <summary>Writes the settings file again (every Put already writes it).</summary>
+        public void Save()
+        {
+            lock (locker)
+            {
+                try
+                {
+                    File.WriteAllText(filePath, JsonConvert.SerializeObject(values, Formatting.Indented));
+                }
+                catch (Exception)
+                {
+                }
+            }
+        }
+
         public int GetInt(string key, int defaultValue)
         {
             int value;

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 
-using FenvoDex.Helper;
 using USMeasures;
 
 

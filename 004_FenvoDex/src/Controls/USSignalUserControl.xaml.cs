@@ -98,5 +98,17 @@ namespace FenvoDex.Controls
         {
         }
 
+        /// <summary>
+        /// Shows the needle mark while inside (192), position (144) and rotation (48) parameters
+        /// are all loaded.
+        /// </summary>
+        public void UpdateCalibrationState(double[] insideParas, double[] positions, double[] rotations)
+        {
+            ExistCalibration = insideParas != null && insideParas.Length == 192
+                && positions != null && positions.Length == 144
+                && rotations != null && rotations.Length == 48;
+            this.needlePath.Visibility = ExistCalibration ? Visibility.Visible : Visibility.Hidden;
+        }
+
     }
 }

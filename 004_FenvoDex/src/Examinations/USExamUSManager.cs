@@ -1,11 +1,9 @@
-using IxlaRio.Helper;
 using TorriLin;
 using TorriLin.AbstractOperation;
 using TorriLin.OldUSKit;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using OldReportLoader;
-using FenvoDex.Dialogs;
 using FenvoDex.Model;
 using FenvoDex.Properties;
 using System;

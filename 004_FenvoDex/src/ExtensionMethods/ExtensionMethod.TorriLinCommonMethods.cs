@@ -1,10 +1,7 @@
 using TorriLin;
 using TorriLin.OldUSKit;
-using TorriLin.Probes;
-using TorriLin.Providers;
 using TorriLin.EVRELIOProbeManuals;
 using FenvoDex.Properties;
-using FenvoDex.USExam;
 using FenvoDex.USTools;
 using System;
 using System.Linq;
@@ -344,6 +341,17 @@ namespace FenvoDex.ExtensionMethods
             // Pixels are passed along with Width and Height as they are, so the buffer is expected
             // to match those dimensions.
             return FenvoDex.USTools.USBitmapSourceGenerator.makeImageWithData(metaRGBA.Pixels, metaRGBA.Width, metaRGBA.Height);
+        }
+    }
+
+    static class UIElementExtensions
+    {
+        /// <summary>
+        /// Puts the element above (higher) or below the others of its panel.
+        /// </summary>
+        public static void SetZIndex(this UIElement element, int index)
+        {
+            System.Windows.Controls.Panel.SetZIndex(element, index);
         }
     }
 }

@@ -81,7 +81,7 @@ namespace FenvoDex.Factories
                 unit: unit,
                 display: display,
                 lse: lse,
-                needleLength: needlelength,
+                needlelength: needlelength,
                 se: se,
                 sl: sl,
                 lm: lm,
@@ -91,11 +91,11 @@ namespace FenvoDex.Factories
                 sd: sd,
                 maxError: maxError,
                 st: st,
-                needleLengthen: needlelengththen,
-                allowEdit: allowEdit,
-                needleRef: needleref,
-                gValue: gvalue,
-                lengthValue: lengthvalue,
+                needlelengththen: needlelengththen,
+                _allowEdit: allowEdit,
+                needleref: needleref,
+                gvalue: gvalue,
+                lengthvalue: lengthvalue,
                 model: model);
         }
 
@@ -354,7 +354,7 @@ namespace FenvoDex.Factories
             double needlelengththen = 0;
             double maxError = 0;
             double st = 0;
-            bool allowEdit = false;
+            bool allowEdit = true;
             string needleref = "98-32";
             string gvalue = "7G";
             string lengthvalue = "30";
@@ -538,8 +538,8 @@ namespace FenvoDex.Factories
                             // example, 58.5 shows as "59mm".
                             display = needlelength.ToString("0") + unit;
 
-                            // allowEdit stays false here, so presets loaded from the file are
-                            // added with AllowEdit false.
+                            // Presets loaded from the file stay editable, so the next save
+                            // writes them back.
                             NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengththen, allowEdit, needleref, gvalue, lengthvalue, model, maxError, st));
                         }
                     }
@@ -672,9 +672,9 @@ namespace FenvoDex.Factories
             foreach (var item in NeedleParamsDataForSetList)
             {
                 // Only presets with AllowEdit set are written. Built-ins are created with
-                // allowEdit false, so they never enter the file, and neither do the file presets
-                // added by AddNeedleParamItemFromString. maxError and st are not part of the
-                // written object.
+                // allowEdit false, so they never enter the file; the file presets added by
+                // AddNeedleParamItemFromString are editable and are written back. maxError and st
+                // are not part of the written object.
                 if (item.AllowEdit)
 
 

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.Windows.Controls;
 using TorriLin.OldUSKit;
+using FenvoDex.USViewers;
+using FenvoDex.wirelessusg3.USArrowMeasures;
 using FenvoDex.wirelessusg3.USBloodMeasures;
 using FenvoDex.wirelessusg3.BBMeasures;
 using FenvoDex.wirelessusg3;
@@ -265,5 +269,59 @@ namespace FenvoDex.Factories
 			annotate.CurrentRawImage = rawImage;
 			return annotate;
 		}
+
+        /// <summary>
+        /// The keys the measure menu offers, one per tool, grouped by the image they fit.
+        /// </summary>
+        public static readonly (string Group, string[] Keys)[] MenuKeys =
+        {
+            ("B-mode", new[] { "btnMeasureLength", "btnMeasureAngle", "btnMeasureAreaCir", "btnMeasureTrace", "USMeasureTraceRatio",
+                "btnMeasureVolumeLength", "btnMeasureVolumeWidth", "btnMeasureVolumeThickness", "残余尿量", "btnMeasureCardiac" }),
+            ("Obstetrics", new[] { "btnMeasureBPD", "btnMeasureHC", "btnMeasureAC", "btnMeasureFL", "btnMeasureCRL", "btnMeasureGSD",
+                "btnMeasureBPD_EFW", "btnMeasureFL_EFW" }),
+            ("Pelvic floor", new[] { "逼尿肌厚度", "子宫内膜厚度", "脏器移动距离", "腹直肌分离距离", "耻骨联合距离", "腹壁脂肪厚度", "尿道倾斜角", "肛直肠角" }),
+            ("Dual (BB)", new[] { "BB长度", "BB角度", "BB面积/周长", "BB轨迹", "BB体积", "BB残余尿量", "BB双顶径", "BB头围", "BB腹围", "BB股骨长",
+                "BB头臀长", "BB孕囊直径", "BB胎重_双顶径", "BB胎重_股骨长", "BB逼尿肌厚度", "BB子宫内膜厚度", "BB脏器移动距离",
+                "BB腹直肌分离距离", "BB耻骨联合距离", "BB腹壁脂肪厚度", "BB尿道倾斜角", "BB肛直肠角",
+                "btnMeasureBBHeartRate", "btnMeasureBBSD", "btnMeasureBBLVID" }),
+            ("M-mode", new[] { "btnBMMeasureDistance", "btnBMMeasureTime", "btnBMMeasureHeartRate", "btnBMMeasureLVID" }),
+            ("PW", new[] { "btnPWMeasureVelocity", "btnPWMeasureSD", "btnPWMeasureHeartRate2", "btnPWMeasureSDPI" }),
+        };
+
+        /// <summary>
+        /// The measure menu: a submenu per MenuKeys group, then Annotate and Arrow. A click builds
+        /// the mark for the image of the viewer currentViewer gives and hands it to that viewer's
+        /// CreatMark; with no viewer it does nothing.
+        /// </summary>
+        public static List<MenuItem> BuildMeasureMenu(Func<USViewer> currentViewer)
+        {
+            List<MenuItem> items = new List<MenuItem>();
+            foreach (var group in MenuKeys)
+            {
+                MenuItem groupItem = new MenuItem { Header = group.Group };
+                foreach (string key in group.Keys)
+                {
+                    groupItem.Items.Add(MarkMenuItem(key, currentViewer, image => GetMeasureByName(key, image)));
+                }
+                items.Add(groupItem);
+            }
+            items.Add(MarkMenuItem("Annotate", currentViewer, image => GetAnnotate(image)));
+            items.Add(MarkMenuItem("Arrow", currentViewer, image => new USArrowAnnotate { CurrentRawImage = image }));
+            return items;
+        }
+
+        private static MenuItem MarkMenuItem(string header, Func<USViewer> currentViewer, Func<EVRELIORawImage, USMark> build)
+        {
+            MenuItem item = new MenuItem { Header = header };
+            item.Click += async (s, e) =>
+            {
+                USViewer viewer = currentViewer();
+                if (viewer != null)
+                {
+                    await viewer.CreatMark(build(viewer.generalImage));
+                }
+            };
+            return item;
+        }
 	}
 }

@@ -47,7 +47,7 @@ internal class USPacsDicom1Setting : ViewModelBase
     }
 
     /// <summary>
-    /// Marked required, but an empty string from unsaved preferences is still assigned; the
+    /// Marked required, but an empty string saved in preferences is still assigned; the
     /// attribute only matters where validation runs.
     /// </summary>
     [Required]
@@ -143,7 +143,7 @@ internal class USPacsDicom1Setting : ViewModelBase
     /// </summary>
     private void LoadDicom1Settings()
     {
-        var aet = preferences.GetString(Pacs_This_AE_Title, "");
+        var aet = preferences.GetString(Pacs_This_AE_Title, "WIRELESSUSG");
         this.ThisAET = aet;
 
         var aeName = preferences.GetString(Pacs_HostPital_Clinic, "");

@@ -161,7 +161,7 @@ internal class USPacsDicom2Setting : ViewModelBase
     /// </summary>
     private void LoadDicom2Settings()
     {
-        var aet = preferences.GetString(Pacs_CStore_SCP_AE_Title, "");
+        var aet = preferences.GetString(Pacs_CStore_SCP_AE_Title, "STORESCP");
         this.StoreAET = aet;
 
         var ip = preferences.GetString(Pacs_CStore_IP, "");

@@ -1,14 +1,11 @@
 using Newtonsoft.Json.Linq;
 using TorriLin;
 using TorriLin.OldUSKit;
-using TorriLin.OldUSKit.USModels;
 using OldUSKit.USDSC;
 using FenvoDex.Converters;
-using FenvoDex.TransferModels;
 using System;
 using System.Windows;
 using System.Windows.Media.Imaging;
-using TorriLin.OldUSKit.USMeasures;
 using USMeasures;
 using FenvoDex.Model;
 using static USModels.NKDscKeys;
@@ -20,12 +17,7 @@ using System.Windows.Media.Media3D;
 using TorriLin.EVRELIOImages;
 using Dicom;
 using System.Security.AccessControl;
-using FenvoDex.USView.ContentViewer;
-using TorriLin.OldUSKit.USScan;
-using FenvoDex.ViewSetting;
-using FenvoDex.AI;
 using System.IO.Compression;
-using TorriLin.OldUSKit.Tools;
 
 
 namespace FenvoDex.SaveImagesToLocal
@@ -189,7 +181,7 @@ namespace FenvoDex.SaveImagesToLocal
                 }
                 if (item.ContainsKey("frequency"))
                 {
-                    evrelioRawImage.Frequency = int.Parse(item["frequency"].ToString());
+                    evrelioRawImage.Frequency = double.Parse(item["frequency"].ToString());
                 }
                 if (item.ContainsKey("gain"))
                 {

@@ -1,16 +1,8 @@
 using TorriLin.OldUSKit;
 using Newtonsoft.Json.Linq;
-using OldUSKit.USData;
 using OldUSKit.USDSC;
-using OldUSKit.USInteractive;
 using Panuon.UI.Silver;
-using SmartUSControls.NKScrollPanel;
 using FenvoDex.Factories;
-using FenvoDex.mvvm.ViewModel;
-using FenvoDex.mvvm.ViewModel.Marks.Components;
-using FenvoDex.mvvm.View;
-using FenvoDex.mvvm.View.Dialog;
-using FenvoDex.Utilities;
 using FenvoDex.wirelessusg3;
 using FenvoDex.wirelessusg3.BBMeasures;
 using FenvoDex.wirelessusg3.USArrowMeasures;

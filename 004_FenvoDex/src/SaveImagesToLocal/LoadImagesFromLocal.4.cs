@@ -4,7 +4,6 @@ using Newtonsoft.Json.Linq;
 using IxlaRio;
 using TorriLin;
 using TorriLin.OldUSKit;
-using TorriLin.OldUSKit.USDSC;
 using OldReportLoader;
 using OldUSKit.USDSC;
 using FenvoDex.Controls;
@@ -27,7 +26,7 @@ namespace FenvoDex.SaveImagesToLocal
         /// of image. A null image returns before CurrentRawImage is set. Any exception is
         /// swallowed, which leaves the measure with no delete handler.
         /// </summary>
-        private static void RegistDeleteFunctionForMeasure(EVRELIORawImage rawImage, USMeasures.USMeasure measure)
+        private static void RegistDeleteFunctionForMeasure(EVRELIORawImage rawImage, USMeasure measure)
         {
             try
             {
@@ -42,11 +41,11 @@ namespace FenvoDex.SaveImagesToLocal
                 // also match it and send it to the wrong viewer.
                 if (rawImage.IsBMImage() && rawImage.IsKeyProbe())
                 {
-                    measure.measureInfo.Click += USKBMViewer.GetInstance().RemoveCurrentMeasure;
+                    measure.measureInfo.Click += USBMHalfViewer.GetInstance("FullScreen").RemoveCurrentMeasure;
                 }
                 else if (rawImage.IsBMImage())
                 {
-                    measure.measureInfo.Click += USBMViewer.GetInstance().RemoveCurrentMeasure;
+                    measure.measureInfo.Click += USBMHalfViewer.GetInstance("FullScreen").RemoveCurrentMeasure;
                 }
                 else if (rawImage.IsPWExImage())
                 {
@@ -68,7 +67,7 @@ namespace FenvoDex.SaveImagesToLocal
                 }
                 else if (rawImage.IsEnhanceImage() && rawImage.IsKeyProbe())
                 {
-                    measure.measureInfo.Click += USKEnhanceViewer.GetInstance().RemoveCurrentMeasure;
+                    measure.measureInfo.Click += USMagEnhanceViewer.GetInstance().RemoveCurrentMeasure;
                 }
                 else if (rawImage is SUSBBImage)
                 {
@@ -76,11 +75,11 @@ namespace FenvoDex.SaveImagesToLocal
                 }
                 else if (rawImage.IsEnhanceImage())
                 {
-                    measure.measureInfo.Click += USEnhanceViewer.GetInstance().RemoveCurrentMeasure;
+                    measure.measureInfo.Click += USMagEnhanceViewer.GetInstance().RemoveCurrentMeasure;
                 }
                 else
                 {
-                    measure.measureInfo.Click += USGeneralView.GetInstance().RemoveCurrentMeasure;
+                    measure.measureInfo.Click += USMagEnhanceViewer.GetInstance().RemoveCurrentMeasure;
                 }
             }
             catch (Exception e)
@@ -103,11 +102,11 @@ namespace FenvoDex.SaveImagesToLocal
 
                 if (rawImage.IsBMImage() && rawImage.IsKeyProbe())
                 {
-                    AnnotateEdit.Click += USKBMViewer.GetInstance().RemoveCurrentAnnotate;
+                    AnnotateEdit.Click += USBMHalfViewer.GetInstance("FullScreen").RemoveCurrentAnnotate;
                 }
                 else if (rawImage.IsBMImage())
                 {
-                    AnnotateEdit.Click += USBMViewer.GetInstance().RemoveCurrentAnnotate;
+                    AnnotateEdit.Click += USBMHalfViewer.GetInstance("FullScreen").RemoveCurrentAnnotate;
                 }
                 else if (rawImage.IsPWExImage())
                 {
@@ -127,7 +126,7 @@ namespace FenvoDex.SaveImagesToLocal
                 }
                 else if (rawImage.IsEnhanceImage() && rawImage.IsKeyProbe())
                 {
-                    AnnotateEdit.Click += USKEnhanceViewer.GetInstance().RemoveCurrentAnnotate;
+                    AnnotateEdit.Click += USMagEnhanceViewer.GetInstance().RemoveCurrentAnnotate;
                 }
                 else if (rawImage is SUSBBImage)
                 {
@@ -135,11 +134,11 @@ namespace FenvoDex.SaveImagesToLocal
                 }
                 else if (rawImage.IsEnhanceImage())
                 {
-                    AnnotateEdit.Click += USEnhanceViewer.GetInstance().RemoveCurrentAnnotate;
+                    AnnotateEdit.Click += USMagEnhanceViewer.GetInstance().RemoveCurrentAnnotate;
                 }
                 else
                 {
-                    AnnotateEdit.Click += USGeneralView.GetInstance().RemoveCurrentAnnotate;
+                    AnnotateEdit.Click += USMagEnhanceViewer.GetInstance().RemoveCurrentAnnotate;
                 }
             }
             catch (Exception e)

@@ -8,6 +8,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Media.Imaging;
 using USModels;
+using USDSC = OldUSKit.USDSC;
 
 namespace FenvoDex.SaveImagesToLocal {
     public partial class LoadImagesFromLocal {

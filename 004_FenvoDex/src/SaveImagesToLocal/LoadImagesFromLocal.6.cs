@@ -1,5 +1,4 @@
 using Oraycn;
-using FenvoDex.Calculate;
 using FenvoDex.Converters;
 using System;
 using System.IO;
@@ -7,7 +6,6 @@ using System.Windows;
 using USModels;
 using Newtonsoft.Json.Linq;
 using FenvoDex.Model;
-using FenvoDex.ViewModel;
 using TorriLin.OldUSKit;
 using System.Numerics;
 using Dicom;

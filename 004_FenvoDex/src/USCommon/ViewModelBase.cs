@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
@@ -25,6 +26,19 @@ namespace FenvoDex.USCommon
             {
                 this.PropertyChanged(this, new PropertyChangedEventArgs(propName));
             }
+        }
+
+        /// <summary>
+        /// The property named by a lambda such as () => Name.
+        /// </summary>
+        public void RasiePropertyChanged<T>(Expression<Func<T>> propertyExpression)
+        {
+            RasiePropertyChanged(((MemberExpression)propertyExpression.Body).Member.Name);
+        }
+
+        protected void OnPropertyChanged(string propName)
+        {
+            OnPropertyChanged(new PropertyChangedEventArgs(propName));
         }
 
         protected void OnPropertyChanged(PropertyChangedEventArgs eventArgs)

@@ -8,6 +8,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Xps;
+using FenvoDex.Converters;
 using FenvoDex.Model;
 using FenvoDex.USWindows;
 using USModels;
@@ -47,6 +48,7 @@ namespace FenvoDex.USMainPages
             Disclaimerlbl.Content = FenvoDex.Properties.Resources.Disclaimer;
 
             SetreportButton.Content = FenvoDex.Properties.Resources.Settings;
+            PrintButton.Content = FenvoDex.Properties.Resources.Print;
 
             // A4 proportions (297 by 210 mm) applied to the viewer width less 40. For example, a
             // width of 700 gives 660 wide and 660 * 297 / 210 ≈ 933.4 high.
@@ -117,7 +119,7 @@ namespace FenvoDex.USMainPages
             image.Source = bitmap;
 
             Image image1 = new Image();
-            BitmapSource bitmapSource = GetBitmapSource("D:\\cav.jpg");
+            BitmapSource bitmapSource = USImageConverter.GetBitmapSource(AppDomain.CurrentDomain.BaseDirectory + "cav.png");
             image1.Height = bitmapSource.Height;
             image1.Width = bitmapSource.Width;
             image1.Stretch = Stretch.Uniform;
@@ -142,16 +144,6 @@ namespace FenvoDex.USMainPages
             ReloadReportImages();
         }
 
-        private static BitmapSource GetBitmapSource(string fileName)
-        {
-            if (!File.Exists(fileName))
-            {
-                return null;
-            }
-            // An absolute URI is required here; a missing file gives null instead of an image.
-            return new System.Windows.Media.Imaging.BitmapImage(new Uri(fileName, UriKind.Absolute));
-        }
-
         private void PrintBtn_Click(object sender, RoutedEventArgs e)
         {
             PrintDialog printDialog = new PrintDialog();
@@ -163,7 +155,7 @@ namespace FenvoDex.USMainPages
         private void AddControlBtn_Click(object sender, RoutedEventArgs e)
         {
             Image image1 = new Image();
-            BitmapSource bitmapSource = GetBitmapSource("D:\\cav.jpg");
+            BitmapSource bitmapSource = USImageConverter.GetBitmapSource(AppDomain.CurrentDomain.BaseDirectory + "cav.png");
             image1.Height = bitmapSource.Height;
             image1.Width = bitmapSource.Width;
             image1.Stretch = Stretch.Uniform;

@@ -4,11 +4,9 @@ using TorriLin;
 using Newtonsoft.Json.Linq;
 
 using Oraycn;
-using Oraycn.MFile;
 using Panuon.UI.Silver;
 using FenvoDex.Converters;
 using FenvoDex.Model;
-using FenvoDex.USControl;
 using FenvoDex.USTools;
 using FenvoDex.USWindows;
 

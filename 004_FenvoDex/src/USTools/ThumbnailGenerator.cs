@@ -1,4 +1,3 @@
-using TorriLin.ImageUtil;
 using System.Windows.Media.Imaging;
 using System.Windows;
 

@@ -24,9 +24,7 @@ namespace FenvoDex.USTools
                         var ret = DateTime.Now.Subtract(file.CreationTime).TotalDays;
                         if (file.Extension == ".log" && ret > 90 && File.Exists(file.FullName))
                         {
-                            // The removal goes through AppInfo.DeleteDir, even though the entry is
-                            // a file.
-                            AppInfo.DeleteDir(file.FullName);
+                            file.Delete();
                         }
                     }
                 }

@@ -241,11 +241,10 @@ namespace FenvoDex.USViewModels
                 string scuAet = Dicom1.ThisAET;
                 string aclledAet = WorklistSetting.WorklistAET;
 
-                // The background task hands the whole echo back to the UI thread through
-                // USUIExecutor, so the await only finishes after that hand-off returns.
+                // The echo runs on the background task, so a failure reaches the catch below
+                // through the await; the association events go to the UI thread themselves.
                 await Task.Factory.StartNew(() =>
                 {
-                    USUIExecutor.OnUIThread(() =>
                     {
                         DicomClient verify = new DicomClient();
                         verify.AssociationAccepted += Client_AssociationAccepted;
@@ -265,7 +264,7 @@ namespace FenvoDex.USViewModels
                         }
 
                         verify.Send(ip, port, false, scuAet, aclledAet, 1000);
-                    });
+                    }
 
                 });
             }

@@ -1,6 +1,7 @@
 using SmartUSControls.USControls;
 using FenvoDex.Model;
 using FenvoDex.USTools;
+using FenvoDex.USPages.USPacsPages;
 using USModels;
 using System.Windows;
 using System.Windows.Media.Animation;
@@ -19,6 +20,10 @@ namespace FenvoDex.USWindows
             btnClose.Content = Properties.Resources.Close;
             SettingButton.Header = "Dicom " + Properties.Resources.Settings;
             WQTabItem.Header = Properties.Resources.WorklistQuery;
+            CStoreTabItem.Header = Properties.Resources.UploadDicomFile;
+            WorklistFrame.Navigate(new USPacsWorklistQueryPage());
+            CStoreFrame.Navigate(new USPacsCStorePage());
+            SettingFrame.Navigate(new USPacsDicomSettingPage());
         }
 
         private void Button_Ping(object sender, RoutedEventArgs e)

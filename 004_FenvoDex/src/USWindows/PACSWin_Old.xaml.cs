@@ -15,8 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using USMeasures.External;
-using USMeasures.External.Objects;
 using USModels;
 
 namespace FenvoDex.USWindows

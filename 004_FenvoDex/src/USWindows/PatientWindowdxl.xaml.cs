@@ -24,7 +24,6 @@ using FenvoDex.Model;
 using FenvoDex.SaveImagesToLocal;
 using USModels;
 
-using USCore = TorriLin.USCore;
 
 namespace FenvoDex.USWindows
 {

@@ -1,6 +1,5 @@
 using NativeWifi;
 using FenvoDex.Model;
-using FenvoDex.Presenters;
 using System;
 using System.Collections.Generic;
 using System.CodeDom.Compiler;
@@ -41,10 +40,22 @@ namespace FenvoDex.USWindows
         public static ObservableCollection<TeltadorWiFi> TeltadorWifiList = new ObservableCollection<TeltadorWiFi>();
 
         #region WIFI连接
-         internal static string[] supportWifis = new string[] { "" };
+        // The probe models whose WiFi password ConnectWifi derives, and the scanners with a fixed one.
+         internal static string[] supportWifis = new string[] {
+            "EQ-1", "EQ-2", "EQ-3", "SV-1", "SV-1S", "SV-1A", "SV-1SA", "SV-2", "SV-3", "HD-1A", "HD-2", "SS-1S", "SS-1SA", "SS-2S",
+            "SS-1A", "SS-1", "SS-3S", "SS-3C", "SS-3T", "SS-5C", "SS-3H", "SS-3HS", "SS-5H", "SA-1C", "SS-5HS", "SS-5CS", "SS-6H", "SS-6CT",
+            "SC-1S", "SC-2S", "SC-2C", "SC-1C", "EU-1C", "EU-5C", "SL-1", "SL-2", "SL-1S", "SL-2S", "SL-2C", "SL-2T", "SL-2H", "SL-5C",
+            "SL-5H", "SL-5CS", "SL-6C", "SL-6P", "SL-5P", "SL-3H", "SL-6H", "SL-3", "SL-3S", "SL-3V", "SL-3T", "SL-3C", "SH-1C", "SL-7C",
+            "SH-2C", "SH-3C", "SH-4C", "SL-7H", "SH-2P", "SH-2S", "S9HLA", "S9HLB", "UX-8H", "UX-8HS", "UX-8L", "UX-2L", "ST-1C", "SU-3",
+            "SU-3A", "PA-1C", "EX-32", "PA-2C", "PA-3C", "SX-1T", "SX-1C", "SX-1", "SX-2C", "SX-3C", "SX-4C", "SX-5C", "SX-1CS", "SX-2CS",
+            "SX-4CS", "SX-8CT", "SX-1CT", "SX-2CT", "SX-7C", "SX-7T", "SX-7L", "SX-5H", "SX-1CSS", "SX-1CTS", "SX-6C", "SX-6CT", "SX-1CH", "KC-3C",
+            "KC-1C", "KC-2C", "KC-3CS", "KL-3C", "KL-1", "KL-2", "KC-1", "KL-4C", "KW-1C", "KX-1CT", "SW-1C", "SW-5C", "SW-2C", "PL-1C",
+            "AS200", "UL-1C", "UL-3C", "UL-1H", "UL-1E", "UL-1HS", "US-1C", "US-2C", "US-3C", "US-2T", "US-1E", "US-1H", "UW-1C", "XR-1C",
+            "XR-2C", "XR-8C", "UX-2C", "UX-1C", "UX-8C", "UX-2D", "UX-8P", "UX-5C", "WMScanner-A", "WSScanner", "WSScanner-A", "KCScanner-A", "WTScanner" };
         private Thread DisconnectWIFIThread;
         private Thread ConnectWIFIThread;
         private Thread ScanWIFIThread;
+        private volatile bool stopScan;
         private static NativeWifi.WlanClient client;
         private List<String> wifilist = new List<string>();
         private Dictionary<string, WiFiForDisplay> WiFiForDisplayDic = new Dictionary<string, WiFiForDisplay>();
@@ -275,7 +286,7 @@ namespace FenvoDex.USWindows
                     native = new WlanNative.WlanNative();
                 }
                 Thread.Sleep(500);
-                while (true)
+                while (!stopScan)
                 {
                     SacnWifi(null, null);
                     Thread.Sleep(2000);
@@ -759,21 +770,13 @@ namespace FenvoDex.USWindows
         /// 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if (this.ScanWIFIThread != null)
-            {
-                this.ScanWIFIThread.Abort();
-            }
-            if (this.DisconnectWIFIThread != null)
-            {
-                this.DisconnectWIFIThread.Abort();
-            }
-            if (this.ConnectWIFIThread != null)
-            {
-                this.ConnectWIFIThread.Abort();
-            }
+            // Thread.Abort is not supported on .NET: the scan loop is told to stop, and the
+            // connect/disconnect threads end by themselves.
+            stopScan = true;
 
             Thread closeThread = new Thread(() =>
             {
+                this.ScanWIFIThread?.Join();
                 if (client != null)
                 {
                     ((IDisposable)client).Dispose();

@@ -37,6 +37,12 @@ namespace FenvoDex.wirelessusg3
         /// </summary>
         private static DicomFragmentSequence ImageFragmentSequence;
 
+        // GB18030 (patient name and ID) is not built into .NET: its code page provider is registered first.
+        static DcmConverter()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         /// <summary>
         /// 存储DICOM图片
         /// </summary>

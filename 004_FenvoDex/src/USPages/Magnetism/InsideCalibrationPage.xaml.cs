@@ -442,6 +442,60 @@ namespace FenvoDex.USPages.Magnetism
             }
         }
 
+        private int lastDisplayedCount = -1;
+        private int lastDisplayedSensor = -1;
+
+        /// <summary>
+        /// The displayed sensor's recorded samples, centred on the middle of their range and
+        /// divided by scale: z at or above the centre in CalibrationPoints3D, below it in
+        /// CalibrationPoints3DZN; the same as an x-y view on PointCanvas, and the sample count.
+        /// Rebuilt only when the count or the sensor changes.
+        /// </summary>
+        private void Generate3DpointsFromSensorList()
+        {
+            var samples = IxlaRio.CalculateNeedleDLL.SensorParamsForInsideCalibrationList.ToArray();
+            if (samples.Length == lastDisplayedCount && SensorIndexForDisplay == lastDisplayedSensor) return;
+            lastDisplayedCount = samples.Length;
+            lastDisplayedSensor = SensorIndexForDisplay;
+
+            int i0 = 3 * SensorIndexForDisplay;
+            var valid = samples.Where(s => s != null && s.Count >= i0 + 3).ToArray();
+            if (valid.Length > 0)
+            {
+                SphereMinX = valid.Min(s => s[i0]); SphereMaxX = valid.Max(s => s[i0]);
+                SphereMinY = valid.Min(s => s[i0 + 1]); SphereMaxY = valid.Max(s => s[i0 + 1]);
+                SphereMinZ = valid.Min(s => s[i0 + 2]); SphereMaxZ = valid.Max(s => s[i0 + 2]);
+                SphereCenterX = (SphereMinX + SphereMaxX) / 2;
+                SphereCenterY = (SphereMinY + SphereMaxY) / 2;
+                SphereCenterZ = (SphereMinZ + SphereMaxZ) / 2;
+            }
+
+            Point3DCollection upper = new Point3DCollection();
+            Point3DCollection lower = new Point3DCollection();
+            PpathGeometry.Clear();
+            NpathGeometry.Clear();
+            foreach (var s in valid)
+            {
+                Point3D p = new Point3D((s[i0] - SphereCenterX) / scale, (s[i0 + 1] - SphereCenterY) / scale, (s[i0 + 2] - SphereCenterZ) / scale);
+                (p.Z >= 0 ? upper : lower).Add(p);
+                (p.Z >= 0 ? PpathGeometry : NpathGeometry).AddGeometry(new EllipseGeometry(new Point(CanvasCenterX + p.X, CanvasCenterX + p.Y), pointwidth / 2, pointwidth / 2));
+            }
+            CalibrationPoints3D = upper;
+            CalibrationPoints3DZN = lower;
+
+            // ResetPointList_Click clears the canvas, so the two paths are put back when missing.
+            if (!PointCanvas.Children.Contains(PPointPath))
+            {
+                PPointPath.Fill = Brushes.Red;
+                PPointPath.Data = PpathGeometry;
+                NPointPath.Fill = Brushes.Blue;
+                NPointPath.Data = NpathGeometry;
+                PointCanvas.Children.Add(PPointPath);
+                PointCanvas.Children.Add(NPointPath);
+            }
+            calibrationPointLable.Content = samples.Length.ToString();
+        }
+
         /// <summary>
         /// 重置点信息
         /// </summary>

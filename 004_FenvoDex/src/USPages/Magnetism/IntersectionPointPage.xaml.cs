@@ -2,10 +2,8 @@ using IxlaRio;
 using TorriLin.AbstractOperation;
 using TorriLin.OldUSKit;
 using OldUSKit.USDSC;
-using OldUSKit.USMeasures;
 using FenvoDex.Converters;
 using FenvoDex.Model;
-using FenvoDex.Subs.HNeedle;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -653,6 +651,21 @@ namespace FenvoDex.USPages.Magnetism
             }
 
         }
+        /// <summary>
+        /// Tip ([0..2]) and tail ([3..5]) of the located needle in image millimetres, as
+        /// Dimension2Needle.CalNeedle; null input keeps the last points.
+        /// </summary>
+        private List<Point3D> CalNeedle(double[] NeedleLocation)
+        {
+            if (NeedleLocation != null)
+            {
+                firstTip = USTools.PointTransformer.Transform(NeedleLocation[0], NeedleLocation[1], NeedleLocation[2]);
+                secondEnd = USTools.PointTransformer.Transform(NeedleLocation[3], NeedleLocation[4], NeedleLocation[5]);
+                NeedlePoints = new List<Point3D>() { firstTip, secondEnd };
+            }
+            return NeedlePoints;
+        }
+
         // 针体是否在USDCS上，当针体平行于超声图像，则在此计算针体与图像的交点
         private void CalculateXYIntersectionPoiont()
         {                    

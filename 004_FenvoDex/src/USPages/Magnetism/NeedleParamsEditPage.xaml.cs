@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
-using static AsyncCommandWpfApp.CustomNeedleSelectComboboxResource;
+using AsyncCommandWpfApp.CustomNeedleSelectComboboxResource;
 using FenvoDex.Factories;
 
 namespace FenvoDex.USPages.Magnetism

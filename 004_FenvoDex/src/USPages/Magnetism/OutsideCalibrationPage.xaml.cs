@@ -25,9 +25,10 @@ namespace FenvoDex.USPages.Magnetism
         {
             InitializeComponent();
 
-            // Points 0 to 36 are declared in XAML; these add points 37 to 116, sharing the same
-            // click handler and red start color.
-            for (int i = 37; i < 37 + 80; i++)
+            // Points 0 to 36 are declared in XAML; this adds any further points up to
+            // CalOutsideParameterDLL.SensorCount (37, so none), sharing the same click handler and
+            // red start color. Points beyond SensorCount have no data slot.
+            for (int i = 37; i < CalOutsideParameterDLL.SensorCount; i++)
             {
                 Button button = new Button();
                 button.Content = i.ToString();

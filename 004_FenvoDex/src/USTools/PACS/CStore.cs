@@ -12,6 +12,12 @@ namespace FenvoDex.USTools.PACS
 {
     public class CStore
     {
+        // GB18030 (patient name and ID) is not built into .NET: its code page provider is registered first.
+        static CStore()
+        {
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+        }
+
         /// <summary>
         /// Writes the connection settings into CStoreSCU's static fields before anything else, so
         /// they persist and apply to every later send, even if this conversion fails.

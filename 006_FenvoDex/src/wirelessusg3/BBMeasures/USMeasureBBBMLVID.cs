@@ -782,15 +782,13 @@ namespace FenvoDex.wirelessusg3.BBMeasures
         public override void Clear(Canvas canvas)
         {
 
-            // Repeatedly removes the child at index 1 and recurses, leaving the child at index 0
-            // in place. A Grid at index 1 is not removed.
-            if (canvas.Children.Count > 1)
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
             }
         }
 

@@ -7,12 +7,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using TorriLin.OldUSKit;
 using FenvoDex.USMeasures;
-using FenvoDex.USUILib;
-using FenvoDex.USUILib.CustomControls;
 using USModels;
-using USModels.BMs;
-using USModels.PWs;
-using USModels.SSTools;
 
 namespace FenvoDex.wirelessusg3.BBMeasures
 {
@@ -934,13 +929,12 @@ namespace FenvoDex.wirelessusg3.BBMeasures
         }
         public override void Clear(Canvas canvas)
         {
-            if (canvas.Children.Count > 1)
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
             }
         }
         /// <summary>

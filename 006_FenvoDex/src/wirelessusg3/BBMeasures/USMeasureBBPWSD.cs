@@ -160,7 +160,7 @@ namespace FenvoDex.wirelessusg3.BBMeasures
             double PRF = PWImage.rawPW.PRF;//hz
             double wDopplerFreq = PWImage.rawPW.f0 * 1000000.0;//hz
             double c = 1540 * 100;
-            double cos = Math.Cos(PWImage.rawPW.angle / 180 * Math.PI);
+            double cos = Math.Cos(PWImage.rawPW.angle / 180d * Math.PI);
             double velocity = c * PRF / (4 * wDopplerFreq * cos);
             double height = CurrentCanvasHeight * 0.4;
             double scale = velocity / (height / 2);
@@ -698,16 +698,13 @@ namespace FenvoDex.wirelessusg3.BBMeasures
         /// <param name="canvas"></param>
         public override void Clear(Canvas canvas)
         {
-            // Removes children from index 1 onward, skipping Grid children, and calls itself again
-            // after each step. It only stops once the count reaches 1, so any Grid at index 1
-            // makes it recurse without end.
-            if (canvas.Children.Count > 1)
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
             }
         }
         public override void SetPosition(double pxX, double pxY)

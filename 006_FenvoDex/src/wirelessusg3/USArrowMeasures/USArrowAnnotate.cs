@@ -293,14 +293,13 @@ namespace FenvoDex.wirelessusg3.USArrowMeasures
         }
         public override void Clear(Canvas canvas)
         {
-            // The child at index 0 is never removed, and a Grid at index 1 is left in place.
-            if (canvas.Children.Count > 1)
+            // Every child after index 0 is removed except Grids (the viewer's own controls).
+            for (int i = canvas.Children.Count - 1; i >= 1; i--)
             {
-                if (!(canvas.Children[1] is Grid))
+                if (!(canvas.Children[i] is Grid))
                 {
-                    canvas.Children.Remove(canvas.Children[1]);
+                    canvas.Children.Remove(canvas.Children[i]);
                 }
-                Clear(canvas);
             }
         }
     }

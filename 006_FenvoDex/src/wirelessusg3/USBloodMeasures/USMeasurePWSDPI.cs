@@ -1,6 +1,5 @@
 using TorriLin.OldUSKit;
 using OldUSKit.USDSC;
-using FenvoDex.USBloodMeasures;
 using FenvoDex.USMeasures;
 using System;
 using System.CodeDom.Compiler;

@@ -1,9 +1,6 @@
 using TorriLin.OldUSKit;
-using FenvoDex.Entity.Pens;
 using FenvoDex.USMeasures;
-using FenvoDex.USModels;
 using FenvoDex.wirelessusg3.USArrowMeasures;
-using FenvoDex.wirelessusg3.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -260,7 +257,7 @@ namespace FenvoDex.wirelessusg3.USBloodMeasures
 
 			//实际值
 			double c = 154000;
-			double cosA = Math.Cos(PWImage.rawPW.angle / 180 * Math.PI);
+			double cosA = Math.Cos(PWImage.rawPW.angle / 180d * Math.PI);
 
 			double vLimit = (c * prf) / (4 * numUnit * cosA);
 			double hight = CurrentCanvasHeight * 0.4;
@@ -536,24 +533,22 @@ namespace FenvoDex.wirelessusg3.USBloodMeasures
 		}
 
 		/// <summary>
-		/// Removes children from index 1 onward, one per recursive call, keeping child 0. A Grid at
-		/// index 1 is not removed.
+		/// Every child after index 0 is removed except Grids (the viewer's own controls).
 		/// </summary>
 		public override void Clear(Canvas canvas)
 		{
-			if (canvas.Children.Count > 1)
+			for (int i = canvas.Children.Count - 1; i >= 1; i--)
 			{
 
-				if (canvas.Children[1] is Grid)
+				if (canvas.Children[i] is Grid)
 				{
 
 				}
 				else
 				{
-					canvas.Children.Remove(canvas.Children[1]);
+					canvas.Children.Remove(canvas.Children[i]);
 				}
 
-				Clear(canvas);
 			}
 		}
 	}

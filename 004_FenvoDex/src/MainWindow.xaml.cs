@@ -1,0 +1,163 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using FenvoDex.Factories;
+using FenvoDex.Model;
+using FenvoDex.SaveImagesToLocal;
+using FenvoDex.USMainPages;
+using FenvoDex.USPages.Magnetism;
+using FenvoDex.USViewers;
+using FenvoDex.USWindows;
+using TorriLin.OldUSKit;
+using USModels;
+
+namespace FenvoDex
+{
+    /// <summary>
+    /// The main window: the imaging screen, with one button for each job that has no other way in.
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        /// <summary>
+        /// The report of the current exam; made at start because the patient, save and load jobs
+        /// use it from then on.
+        /// </summary>
+        public static ReportMultipleStylePage reportPage;
+
+        public MainWindow()
+        {
+            reportPage = new ReportMultipleStylePage();
+            InitializeComponent();
+            Icon = AppInfo.ApplicationIcon;
+            MainFrame.Content = UltrasoundPage.GetInstance();
+            FreezeButton.Command = UltrasoundPage.GetInstance().FreezeCommand;
+            foreach (MenuItem item in USMeasureFactory.BuildMeasureMenu(() => UltrasoundPage.GetInstance().CurrentViewer))
+            {
+                MeasureMenu.Items.Add(item);
+            }
+            // Saved M-mode and PW measures are scaled to the screen they are loaded into.
+            MainFrame.SizeChanged += (s, a) =>
+            {
+                LoadImagesFromLocal.CanvasHeight = (int)a.NewSize.Height;
+                LoadImagesFromLocal.GeneralWidth = LoadImagesFromLocal.BMWidth = (int)a.NewSize.Width;
+            };
+        }
+
+        /// <summary>
+        /// B/M and dual B are B frames that EVRELIOManager turns into their images; duplex is
+        /// colour that USCDExViewer switches to PW and back.
+        /// </summary>
+        private void ModeBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (!IsLoaded)
+            {
+                return;
+            }
+            EVRELIOManager manager = EVRELIOManager.GetInstance(null);
+            ProbeMode[] probeModes = { ProbeMode.B, ProbeMode.B, ProbeMode.B, ProbeMode.MODE_COLOR, ProbeMode.MODE_PDI, ProbeMode.PW, ProbeMode.MODE_COLOR };
+            ProbeMode[] imageModes = { ProbeMode.B, ProbeMode.M, ProbeMode.MODE_BB, ProbeMode.MODE_COLOR, ProbeMode.MODE_PDI, ProbeMode.PW, ProbeMode.MODE_COLOR };
+            int index = ModeBox.SelectedIndex;
+            manager.OperateProbe.SetDriverMode(probeModes[index]);
+            manager.CurrentDriverMode = imageModes[index];
+            UltrasoundPage.GetInstance().DuplexMode = index == 6;
+        }
+
+        /// <summary>
+        /// Adds the shown image, with its measures and a picture of the viewer, to the exam.
+        /// </summary>
+        private void SaveImage_Click(object sender, RoutedEventArgs e)
+        {
+            USViewer viewer = UltrasoundPage.GetInstance().CurrentViewer;
+            if (viewer?.generalImage == null || viewer.ActualWidth < 1 || viewer.ActualHeight < 1)
+            {
+                return;
+            }
+            RenderTargetBitmap picture = new RenderTargetBitmap((int)viewer.ActualWidth, (int)viewer.ActualHeight, 96, 96, PixelFormats.Pbgra32);
+            picture.Render(viewer);
+            PatientReport.GetInstance().UltrasoundSavedImages.Add(new USSavedImage(viewer.generalImage, viewer.MarkView.TheMarkGroup, picture));
+        }
+
+        private void Patient_Click(object sender, RoutedEventArgs e)
+        {
+            new PatientWindowdxl { Owner = this }.ShowDialog();
+        }
+
+        private void Patients_Click(object sender, RoutedEventArgs e)
+        {
+            new Window { Title = "Patients", Owner = this, Content = new PatientManagePage() }.Show();
+        }
+
+        private void Report_Click(object sender, RoutedEventArgs e)
+        {
+            Window window = new Window { Title = "Report", Owner = this, Content = reportPage };
+            window.Closed += (s, a) => window.Content = null;
+            window.Show();
+        }
+
+        private void SimpleReport_Click(object sender, RoutedEventArgs e)
+        {
+            new Window { Title = "Report", Owner = this, Content = new ReportDocPage() }.Show();
+        }
+
+        private void SaveExam_Click(object sender, RoutedEventArgs e)
+        {
+            reportPage.SaveReportButton.RaiseEvent(new RoutedEventArgs(ButtonBase.ClickEvent));
+        }
+
+        private void OpenExam_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog { Filter = "*.snpp|*.snpp" };
+            if (dialog.ShowDialog(this) != true)
+            {
+                return;
+            }
+            var images = LoadImagesFromLocal.LoadSavedImageList(dialog.FileName);
+            if (images == null)
+            {
+                return;
+            }
+            PatientReport.GetInstance().UltrasoundSavedImages.Clear();
+            foreach (USSavedImage image in images)
+            {
+                PatientReport.GetInstance().UltrasoundSavedImages.Add(image);
+            }
+            PatientReport.CurrentPatientFilePath = dialog.FileName;
+            PatientReport.PatientInfoFromWhere = PatientReport.Where_local;
+        }
+
+        private void Pacs_Click(object sender, RoutedEventArgs e)
+        {
+            new PACSWin { Owner = this }.ShowDialog();
+        }
+
+        private void WiFi_Click(object sender, RoutedEventArgs e)
+        {
+            new WiFiWindow { Owner = this }.ShowDialog();
+        }
+
+        /// <summary>
+        /// The needle view, which hosts the needle parameter page.
+        /// </summary>
+        private void Needle_Click(object sender, RoutedEventArgs e)
+        {
+            new Window { Title = "Needle", Owner = this, Width = 1280, Height = 800, Content = new Frame { NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden, Content = new NeedlePage() } }.Show();
+        }
+
+        private void Calibration_Click(object sender, RoutedEventArgs e)
+        {
+            new InsideCalibrationWindow { Owner = this }.Show();
+        }
+
+        private void Sensors_Click(object sender, RoutedEventArgs e)
+        {
+            new Sensor3ValuesWindow { Owner = this }.Show();
+        }
+
+        private void SaveLocation_Click(object sender, RoutedEventArgs e)
+        {
+            new Window { Title = "Save location", Owner = this, SizeToContent = SizeToContent.WidthAndHeight, Content = new CalroLin.Windowing.SaveLocationSetting { Width = 520 } }.ShowDialog();
+        }
+    }
+}

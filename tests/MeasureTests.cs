@@ -1,0 +1,81 @@
+using System;
+using System.Runtime.CompilerServices;
+using FenvoDex;
+using USMeasures.Tools;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The obstetric rules of the measures. The measures build WPF shapes in their field
+    /// initialisers, so they are made without running constructors; the rules read no WPF.
+    /// </summary>
+    public class MeasureTests
+    {
+        private static T Bare<T>() => (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
+
+        private class BPD : USMeasureBPD
+        {
+            public BPD() : base(null, null, null) { }
+            public (string GA, string EDD) Run(double bpd) { measureGaBPD(bpd); return (stringGA, stringEDD); }
+        }
+
+        private class CRL : USMeasureCRL
+        {
+            public CRL() : base(null, null, null) { }
+            public (string GA, string EDD) Run(double crl) { measureGaCRL(crl); return (stringGA, stringEDD); }
+        }
+
+        private class BPDEFW : USMeasureBPD_EFW
+        {
+            public BPDEFW() : base(null, null) { }
+            public string Run(double bpd) { measureGaBPD_EFW(bpd); return stringEFW; }
+        }
+
+        private class FLEFW : USMeasureFL_EFW
+        {
+            public FLEFW() : base(null, null) { }
+            public string Run(double fl) { measureGaBPD_EFW(fl); return stringEFW; }
+        }
+
+        private static string DueIn(int days) => DateTime.Now.AddDays(days).ToString("yyyy-M-d");
+
+        [Fact]
+        public void BpdGivesNearestTableAgeAndDueDateAt40Weeks()
+        {
+            // 49 mm is the 20w0d row; 50 mm is nearer 49 than 52.
+            Assert.Equal((":20w0d", ":" + DueIn(140)), Bare<BPD>().Run(50));
+            // Out of the table, and nearest the 23 mm row that marks "too small": no age.
+            Assert.Equal((":-", ":-"), Bare<BPD>().Run(22));
+            Assert.Equal((":-", ":-"), Bare<BPD>().Run(24));
+        }
+
+        [Fact]
+        public void CrlIsLookedUpInTenthsOfMillimetres()
+        {
+            // 10.0 mm is the 100 row: 7w2d, due 280 - 51 days on.
+            Assert.Equal((": 7w+2d", ":" + DueIn(229)), Bare<CRL>().Run(10.0));
+        }
+
+        [Fact]
+        public void FetalWeightFromBpdAndFl()
+        {
+            // 900 g per cm of BPD less 5200 g; 747.42 g per cm of FL less 2232.56 g.
+            Assert.EndsWith(":1100.0g", Bare<BPDEFW>().Run(70));
+            Assert.EndsWith(":--", Bare<BPDEFW>().Run(55));
+            Assert.EndsWith(":2252.0g", Bare<FLEFW>().Run(60));
+            Assert.EndsWith(":--", Bare<FLEFW>().Run(29));
+        }
+
+        [Fact]
+        public void BSplineSegmentsJoinAndKeepStraightLines()
+        {
+            double[] p = { 0, 4, 1, 7, 3 };
+            // A segment ends where the next one begins.
+            Assert.Equal(EMA.GetBSplinePoint(1, p[0], p[1], p[2], p[3]), EMA.GetBSplinePoint(0, p[1], p[2], p[3], p[4]), 9);
+            Assert.Equal((p[0] + 4 * p[1] + p[2]) / 6, EMA.GetBSplinePoint(0, p[0], p[1], p[2], p[3]), 9);
+            // Evenly spaced points on a line give the line: from the 2nd point to the 3rd.
+            Assert.Equal(2 + 3 * 0.25, EMA.GetBSplinePoint(0.25, -1, 2, 5, 8), 9);
+        }
+    }
+}
