@@ -147,9 +147,18 @@ namespace FenvoDex.USMainPages
         {
         }
 
+        /// <summary>
+        /// On connection the probe's examination presets are built and the first is selected, so
+        /// that settings changed on the probe are kept for it.
+        /// </summary>
         public void OnProbeConnection(bool conn)
         {
             connected = conn;
+            EVRELIOProbe probe = EVRELIOManager.GetInstance(null).GetCurrentProbe();
+            if (conn && probe != null && USExamUSManager.GetInstance().MakeExaminationSettings(probe.ExaminationMark, probe.IsLinear) != null)
+            {
+                USExamUSManager.GetInstance().ExaminationSelectedIndex = 0;
+            }
         }
 
         public void OnProbeLive(bool live)
