@@ -201,7 +201,7 @@ namespace TorriLin.OldUSKit
         {
             ImagePixelProcessor.ProcessRawData(rawImg);
             EVRELIORawImage image = rawImg;
-            if (CurrentDriverMode == ProbeMode.M && rawImg.GetType() == typeof(EVRELIOEnhanceImage))
+            if (CurrentDriverMode == ProbeMode.M && (rawImg.GetType() == typeof(EVRELIOEnhanceImage) || rawImg is EVRELIOImages.EVRELIOMagneticImage))
             {
                 image = MakeBMImage((EVRELIOEnhanceImage)rawImg);
             }

@@ -1,0 +1,233 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using NewKit.NewKit;
+using TorriLin.AbstractOperation;
+using TorriLin.EVRELIOImages;
+using TorriLin.EVRELIOInterfaces;
+using TorriLin.OldUSKit;
+using USModels;
+using USModels.Geomagnetic;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The imaging modes of the simulated probes through EVRELIOManager, switched as MainWindow's
+    /// mode box switches them (the duplex viewer's NK_MODE_BC / NK_MODE_PW are the same modes).
+    /// </summary>
+    [Collection("NKIxlaRio")]
+    public class ModeTests
+    {
+        private class Observer : ISUSManagerObserver
+        {
+            public readonly BlockingCollection<EVRELIORawImage> Frames = new BlockingCollection<EVRELIORawImage>();
+
+            public bool IsProbeConnected() { return true; }
+            public void OnProbeFound(string probeSSID) { }
+            public void OnProbeConnection(bool conn) { }
+            public void OnProbeLive(bool live) { }
+            public void OnProbeMenu(int menuIndex) { }
+            public void OnImageCaptured(EVRELIORawImage rawImage) { Frames.Add(rawImage); }
+            public void OnRefreshProbe(int probeindex) { }
+            public void OnMiscs(Dictionary<string, object> commands) { }
+        }
+
+        private readonly Observer observer = new Observer();
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.True(condition());
+        }
+
+        /// <summary>Runs a test on this model's simulated probe alone, then leaves it stopped in B mode.</summary>
+        private void WithProbe(string model, Action<EVRELIOManager, IOperateProbe> test)
+        {
+            EVRELIOManager manager = EVRELIOManager.GetInstance(observer);
+            manager.StopMonitoring();
+            WaitFor(() => manager.GetCurrentProbe() == null);
+            manager.StartMonitoring(model, false);
+            WaitFor(() => manager.GetCurrentProbe() != null);
+            try
+            {
+                test(manager, manager.OperateProbe);
+            }
+            finally
+            {
+                manager.OperateProbe.SetDriverMode(ProbeMode.B);
+                manager.StopMonitoring();
+                WaitFor(() => manager.GetCurrentProbe() == null);
+                manager.DeregisteObserver(observer);
+            }
+        }
+
+        private T Next<T>(Func<T, bool> wanted) where T : EVRELIORawImage
+        {
+            DateTime end = DateTime.Now.AddSeconds(5);
+            while (DateTime.Now < end)
+            {
+                if (observer.Frames.TryTake(out EVRELIORawImage frame, 500) && frame is T image && wanted(image))
+                {
+                    return image;
+                }
+            }
+            throw new TimeoutException(typeof(T).Name);
+        }
+
+        /// <summary>The sample at which the phantom's vessel crosses the middle line, 40 mm deep.</summary>
+        private static int VesselSample(EVRELIORawImage frame) => (int)(40 * frame.SampleCount / frame.NominalDepth);
+
+        [Fact]
+        public void ColourAndPowerFramesCarryFlowInsideTheBoxThatWasSet()
+        {
+            WithProbe("SC-1C", (manager, probe) =>
+            {
+                int vessel = VesselSample(Next<EVRELIOEnhanceImage>(f => true));
+                probe.SetBCGain(80);
+                probe.SetColorRectangle(44, 84, 20, 51, false);
+                probe.SetDriverMode(ProbeMode.MODE_COLOR);
+                // Above the vessel the box holds no flow.
+                Assert.All(Next<EVRELIOColorExImage>(f => f.RawColor.SampleStart == 20).RawColor.ProcedColorData, v => Assert.Equal(0, v));
+
+                var box = probe.SetColorRectangle(44, 84, vessel - 60, vessel + 60, false);
+                EVRELIOColorExImage colour = Next<EVRELIOColorExImage>(f => f.RawColor.SampleStart == box.Item3);
+                Assert.Equal(box, (colour.RawColor.LineStart, colour.RawColor.LineEnd, colour.RawColor.SampleStart, colour.RawColor.SampleEnd));
+                Assert.Equal((box.Item2 - box.Item1 + 1) * (box.Item4 - box.Item3 + 1), colour.RawColor.ProcedColorData.Length);
+                Assert.Contains(colour.RawColor.ProcedColorData, v => v != 0);
+
+                probe.SetDriverMode(ProbeMode.MODE_PDI);
+                EVRELIOPowerExImage power = Next<EVRELIOPowerExImage>(f => true);
+                Assert.Equal(box, (power.rawPower.lineStart, power.rawPower.lineEnd, power.rawPower.sampleStart, power.rawPower.sampleEnd));
+                Assert.Contains(power.rawPower.procedPowerData, v => v != 0);
+            });
+        }
+
+        /// <summary>Each spectrum line of the frame (before the 0xFF filler): its time and its highest bin, either way, above the noise.</summary>
+        private static IEnumerable<(DateTime time, int shift)> Spectrum(SUSPWExImage frame)
+        {
+            byte[] data = frame.rawPW.pwData;
+            int count = Enumerable.Range(0, data.Length / 128).Count(l => data[l * 128] != 0xFF);
+            return Enumerable.Range(0, count).Select(l => (frame.TimeCap.AddSeconds((l - count + 1) / (double)frame.rawPW.wavePRF),
+                Enumerable.Range(0, 128).Where(k => data[l * 128 + k] > 200).Select(k => Math.Min(k, 128 - k)).DefaultIfEmpty(0).Max()));
+        }
+
+        [Fact]
+        public void PWSpectrumAtTheGatePeaksWithTheSimulatedHeartBeat()
+        {
+            WithProbe("SC-1C", (manager, probe) =>
+            {
+                int vessel = VesselSample(Next<EVRELIOEnhanceImage>(f => true));
+                probe.SetBDPRFIndex(3);
+                probe.SetBDLinePos(64);
+                probe.SetBDStartPoint(20);
+                probe.SetDriverMode(ProbeMode.PW);
+                // A gate above the vessel hears no flow.
+                Assert.All(Spectrum(Next<SUSPWExImage>(f => f.rawPW.sampleStart == 20)), s => Assert.Equal(0, s.shift));
+
+                probe.SetBDStartPoint(vessel - 1);
+                var frames = new List<SUSPWExImage> { Next<SUSPWExImage>(f => f.rawPW.sampleStart == vessel - 1) };
+                while ((frames.Last().TimeCap - frames[0].TimeCap).TotalSeconds < 1.9)
+                {
+                    frames.Add(Next<SUSPWExImage>(f => true));
+                }
+
+                // Systole, the fastest flow, comes once a beat at 72 a minute; diastole is far slower.
+                var spectrum = frames.SelectMany(Spectrum).ToList();
+                int top = spectrum.Max(s => s.shift);
+                Assert.True(spectrum.Select(s => s.shift).OrderBy(v => v).ElementAt(spectrum.Count / 2) * 2 < top);
+                List<DateTime> peaks = spectrum.Where(s => s.shift >= 0.8 * top).Select(s => s.time).ToList();
+                List<DateTime> beats = peaks.Where((t, i) => i == 0 || (t - peaks[i - 1]).TotalSeconds > 0.3).ToList();
+                Assert.True(beats.Count >= 2);
+                Assert.InRange((beats[1] - beats[0]).TotalSeconds, 60 / 72.0 - 0.1, 60 / 72.0 + 0.1);
+
+                // The PW history (PWGenerator) ends with the frame's last spectrum line; sound comes at the PRF.
+                SUSPWExImage last = frames.Last();
+                Assert.Equal(last.rawPW.pwData.Skip((Spectrum(last).Count() - 1) * 128).Take(128), last.rawPW.pwWaveData.Skip(last.rawPW.pwWaveData.Length - 128));
+                Assert.Equal((64, vessel - 1), (last.rawPW.linePos, last.rawPW.sampleStart));
+                Assert.Equal(last.rawPW.PRF, last.rawPW.audioSampleRate);
+                Assert.NotEmpty(last.rawPW.pwAudioData);
+            });
+        }
+
+        [Fact]
+        public void BMLinesFollowTheChosenLineOnTheNeedleProbe()
+        {
+            WithProbe("SL-6P", (manager, probe) =>
+            {
+                // As MainWindow's B/M choice: the probe in B, the manager in M.
+                probe.SetDriverMode(ProbeMode.B);
+                probe.SetBMLineIndex(30);
+                manager.CurrentDriverMode = ProbeMode.M;
+                Next<SUSBMEnhanceImage>(f => f.rawBM.bmRawLines.Last().sampleline == 30);
+
+                // Past the last line: the image's last line.
+                probe.SetBMLineIndex(500);
+                SUSBMEnhanceImage frame = Next<SUSBMEnhanceImage>(f => f.rawBM.bmRawLines.Last().sampleline == 127);
+                Assert.Equal(new[] { 30, 127 }, frame.rawBM.bmRawLines.Select(l => l.sampleline).Distinct());
+                Assert.Equal(frame.RawData.Skip(127 * frame.SampleCount).Take(frame.SampleCount), frame.rawBM.bmRawLines.Last().sampleData);
+            });
+        }
+
+        [Fact]
+        public void DualBFramesRenewTheChosenSideAndKeepTheOther()
+        {
+            USBBImageFactory factory = USBBImageFactory.GetInstance();
+            WithProbe("SC-1C", (manager, probe) =>
+            {
+                probe.SetDriverMode(ProbeMode.B);
+                manager.CurrentDriverMode = ProbeMode.MODE_BB;
+                factory.IsLeft = true;
+                SUSBBImage left = Next<SUSBBImage>(f => f.LeftIsNew && !f.RightIsNew);
+                Assert.Same(left.RawData, left.LImage.RawData);
+
+                // As USBBViewer when the right half is picked: the left half stays as it was.
+                factory.IsLeft = false;
+                EVRELIORawImage frozen = left.LImage;
+                SUSBBImage right = Next<SUSBBImage>(f => { if (f.LeftIsNew) { frozen = f.LImage; } return f.RightIsNew; });
+                SUSBBImage later = Next<SUSBBImage>(f => true);
+                Assert.Same(right.RawData, right.RImage.RawData);
+                Assert.Same(frozen, right.LImage);
+                Assert.Same(frozen, later.LImage);
+                Assert.NotSame(right.RImage, later.RImage);
+                factory.IsLeft = true;
+            });
+        }
+
+        [Fact]
+        public void NeedleSensorReadingsChangeWithTheNeedleAndCalibrationIsReadBack()
+        {
+            WithProbe("SL-6P", (manager, probe) =>
+            {
+                // The first 10 s after connecting the simulated hand holds the probe still, no needle near.
+                List<double> still = Next<EVRELIOMagneticImage>(f => true).MagneticSensorData;
+                Assert.Equal(48, still.Count);
+                Assert.Equal(still, Next<EVRELIOMagneticImage>(f => true).MagneticSensorData);
+
+                // 25 s into the hand's cycle the needle is going in.
+                DateTime aged = DateTime.Now;
+                typeof(NKDriver).GetField("connected", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(NKMonitor.SharedInstance().CurrentConnectedDriver(), aged.AddSeconds(-25));
+                EVRELIOMagneticImage moving = Next<EVRELIOMagneticImage>(f => f.TimeCap > aged);
+                EVRELIOMagneticImage later = Next<EVRELIOMagneticImage>(f => f.TimeCap > moving.TimeCap.AddMilliseconds(150));
+                Assert.True(moving.MagneticSensorData.Zip(still, (a, b) => Math.Abs(a - b)).Max() > 100);
+                Assert.True(later.MagneticSensorData.Zip(moving.MagneticSensorData, (a, b) => Math.Abs(a - b)).Max() > 10);
+
+                // As InsideCalibrationPage: write the 1536-byte block, ask for a read, wait until done.
+                byte[] block = Enumerable.Range(0, 1536).Select(i => (byte)(i * 7)).ToArray();
+                probe.SetMagCalibrationData(block);
+                probe.EnableMagRead(true);
+                WaitFor(() => !probe.MagReadState());
+                NKMagCalibrationDataModel read = probe.GetCalibrationDataFromDevice();
+                Assert.Equal(block, read.MagCalibrationData);
+                Assert.NotNull(read.MagCalibrationDataVersion);
+            });
+        }
+    }
+}
