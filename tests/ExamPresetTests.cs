@@ -6,6 +6,7 @@ using FenvoDex.Examinations;
 using Newtonsoft.Json.Linq;
 using TorriLin.OldUSKit;
 using Xunit;
+using static Tests.ProbeObserver;
 
 namespace Tests
 {
@@ -17,15 +18,6 @@ namespace Tests
     [Collection("NKIxlaRio")]
     public class ExamPresetTests
     {
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.True(condition());
-        }
-
         private static string SavedGain(string mark, string exam)
         {
             try

@@ -12,6 +12,7 @@ using TorriLin.OldUSKit;
 using USModels;
 using USModels.Geomagnetic;
 using Xunit;
+using static Tests.ProbeObserver;
 
 namespace Tests
 {
@@ -22,30 +23,7 @@ namespace Tests
     [Collection("NKIxlaRio")]
     public class ModeTests
     {
-        private class Observer : ISUSManagerObserver
-        {
-            public readonly BlockingCollection<EVRELIORawImage> Frames = new BlockingCollection<EVRELIORawImage>();
-
-            public bool IsProbeConnected() { return true; }
-            public void OnProbeFound(string probeSSID) { }
-            public void OnProbeConnection(bool conn) { }
-            public void OnProbeLive(bool live) { }
-            public void OnProbeMenu(int menuIndex) { }
-            public void OnImageCaptured(EVRELIORawImage rawImage) { Frames.Add(rawImage); }
-            public void OnRefreshProbe(int probeindex) { }
-            public void OnMiscs(Dictionary<string, object> commands) { }
-        }
-
-        private readonly Observer observer = new Observer();
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.True(condition());
-        }
+        private readonly ProbeObserver observer = new ProbeObserver();
 
         /// <summary>Runs a test on this model's simulated probe alone, then leaves it stopped in B mode.</summary>
         private void WithProbe(string model, Action<EVRELIOManager, IOperateProbe> test)

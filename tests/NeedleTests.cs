@@ -8,6 +8,7 @@ using TorriLin.EVRELIOImages;
 using TorriLin.EVRELIOInterfaces;
 using TorriLin.OldUSKit;
 using Xunit;
+using static Tests.ProbeObserver;
 
 namespace Tests
 {
@@ -17,42 +18,21 @@ namespace Tests
     [Collection("NKIxlaRio")]
     public class NeedleTests
     {
-        private class Observer : ISUSManagerObserver
+        private static List<double> NextSensorData(ProbeObserver observer)
         {
-            public readonly BlockingCollection<EVRELIOMagneticImage> Frames = new BlockingCollection<EVRELIOMagneticImage>();
-
-            public bool IsProbeConnected() { return true; }
-            public void OnProbeFound(string probeSSID) { }
-            public void OnProbeConnection(bool conn) { }
-            public void OnProbeLive(bool live) { }
-            public void OnProbeMenu(int menuIndex) { }
-            public void OnImageCaptured(EVRELIORawImage rawImage)
+            EVRELIORawImage image;
+            do
             {
-                if (rawImage is EVRELIOMagneticImage image) { Frames.Add(image); }
+                Assert.True(observer.Frames.TryTake(out image, 5000));
             }
-            public void OnRefreshProbe(int probeindex) { }
-            public void OnMiscs(Dictionary<string, object> commands) { }
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.True(condition());
-        }
-
-        private static List<double> NextSensorData(Observer observer)
-        {
-            Assert.True(observer.Frames.TryTake(out EVRELIOMagneticImage image, 5000));
-            return image.MagneticSensorData;
+            while (!(image is EVRELIOMagneticImage));
+            return ((EVRELIOMagneticImage)image).MagneticSensorData;
         }
 
         [Fact]
         public void GeomagneticCalibrationOnTheSimulatedProbeReachesReady()
         {
-            Observer observer = new Observer();
+            ProbeObserver observer = new ProbeObserver();
             EVRELIOManager manager = EVRELIOManager.GetInstance(observer);
             manager.StopMonitoring();
             WaitFor(() => manager.GetCurrentProbe() == null);

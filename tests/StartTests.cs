@@ -8,6 +8,7 @@ using TorriLin.EVRELIOInterfaces;
 using TorriLin.OldUSKit;
 using USModels;
 using Xunit;
+using static Tests.ProbeObserver;
 
 namespace Tests
 {
@@ -33,15 +34,6 @@ namespace Tests
             public void OnImageCaptured(EVRELIORawImage rawImage) { Cine.Add(rawImage); }
             public void OnRefreshProbe(int probeindex) { }
             public void OnMiscs(Dictionary<string, object> commands) { }
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.True(condition());
         }
 
         [Fact]

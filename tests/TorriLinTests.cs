@@ -9,6 +9,7 @@ using TorriLin.EVRELIOInterfaces;
 using TorriLin.OldUSKit;
 using USModels;
 using Xunit;
+using static Tests.ProbeObserver;
 
 namespace Tests
 {
@@ -18,33 +19,7 @@ namespace Tests
     [Collection("NKIxlaRio")]
     public class TorriLinTests
     {
-        private class Observer : ISUSManagerObserver
-        {
-            public readonly BlockingCollection<EVRELIORawImage> Frames = new BlockingCollection<EVRELIORawImage>();
-            public readonly ConcurrentQueue<string> Found = new ConcurrentQueue<string>();
-            public volatile bool Connected;
-            public volatile bool Live = true;
-
-            public bool IsProbeConnected() { return Connected; }
-            public void OnProbeFound(string probeSSID) { Found.Enqueue(probeSSID); }
-            public void OnProbeConnection(bool conn) { Connected = conn; }
-            public void OnProbeLive(bool live) { Live = live; }
-            public void OnProbeMenu(int menuIndex) { }
-            public void OnImageCaptured(EVRELIORawImage rawImage) { Frames.Add(rawImage); }
-            public void OnRefreshProbe(int probeindex) { }
-            public void OnMiscs(Dictionary<string, object> commands) { }
-        }
-
-        private static readonly Observer observer = new Observer();
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.True(condition());
-        }
+        private static readonly ProbeObserver observer = new ProbeObserver();
 
         private static EVRELIOManager Connect()
         {
