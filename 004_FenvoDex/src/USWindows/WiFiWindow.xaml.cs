@@ -545,6 +545,9 @@ namespace FenvoDex.USWindows
                             {
                                 ConnectstatLabel.Content = currentssid;
                                 DisconnectWiFibtn.IsEnabled = true;
+                                // The probe of the network joined is the one the program looks for.
+                                TorriLin.OldUSKit.EVRELIOManager.GetInstance(null).StopMonitoring();
+                                TorriLin.OldUSKit.EVRELIOManager.GetInstance(null).StartMonitoring(currentssid, false);
                                 int index = 0;
                                 foreach (TeltadorWiFi item in TeltadorWifiList)
                                 {
