@@ -159,54 +159,43 @@ namespace NewKit.NewKit
 
         private static NKColorData MakeColorData(NKDriver driver, NKBData b, DateTime time)
         {
-            var box = (NKColorPowerQuadrangleControl)driver.controlForKey("COLOR_POWER_QUADRANGLE");
-            var prf = (NKColorPowerPRFControl)driver.controlForKey("COLOR_POWER_PRF");
-            var wf = (NKColorPowerWFControl)driver.controlForKey("COLOR_POWER_WF");
-            double f0 = ((NKColorF0Control)driver.controlForKey("COLOR_F0")).F0();
-            int gain = ((NKColorPowerGainControl)driver.controlForKey("COLOR_POWER_GAIN")).gain();
-            double[] flow = Flow(b, box, prf.prf(), f0, wf.wfIndex(), time);
-            var data = new byte[flow.Length];
-            for (int n = 0; n < flow.Length; n++)
+            return MakeBoxData<NKColorData>(driver, b, time, (flow, gain) =>
             {
                 // Above gain 85 noise shows as scattered colour.
-                double v = noise.NextDouble() < (gain - 85) / 300.0 ? noise.NextDouble() * 2 - 1 : flow[n];
-                data[n] = (byte)(sbyte)Math.Round(v * 127);
-            }
-            return new NKColorData
-            {
-                rawData = (byte[])data.Clone(),
-                data = data,
-                sampleStart = box.Top(),
-                sampleEnd = box.Bottom(),
-                lineStart = box.Left(),
-                lineEnd = box.Right(),
-                steerDegree = box.SteerForIndex(box.SteerIndex()),
-                gain = gain,
-                focuses = new[] { ((NKColorPowerFocusControl)driver.controlForKey("COLOR_POWER_FOCUS")).focusDepth() },
-                PRF = prf.prf(),
-                f0 = f0,
-                WFIndex = wf.wfIndex()
-            };
+                double v = noise.NextDouble() < (gain - 85) / 300.0 ? noise.NextDouble() * 2 - 1 : flow;
+                return (byte)(sbyte)Math.Round(v * 127);
+            });
         }
 
         private static NKPowerData MakePowerData(NKDriver driver, NKBData b, DateTime time)
+        {
+            // Power shows where blood flows, not which way or how fast.
+            return MakeBoxData<NKPowerData>(driver, b, time, (flow, gain) =>
+            {
+                double power = flow != 0 ? 0.5 + gain / 200.0 : 0;
+                if (noise.NextDouble() < (gain - 85) / 300.0)
+                    power = noise.NextDouble() * 0.5;
+                return (byte)Math.Min(255, power * 255);
+            });
+        }
+
+        /// <summary>
+        /// The flow in the colour box, each point turned into a byte by encode(flow, gain).
+        /// </summary>
+        private static T MakeBoxData<T>(NKDriver driver, NKBData b, DateTime time, Func<double, int, byte> encode) where T : NKFlowBoxData, new()
         {
             var box = (NKColorPowerQuadrangleControl)driver.controlForKey("COLOR_POWER_QUADRANGLE");
             var prf = (NKColorPowerPRFControl)driver.controlForKey("COLOR_POWER_PRF");
             var wf = (NKColorPowerWFControl)driver.controlForKey("COLOR_POWER_WF");
             double f0 = ((NKColorF0Control)driver.controlForKey("COLOR_F0")).F0();
             int gain = ((NKColorPowerGainControl)driver.controlForKey("COLOR_POWER_GAIN")).gain();
-            // Power shows where blood flows, not which way or how fast.
             double[] flow = Flow(b, box, prf.prf(), f0, wf.wfIndex(), time);
             var data = new byte[flow.Length];
             for (int n = 0; n < flow.Length; n++)
             {
-                double power = flow[n] != 0 ? 0.5 + gain / 200.0 : 0;
-                if (noise.NextDouble() < (gain - 85) / 300.0)
-                    power = noise.NextDouble() * 0.5;
-                data[n] = (byte)Math.Min(255, power * 255);
+                data[n] = encode(flow[n], gain);
             }
-            return new NKPowerData
+            return new T
             {
                 rawData = (byte[])data.Clone(),
                 data = data,

@@ -44,11 +44,11 @@ namespace NewKit.NewKit
     }
 
     /// <summary>
-    /// Colour block: the box lines lineStart..lineEnd by samples sampleStart..sampleEnd (both ends
-    /// included), line after line; each byte a signed velocity (toward the probe positive), 127
-    /// at the Nyquist limit.
+    /// The colour box of a colour or power block: lines lineStart..lineEnd by samples
+    /// sampleStart..sampleEnd (both ends included), line after line, with the settings it was
+    /// made with.
     /// </summary>
-    public class NKColorData
+    public class NKFlowBoxData
     {
         public byte[] rawData;
         public byte[] data;
@@ -68,21 +68,14 @@ namespace NewKit.NewKit
         public int WFIndex;
     }
 
-    /// <summary>Power block: the same box as NKColorData; each byte the flow signal power, 0..255.</summary>
-    public class NKPowerData
+    /// <summary>Colour block: each byte a signed velocity (toward the probe positive), 127 at the Nyquist limit.</summary>
+    public class NKColorData : NKFlowBoxData
     {
-        public byte[] rawData;
-        public byte[] data;
-        public int sampleStart;
-        public int sampleEnd;
-        public int lineStart;
-        public int lineEnd;
-        public double steerDegree;
-        public int gain;
-        public double[] focuses;
-        public int PRF;
-        public double f0;
-        public int WFIndex;
+    }
+
+    /// <summary>Power block: each byte the flow signal power, 0..255.</summary>
+    public class NKPowerData : NKFlowBoxData
+    {
     }
 
     /// <summary>
