@@ -207,30 +207,13 @@ namespace FenvoDex
             {
                 return;
             }
-            USPoint down = ColorDsc.ReDSCMap(mousePointColor.X, mousePointColor.Y);
-            USPoint now = ColorDsc.ReDSCMap(point.X, point.Y);
-            int dx = (int)(now.X - down.X);
-            int dy = (int)(now.Y - down.Y);
-            int newLineStart = MouseDown_LineStart, newLineEnd = MouseDown_LineEnd;
-            int newSampleStart = MouseDown_SampleStart, volume = MouseDown_Volume;
-            if (isSizeAdjustable)
+            var box = DraggedColorBox(ColorDsc.ReDSCMap(mousePointColor.X, mousePointColor.Y), ColorDsc.ReDSCMap(point.X, point.Y),
+                MouseDown_LineStart, MouseDown_LineEnd, MouseDown_SampleStart, MouseDown_Volume);
+            if (box == null)
             {
-                if (volume + dy < 4)
-                {
-                    return;
-                }
-                newLineStart -= dx / 2;
-                newLineEnd += dx / 2;
-                newSampleStart -= dy / 2;
-                volume += dy;
+                return;
             }
-            else
-            {
-                newLineStart += dx;
-                newLineEnd += dx;
-                newSampleStart = Math.Max(0, newSampleStart + dy);
-            }
-            var res = OperateProbe.SetColorRectangle(newLineStart, newLineEnd, newSampleStart, newSampleStart + volume, !isSizeAdjustable);
+            var res = OperateProbe.SetColorRectangle(box.Value.lineStart, box.Value.lineEnd, box.Value.sampleStart, box.Value.sampleEnd, !isSizeAdjustable);
             if (res.Item1 >= 0) lineStart = res.Item1;
             if (res.Item2 >= 0) lineEnd = res.Item2;
             if (res.Item3 >= 0) sampleStart = res.Item3;

@@ -155,6 +155,35 @@ namespace FenvoDex.USViewers
         }
 
         /// <summary>
+        /// The colour box after a drag from down to now (raw line, sample): moved by the drag, or
+        /// while isSizeAdjustable grown about its centre; null when that leaves it under 4
+        /// samples deep.
+        /// </summary>
+        protected static (int lineStart, int lineEnd, int sampleStart, int sampleEnd)? DraggedColorBox(USPoint down, USPoint now, int lineStart, int lineEnd, int sampleStart, int volume)
+        {
+            int dx = (int)(now.X - down.X);
+            int dy = (int)(now.Y - down.Y);
+            if (isSizeAdjustable)
+            {
+                if (volume + dy < 4)
+                {
+                    return null;
+                }
+                lineStart -= dx / 2;
+                lineEnd += dx / 2;
+                sampleStart -= dy / 2;
+                volume += dy;
+            }
+            else
+            {
+                lineStart += dx;
+                lineEnd += dx;
+                sampleStart = Math.Max(0, sampleStart + dy);
+            }
+            return (lineStart, lineEnd, sampleStart, sampleStart + volume);
+        }
+
+        /// <summary>
         /// Puts the two time cursors of the TAMAX measure being created on the first and the last
         /// systolic peak found in the spectrum (curve column times widthScale). Peaks not found are
         /// -1; with fewer than two found the cursors are left to the user.
