@@ -112,7 +112,7 @@ namespace FenvoDex.wirelessusg3
                 //#0008 0022 DA 序列图像采集日期
                 dicFile.Dataset.Add(DicomTag.SeriesDate, new string[] { dateTime });
                 //#0008 0032 TM 序列图像采集时间
-                dicFile.Dataset.Add(DicomTag.SeriesTime, new string[] { rawImage.TimeCap.Hour.ToString() + rawImage.TimeCap.Minute.ToString() + rawImage.TimeCap.Second.ToString()});
+                dicFile.Dataset.Add(DicomTag.SeriesTime, new string[] { rawImage.TimeCap.Hour.ToString("00") + rawImage.TimeCap.Minute.ToString("00") + rawImage.TimeCap.Second.ToString("00")});
                 //#0008 1055 UI 数据集中该研究下的唯一标识
                 dicFile.Dataset.Add(DicomTag.SeriesNumber, new string[] { us.examinationID });
 
