@@ -65,7 +65,8 @@ namespace FenvoDex
         }
 
         /// <summary>
-        /// Adds the shown image, with its measures and a picture of the viewer, to the exam.
+        /// Adds the shown image, with its measures and a picture of the viewer, to the exam, and
+        /// makes a DICOM file of it for the PACS window's C-Store page.
         /// </summary>
         private void SaveImage_Click(object sender, RoutedEventArgs e)
         {
@@ -77,6 +78,7 @@ namespace FenvoDex
             RenderTargetBitmap picture = new RenderTargetBitmap((int)viewer.ActualWidth, (int)viewer.ActualHeight, 96, 96, PixelFormats.Pbgra32);
             picture.Render(viewer);
             PatientReport.GetInstance().UltrasoundSavedImages.Add(new USSavedImage(viewer.generalImage, viewer.MarkView.TheMarkGroup, picture));
+            wirelessusg3.DcmConverter.SaveDICOM(picture, viewer.generalImage);
         }
 
         private void Patient_Click(object sender, RoutedEventArgs e)
