@@ -15,6 +15,8 @@ using USMeasures;
 using FenvoDex.USViewers;
 using System.Windows.Threading;
 using FenvoDex.wirelessusg3;
+using FenvoDex.wirelessusg3.BBMeasures;
+using FenvoDex.wirelessusg3.USArrowMeasures;
 using System.Threading.Tasks;
 
 namespace FenvoDex
@@ -346,7 +348,16 @@ namespace FenvoDex
                 //标记
                 if (MarkView.CreatingMeasure != null && !MarkView.CreatingMeasure.IsCreateYet() && !(MarkView.CreatingMeasure is USMeasureBBTrace))
                 {
-                    MarkView.CreatingMeasure.AddAnchor(mousePoint.X, mousePoint.Y, "0");
+                    // The click is in canvas pixels: the dual PW and M-mode measures take pixels
+                    // through AddAnchor(double, double), the others through AddAnchor(Point).
+                    if (MarkView.CreatingMeasure is USMeasureBBPWSD || MarkView.CreatingMeasure is USMeasureBBPWHeartRate || MarkView.CreatingMeasure is USMeasureBBBMLVID)
+                    {
+                        MarkView.CreatingMeasure.AddAnchor(mousePoint.X, mousePoint.Y, "0");
+                    }
+                    else
+                    {
+                        MarkView.CreatingMeasure.AddAnchor(mousePoint, "0");
+                    }
                     if (MarkView.CreatingMeasure.IsCreateYet())
                     {
                         HideMoveMeasureControls();
