@@ -738,7 +738,15 @@ namespace FenvoDex
                     && !MarkView.CreatingMeasure.IsCreateYet()
                     && !(MarkView.CreatingMeasure is USMeasureTrace))
                 {
-                    (MarkView.CreatingMeasure).AddAnchor(dsMouse.X, dsMouse.Y, "0");
+                    // The bladder measure keeps canvas pixels and takes them through AddAnchor(Point).
+                    if (MarkView.CreatingMeasure is USMeasureCanniaoYuliang)
+                    {
+                        MarkView.CreatingMeasure.AddAnchor(ActionMousePoint, "0");
+                    }
+                    else
+                    {
+                        (MarkView.CreatingMeasure).AddAnchor(dsMouse.X, dsMouse.Y, "0");
+                    }
                     if (MarkView.CreatingMeasure.IsCreateYet())
                     {
                         HideMoveMeasureControls();
