@@ -276,14 +276,16 @@ namespace FenvoDex.Factories
         public static readonly (string Group, string[] Keys)[] MenuKeys =
         {
             ("B-mode", new[] { "btnMeasureLength", "btnMeasureAngle", "btnMeasureAreaCir", "btnMeasureTrace", "USMeasureTraceRatio",
-                "btnMeasureVolumeLength", "btnMeasureVolumeWidth", "btnMeasureVolumeThickness", "残余尿量", "btnMeasureCardiac" }),
+                "残余尿量", "btnMeasureCardiac" }),
             ("Obstetrics", new[] { "btnMeasureBPD", "btnMeasureHC", "btnMeasureAC", "btnMeasureFL", "btnMeasureCRL", "btnMeasureGSD",
                 "btnMeasureBPD_EFW", "btnMeasureFL_EFW" }),
             ("Pelvic floor", new[] { "逼尿肌厚度", "子宫内膜厚度", "脏器移动距离", "腹直肌分离距离", "耻骨联合距离", "腹壁脂肪厚度", "尿道倾斜角", "肛直肠角" }),
             ("Dual (BB)", new[] { "BB长度", "BB角度", "BB面积/周长", "BB轨迹", "BB体积", "BB残余尿量", "BB双顶径", "BB头围", "BB腹围", "BB股骨长",
                 "BB头臀长", "BB孕囊直径", "BB胎重_双顶径", "BB胎重_股骨长", "BB逼尿肌厚度", "BB子宫内膜厚度", "BB脏器移动距离",
                 "BB腹直肌分离距离", "BB耻骨联合距离", "BB腹壁脂肪厚度", "BB尿道倾斜角", "BB肛直肠角",
-                "btnMeasureBBHeartRate", "btnMeasureBBSD", "btnMeasureBBLVID" }),
+                "btnMeasureBBHeartRate", "btnMeasureBBSD", "btnMeasureBBLVID",
+                // Their scale is that of the half of a dual image that holds both anchors.
+                "btnMeasureVolumeLength", "btnMeasureVolumeWidth", "btnMeasureVolumeThickness" }),
             ("M-mode", new[] { "btnBMMeasureDistance", "btnBMMeasureTime", "btnBMMeasureHeartRate", "btnBMMeasureLVID" }),
             ("PW", new[] { "btnPWMeasureVelocity", "btnPWMeasureSD", "btnPWMeasureHeartRate2", "btnPWMeasureSDPI" }),
         };
