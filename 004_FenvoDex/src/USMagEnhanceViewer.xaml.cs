@@ -1017,7 +1017,11 @@ private void ultrasoundView_MouseUp(object sender, MouseButtonEventArgs e)
                     MeasureTracePointList.Clear();
                     measureTrace.ClosePath();
 
-                    MarkView.CreatingMeasure = null;
+                    // A trace ratio takes a second outline before it is complete.
+                    if (measureTrace.IsCreateYet())
+                    {
+                        MarkView.CreatingMeasure = null;
+                    }
                     MarkView?.Draw(MeasureCanvasView);
                 }
             }
