@@ -1077,10 +1077,8 @@ private void ultrasoundView_MouseUp(object sender, MouseButtonEventArgs e)
                 if (measure is USMeasureCardiacAIEF measureCardiacAIEF)
                 {
                     USDSCor dsc = CurrentDSC;
-                    // The cardiac AI input is rendered square, using the scan-converted height for
-                    // both sides. The shared converter keeps that size until something resets it.
-                    var dscorSizeVal = dsc.DscStudio.GetDscHeight();
-                    dsc.SetDestSize(dscorSizeVal, dscorSizeVal);
+                    // The cardiac AI input is rendered at the canvas size; the measure crops its
+                    // centred square, where it lays the mask at the canvas scale.
                     var imageOfMeasure = dsc.DscImage(generalImage)?.ToBitmapSource();
                     await measureCardiacAIEF.process(imageOfMeasure);
                     measureCardiacAIEF.Draw(MeasureCanvasView);

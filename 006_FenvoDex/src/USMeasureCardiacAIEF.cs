@@ -856,7 +856,9 @@ namespace FenvoDex
             // and ignore new frames.
             if (sourceByte == null)
             {
-                GetSourceDataFromBitmap(Source1);
+                // The mask is laid over the canvas's centred square (DrawAICurve), so the input is
+                // that square of the image.
+                GetSourceDataFromBitmap(SaveImage(Source1));
             }
             try
             {
