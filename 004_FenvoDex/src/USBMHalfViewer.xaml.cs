@@ -1440,8 +1440,8 @@ namespace FenvoDex
                 USModels.USPoint usPointHigh = CurrentDSC.DscMap(new USModels.USPoint((int)bmImage.LineCount / 2, 0));
                 USModels.USPoint usPointLow = CurrentDSC.DscMap(new USModels.USPoint((int)bmImage.LineCount / 2, (int)bmImage.SampleCount));
                 // The measure scale is the mapped height of the full sample range divided by the
-                // 2/5 canvas height of the trace row, times the converter's pixel scale.
-                MarkView.CreatingMeasure.SetScale((float)(Math.Abs(usPointLow.Y - usPointHigh.Y) / (MeasureCanvasView.ActualHeight / 5 * 2) * CurrentDSC.M_dbScalePixel));
+                // height of the M line image (ImageLine), times the converter's pixel scale.
+                MarkView.CreatingMeasure.SetScale((float)(Math.Abs(usPointLow.Y - usPointHigh.Y) / ImageLine.ActualHeight * CurrentDSC.M_dbScalePixel));
                 MarkView.CreatingMeasure = (USMeasure)mark;
                 MarkView.CurrentMeasureCanvas = MeasureCanvasView;
                 if (mark is USMeasureLength)

@@ -58,9 +58,9 @@ namespace FenvoDex
 			USModels.USPoint BottomPoint = BMdscor.DscMap(new USPoint(CurrentRawImage.LineCount / 2, CurrentRawImage.SampleCount));
 
 			// Millimetres per strip pixel: full-depth pixel span over the strip height (2/5 of the
-			// canvas), times the converter's scale. E.g. 300 px over a 200 px strip at 0.1 gives
-			// 0.15.
-			return Math.Abs(BottomPoint.Y - TopPoint.Y) / (CurrentCanvasHeight / 5 * 2) * BMdscor.M_dbScalePixel;
+			// canvas less the 30 px time scale under it), times the converter's scale. E.g. 300 px
+			// over a 200 px strip at 0.1 gives 0.15.
+			return Math.Abs(BottomPoint.Y - TopPoint.Y) / (CurrentCanvasHeight / 5 * 2 - 30) * BMdscor.M_dbScalePixel;
 		}
 		public override void SetPosition(double pxX, double pxY)
 		{

@@ -217,9 +217,9 @@ namespace FenvoDex
             USPoint tmpPoint = BMdscor.DscMap(new USPoint(CurrentRawImage.LineCount / 2, 0));
             USPoint tmpPoint2 = BMdscor.DscMap(new USPoint(CurrentRawImage.LineCount / 2, CurrentRawImage.SampleCount));
             // The strip is the lower two fifths of the canvas, matching InitActiveArea and the 0.6
-            // height in BMdscor. For example, a mapped span of 300 over a 400 px strip with
-            // M_dbScalePixel 0.2 gives 0.15 mm per pixel.
-            double increasementY = System.Math.Abs(tmpPoint2.Y - tmpPoint.Y) / (CurrentCanvasHeight / 5 * 2) * BMdscor.M_dbScalePixel;
+            // height in BMdscor, less the 30 px time scale under it. For example, a mapped span of
+            // 300 over a 400 px strip with M_dbScalePixel 0.2 gives 0.15 mm per pixel.
+            double increasementY = System.Math.Abs(tmpPoint2.Y - tmpPoint.Y) / (CurrentCanvasHeight / 5 * 2 - 30) * BMdscor.M_dbScalePixel;
             return increasementY;
         }
         public void DrawResult(Canvas canvas)
