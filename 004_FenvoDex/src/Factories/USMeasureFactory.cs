@@ -8,6 +8,7 @@ using FenvoDex.wirelessusg3.USBloodMeasures;
 using FenvoDex.wirelessusg3.BBMeasures;
 using FenvoDex.wirelessusg3;
 using FenvoDex.Properties;
+using USModels;
 
 namespace FenvoDex.Factories
 {
@@ -31,6 +32,16 @@ namespace FenvoDex.Factories
             {
                 case "btnPWMeasureSDPI":
                     measure = new USMeasurePWSDPI();
+                    break;
+                // The PW blood measures are built as LoadImagesFromLocal rebuilds them.
+                case "btnPWMeasureTAMAX":
+                    measure = new USMeasureTAMAX(NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH, 4d);
+                    break;
+                case "btnPWMeasureVessel":
+                    measure = new USMeasurePWVessel(NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH, (rawImage as SUSPWExImage)?.BaseLineIndex ?? 2);
+                    break;
+                case "btnPWMeasureVesselDia":
+                    measure = new USMeasurePWVesselDia();
                     break;
                 case "btnMeasureCardiac":
                     measure = new USMeasureCardiacAIEF(Resources.MeasureVolume, Resources.Meas_info_AREA);
@@ -287,7 +298,8 @@ namespace FenvoDex.Factories
                 // Their scale is that of the half of a dual image that holds both anchors.
                 "btnMeasureVolumeLength", "btnMeasureVolumeWidth", "btnMeasureVolumeThickness" }),
             ("M-mode", new[] { "btnBMMeasureDistance", "btnBMMeasureTime", "btnBMMeasureHeartRate", "btnBMMeasureLVID" }),
-            ("PW", new[] { "btnPWMeasureVelocity", "btnPWMeasureSD", "btnPWMeasureHeartRate2", "btnPWMeasureSDPI" }),
+            ("PW", new[] { "btnPWMeasureVelocity", "btnPWMeasureSD", "btnPWMeasureHeartRate2", "btnPWMeasureSDPI",
+                "btnPWMeasureTAMAX", "btnPWMeasureVessel", "btnPWMeasureVesselDia" }),
         };
 
         /// <summary>
