@@ -382,6 +382,14 @@ namespace FenvoDex
                     }
                     MarkView?.Draw(MeasureCanvasView, null);
                 }
+                // An arrow from the menu takes its one anchor from this click.
+                else if (MarkView.CreatingArrow != null)
+                {
+                    MarkView.CreatingArrow.AddAnchor(mousePoint);
+                    MarkView.SelectedArrow = MarkView.CreatingArrow;
+                    MarkView.CreatingArrow = null;
+                    MarkView?.Draw(MeasureCanvasView, null);
+                }
 
                 //标记状态，由于Trace的特殊性，必须写成else 否则MarkView.HitTest(theMousePoint) = null (当标记处于创建状态的时候)        
                 else
@@ -702,7 +710,7 @@ namespace FenvoDex
             
             MarkView.SelectedAnnotate = null;
             // Any creation already in progress blocks a new mark until it finishes.
-            if (MarkView.CreatingAnnotate != null)
+            if (MarkView.CreatingAnnotate != null || MarkView.CreatingArrow != null)
             {
                 return;
             }
@@ -749,6 +757,13 @@ namespace FenvoDex
                 measure.measureInfo.Click += RemoveCurrentMeasure;
                 MarkView.CreatingMeasure = measure;
                 MarkView.CreatingMeasure.SetAnchorBitmap();
+            }
+            else if (mark is USArrow arrow)
+            {
+                arrow.CurrentMeasureCanvas = MeasureCanvasView;
+                arrow.SetAnchorBitmap();
+                arrow.AnnotateEdit.Click += RemoveCurrentAnnotate;
+                MarkView.CreatingArrow = arrow;
             }
             else if (mark is USAnnotate)
             {

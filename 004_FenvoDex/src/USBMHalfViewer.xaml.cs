@@ -15,6 +15,7 @@ using TorriLin.OldUSKit;
 using FenvoDex.USMeasures;
 using System.Windows.Threading;
 using FenvoDex.wirelessusg3;
+using FenvoDex.wirelessusg3.USArrowMeasures;
 using USModels;
 using FenvoDex.USViewers;
 using System.Windows.Data;
@@ -1063,6 +1064,14 @@ namespace FenvoDex
                         }
                         MarkView?.Draw(MeasureCanvasView, null);
                     }
+                    // An arrow from the menu takes its one anchor from this click.
+                    else if (MarkView.CreatingArrow != null)
+                    {
+                        MarkView.CreatingArrow.AddAnchor(mousePoint);
+                        MarkView.SelectedArrow = MarkView.CreatingArrow;
+                        MarkView.CreatingArrow = null;
+                        MarkView?.Draw(MeasureCanvasView, null);
+                    }
                     else
                     {
                         var mark = MarkView.HitTest(mousePoint);
@@ -1402,7 +1411,7 @@ namespace FenvoDex
             MarkView.SelectedAnnotate = null;
 
             // No new mark starts while an annotation or measure is still being created.
-            if (MarkView.CreatingAnnotate != null)
+            if (MarkView.CreatingAnnotate != null || MarkView.CreatingArrow != null)
             {
                 return;
             }
@@ -1525,6 +1534,13 @@ namespace FenvoDex
                     MarkView.CreatingMeasure = (USMeasureBMTime)mark;
                 }
                 MarkView.CreatingMeasure.SetAnchorBitmap();
+            }
+            else if (mark is USArrow arrow)
+            {
+                arrow.CurrentMeasureCanvas = MeasureCanvasView;
+                arrow.SetAnchorBitmap();
+                arrow.AnnotateEdit.Click += RemoveCurrentAnnotate;
+                MarkView.CreatingArrow = arrow;
             }
             else if (mark is USAnnotate)
             {

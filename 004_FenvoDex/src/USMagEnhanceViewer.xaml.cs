@@ -17,6 +17,7 @@ using FenvoDex.USViewers;
 using FenvoDex.USWindows;
 using FenvoDex.USTools;
 using FenvoDex.wirelessusg3;
+using FenvoDex.wirelessusg3.USArrowMeasures;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -765,6 +766,14 @@ namespace FenvoDex
                     }
                     MarkView?.Draw(MeasureCanvasView);
                 }
+                // An arrow from the menu takes its one anchor from this click.
+                else if (MarkView.CreatingArrow != null)
+                {
+                    MarkView.CreatingArrow.AddAnchor(ActionMousePoint);
+                    MarkView.SelectedArrow = MarkView.CreatingArrow;
+                    MarkView.CreatingArrow = null;
+                    MarkView?.Draw(MeasureCanvasView);
+                }
                 else
                 {
                     var measureOrMark = MarkView.HitTest(ActionMousePoint);
@@ -1033,7 +1042,7 @@ private void ultrasoundView_MouseUp(object sender, MouseButtonEventArgs e)
             // A new mark is refused while an annotation or measure is still being placed.
             MarkView.SelectedAnnotate = null;
             //有正在定位的标注时无法添加新的标记
-            if (MarkView.CreatingAnnotate != null)
+            if (MarkView.CreatingAnnotate != null || MarkView.CreatingArrow != null)
             {
                 return;
             }
@@ -1088,6 +1097,13 @@ private void ultrasoundView_MouseUp(object sender, MouseButtonEventArgs e)
                     // not left in the creating state.
                     MarkView.CreatingMeasure = null;
                 }
+            }
+            else if (mark is USArrow arrow)
+            {
+                arrow.CurrentMeasureCanvas = MeasureCanvasView;
+                arrow.SetAnchorBitmap();
+                arrow.AnnotateEdit.Click += RemoveCurrentAnnotate;
+                MarkView.CreatingArrow = arrow;
             }
             else if (mark is USAnnotate)
             {

@@ -1395,10 +1395,10 @@ namespace FenvoDex.SaveImagesToLocal
             {
                 foreach (var arrowmeasure in TheMarks.ArrowGroup.ArrowList)
                 {
-                    // Only USArrowAnnotate items are saved; other entries of the arrow list are
-                    // skipped.
+                    // Only placed USArrowAnnotate items are saved; other entries of the arrow list,
+                    // and an arrow still waiting for its click, are skipped.
                     var arrowAnnotate = arrowmeasure as USArrowAnnotate;
-                    if (arrowAnnotate != null)
+                    if (arrowAnnotate?.FirstAnchor != null)
                     {
                         string strmemo = arrowAnnotate.AnnotateEdit.Text;
                         string mType = arrowAnnotate.MeasureName;

@@ -57,6 +57,7 @@ namespace FenvoDex.wirelessusg3
             // Set through the properties so the "normal cursor" events fire on reset.
             CreatingMeasure = null;
             CreatingAnnotate = null;
+            CreatingArrow = null;
 
             if (TheMarkGroup != null)
             {
@@ -260,6 +261,11 @@ namespace FenvoDex.wirelessusg3
 
 
         public USArrow SelectedArrow { get; set; }
+
+        /// <summary>
+        /// The arrow whose anchor the next click on the image places; null when none is waiting.
+        /// </summary>
+        public USArrow CreatingArrow { get; set; }
      }
 
 }

@@ -39,15 +39,14 @@ namespace FenvoDex.wirelessusg3.USArrowMeasures
         public override void Draw(Canvas canvas, object obj = null)
         {
             this.CurrentMeasureCanvas = canvas;
-            // The label is added once and kept across redraws; a second Add of the same element
-            // would throw in WPF.
-            if (!canvas.Children.Contains(AnnotateEdit))
-            {
-                canvas.Children.Add(AnnotateEdit);
-            }
-
             if (FirstAnchor != null)
             {
+                // The label is added once its anchor is placed and kept across redraws; a second
+                // Add of the same element would throw in WPF.
+                if (!canvas.Children.Contains(AnnotateEdit))
+                {
+                    canvas.Children.Add(AnnotateEdit);
+                }
                 FirstAnchor.Draw(canvas, FirstAnchor == SelectedAnchor);
 
                 // The label sits 12 px right of and 27 px above the anchor, so HitTest must use
