@@ -739,8 +739,9 @@ namespace FenvoDex
                     && !MarkView.CreatingMeasure.IsCreateYet()
                     && !(MarkView.CreatingMeasure is USMeasureTrace))
                 {
-                    // The bladder measure keeps canvas pixels and takes them through AddAnchor(Point).
-                    if (MarkView.CreatingMeasure is USMeasureCanniaoYuliang)
+                    // The bladder and volume axis measures keep canvas pixels and take them through
+                    // AddAnchor(Point).
+                    if (MarkView.CreatingMeasure is USMeasureCanniaoYuliang || MarkView.CreatingMeasure is USMeasureVolume)
                     {
                         MarkView.CreatingMeasure.AddAnchor(ActionMousePoint, "0");
                     }
