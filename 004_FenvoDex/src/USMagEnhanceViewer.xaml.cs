@@ -723,8 +723,8 @@ namespace FenvoDex
         private void ultrasoundView_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Only the left button starts an action. The order matters. First, a measure still
-            // being placed gets the click as an anchor. Next, an annotation still being placed
-            // gets it. Otherwise the click hit-tests existing marks.
+            // being placed gets the click as an anchor. Next, an annotation, then an arrow, still
+            // being placed gets it. Otherwise the click hit-tests existing marks.
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 IsMouseDown = true;
