@@ -15,6 +15,8 @@ using USMeasures;
 using FenvoDex.USViewers;
 using System.Windows.Threading;
 using FenvoDex.wirelessusg3;
+using FenvoDex.wirelessusg3.BBMeasures;
+using FenvoDex.wirelessusg3.USArrowMeasures;
 using System.Threading.Tasks;
 
 namespace FenvoDex
@@ -346,7 +348,16 @@ namespace FenvoDex
                 //标记
                 if (MarkView.CreatingMeasure != null && !MarkView.CreatingMeasure.IsCreateYet() && !(MarkView.CreatingMeasure is USMeasureBBTrace))
                 {
-                    MarkView.CreatingMeasure.AddAnchor(mousePoint.X, mousePoint.Y, "0");
+                    // The click is in canvas pixels: the dual PW and M-mode measures take pixels
+                    // through AddAnchor(double, double), the others through AddAnchor(Point).
+                    if (MarkView.CreatingMeasure is USMeasureBBPWSD || MarkView.CreatingMeasure is USMeasureBBPWHeartRate || MarkView.CreatingMeasure is USMeasureBBBMLVID)
+                    {
+                        MarkView.CreatingMeasure.AddAnchor(mousePoint.X, mousePoint.Y, "0");
+                    }
+                    else
+                    {
+                        MarkView.CreatingMeasure.AddAnchor(mousePoint, "0");
+                    }
                     if (MarkView.CreatingMeasure.IsCreateYet())
                     {
                         HideMoveMeasureControls();
@@ -369,6 +380,14 @@ namespace FenvoDex
                         MarkView.SelectedAnnotate = MarkView.CreatingAnnotate;
                         MarkView.CreatingAnnotate = null;
                     }
+                    MarkView?.Draw(MeasureCanvasView, null);
+                }
+                // An arrow from the menu takes its one anchor from this click.
+                else if (MarkView.CreatingArrow != null)
+                {
+                    MarkView.CreatingArrow.AddAnchor(mousePoint);
+                    MarkView.SelectedArrow = MarkView.CreatingArrow;
+                    MarkView.CreatingArrow = null;
                     MarkView?.Draw(MeasureCanvasView, null);
                 }
 
@@ -691,7 +710,7 @@ namespace FenvoDex
             
             MarkView.SelectedAnnotate = null;
             // Any creation already in progress blocks a new mark until it finishes.
-            if (MarkView.CreatingAnnotate != null)
+            if (MarkView.CreatingAnnotate != null || MarkView.CreatingArrow != null)
             {
                 return;
             }
@@ -738,6 +757,13 @@ namespace FenvoDex
                 measure.measureInfo.Click += RemoveCurrentMeasure;
                 MarkView.CreatingMeasure = measure;
                 MarkView.CreatingMeasure.SetAnchorBitmap();
+            }
+            else if (mark is USArrow arrow)
+            {
+                arrow.CurrentMeasureCanvas = MeasureCanvasView;
+                arrow.SetAnchorBitmap();
+                arrow.AnnotateEdit.Click += RemoveCurrentAnnotate;
+                MarkView.CreatingArrow = arrow;
             }
             else if (mark is USAnnotate)
             {

@@ -15,6 +15,7 @@ using TorriLin.OldUSKit;
 using FenvoDex.USMeasures;
 using System.Windows.Threading;
 using FenvoDex.wirelessusg3;
+using FenvoDex.wirelessusg3.USArrowMeasures;
 using USModels;
 using FenvoDex.USViewers;
 using System.Windows.Data;
@@ -1063,6 +1064,14 @@ namespace FenvoDex
                         }
                         MarkView?.Draw(MeasureCanvasView, null);
                     }
+                    // An arrow from the menu takes its one anchor from this click.
+                    else if (MarkView.CreatingArrow != null)
+                    {
+                        MarkView.CreatingArrow.AddAnchor(mousePoint);
+                        MarkView.SelectedArrow = MarkView.CreatingArrow;
+                        MarkView.CreatingArrow = null;
+                        MarkView?.Draw(MeasureCanvasView, null);
+                    }
                     else
                     {
                         var mark = MarkView.HitTest(mousePoint);
@@ -1402,7 +1411,7 @@ namespace FenvoDex
             MarkView.SelectedAnnotate = null;
 
             // No new mark starts while an annotation or measure is still being created.
-            if (MarkView.CreatingAnnotate != null)
+            if (MarkView.CreatingAnnotate != null || MarkView.CreatingArrow != null)
             {
                 return;
             }
@@ -1440,8 +1449,8 @@ namespace FenvoDex
                 USModels.USPoint usPointHigh = CurrentDSC.DscMap(new USModels.USPoint((int)bmImage.LineCount / 2, 0));
                 USModels.USPoint usPointLow = CurrentDSC.DscMap(new USModels.USPoint((int)bmImage.LineCount / 2, (int)bmImage.SampleCount));
                 // The measure scale is the mapped height of the full sample range divided by the
-                // 2/5 canvas height of the trace row, times the converter's pixel scale.
-                MarkView.CreatingMeasure.SetScale((float)(Math.Abs(usPointLow.Y - usPointHigh.Y) / (MeasureCanvasView.ActualHeight / 5 * 2) * CurrentDSC.M_dbScalePixel));
+                // height of the M line image (ImageLine), times the converter's pixel scale.
+                MarkView.CreatingMeasure.SetScale((float)(Math.Abs(usPointLow.Y - usPointHigh.Y) / ImageLine.ActualHeight * CurrentDSC.M_dbScalePixel));
                 MarkView.CreatingMeasure = (USMeasure)mark;
                 MarkView.CurrentMeasureCanvas = MeasureCanvasView;
                 if (mark is USMeasureLength)
@@ -1525,6 +1534,13 @@ namespace FenvoDex
                     MarkView.CreatingMeasure = (USMeasureBMTime)mark;
                 }
                 MarkView.CreatingMeasure.SetAnchorBitmap();
+            }
+            else if (mark is USArrow arrow)
+            {
+                arrow.CurrentMeasureCanvas = MeasureCanvasView;
+                arrow.SetAnchorBitmap();
+                arrow.AnnotateEdit.Click += RemoveCurrentAnnotate;
+                MarkView.CreatingArrow = arrow;
             }
             else if (mark is USAnnotate)
             {

@@ -17,6 +17,7 @@ using FenvoDex.USViewers;
 using FenvoDex.USWindows;
 using FenvoDex.USTools;
 using FenvoDex.wirelessusg3;
+using FenvoDex.wirelessusg3.USArrowMeasures;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -722,8 +723,8 @@ namespace FenvoDex
         private void ultrasoundView_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // Only the left button starts an action. The order matters. First, a measure still
-            // being placed gets the click as an anchor. Next, an annotation still being placed
-            // gets it. Otherwise the click hit-tests existing marks.
+            // being placed gets the click as an anchor. Next, an annotation, then an arrow, still
+            // being placed gets it. Otherwise the click hit-tests existing marks.
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 IsMouseDown = true;
@@ -738,7 +739,16 @@ namespace FenvoDex
                     && !MarkView.CreatingMeasure.IsCreateYet()
                     && !(MarkView.CreatingMeasure is USMeasureTrace))
                 {
-                    (MarkView.CreatingMeasure).AddAnchor(dsMouse.X, dsMouse.Y, "0");
+                    // The bladder and volume axis measures keep canvas pixels and take them through
+                    // AddAnchor(Point).
+                    if (MarkView.CreatingMeasure is USMeasureCanniaoYuliang || MarkView.CreatingMeasure is USMeasureVolume)
+                    {
+                        MarkView.CreatingMeasure.AddAnchor(ActionMousePoint, "0");
+                    }
+                    else
+                    {
+                        (MarkView.CreatingMeasure).AddAnchor(dsMouse.X, dsMouse.Y, "0");
+                    }
                     if (MarkView.CreatingMeasure.IsCreateYet())
                     {
                         HideMoveMeasureControls();
@@ -755,6 +765,14 @@ namespace FenvoDex
                         MarkView.SelectedAnnotate = MarkView.CreatingAnnotate;
                         MarkView.CreatingAnnotate = null;
                     }
+                    MarkView?.Draw(MeasureCanvasView);
+                }
+                // An arrow from the menu takes its one anchor from this click.
+                else if (MarkView.CreatingArrow != null)
+                {
+                    MarkView.CreatingArrow.AddAnchor(ActionMousePoint);
+                    MarkView.SelectedArrow = MarkView.CreatingArrow;
+                    MarkView.CreatingArrow = null;
                     MarkView?.Draw(MeasureCanvasView);
                 }
                 else
@@ -1009,7 +1027,11 @@ private void ultrasoundView_MouseUp(object sender, MouseButtonEventArgs e)
                     MeasureTracePointList.Clear();
                     measureTrace.ClosePath();
 
-                    MarkView.CreatingMeasure = null;
+                    // A trace ratio takes a second outline before it is complete.
+                    if (measureTrace.IsCreateYet())
+                    {
+                        MarkView.CreatingMeasure = null;
+                    }
                     MarkView?.Draw(MeasureCanvasView);
                 }
             }
@@ -1021,7 +1043,7 @@ private void ultrasoundView_MouseUp(object sender, MouseButtonEventArgs e)
             // A new mark is refused while an annotation or measure is still being placed.
             MarkView.SelectedAnnotate = null;
             //有正在定位的标注时无法添加新的标记
-            if (MarkView.CreatingAnnotate != null)
+            if (MarkView.CreatingAnnotate != null || MarkView.CreatingArrow != null)
             {
                 return;
             }
@@ -1065,10 +1087,8 @@ private void ultrasoundView_MouseUp(object sender, MouseButtonEventArgs e)
                 if (measure is USMeasureCardiacAIEF measureCardiacAIEF)
                 {
                     USDSCor dsc = CurrentDSC;
-                    // The cardiac AI input is rendered square, using the scan-converted height for
-                    // both sides. The shared converter keeps that size until something resets it.
-                    var dscorSizeVal = dsc.DscStudio.GetDscHeight();
-                    dsc.SetDestSize(dscorSizeVal, dscorSizeVal);
+                    // The cardiac AI input is rendered at the canvas size; the measure crops its
+                    // centred square, where it lays the mask at the canvas scale.
                     var imageOfMeasure = dsc.DscImage(generalImage)?.ToBitmapSource();
                     await measureCardiacAIEF.process(imageOfMeasure);
                     measureCardiacAIEF.Draw(MeasureCanvasView);
@@ -1078,6 +1098,13 @@ private void ultrasoundView_MouseUp(object sender, MouseButtonEventArgs e)
                     // not left in the creating state.
                     MarkView.CreatingMeasure = null;
                 }
+            }
+            else if (mark is USArrow arrow)
+            {
+                arrow.CurrentMeasureCanvas = MeasureCanvasView;
+                arrow.SetAnchorBitmap();
+                arrow.AnnotateEdit.Click += RemoveCurrentAnnotate;
+                MarkView.CreatingArrow = arrow;
             }
             else if (mark is USAnnotate)
             {

@@ -8,6 +8,7 @@ using FenvoDex.wirelessusg3.USBloodMeasures;
 using FenvoDex.wirelessusg3.BBMeasures;
 using FenvoDex.wirelessusg3;
 using FenvoDex.Properties;
+using USModels;
 
 namespace FenvoDex.Factories
 {
@@ -31,6 +32,16 @@ namespace FenvoDex.Factories
             {
                 case "btnPWMeasureSDPI":
                     measure = new USMeasurePWSDPI();
+                    break;
+                // The PW blood measures are built as LoadImagesFromLocal rebuilds them.
+                case "btnPWMeasureTAMAX":
+                    measure = new USMeasureTAMAX(NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH, 4d);
+                    break;
+                case "btnPWMeasureVessel":
+                    measure = new USMeasurePWVessel(NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH, (rawImage as SUSPWExImage)?.BaseLineIndex ?? 2);
+                    break;
+                case "btnPWMeasureVesselDia":
+                    measure = new USMeasurePWVesselDia();
                     break;
                 case "btnMeasureCardiac":
                     measure = new USMeasureCardiacAIEF(Resources.MeasureVolume, Resources.Meas_info_AREA);
@@ -276,16 +287,19 @@ namespace FenvoDex.Factories
         public static readonly (string Group, string[] Keys)[] MenuKeys =
         {
             ("B-mode", new[] { "btnMeasureLength", "btnMeasureAngle", "btnMeasureAreaCir", "btnMeasureTrace", "USMeasureTraceRatio",
-                "btnMeasureVolumeLength", "btnMeasureVolumeWidth", "btnMeasureVolumeThickness", "残余尿量", "btnMeasureCardiac" }),
+                "残余尿量", "btnMeasureCardiac" }),
             ("Obstetrics", new[] { "btnMeasureBPD", "btnMeasureHC", "btnMeasureAC", "btnMeasureFL", "btnMeasureCRL", "btnMeasureGSD",
                 "btnMeasureBPD_EFW", "btnMeasureFL_EFW" }),
             ("Pelvic floor", new[] { "逼尿肌厚度", "子宫内膜厚度", "脏器移动距离", "腹直肌分离距离", "耻骨联合距离", "腹壁脂肪厚度", "尿道倾斜角", "肛直肠角" }),
             ("Dual (BB)", new[] { "BB长度", "BB角度", "BB面积/周长", "BB轨迹", "BB体积", "BB残余尿量", "BB双顶径", "BB头围", "BB腹围", "BB股骨长",
                 "BB头臀长", "BB孕囊直径", "BB胎重_双顶径", "BB胎重_股骨长", "BB逼尿肌厚度", "BB子宫内膜厚度", "BB脏器移动距离",
                 "BB腹直肌分离距离", "BB耻骨联合距离", "BB腹壁脂肪厚度", "BB尿道倾斜角", "BB肛直肠角",
-                "btnMeasureBBHeartRate", "btnMeasureBBSD", "btnMeasureBBLVID" }),
+                "btnMeasureBBHeartRate", "btnMeasureBBSD", "btnMeasureBBLVID",
+                // Their scale is that of the half of a dual image that holds both anchors.
+                "btnMeasureVolumeLength", "btnMeasureVolumeWidth", "btnMeasureVolumeThickness" }),
             ("M-mode", new[] { "btnBMMeasureDistance", "btnBMMeasureTime", "btnBMMeasureHeartRate", "btnBMMeasureLVID" }),
-            ("PW", new[] { "btnPWMeasureVelocity", "btnPWMeasureSD", "btnPWMeasureHeartRate2", "btnPWMeasureSDPI" }),
+            ("PW", new[] { "btnPWMeasureVelocity", "btnPWMeasureSD", "btnPWMeasureHeartRate2", "btnPWMeasureSDPI",
+                "btnPWMeasureTAMAX", "btnPWMeasureVessel", "btnPWMeasureVesselDia" }),
         };
 
         /// <summary>
