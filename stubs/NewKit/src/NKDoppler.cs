@@ -75,19 +75,26 @@ namespace NewKit.NewKit
         {
             var volume = (NKPWVolumeControl)driver.controlForKey("PW_VOLUME");
             var steer = (NKPWSteerControl)driver.controlForKey("PW_STEER");
-            int prf = ((NKPWPRFControl)driver.controlForKey("PW_PRF")).prf();
-            int gain = ((NKPWGainControl)driver.controlForKey("PW_GAIN")).gain();
-            int dynamicRange = ((NKPWDynamicRangeControl)driver.controlForKey("PW_DYNAMIC_RANGE")).dynamicRange();
-            double f0 = ((NKPWF0Control)driver.controlForKey("PW_F0")).F0();
-            double steerDegree = steer.steerForIndex(steer.steerIndex());
+            NKPWData data = MakePWData(b, volume.line(), volume.startPoint(), volume.endPoint(), steer.steerForIndex(steer.steerIndex()),
+                ((NKPWPRFControl)driver.controlForKey("PW_PRF")).prf(), ((NKPWGainControl)driver.controlForKey("PW_GAIN")).gain(),
+                ((NKPWDynamicRangeControl)driver.controlForKey("PW_DYNAMIC_RANGE")).dynamicRange(), ((NKPWF0Control)driver.controlForKey("PW_F0")).F0(), time);
+            data.VolumeIndex = volume.volumeIndex();
+            data.volumeInMM = volume.volumeInMMForIndex(volume.volumeIndex());
+            data.focuses = new[] { ((NKPWFocusControl)driver.controlForKey("PW_FOCUS")).focusDepth() };
+            return data;
+        }
+
+        /// <summary>The spectrum and sound since the last call at the gate on line, samples start..end.</summary>
+        internal NKPWData MakePWData(NKBData b, int line, int start, int end, double steerDegree, int prf, int gain, int dynamicRange, double f0, DateTime time)
+        {
             double seconds = last == default(DateTime) ? 0.05 : Math.Min(0.2, (time - last).TotalSeconds);
             last = time;
             double now = time.TimeOfDay.TotalSeconds;
 
             // Shift at peak pulse, as a share of the Nyquist limit, every quarter sample of the gate.
             double nyquist = NKDoppler.Nyquist(prf, f0);
-            int start = volume.startPoint(), points = (volume.endPoint() - start) * 4 + 1;
-            double[] shares = Enumerable.Range(0, points).Select(k => NKDoppler.Toward(b, volume.line(), start + k / 4.0, steerDegree) / nyquist).ToArray();
+            int points = (end - start) * 4 + 1;
+            double[] shares = Enumerable.Range(0, points).Select(k => NKDoppler.Toward(b, line, start + k / 4.0, steerDegree) / nyquist).ToArray();
 
             double lineRate = prf / 8.0;
             lineCarry += seconds * lineRate;
@@ -145,14 +152,11 @@ namespace NewKit.NewKit
             return new NKPWData
             {
                 rawData = (byte[])wave.Clone(),
-                line = volume.line(),
+                line = line,
                 sampleStart = start,
-                sampleEnd = volume.endPoint(),
-                VolumeIndex = volume.volumeIndex(),
-                volumeInMM = volume.volumeInMMForIndex(volume.volumeIndex()),
+                sampleEnd = end,
                 steerDegree = steerDegree,
                 gain = gain,
-                focuses = new[] { ((NKPWFocusControl)driver.controlForKey("PW_FOCUS")).focusDepth() },
                 PRF = prf,
                 f0 = f0,
                 audioSampleRate = prf,

@@ -5,7 +5,8 @@
 // (VGAIN), a brighter band at the focus, contrast by dynamic range, deeper with a higher zoom
 // index. MODE_BC adds "color_data" and MODE_BP "power_data", the flow inside the colour box;
 // MODE_BD adds "pw_data", the spectrum and sound at the PW gate (NKPWMaker). Frames of a probe
-// with the needle sensor (SL-6P) carry "miscs" with "needle_data" (NKNeedleSensor).
+// with the needle sensor (SL-6P) carry "miscs" with "needle_data" (NKNeedleSensor). The simulated
+// old probe (stubs/OldUSKit) computes its frames with the same maths (FillBData, Flow, NKPWMaker).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -101,13 +102,23 @@ namespace NewKit.NewKit
                 gain = ((NKGainControl)driver.controlForKey("GAIN")).gain(),
                 focuses = new List<double> { focus.focusDepth() },
                 enhanceLevel = ((NKImageEnhanceControl)driver.controlForKey("IMAGE_ENHANCE")).enhanceLevel(),
-                dynamicRange = ((NKDynamicRangeControl)driver.controlForKey("DYNAMIC_RANGE")).dynamicRange(),
-                data = new byte[lines * samples]
+                dynamicRange = ((NKDynamicRangeControl)driver.controlForKey("DYNAMIC_RANGE")).dynamicRange()
             };
+            FillBData(b, ((NKVGainControl)driver.controlForKey("VGAIN")).NearVGains(), focus.focusDepth());
+            return b;
+        }
+
+        /// <summary>
+        /// Fills b.data with the phantom as seen with b's lines, samples, fan, depth, gain and
+        /// dynamic range, the depth gains vgains (127 neutral) and the focus at focusDepth mm.
+        /// </summary>
+        internal static void FillBData(NKBData b, IList<byte> vgains, double focusDepth)
+        {
+            int lines = b.linePerFrame, samples = b.samplePerLine;
+            double depth = b.nominalDepth;
+            b.data = new byte[lines * samples];
 
             // Gain, depth gain, attenuation and the focus band depend on depth only.
-            List<byte> vgains = ((NKVGainControl)driver.controlForKey("VGAIN")).NearVGains();
-            double focusDepth = focus.focusDepth();
             var offsets = new double[samples];
             for (int j = 0; j < samples; j++)
             {
@@ -129,54 +140,56 @@ namespace NewKit.NewKit
                     b.data[i * samples + j] = (byte)Math.Max(0, Math.Min(255, 255 * (db + b.dynamicRange) / b.dynamicRange));
                 }
             }
-            return b;
         }
 
         /// <summary>
-        /// Flow speed toward the probe at each sample of the colour box (its beams steered by the
-        /// box's steer), as a share of the Nyquist speed, aliased into -1..1; 0 outside the vessel
-        /// and below the wall filter.
+        /// Flow speed toward the probe at each sample of the colour box (lines left..right by
+        /// samples top..bottom, line after line; its beams steered by steer degrees), as a share
+        /// of the Nyquist speed, aliased into -1..1; 0 outside the vessel and below the wall filter.
         /// </summary>
-        private static double[] Flow(NKBData b, NKColorPowerQuadrangleControl box, int prf, double f0, int wfIndex, DateTime time)
+        internal static double[] Flow(NKBData b, int left, int right, int top, int bottom, double steer, int prf, double f0, int wfIndex, DateTime time)
         {
             double nyquist = NKDoppler.Nyquist(prf, f0);
             double pulse = NKDoppler.Pulse(time.TimeOfDay.TotalSeconds);
-            double steer = box.SteerForIndex(box.SteerIndex());
-            int height = box.Bottom() - box.Top() + 1;
-            var flow = new double[(box.Right() - box.Left() + 1) * height];
-            for (int i = box.Left(); i <= box.Right(); i++)
+            int height = bottom - top + 1;
+            var flow = new double[(right - left + 1) * height];
+            for (int i = left; i <= right; i++)
             {
-                for (int j = box.Top(); j <= box.Bottom(); j++)
+                for (int j = top; j <= bottom; j++)
                 {
                     double toward = NKDoppler.Toward(b, i, j, steer) * pulse / nyquist;
                     toward -= 2 * Math.Floor((toward + 1) / 2);
                     if (Math.Abs(toward) > 0.01 * wfIndex)
-                        flow[(i - box.Left()) * height + (j - box.Top())] = toward;
+                        flow[(i - left) * height + (j - top)] = toward;
                 }
             }
             return flow;
         }
 
+        /// <summary>A colour byte: the signed flow, 127 at the Nyquist limit; above gain 85 noise shows as scattered colour.</summary>
+        internal static byte ColorByte(double flow, int gain)
+        {
+            double v = noise.NextDouble() < (gain - 85) / 300.0 ? noise.NextDouble() * 2 - 1 : flow;
+            return (byte)(sbyte)Math.Round(v * 127);
+        }
+
+        /// <summary>A power byte: power shows where blood flows, not which way or how fast.</summary>
+        internal static byte PowerByte(double flow, int gain)
+        {
+            double power = flow != 0 ? 0.5 + gain / 200.0 : 0;
+            if (noise.NextDouble() < (gain - 85) / 300.0)
+                power = noise.NextDouble() * 0.5;
+            return (byte)Math.Min(255, power * 255);
+        }
+
         private static NKColorData MakeColorData(NKDriver driver, NKBData b, DateTime time)
         {
-            return MakeBoxData<NKColorData>(driver, b, time, (flow, gain) =>
-            {
-                // Above gain 85 noise shows as scattered colour.
-                double v = noise.NextDouble() < (gain - 85) / 300.0 ? noise.NextDouble() * 2 - 1 : flow;
-                return (byte)(sbyte)Math.Round(v * 127);
-            });
+            return MakeBoxData<NKColorData>(driver, b, time, ColorByte);
         }
 
         private static NKPowerData MakePowerData(NKDriver driver, NKBData b, DateTime time)
         {
-            // Power shows where blood flows, not which way or how fast.
-            return MakeBoxData<NKPowerData>(driver, b, time, (flow, gain) =>
-            {
-                double power = flow != 0 ? 0.5 + gain / 200.0 : 0;
-                if (noise.NextDouble() < (gain - 85) / 300.0)
-                    power = noise.NextDouble() * 0.5;
-                return (byte)Math.Min(255, power * 255);
-            });
+            return MakeBoxData<NKPowerData>(driver, b, time, PowerByte);
         }
 
         /// <summary>
@@ -189,7 +202,7 @@ namespace NewKit.NewKit
             var wf = (NKColorPowerWFControl)driver.controlForKey("COLOR_POWER_WF");
             double f0 = ((NKColorF0Control)driver.controlForKey("COLOR_F0")).F0();
             int gain = ((NKColorPowerGainControl)driver.controlForKey("COLOR_POWER_GAIN")).gain();
-            double[] flow = Flow(b, box, prf.prf(), f0, wf.wfIndex(), time);
+            double[] flow = Flow(b, box.Left(), box.Right(), box.Top(), box.Bottom(), box.SteerForIndex(box.SteerIndex()), prf.prf(), f0, wf.wfIndex(), time);
             var data = new byte[flow.Length];
             for (int n = 0; n < flow.Length; n++)
             {
