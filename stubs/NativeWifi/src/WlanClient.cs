@@ -58,8 +58,8 @@ namespace NativeWifi
     internal static class SimulatedAdapter
     {
         internal static readonly object Lock = new object();
-        // The first two are the simulated NewKit probes (stubs/NewKit NKMonitor), the last a plain access point.
-        internal static readonly string[] NetworksInRange = { "SC-1C 1A2B3C4D", "SL-6P 5E6F7A8B", "Clinic-Office" };
+        // The simulated NewKit probes (stubs/NewKit NKMonitor), the simulated old probe (stubs/OldUSKit USManager) and a plain access point.
+        internal static readonly string[] NetworksInRange = { "SC-1C 1A2B3C4D", "SL-6P 5E6F7A8B", "SX-1C 9C8D7E6F", "Clinic-Office" };
         internal static readonly HashSet<string> Profiles = new HashSet<string>();
         internal static string ConnectedProfile;
         internal static event Action<Wlan.WlanNotificationData, Wlan.WlanConnectionNotificationData> Notification;

@@ -1,7 +1,11 @@
 // Stand-in for the old probe kit's drivers (OldUSKit.dll). A driver talked to one connected old
-// probe; that hardware is not here, so these drivers only hold the values set on them, kept within
-// the ranges of the probe's tables (ProbeTable.cs).
+// probe; that hardware is a device, so these drivers hold the values set on them, kept within the
+// ranges of the probe's tables (ProbeTable.cs), and the simulated probe's driver (see USManager)
+// computes its frames from them: the phantom, flow and PW spectrum of the simulated NewKit probe
+// (stubs/NewKit NKFrameMaker, NKPWMaker), seen with this probe's lines, fan and depth.
 using System;
+using System.Linq;
+using NewKit.NewKit;
 using USModels;
 
 namespace OldUSKit.OldUSKit
@@ -10,8 +14,9 @@ namespace OldUSKit.OldUSKit
     {
         public USProbe theProbe;
         protected ProbeMode mode = ProbeMode.M_2D;
-        protected int gain = 128, zoom, wifiChannel;
-        protected bool live;
+        // Gain within the range the program keeps (30-105); a connected probe starts live.
+        protected int gain = 80, zoom, wifiChannel;
+        protected bool live = true;
 
         public USDriver(USProbe probe) { theProbe = probe; }
 
@@ -22,7 +27,7 @@ namespace OldUSKit.OldUSKit
         public bool IsLive() => live;
         public void ToggleLive() { live = !live; }
         public int GetGain() => gain;
-        public void SetGain(int g) { gain = Clamp(g, 0, 255); }
+        public void SetGain(int g) { gain = Clamp(g, 30, 105); }
         public void IncGain() => SetGain(gain + 4);
         public void DecGain() => SetGain(gain - 4);
         public int GetZoom() => zoom;
@@ -56,14 +61,53 @@ namespace OldUSKit.OldUSKit
         public void SetVGain(int value, int index) { vgain[index] = Clamp(value, 0, 255); }
         public int getAcousticalPower() => acousticalPower;
         public void setAcousticalPower(int power) { acousticalPower = Clamp(power, 0, 100); }
+
+        /// <summary>The echo lines at the zoom's depth, gain, depth gains, focus and dynamic range.</summary>
+        internal NKBData MakeBData()
+        {
+            USProbe probe = theProbe.GetCurrentProbe();
+            USProbe.IMAGING_PARAMETER p = probe.imagingParameter;
+            double[] focusTable = ((USEnhanceProbe)probe).enhanceParameter.focusPos;
+            int z = zoom;
+            var b = new NKBData
+            {
+                linePerFrame = p.lineCount, samplePerLine = p.sampleCount, deadRadius = p.deadRegion, scanAngle = p.sectorAngle,
+                ZoomIndex = z, nominalDepth = p.namicDepth[z], gain = gain, dynamicRange = dynamicRange
+            };
+            NKFrameMaker.FillBData(b, vgain.Select(v => (byte)v).ToList(), focusTable[Clamp(focusPos, 0, focusTable.Length - 1)]);
+            return b;
+        }
+
+        /// <summary>The frame the probe sends now: B mode.</summary>
+        internal virtual USRawImage CaptureImage()
+        {
+            DateTime time = DateTime.Now;
+            return Fill(new USEnhanceImage(), MakeBData(), time);
+        }
+
+        protected USEnhanceImage Fill(USEnhanceImage image, NKBData b, DateTime time)
+        {
+            image.rawData = b.data;
+            image.timeCap = time;
+            image.gain = b.gain;
+            image.zoom = b.ZoomIndex;
+            image.probeCap = theProbe;
+            image.harmonic = harmonic;
+            image.enhanceLevel = enhanceLevel;
+            image.dynamicRange = b.dynamicRange;
+            image.focusPos = focusPos;
+            return image;
+        }
     }
 
     /// <summary>Driver of the older colour probes (USColorProbe): box and gate set directly.</summary>
     public class USColorDriver : USEnhanceDriver
     {
-        protected int bcGain = 100, bcLineStart, bcLineEnd, bcStartPoint, bcVolume, bcSteer;
-        protected int bdGain = 100, bdLinePos, bdStartPoint, bdVolume = 64, bdSteer, bdAngle;
+        protected int bcGain = 80, bcLineStart, bcLineEnd, bcStartPoint, bcVolume, bcSteer;
+        protected int bdGain = 80, bdLinePos, bdStartPoint, bdVolume = 64, bdSteer, bdAngle;
         protected int bcFocusPos, bdFocusPos, bdDynamicRange = 50;
+        private readonly NKPWMaker pwMaker = new NKPWMaker();
+        private byte[] waveHistory = new byte[0];
 
         public USColorDriver(USProbe probe) : base(probe)
         {
@@ -97,6 +141,71 @@ namespace OldUSKit.OldUSKit
         public void SetBCFocusPos(int pos) { bcFocusPos = pos; }
         public void SetBDFocusPos(int pos) { bdFocusPos = pos; }
         public void SetBDDynamicRange(int dr) { bdDynamicRange = dr; }
+
+        /// <summary>
+        /// The frame the probe sends now: with the B lines, in M_COLOR the flow in the colour box
+        /// (16 measured lines and all lines), in M_PDI its power, in M_PW the spectrum and sound at
+        /// the gate; the PRF is the zoom's.
+        /// </summary>
+        internal override USRawImage CaptureImage()
+        {
+            DateTime time = DateTime.Now;
+            ProbeMode frameMode = mode;
+            NKBData b = MakeBData();
+            IMAGING_COLOR_PARAMETER c = ((USColorProbe)theProbe.GetCurrentProbe()).colorParameter;
+            int prf = c.PRF[b.ZoomIndex], left = bcLineStart, right = bcLineEnd, top = bcStartPoint, bottom = bcStartPoint + bcVolume;
+            int[] lines = Enumerable.Range(0, 16).Select(k => left + k * (right - left) / 15).ToArray();
+            switch (frameMode)
+            {
+                case ProbeMode.M_COLOR:
+                    sbyte[] flow = NKFrameMaker.Flow(b, left, right, top, bottom, bcSteer, prf, c.f0, 0, time).Select(v => (sbyte)NKFrameMaker.ColorByte(v, bcGain)).ToArray();
+                    return Fill(new USColorImage { rawColor = new USRawColor
+                    {
+                        colorData = Sent(flow, lines, left, bottom - top + 1), interpolatedColorData = flow, lines = lines, sampleStart = top, sampleEnd = bottom,
+                        lineStart = left, lineEnd = right, steerDegree = bcSteer, gain = bcGain, focusPos = bcFocusPos
+                    } }, b, time);
+                case ProbeMode.M_PDI:
+                    byte[] power = NKFrameMaker.Flow(b, left, right, top, bottom, bcSteer, prf, c.f0, 0, time).Select(v => NKFrameMaker.PowerByte(v, bcGain)).ToArray();
+                    return Fill(new USPowerImage { rawPower = new USRawPower
+                    {
+                        powerData = Sent(power, lines, left, bottom - top + 1), interpolatedPowerData = power, lines = lines, sampleStart = top, sampleEnd = bottom,
+                        lineStart = left, lineEnd = right, steerDegree = bcSteer, gain = bcGain, focusPos = bcFocusPos
+                    } }, b, time);
+                case ProbeMode.M_PW:
+                    return Fill(new USPWImage { rawPW = MakePW(b, prf, c.f0, time) }, b, time);
+            }
+            return Fill(new USEnhanceImage(), b, time);
+        }
+
+        /// <summary>The box lines (of height samples each) that the probe measures; it fills in the lines between.</summary>
+        private static T[] Sent<T>(T[] box, int[] lines, int left, int height)
+        {
+            return lines.SelectMany(l => box.Skip((l - left) * height).Take(height)).ToArray();
+        }
+
+        /// <summary>
+        /// The spectrum and sound at the gate since the last frame; the spectrum lines (without
+        /// the 0xFF filler) also join the last 4 s of spectrum, which the probe sends for display.
+        /// </summary>
+        private USRawPw MakePW(NKBData b, int prf, double f0, DateTime time)
+        {
+            NKPWData pw = pwMaker.MakePWData(b, bdLinePos, bdStartPoint, bdStartPoint + bdVolume, bdSteer, prf, bdGain, bdDynamicRange, f0, time);
+            byte[] lines = Enumerable.Range(0, pw.waveData.Length / 128).Where(l => pw.waveData[l * 128] != 0xFF).SelectMany(l => pw.waveData.Skip(l * 128).Take(128)).ToArray();
+            int window = pw.waveSampleRate * 4 * 128, added = Math.Min(window, lines.Length);
+            var history = new byte[window];
+            if (waveHistory.Length == window)
+            {
+                Array.Copy(waveHistory, added, history, 0, window - added);
+            }
+            Array.Copy(lines, lines.Length - added, history, window - added, added);
+            waveHistory = history;
+            return new USRawPw
+            {
+                pwData = pw.rawData, pwAudioData = pw.audioData, pwWaveData = history, audioSampleRate = pw.audioSampleRate, pwLineCount = window / 128, pwLineLength = 128,
+                linePos = bdLinePos, sampleStart = bdStartPoint, sampleEnd = bdStartPoint + bdVolume, sampleVolume = bdVolume,
+                steerDegree = bdSteer, angle = bdAngle, gain = bdGain, focusPos = bdFocusPos
+            };
+        }
     }
 
     /// <summary>Driver of the colour-ex probes: steer, PRF, wall filter and gate size are table indices.</summary>

@@ -1,8 +1,15 @@
-// Stand-in for the old probe kit's USManager (OldUSKit.dll): the old probes' WiFi/USB link is a
-// device that is not here, so scanning finds no probe and no driver is ever connected.
+// Stand-in for the old probe kit's USManager (OldUSKit.dll). The old probes' WiFi/USB link is a
+// device, so this is a plain stand-in with one simulated old probe: the colour probe SX-1C
+// (USProbeSX1C, B, colour, power and PW), SSID "SX-1C 9C8D7E6F", on WiFi only. A scan for its
+// network (an SSID it begins with) finds it and connects its driver; every 50 ms on a timer thread
+// the probe then reports live/freeze changes and, while live, sends a frame that the driver
+// computes from its settings (Drivers.cs).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using System.Threading;
+using OldUSKit.SmartUSTools;
 using USModels;
 
 namespace OldUSKit.OldUSKit
@@ -20,11 +27,21 @@ namespace OldUSKit.OldUSKit
 
     public class USManager
     {
+        /// <summary>The simulated old probe's SSID; its second word is long, as WiFi probes' are.</summary>
+        internal const string SimulatedSSID = "SX-1C 9C8D7E6F";
+        private const int FramePeriod = 50;
+
         private static USManager instance;
         private static readonly object _lock = new object();
         private readonly List<IUSManagerObserver> observers = new List<IUSManagerObserver>();
+        private readonly object tickLock = new object();
+        private readonly object stateLock = new object();
         private string[] supportProbes = new string[0];
         private USDriver currentDriver;
+        private Timer timer;
+        private string wantedSSID;
+        private bool wantUSB;
+        private bool reportedLive;
 
         /// <summary>disp is the program's WPF Dispatcher; nothing here needs it.</summary>
         public static USManager GetInstance(object disp = null)
@@ -41,9 +58,12 @@ namespace OldUSKit.OldUSKit
 
         public void RegisteObserver(IUSManagerObserver observer)
         {
-            if (observer != null && !observers.Contains(observer))
+            lock (observers)
             {
-                observers.Add(observer);
+                if (observer != null && !observers.Contains(observer))
+                {
+                    observers.Add(observer);
+                }
             }
         }
 
@@ -53,12 +73,126 @@ namespace OldUSKit.OldUSKit
         }
 
         /// <summary>
-        /// Starts or stops looking for an old probe (one of the supported models, by WiFi SSID or
-        /// on USB). No old probe can be attached here, so a scan finds nothing and no observer is
-        /// called.
+        /// Starts looking for the old probe whose SSID begins with ssid, on WiFi or USB (does
+        /// nothing while a scan runs), or stops looking and disconnects the probe. Only the
+        /// simulated probe's own network finds it: an empty SSID or USB finds none.
         /// </summary>
         public void ScanProbe(bool scan, string ssid, bool isUSB)
         {
+            if (scan)
+            {
+                lock (stateLock)
+                {
+                    if (timer == null)
+                    {
+                        wantedSSID = ssid;
+                        wantUSB = isUSB;
+                        timer = new Timer(Tick, null, FramePeriod, FramePeriod);
+                    }
+                }
+                return;
+            }
+            USDriver oldDriver;
+            lock (stateLock)
+            {
+                timer?.Dispose();
+                timer = null;
+                oldDriver = currentDriver;
+                currentDriver = null;
+            }
+            if (oldDriver != null)
+            {
+                Notify(o => o.OnProbeConnection(false));
+            }
+        }
+
+        private void Tick(object state)
+        {
+            // A tick still running when the next is due makes that one skip.
+            if (!Monitor.TryEnter(tickLock))
+            {
+                return;
+            }
+            try
+            {
+                USDriver driver = currentDriver;
+                if (timer == null)
+                {
+                    return;
+                }
+                if (driver == null)
+                {
+                    Connect();
+                }
+                else
+                {
+                    Run((USEnhanceDriver)driver);
+                }
+            }
+            catch (Exception)
+            {
+                // An exception must not end the timer thread (it would end the program).
+            }
+            finally
+            {
+                Monitor.Exit(tickLock);
+            }
+        }
+
+        private void Connect()
+        {
+            if (wantUSB || string.IsNullOrEmpty(wantedSSID) || !SimulatedSSID.StartsWith(wantedSSID) || !supportProbes.Contains(SimulatedSSID.Split(' ')[0]))
+            {
+                return;
+            }
+            USProbe probe = USProbeFactory.MakeProbeWithSSID(SimulatedSSID);
+            Notify(o => o.OnProbeFound(probe));
+            var driver = new USColorDriver(probe);
+            lock (stateLock)
+            {
+                if (timer == null)
+                {
+                    return;
+                }
+                currentDriver = driver;
+            }
+            reportedLive = false;
+            Notify(o => o.OnProbeConnection(true));
+        }
+
+        private void Run(USEnhanceDriver driver)
+        {
+            bool live = driver.IsLive();
+            if (live != reportedLive)
+            {
+                reportedLive = live;
+                Notify(o => o.OnProbeLive(live));
+            }
+            if (live)
+            {
+                USRawImage image = driver.CaptureImage();
+                Notify(o => o.OnImageCaptured(image));
+            }
+        }
+
+        private void Notify(Action<IUSManagerObserver> call)
+        {
+            IUSManagerObserver[] targets;
+            lock (observers)
+            {
+                targets = observers.ToArray();
+            }
+            foreach (var observer in targets)
+            {
+                try
+                {
+                    call(observer);
+                }
+                catch (Exception)
+                {
+                    // One failing observer must not keep the others from their call-backs.
+                }
+            }
         }
 
         public USDriver GetCurrentDriver() => currentDriver;
