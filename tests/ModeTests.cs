@@ -87,6 +87,25 @@ namespace Tests
             });
         }
 
+        [Fact]
+        public void OldProbeSendsEachModeAsItsOldKitImage()
+        {
+            // As the WiFi window starts it after joining the old probe's network.
+            WithProbe("SX-1C 9C8D7E6F", (manager, probe) =>
+            {
+                Assert.IsType<OldOperateProbe>(probe);
+                Next<EVRELIORawImage>(f => f.GetType() == typeof(EVRELIOEnhanceImage));
+                var box = probe.SetColorRectangle(40, 80, 150, 300, false);
+                probe.SetDriverMode(ProbeMode.MODE_COLOR);
+                EVRELIOColorImage colour = Next<EVRELIOColorImage>(f => true);
+                Assert.Equal(box, (colour.RawColor.LineStart, colour.RawColor.LineEnd, colour.RawColor.SampleStart, colour.RawColor.SampleEnd));
+                probe.SetDriverMode(ProbeMode.MODE_PDI);
+                Next<EVRELIOPowerImage>(f => true);
+                probe.SetDriverMode(ProbeMode.PW);
+                Assert.NotEmpty(Next<SUSPWImage>(f => true).rawPW.pwWaveData);
+            });
+        }
+
         /// <summary>Each spectrum line of the frame (before the 0xFF filler): its time and its highest bin, either way, above the noise.</summary>
         private static IEnumerable<(DateTime time, int shift)> Spectrum(SUSPWExImage frame)
         {
