@@ -18,15 +18,6 @@ namespace IxlaRio
     /// </summary>
     public static class NeedleSolver
     {
-        /// <summary>
-        /// The 48 values (16 sensors × x,y,z in their own axes, calibrated counts) that a dipole at magnet
-        /// with the given moment makes; no earth field.
-        /// </summary>
-        public static double[] SensorField(double[] positions, double[] directions, double[] magnet, double[] moment)
-        {
-            return Field(positions, Rotations(directions), magnet, moment);
-        }
-
         private static double[] Field(double[] positions, double[][,] rotations, double[] magnet, double[] moment)
         {
             double[] field = new double[48];

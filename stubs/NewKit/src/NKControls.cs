@@ -295,28 +295,26 @@ namespace NewKit.NewKit
         }
     }
 
-    /// <summary>Transducer control of the flexible USB probes, whose transducers can be switched off.</summary>
+    /// <summary>
+    /// Transducer control of the flexible USB probes, whose transducers can be switched off. No
+    /// simulated probe has one: it is here for NKOperateProbe's cast.
+    /// </summary>
     public class NKTransducerControlUSB_Flexible : NKTransducerControl
     {
-        private readonly bool[] enabled;
+        private NKTransducerControlUSB_Flexible() : base(new string[0]) { }
 
-        internal NKTransducerControlUSB_Flexible(string[] keys, bool[] enabled) : base(keys)
-        {
-            this.enabled = enabled;
-        }
-
-        public bool[] TransducerEnable() { return enabled; }
+        public bool[] TransducerEnable() { return new bool[0]; }
     }
 
-    /// <summary>Transducer control of the F800 USB probes, which lists its transducers.</summary>
+    /// <summary>
+    /// Transducer control of the F800 USB probes, which lists its transducers. No simulated probe
+    /// has one: it is here for NKOperateProbe's cast.
+    /// </summary>
     public class NKTransducerControlUSB_F800 : NKTransducerControl
     {
-        public readonly List<global::NewKit.NKModel.NKTransducerInner> transducers;
+        public readonly List<global::NewKit.NKModel.NKTransducerInner> transducers = new List<global::NewKit.NKModel.NKTransducerInner>();
 
-        internal NKTransducerControlUSB_F800(string[] keys) : base(keys)
-        {
-            transducers = keys.Select(k => new global::NewKit.NKModel.NKTransducerInner(k)).ToList();
-        }
+        private NKTransducerControlUSB_F800() : base(new string[0]) { }
     }
 
     public class NKWiFiChannelControl : NKControl
@@ -625,17 +623,11 @@ namespace NewKit.NewKit
         public double steerForIndex(int index) { return steers[Math.Max(minimum, Math.Min(maximum, index))]; }
     }
 
+    /// <summary>The biopsy enhancement: the simulated frames do not show it.</summary>
     public class NKBiopsyEnhanceControl : NKControl
     {
-        private bool biopsy;
-        private double angle;
-        private double position;
-
         public void SetBiopsyEnhance(bool biopsy, double angle, double position)
         {
-            this.biopsy = biopsy;
-            this.angle = angle;
-            this.position = position;
             changed();
         }
     }
@@ -690,21 +682,16 @@ namespace NewKit.NewKit
         }
     }
 
-    /// <summary>The image units (transducer tags) a multi-unit probe images with.</summary>
+    /// <summary>
+    /// The image units (transducer tags) a multi-unit probe images with. No simulated probe has
+    /// one: it is here for the casts of NKManager and NKOperateProbe.
+    /// </summary>
     public class NKImageUnitCheckerControl : NKControl
     {
-        private readonly string[] unitKeys;
-        private List<int> units = new List<int> { 0 };
+        private NKImageUnitCheckerControl() { }
 
-        internal NKImageUnitCheckerControl(string[] unitKeys) { this.unitKeys = unitKeys; }
-
-        public List<int> nearImageUnitList() { return units; }
-        public string imageUnitKeyWithTag(int tag) { return unitKeys[tag]; }
-
-        public void setImageUnitList(List<int> tags)
-        {
-            units = tags.ToList();
-            changed();
-        }
+        public List<int> nearImageUnitList() { return new List<int>(); }
+        public string imageUnitKeyWithTag(int tag) { return null; }
+        public void setImageUnitList(List<int> tags) { }
     }
 }

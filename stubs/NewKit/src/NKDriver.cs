@@ -85,14 +85,11 @@ namespace NewKit.NewKit
         /// <summary>Parameters of the last frame; "tag" is its transducer index.</summary>
         public Dictionary<string, object> frame_param_dic = new Dictionary<string, object>();
 
-        private int controlTransIndex;
-
         internal NKDriverInnerNT2(NKProbeInner probe) : base(probe, false) { }
 
-        /// <summary>Picks the transducer that the controls act on.</summary>
+        /// <summary>Picks the transducer that the controls act on: the simulated probes have one.</summary>
         public void setCurrentControlTransIndex(int index)
         {
-            controlTransIndex = index;
         }
 
         internal override NKRawImage captureImage()
@@ -111,14 +108,11 @@ namespace NewKit.NKUSB.UX2H
     /// <summary>The driver of a probe on USB.</summary>
     public class NKDriverInnerUSB_UX2H : NKDriver
     {
-        private int controlTransIndex;
-
         internal NKDriverInnerUSB_UX2H(NKProbeInner probe) : base(probe, true) { }
 
-        /// <summary>Picks the transducer that the controls act on.</summary>
+        /// <summary>Picks the transducer that the controls act on: the simulated probes have one.</summary>
         public void setCurrentControlTransIndex(int index)
         {
-            controlTransIndex = index;
         }
     }
 }
