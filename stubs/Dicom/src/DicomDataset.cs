@@ -242,9 +242,7 @@ namespace Dicom
         public static readonly DicomUID ImplicitVRLittleEndian = new DicomUID("1.2.840.10008.1.2");
         public static readonly DicomUID ExplicitVRLittleEndian = new DicomUID("1.2.840.10008.1.2.1");
         public static readonly DicomUID JPEGBaseline1 = new DicomUID("1.2.840.10008.1.2.4.50");
-        public static readonly DicomUID Verification = new DicomUID("1.2.840.10008.1.1");
         public static readonly DicomUID MediaStorageDirectoryStorage = new DicomUID("1.2.840.10008.1.3.10");
-        public static readonly DicomUID StudyRootQueryRetrieveInformationModelFIND = new DicomUID("1.2.840.10008.5.1.4.1.2.2.1");
         public static readonly DicomUID ModalityWorklistInformationModelFIND = new DicomUID("1.2.840.10008.5.1.4.31");
 
         private DicomUID(string uid)

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Security;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
@@ -27,10 +26,6 @@ namespace Dicom.Network
 
     public enum DicomQueryRetrieveLevel
     {
-        Patient,
-        Study,
-        Series,
-        Image,
         Worklist
     }
 
@@ -189,15 +184,11 @@ namespace Dicom.Network
     {
         public delegate void ResponseDelegate(DicomCFindRequest request, DicomCFindResponse response);
 
-        /// <summary>A query on the Modality Worklist model (level Worklist) or the Study Root model; the identifier goes in Dataset.</summary>
+        /// <summary>A query on the Modality Worklist model (the program's only level); the identifier goes in Dataset.</summary>
         public DicomCFindRequest(DicomQueryRetrieveLevel level, DicomPriority priority = DicomPriority.Medium)
-            : base(0x0020, level == DicomQueryRetrieveLevel.Worklist ? DicomUID.ModalityWorklistInformationModelFIND : DicomUID.StudyRootQueryRetrieveInformationModelFIND, priority)
+            : base(0x0020, DicomUID.ModalityWorklistInformationModelFIND, priority)
         {
             Dataset = new DicomDataset();
-            if (level != DicomQueryRetrieveLevel.Worklist)
-            {
-                Dataset.Add(DicomTag.QueryRetrieveLevel, level.ToString().ToUpperInvariant());
-            }
         }
 
         /// <summary>Called for each response: every pending one with a match, then the final one.</summary>
@@ -346,13 +337,8 @@ namespace Dicom.Network
             {
                 tcp.ConnectAsync(host, port).WaitAsync(TimeSpan.FromMilliseconds(millisecondsTimeout)).GetAwaiter().GetResult();
                 tcp.ReceiveTimeout = millisecondsTimeout;
+                // The program never asks for TLS (useTls is always false).
                 Stream stream = tcp.GetStream();
-                if (useTls)
-                {
-                    SslStream ssl = new SslStream(stream);
-                    ssl.AuthenticateAsClient(host);
-                    stream = ssl;
-                }
 
                 WritePdu(stream, 0x01, AssociateRequest(callingAe, calledAe, contexts));
                 (byte type, byte[] body) = ReadPdu(stream);
