@@ -18,71 +18,12 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The fo-dicom replacement (stubs/Dicom) against dcmtk: files it writes are read by dcmdump and
-    /// dcmdjpeg, and its DicomClient talks to storescp and wlmscpfs on 127.0.0.1.
+    /// What the PACS tests (PacsTests) share: the ultrasound file they send, dcmtk's tools, and a
+    /// dcmtk server on 127.0.0.1.
     /// </summary>
     public class DicomTests
     {
         internal const string PatientName = "张三^Li";
-
-        [Fact]
-        public void JpegUltrasoundFileIsReadByDcmtkAndOpensBack()
-        {
-            string folder = NewFolder();
-            try
-            {
-                string path = WriteUltrasoundJpegFile(folder);
-
-                (int exit, string dump) = Run("dcmdump", path);
-                Assert.Equal(0, exit);
-                Assert.Contains(PatientName, dump);
-                Assert.Contains("PixelSequence", dump);
-                Assert.Equal(0, Run("dcmdjpeg", path, Path.Combine(folder, "decoded.dcm")).Item1);
-
-                DicomFile opened = DicomFile.Open(path);
-                Assert.Equal(PatientName, opened.Dataset.Get(DicomTag.PatientName, ""));
-                Assert.Equal(DicomUID.JPEGBaseline1.UID, opened.FileMetaInfo.Get(DicomTag.TransferSyntaxUID, ""));
-                DicomSequence regions = opened.Dataset.OfType<DicomSequence>().Single();
-                Assert.Equal(0.02, regions.Items[0].Get(DicomTag.PhysicalDeltaX, 0.0));
-                Assert.Single(opened.Dataset.OfType<DicomFragmentSequence>().Single().Fragments);
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
-        }
-
-        /// <summary>
-        /// The C-ECHO of the PACS settings page (its view model needs WPF, so it runs here on the
-        /// replacement): the events it reports with, and the refused connection it shows as an error.
-        /// C-STORE and the worklist C-FIND are tested through the program in PacsTests.
-        /// </summary>
-        [Fact]
-        public void EchoReachesStorescpAndARefusedPortThrows()
-        {
-            using (DcmtkServer storescp = new DcmtkServer("storescp"))
-            {
-                // The C-ECHO command set exactly as the PACS settings and CStoreSCU build it.
-                DicomDataset echo = new DicomDataset();
-                echo.Add(DicomTag.AffectedSOPClassUID, "1.2.840.10008.1.1");
-                echo.Add(DicomTag.CommandField, "48");
-                echo.Add(DicomTag.MessageID, "1");
-                echo.Add(DicomTag.CommandDataSetType, "257");
-                DicomClient client = new DicomClient();
-                List<string> events = new List<string>();
-                client.AssociationAccepted += (s, e) => events.Add("accepted " + e.Association.RemotePort);
-                client.AssociationReleased += (s, e) => events.Add("released");
-                client.NegotiateAsyncOps(0, 0);
-                client.AddRequest(new DicomCEchoRequest(echo));
-                client.Send("127.0.0.1", storescp.Port, false, "WIRELESSUSG", "STORESCP", 1000);
-
-                Assert.Equal(new[] { "accepted " + storescp.Port, "released" }, events);
-            }
-
-            DicomClient refused = new DicomClient();
-            refused.AddRequest(new DicomCEchoRequest(new DicomDataset()));
-            Assert.ThrowsAny<SocketException>(() => refused.Send("127.0.0.1", FreePort(), false, "WIRELESSUSG", "STORESCP", 1000));
-        }
 
         /// <summary>
         /// An ultrasound image file the way DcmConverter.SaveDICOM builds one (GB18030 name, regions

@@ -16,23 +16,26 @@ namespace Tests
         [Fact]
         public void EnhancerLeavesLevelZeroAloneAndSharpensAtHigherLevels()
         {
+            // Lines (of height samples) in bands of 8 at level 60 and 8 at level 160.
             const int width = 128, height = 256;
             byte[] frame = new byte[width * height];
-            Random random = new Random(7);
             for (int i = 0; i < frame.Length; i++)
             {
-                frame[i] = (byte)((i / height % 16 < 8 ? 60 : 160) + random.Next(40));
+                frame[i] = (byte)(i / height % 16 < 8 ? 60 : 160);
             }
             CSParallelEI enhancer = CSParallelEI.GetInstance();
             enhancer.SetEnhanceMode(1);
             enhancer.SetEnhanceLevel(0);
             Assert.Same(frame, enhancer.EnhanceImage(frame, width, height));
 
-            byte[] original = (byte[])frame.Clone();
             enhancer.SetEnhanceLevel(2);
+            // A flat field has no detail to sharpen: it comes back at its level.
+            byte[] flat = Enumerable.Repeat((byte)100, width * height).ToArray();
+            Assert.All(enhancer.EnhanceImage(flat, width, height), b => Assert.Equal(100, b));
+            // At an edge (lines 7 | 8) the dark side is pushed below 60 and the bright side above 160.
             byte[] enhanced = enhancer.EnhanceImage(frame, width, height);
-            Assert.Equal(original.Length, enhanced.Length);
-            Assert.NotEqual(original, enhanced);
+            Assert.InRange(enhanced[7 * height + 100], 0, 59);
+            Assert.InRange(enhanced[8 * height + 100], 161, 255);
         }
 
         [Fact]

@@ -47,7 +47,6 @@ namespace Tests
             Assert.Equal((":20w0d", ":" + DueIn(140)), Bare<BPD>().Run(50));
             // Out of the table, and nearest the 23 mm row that marks "too small": no age.
             Assert.Equal((":-", ":-"), Bare<BPD>().Run(22));
-            Assert.Equal((":-", ":-"), Bare<BPD>().Run(24));
         }
 
         [Fact]

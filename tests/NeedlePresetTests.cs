@@ -7,6 +7,8 @@ using Xunit;
 
 namespace Tests
 {
+    // In ExamPresetTests' collection: that test moves the working directory, this one writes a relative path.
+    [Collection("NKIxlaRio")]
     public class NeedlePresetTests
     {
         [Fact]

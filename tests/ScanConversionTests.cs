@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using ScanConversion.ScanConversionPackage;
 using USModels;
 using Xunit;
@@ -73,13 +74,15 @@ namespace Tests
         }
 
         [Fact]
-        public void PseudoColorPalettesDiffer()
+        public void PseudoColorPalettesRaiseEachChannelToItsGamma()
         {
             SCGrayImage bar = SCSpirit.NULL.getGrayBar();
             NKImageMetaBGRA gray = SCPseudoColor.convert(bar, 0), tinted = SCPseudoColor.convert(bar, 5);
+            // Row 128 of the bar is level 127; palette 5's gammas are R 1.2, G 0.8, B 1.2, so
+            // 255 * (127 / 255)^1.2 = 110 and 255 * (127 / 255)^0.8 = 146 (stored B, G, R).
             int mid = 128 * 16 * 4;
-            Assert.Equal(gray.Pixels[mid], gray.Pixels[mid + 2]);
-            Assert.NotEqual(gray.Pixels, tinted.Pixels);
+            Assert.Equal(new byte[] { 127, 127, 127 }, gray.Pixels.Skip(mid).Take(3));
+            Assert.Equal(new byte[] { 110, 146, 110 }, tinted.Pixels.Skip(mid).Take(3));
         }
     }
 }

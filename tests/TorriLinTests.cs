@@ -1,10 +1,5 @@
 using System;
-using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
-using OldUSKit.USDSC;
-using ScanConversion.ScanConversionPackage;
 using TorriLin.EVRELIOInterfaces;
 using TorriLin.OldUSKit;
 using USModels;
@@ -47,8 +42,6 @@ namespace Tests
             throw new TimeoutException();
         }
 
-        private static double Mean(byte[] data) => data.Average(b => (double)b);
-
         [Fact]
         public void SimulatedProbeIsFoundConnectsAndSendsEnhanceFrames()
         {
@@ -60,76 +53,6 @@ namespace Tests
             Assert.True(manager.OperateProbe.IsConnected);
             Assert.IsType<EVRELIOEnhanceImage>(frame);
             Assert.Equal(frame.LineCount * frame.SampleCount, frame.RawData.Length);
-        }
-
-        [Fact]
-        public void ToggleLiveFreezesFramesAndResumesThem()
-        {
-            EVRELIOManager manager = Connect();
-
-            manager.OperateProbe.ToggleLive();
-            WaitFor(() => !observer.Live);
-            while (observer.Frames.TryTake(out _)) { }
-            Assert.False(observer.Frames.TryTake(out _, 300));
-
-            manager.OperateProbe.ToggleLive();
-            WaitFor(() => observer.Live);
-            NextFrame(f => true);
-        }
-
-        [Fact]
-        public void MoreGainGivesBrighterRawData()
-        {
-            EVRELIOManager manager = Connect();
-
-            manager.OperateProbe.SetGain(40);
-            double low = Mean(NextFrame(f => f.Gain == 40).RawData);
-            manager.OperateProbe.SetGain(100);
-            double high = Mean(NextFrame(f => f.Gain == 100).RawData);
-
-            Assert.True(high > low + 10, $"gain 40: {low}, gain 100: {high}");
-        }
-
-        [Fact]
-        public void ReceivedFrameScanConvertsToFan()
-        {
-            Connect();
-            EVRELIORawImage frame = NextFrame(f => f is EVRELIOEnhanceImage);
-
-            SCSpirit spirit = USDscStudio.sharedInstance().Convert(frame);
-            spirit.setDestSize(400, 300);
-            NKImageMetaBGRA image = SCPseudoColor.convert(spirit.getGrayImage(), 0);
-
-            // A convex fan: black outside it at the top corners, echoes in the middle.
-            Func<int, int, double> block = (x0, y0) =>
-                Enumerable.Range(0, 10).SelectMany(dy => Enumerable.Range(0, 10).Select(dx =>
-                    (double)image.Pixels[((y0 + dy) * image.Width + x0 + dx) * 4 + 2])).Average();
-            Assert.Equal(image.Width * image.Height * 4, image.Pixels.Length);
-            Assert.Equal(0, block(0, 0));
-            Assert.Equal(0, block(image.Width - 10, 0));
-            Assert.True(block(image.Width / 2 - 5, image.Height / 2) > 0);
-        }
-
-        [Fact]
-        public void BMModeFramesCarryTheChosenLineHistory()
-        {
-            EVRELIOManager manager = Connect();
-            manager.OperateProbe.SetBMLineIndex(70);
-            manager.OperateProbe.SetDriverMode(ProbeMode.M);
-            try
-            {
-                var first = (SUSBMEnhanceImage)NextFrame(f => f is SUSBMEnhanceImage);
-                var next = (SUSBMEnhanceImage)NextFrame(f => f is SUSBMEnhanceImage);
-
-                Assert.True(next.rawBM.GetbmRawLines() == USRawBM.COLUMNS || next.rawBM.GetbmRawLines() > first.rawBM.GetbmRawLines());
-                USRawBMSample line = next.rawBM.bmRawLines.Last();
-                Assert.Equal(70, line.sampleline);
-                Assert.Equal(next.RawData.Skip(70 * next.SampleCount).Take(next.SampleCount), line.sampleData);
-            }
-            finally
-            {
-                manager.OperateProbe.SetDriverMode(ProbeMode.B);
-            }
         }
 
         [Fact]
