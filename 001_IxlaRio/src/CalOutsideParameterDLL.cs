@@ -46,7 +46,8 @@ namespace IxlaRio
         }
 
         // SL-6P/SL-5P: per sensor its x, y and z elements' x,y,z (mm), then per sensor three angles (rad).
-        private static readonly double[] BuiltInPositions =
+        // The simulated SL-6P (stubs/NewKit) is built to this table too.
+        internal static readonly double[] BuiltInPositions =
         {
             0, 0, 0, 0.00112881, 0.581532, 0.0109292, 0.00918734, 0.554177, 0.0601135,
             -0.00144158, -12.0546, -0.345828, -0.00296053, -11.4731, -0.331094, 0.00532208, -11.5007, -0.282106,
@@ -66,7 +67,7 @@ namespace IxlaRio
             11.1169, -34.997, -12.1393, 11.1221, -35.5785, -12.149, 11.1307, -35.5512, -12.1981,
         };
 
-        private static readonly double[] BuiltInRotations =
+        internal static readonly double[] BuiltInRotations =
         {
             6.93889E-18, -1.38778E-17, 8.67362E-19, 0.00653742, 0.00200484, 0.00459075,
             0.0151672, 0.00601546, -0.00409567, 0.0167287, 0.00495806, -0.0114367,
