@@ -11,7 +11,7 @@ namespace Tests
         [Fact]
         public void InsideFitRecoversHardAndSoftIron()
         {
-            // raw = S·B + b for a 500-count field turned about; S symmetric, so K = S⁻¹ scaled to a mean diagonal of 1.
+            // raw = S·B + b for a 500-count field turned about; S symmetric, so K = S⁻¹ scaled so the field reads FieldLength.
             double[,] s = { { 1.10, 0.05, 0.02 }, { 0.05, 0.95, -0.03 }, { 0.02, -0.03, 1.02 } };
             double[] b = { 120, -80, 300 };
             const int count = 200;
@@ -29,11 +29,15 @@ namespace Tests
             Assert.Equal(1, CalInsideParameterDLL.CalInsideParam(count, raw, result));
 
             var inverse = MathNet.Numerics.LinearAlgebra.Matrix<double>.Build.DenseOfArray(s).Inverse();
-            inverse /= inverse.Trace() / 3;
+            inverse *= CalInsideParameterDLL.FieldLength / 500;
             for (int i = 0; i < 3; i++) { Assert.Equal(b[i], result[i], 6); }
             for (int i = 0; i < 9; i++) { Assert.Equal(inverse[i / 3, i % 3], result[3 + i], 6); }
 
             Assert.Equal(-1, CalInsideParameterDLL.CalInsideParam(count, new double[count], result));
+            // Samples on no ellipsoid: all alike, or on a circle.
+            Assert.Equal(0, CalInsideParameterDLL.CalInsideParam(count, Enumerable.Repeat(b, count).SelectMany(v => v).ToArray(), result));
+            double[] circle = Enumerable.Range(0, count).SelectMany(n => new[] { 500 * Math.Cos(n * 0.1), 500 * Math.Sin(n * 0.1), 40.0 }).ToArray();
+            Assert.Equal(0, CalInsideParameterDLL.CalInsideParam(count, circle, result));
         }
 
         [Fact]
