@@ -252,6 +252,7 @@ namespace FenvoDex
             biopsyEnhanceCheck.Content = Properties.Resources.EnhanceTip;
             CalibrationEnvironmentMag.Content = Properties.Resources.CalibrateGeoField;
             CalibrationEnvironmentMag.ToolTip = Properties.Resources.CalibrateGeoFieldTooltip;
+            NeedlePresetEditButton.Content = Properties.Resources.Edit;
             MeasureCanvas = MeasureCanvasView;
             MeasureMoveGrid = gridMoves;
             // The gray bar is built from the converter's current state. If it has no gray bar, the
