@@ -35,7 +35,7 @@ namespace TorriLin.Examination
             
             // The mode is read once, and both mode-dependent passes below use this same value.
             Mode = USManager.CurrentDriverMode;
-            if (Mode == ProbeMode.PW_DOPPLER || Mode == ProbeMode.CW_DOPPLER)
+            if (Mode == ProbeMode.COLOR_DOPPLER)
             {
 
                 if (settings.ContainsKey("COLOR_BC_GAIN"))
@@ -59,7 +59,7 @@ namespace TorriLin.Examination
                     OperateProbe.SetBCSteerIndex(h_COLOR_BC_STEER);
                 }
             }
-            else if (Mode == ProbeMode.COLOR_DOPPLER)
+            else if (Mode == ProbeMode.PW_DOPPLER || Mode == ProbeMode.CW_DOPPLER)
             {
 
                 if (settings.ContainsKey("COLOR_BD_STEER_INDEX"))
@@ -109,7 +109,7 @@ namespace TorriLin.Examination
             }
 
             // Turns the dark-pass filter off in every mode when the key is missing, so an earlier
-            // exam's filter does not carry over. The PW/CW pass below sets it again either way.
+            // exam's filter does not carry over. The colour pass below sets it again either way.
             if (settings != null && settings.ContainsKey("bc_darkPassFilter") == false)
             {
                 OperateProbe.SetBCDarkPassFilter(false, -1);
@@ -117,7 +117,7 @@ namespace TorriLin.Examination
 
             // A second mode pass runs after the first, so some keys, such as COLOR_BD_STEER_INDEX,
             // COLOR_BD_LINE_POS and COLOR_BD_ANGLE, are sent to the probe twice in the same call.
-            if (Mode == ProbeMode.PW_DOPPLER || Mode == ProbeMode.CW_DOPPLER)
+            if (Mode == ProbeMode.COLOR_DOPPLER)
             {
                 if (settings.ContainsKey("bc_darkPassFilter"))
                 {
@@ -182,7 +182,7 @@ namespace TorriLin.Examination
                     OperateProbe.SetBCSteerIndex(h_COLOR_BC_STEER_INDEX);
                 }
             }
-            else if (Mode == ProbeMode.COLOR_DOPPLER)
+            else if (Mode == ProbeMode.PW_DOPPLER || Mode == ProbeMode.CW_DOPPLER)
             {
                 if (settings.ContainsKey("COLOR_BD_STEER_INDEX"))
                 {

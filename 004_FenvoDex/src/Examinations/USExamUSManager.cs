@@ -1,5 +1,6 @@
 using TorriLin;
 using TorriLin.AbstractOperation;
+using TorriLin.Examination;
 using TorriLin.OldUSKit;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -158,6 +159,21 @@ namespace FenvoDex.Examinations
                 if (PropertyChanged != null)
                     PropertyChanged(this, new PropertyChangedEventArgs(nameof(ExaminationSelectedIndex)));
             }
+        }
+
+        /// <summary>
+        /// Selects an examination of the connected probe and sends its settings to the probe. The
+        /// list is built again first, so the examination carries the settings saved for it since.
+        /// </summary>
+        public void SelectExamination(int index)
+        {
+            EVRELIOProbe probe = EVRELIOManager.GetInstance(null).GetCurrentProbe();
+            if (probe == null || MakeExaminationSettings(probe.ExaminationMark, probe.IsLinear) == null || index < 0 || index >= examinations.Count)
+            {
+                return;
+            }
+            ExaminationSelectedIndex = index;
+            ExaminationSender.ExaminationSetting(examinations[index].getExaminationSettings());
         }
 
         /// <summary>

@@ -148,16 +148,15 @@ namespace FenvoDex.USMainPages
         }
 
         /// <summary>
-        /// On connection the probe's examination presets are built and the first is selected, so
-        /// that settings changed on the probe are kept for it.
+        /// On connection the probe's examination presets are built and the first is selected and
+        /// sent to the probe, so that settings changed on the probe are kept for it.
         /// </summary>
         public void OnProbeConnection(bool conn)
         {
             connected = conn;
-            EVRELIOProbe probe = EVRELIOManager.GetInstance(null).GetCurrentProbe();
-            if (conn && probe != null && USExamUSManager.GetInstance().MakeExaminationSettings(probe.ExaminationMark, probe.IsLinear) != null)
+            if (conn)
             {
-                USExamUSManager.GetInstance().ExaminationSelectedIndex = 0;
+                USExamUSManager.GetInstance().SelectExamination(0);
             }
         }
 
