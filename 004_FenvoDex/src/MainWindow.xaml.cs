@@ -1,8 +1,11 @@
+using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using FenvoDex.Examinations;
 using FenvoDex.Factories;
 using FenvoDex.Model;
 using FenvoDex.SaveImagesToLocal;
@@ -158,6 +161,28 @@ namespace FenvoDex
         private void SaveLocation_Click(object sender, RoutedEventArgs e)
         {
             new Window { Title = "Save location", Owner = this, SizeToContent = SizeToContent.WidthAndHeight, Content = new CalroLin.Windowing.SaveLocationSetting { Width = 520 } }.ShowDialog();
+        }
+
+        /// <summary>
+        /// The examinations of the connected probe, by their display names.
+        /// </summary>
+        private void ExamBox_DropDownOpened(object sender, EventArgs e)
+        {
+            USExamUSManager exams = USExamUSManager.GetInstance();
+            ExamBox.ItemsSource = exams.examinations.Select(exam => exams.GenerateDisplayNameByExaminationName(exam.examinationName)).ToList();
+            ExamBox.SelectedIndex = exams.ExaminationSelectedIndex;
+        }
+
+        /// <summary>
+        /// The examination chosen is selected and its settings are sent to the probe.
+        /// </summary>
+        private void ExamBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            USExamUSManager exams = USExamUSManager.GetInstance();
+            if (ExamBox.SelectedIndex >= 0 && ExamBox.SelectedIndex != exams.ExaminationSelectedIndex)
+            {
+                exams.SelectExamination(ExamBox.SelectedIndex);
+            }
         }
     }
 }
