@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using FenvoDex.Examinations;
@@ -11,6 +12,7 @@ using FenvoDex.Model;
 using FenvoDex.SaveImagesToLocal;
 using FenvoDex.USMainPages;
 using FenvoDex.USPages.Magnetism;
+using FenvoDex.USTools;
 using FenvoDex.USViewers;
 using FenvoDex.USWindows;
 using TorriLin.OldUSKit;
@@ -183,6 +185,33 @@ namespace FenvoDex
             {
                 exams.SelectExamination(ExamBox.SelectedIndex);
             }
+        }
+
+        private IAdjustScreen adjustScreen;
+
+        /// <summary>
+        /// The brightness of this window's monitor (DXVA2, else the GDI32 gamma ramp); the slider
+        /// stays off when neither works.
+        /// </summary>
+        protected override void OnSourceInitialized(EventArgs e)
+        {
+            base.OnSourceInitialized(e);
+            IntPtr handle = new WindowInteropHelper(this).Handle;
+            IAdjustScreen screen = AdjustScreenBuilder.CreateAdjustScreen(handle);
+            short minimum = 0, current = 0, maximum = 0;
+            if (screen != null && screen.GetBrightness(handle, ref minimum, ref current, ref maximum))
+            {
+                BrightnessSlider.Minimum = minimum;
+                BrightnessSlider.Maximum = maximum;
+                BrightnessSlider.Value = current;
+                BrightnessSlider.IsEnabled = true;
+                adjustScreen = screen;
+            }
+        }
+
+        private void BrightnessSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            adjustScreen?.SetBrightness(new WindowInteropHelper(this).Handle, (short)Math.Round(e.NewValue));
         }
     }
 }

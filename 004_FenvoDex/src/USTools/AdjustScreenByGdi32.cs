@@ -63,8 +63,9 @@ namespace FenvoDex.USTools
             }
             minBrightness = MIN_BRIGHTNESS;
             maxBrightness = MAX_BRIGHTNESS;
-            // The top entry of the red ramp gives the scale: 255 * 257 is normal brightness.
-            currentBrightness = (Int16)Math.Max(MIN_BRIGHTNESS, Math.Min(MAX_BRIGHTNESS, ramp[255] * 2 * MAX_BRIGHTNESS / (255 * 257) - MAX_BRIGHTNESS));
+            // The top entry of the red ramp gives the scale: 255 * 257 is normal brightness. It is
+            // rounded, since SetBrightness rounded the entry down.
+            currentBrightness = (Int16)Math.Max(MIN_BRIGHTNESS, Math.Min(MAX_BRIGHTNESS, (ramp[255] * 2 * MAX_BRIGHTNESS + 255 * 257 / 2) / (255 * 257) - MAX_BRIGHTNESS));
             return true;
         }
     }
