@@ -1,14 +1,15 @@
 using System;
 using System.Windows;
 using FenvoDex.USCommon;
+using FenvoDex.USTools;
 using TorriLin.OldUSKit;
 
 namespace FenvoDex
 {
     /// <summary>
     /// The program: sets up the UI dispatcher for the view models, makes the program's folder the
-    /// current directory (the exam and needle JSON files are read relative to it) and opens the
-    /// main window.
+    /// current directory (the exam and needle JSON files are read relative to it), removes old log
+    /// files and opens the main window.
     /// </summary>
     public partial class App : Application
     {
@@ -19,6 +20,7 @@ namespace FenvoDex
             base.OnStartup(e);
             USUIExecutor.InitializeWithDispatcher();
             Environment.CurrentDirectory = AppContext.BaseDirectory;
+            USTempFolderHelper.DeleteOldUSLogFiles();
             usService = new USService();
             MainWindow = new MainWindow();
             MainWindow.Show();
