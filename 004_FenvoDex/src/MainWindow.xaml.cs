@@ -1,13 +1,18 @@
+using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
+using FenvoDex.Examinations;
 using FenvoDex.Factories;
 using FenvoDex.Model;
 using FenvoDex.SaveImagesToLocal;
 using FenvoDex.USMainPages;
 using FenvoDex.USPages.Magnetism;
+using FenvoDex.USTools;
 using FenvoDex.USViewers;
 using FenvoDex.USWindows;
 using TorriLin.OldUSKit;
@@ -160,6 +165,55 @@ namespace FenvoDex
         private void SaveLocation_Click(object sender, RoutedEventArgs e)
         {
             new Window { Title = "Save location", Owner = this, SizeToContent = SizeToContent.WidthAndHeight, Content = new CalroLin.Windowing.SaveLocationSetting { Width = 520 } }.ShowDialog();
+        }
+
+        /// <summary>
+        /// The examinations of the connected probe, by their display names.
+        /// </summary>
+        private void ExamBox_DropDownOpened(object sender, EventArgs e)
+        {
+            USExamUSManager exams = USExamUSManager.GetInstance();
+            ExamBox.ItemsSource = exams.examinations.Select(exam => exams.GenerateDisplayNameByExaminationName(exam.examinationName)).ToList();
+            ExamBox.SelectedIndex = exams.ExaminationSelectedIndex;
+        }
+
+        /// <summary>
+        /// The examination chosen is selected and its settings are sent to the probe.
+        /// </summary>
+        private void ExamBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            USExamUSManager exams = USExamUSManager.GetInstance();
+            if (ExamBox.SelectedIndex >= 0 && ExamBox.SelectedIndex != exams.ExaminationSelectedIndex)
+            {
+                exams.SelectExamination(ExamBox.SelectedIndex);
+            }
+        }
+
+        private IAdjustScreen adjustScreen;
+
+        /// <summary>
+        /// The brightness of this window's monitor (DXVA2, else the GDI32 gamma ramp); the slider
+        /// stays off when neither works.
+        /// </summary>
+        protected override void OnSourceInitialized(EventArgs e)
+        {
+            base.OnSourceInitialized(e);
+            IntPtr handle = new WindowInteropHelper(this).Handle;
+            IAdjustScreen screen = AdjustScreenBuilder.CreateAdjustScreen(handle);
+            short minimum = 0, current = 0, maximum = 0;
+            if (screen != null && screen.GetBrightness(handle, ref minimum, ref current, ref maximum))
+            {
+                BrightnessSlider.Minimum = minimum;
+                BrightnessSlider.Maximum = maximum;
+                BrightnessSlider.Value = current;
+                BrightnessSlider.IsEnabled = true;
+                adjustScreen = screen;
+            }
+        }
+
+        private void BrightnessSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            adjustScreen?.SetBrightness(new WindowInteropHelper(this).Handle, (short)Math.Round(e.NewValue));
         }
     }
 }
