@@ -300,6 +300,7 @@ namespace FenvoDex
             // and colour box. Any other image type leaves the display as it was.
             if (usRawImage is SUSPWExImage pw)
             {
+                PWImage = pw;
                 #region MyRegion
 
                 // This goes before the image conversion. It redraws the wave scale when PW
@@ -312,6 +313,7 @@ namespace FenvoDex
 
                 //根据当前B超图像实际的宽度和高度对图像缩放
                 img = dsc2.DscPWImage(pw, UltrasoundFilter.BmimanImageFilter(pw, generalImage));
+                generalImage = pw;
                 
                 //将图像显示到测量图像显示画面
                 bool ret = Dispatcher.CheckAccess();
@@ -720,6 +722,7 @@ namespace FenvoDex
             }
             else if (usRawImage is EVRELIOColorExImage colorEx)
             {
+                generalImage = colorEx;
                 PutColorImage(colorEx);
             }
             #endregion
