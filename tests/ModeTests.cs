@@ -87,13 +87,15 @@ namespace Tests
             });
         }
 
-        /// <summary>Each spectrum line of the frame (before the 0xFF filler): its time and its highest bin, either way, above the noise.</summary>
+        /// <summary>The highest bin of a spectrum line, either way, above the noise.</summary>
+        private static int Shift(byte[] data, int line) => Enumerable.Range(0, 128).Where(k => data[line * 128 + k] > 200).Select(k => Math.Min(k, 128 - k)).DefaultIfEmpty(0).Max();
+
+        /// <summary>Each spectrum line of the frame (before the 0xFF filler): its time and its shift.</summary>
         private static IEnumerable<(DateTime time, int shift)> Spectrum(SUSPWExImage frame)
         {
             byte[] data = frame.rawPW.pwData;
             int count = Enumerable.Range(0, data.Length / 128).Count(l => data[l * 128] != 0xFF);
-            return Enumerable.Range(0, count).Select(l => (frame.TimeCap.AddSeconds((l - count + 1) / (double)frame.rawPW.wavePRF),
-                Enumerable.Range(0, 128).Where(k => data[l * 128 + k] > 200).Select(k => Math.Min(k, 128 - k)).DefaultIfEmpty(0).Max()));
+            return Enumerable.Range(0, count).Select(l => (frame.TimeCap.AddSeconds((l - count + 1) / (double)frame.rawPW.wavePRF), Shift(data, l)));
         }
 
         [Fact]
@@ -131,6 +133,12 @@ namespace Tests
                 Assert.Equal((64, vessel - 1), (last.rawPW.linePos, last.rawPW.sampleStart));
                 Assert.Equal(last.rawPW.PRF, last.rawPW.audioSampleRate);
                 Assert.NotEmpty(last.rawPW.pwAudioData);
+
+                // The PW history that the viewers draw and measure holds each line once, wavePRF columns a second.
+                byte[] history = last.rawPW.pwWaveData;
+                List<int> peakColumns = Enumerable.Range(0, history.Length / 128).Where(c => Shift(history, c) >= 0.8 * top).ToList();
+                List<int> beatColumns = peakColumns.Where((c, i) => i == 0 || c - peakColumns[i - 1] > 0.3 * last.rawPW.wavePRF).ToList();
+                Assert.InRange((beatColumns[^1] - beatColumns[^2]) / (double)last.rawPW.wavePRF, 60 / 72.0 - 0.03, 60 / 72.0 + 0.03);
             });
         }
 

@@ -33,14 +33,15 @@ namespace TorriLin.OldUSKit
         }
 
         /// <summary>
-        /// Adds the frame's spectrum lines (128 bytes each) to the PW history kept for the PRF and
-        /// keeps the whole history window as this frame's wave data.
+        /// Adds the frame's spectrum lines (96 of 128 bytes each, unused ones 0xFF) to the PW
+        /// history kept for the PRF, each line once, and keeps the whole history window as this
+        /// frame's wave data.
         /// </summary>
         public void SetPwWaveData(int prf, byte[] waveData)
         {
             PWGenerator generator = PWGenerator.GetInstance();
             generator.ResetBuffer(prf);
-            pwWaveData = generator.FlushSuffixWithDefectData(waveData);
+            pwWaveData = generator.FlushSuffix(waveData);
         }
     }
 }

@@ -53,13 +53,13 @@ namespace NewKit.NewKit
     /// <summary>
     /// The PW stream of one connection. Spectrum: PRF / 8 lines a second, each 128 power bins in
     /// FFT order (bin 0 no shift, 1..63 toward the probe, 64..127 away, -64..-1), bin k at k / 64
-    /// of the Nyquist speed, so faster flow wraps round (aliasing); sent in blocks of four lines
-    /// (512 bytes), the last block filled up with lines of 0xFF. Sound: 16-bit stereo at the PRF,
+    /// of the Nyquist speed, so faster flow wraps round (aliasing); sent 96 lines a frame (12288
+    /// bytes), the lines not used filled with 0xFF, at most 96 new lines. Sound: 16-bit stereo at the PRF,
     /// flow toward the probe on the left, away on the right.
     /// </summary>
     internal class NKPWMaker
     {
-        private const int Bins = 128, Scatterers = 16;
+        private const int Bins = 128, Scatterers = 16, FrameLines = 96;
         private readonly Random random = new Random();
         private readonly double[] phases = new double[Scatterers];
         private readonly double[] amplitudes;
@@ -91,9 +91,9 @@ namespace NewKit.NewKit
 
             double lineRate = prf / 8.0;
             lineCarry += seconds * lineRate;
-            int lines = (int)lineCarry;
-            lineCarry -= lines;
-            byte[] wave = Enumerable.Repeat((byte)0xFF, (lines + 3) / 4 * 512).ToArray();
+            int lines = Math.Min(FrameLines, (int)lineCarry);
+            lineCarry -= (int)lineCarry;
+            byte[] wave = Enumerable.Repeat((byte)0xFF, FrameLines * Bins).ToArray();
             for (int l = 0; l < lines; l++)
             {
                 double pulse = NKDoppler.Pulse(now - (lines - 1 - l) / lineRate);

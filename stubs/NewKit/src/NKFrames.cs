@@ -80,8 +80,8 @@ namespace NewKit.NewKit
 
     /// <summary>
     /// PW block: the gate (line, samples sampleStart..sampleEnd) and its spectrum and sound:
-    /// waveData (and rawData) the spectrum lines since the last frame, 128 bytes each, in blocks
-    /// of four, waveSampleRate lines a second (see NKPWMaker); audioData 16-bit stereo PCM at
+    /// waveData (and rawData) the spectrum lines since the last frame, 128 bytes each, 96 lines
+    /// with 0xFF filler, waveSampleRate lines a second (see NKPWMaker); audioData 16-bit stereo PCM at
     /// audioSampleRate.
     /// </summary>
     public class NKPWData
