@@ -11,7 +11,7 @@ namespace FenvoDex.Model
     /// The biopsy guide drawn over the B image. In plane: a line entering at InPlanePosition (mm
     /// from the image centre) tilted InPlaneAngle degrees from vertical. Out of plane: a circle of
     /// OutPlaneDSCRadius mm at OutPlaneLeftPosition (mm from the centre) and OutPlanePosition (mm
-    /// deep), with a line above and below it. Positions are kept in the preferences; the pixel
+    /// deep from the probe face), with a line above and below it. Positions are kept in the preferences; the pixel
     /// values the viewers bind are worked out from the current scan converter's scale.
     /// </summary>
     public class Biopsy : INotifyPropertyChanged
@@ -166,14 +166,15 @@ namespace FenvoDex.Model
             double height = dsc.GetDestHeight();
             double length = width + height;
             double angle = inPlaneAngle * Math.PI / 180;
+            double face = USScaleView.FaceDepth() / mmpp;
             InPlaneX1 = width / 2 + inPlanePosition / mmpp;
-            InPlaneY1 = 0;
+            InPlaneY1 = face;
             InPlaneX2 = InPlaneX1 - length * Math.Sin(angle);
-            InPlaneY2 = length * Math.Cos(angle);
+            InPlaneY2 = face + length * Math.Cos(angle);
 
             OutPlanePixelRadius = 2 * outPlaneDSCRadius / mmpp;
             double centerX = width / 2 + outPlaneLeftPosition / mmpp;
-            double centerY = outPlanePosition / mmpp;
+            double centerY = face + outPlanePosition / mmpp;
             Left = centerX - OutPlanePixelRadius / 2;
             Top = centerY - OutPlanePixelRadius / 2;
             OutPlaneUpperX1 = OutPlaneUpperX2 = OutPlaneBottomX1 = OutPlaneBottomX2 = centerX;
