@@ -157,7 +157,7 @@ namespace FenvoDex.USViewers
         /// <summary>
         /// The colour box after a drag from down to now (raw line, sample): moved by the drag, or
         /// while isSizeAdjustable grown about its centre; null when that leaves it under 4
-        /// samples deep.
+        /// samples deep. volume counts both ends, as GetBCVolume.
         /// </summary>
         protected static (int lineStart, int lineEnd, int sampleStart, int sampleEnd)? DraggedColorBox(USPoint down, USPoint now, int lineStart, int lineEnd, int sampleStart, int volume)
         {
@@ -180,7 +180,7 @@ namespace FenvoDex.USViewers
                 lineEnd += dx;
                 sampleStart = Math.Max(0, sampleStart + dy);
             }
-            return (lineStart, lineEnd, sampleStart, sampleStart + volume);
+            return (lineStart, lineEnd, sampleStart, sampleStart + volume - 1);
         }
 
         /// <summary>
