@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using FenvoDex.USTools;
 using Xunit;
 
@@ -6,29 +7,46 @@ namespace Tests
 {
     public class VFCalcCoreTests
     {
-        // Speed in rows above the baseline at cycle phase p (period 100): upstroke 10 -> 50 over 20
-        // columns, then a fall back to 10 over the diastole.
-        private static int Speed(int p) => p < 20 ? 10 + 2 * p : 50 - 40 * (p - 20) / 80;
+        // Peak flow speed in Doppler bins at cycle phase p (period 200 columns): systole at phase 30, 4 bins in diastole.
+        private static double Speed(int p) => 4 + 16 * Math.Exp(-Math.Pow((p - 30) / 12.0, 2));
+
+        // A spectrum as the viewers build rev: 128 rows a column, zero speed in row 63, flow toward the
+        // probe above it. The speeds across a small gate in the middle of a vessel (parabolic profile)
+        // each spread over a Gaussian of 1.5 bins, times speckle, over a noise floor 50 dB down, shown
+        // over 60 dB; speed null is no flow.
+        private static byte[] Spectrum(int columns, Func<int, double> speed, Random random)
+        {
+            byte[] rev = new byte[columns * 128];
+            for (int t = 0; t < columns; t++)
+                for (int r = 0; r < 128; r++)
+                {
+                    double power = 1e-5;
+                    for (double a = -0.2; speed != null && a <= 0.2; a += 0.02)
+                        power += 0.02 * Math.Exp(-Math.Pow(63 - r - speed(t) * (1 - a * a), 2) / 4.5);
+                    double db = 10 * Math.Log10(power * -Math.Log(1 - random.NextDouble()));
+                    rev[t * 128 + r] = (byte)Math.Clamp(255 * (1 + db / 60), 0, 255);
+                }
+            return rev;
+        }
 
         [Fact]
-        public void CurveImageFindsEnvelopePeaksAndEndDiastole()
+        public void CurveImageFollowsEnvelopeAndFindsPeaksAndEndDiastole()
         {
-            // 400 columns of 128 rows, as the viewers build rev: flow above baseline 64, starting mid-diastole.
-            var random = new Random(1);
-            byte[] rev = new byte[400 * 128];
-            for (int t = 0; t < 400; t++)
-                for (int r = 0; r < 128; r++)
-                    rev[t * 128 + r] = (byte)(r >= 64 - Speed((t + 50) % 100) && r < 64 ? 170 + random.Next(60) : random.Next(25));
-            int[] curve = new int[400], peaks = new int[3], sds = new int[2];
+            // 700 columns starting mid-diastole; the visible spectrum reaches about 4 bins past the fastest flow.
+            byte[] rev = Spectrum(700, t => Speed((t + 100) % 200), new Random(1));
+            int[] curve = new int[700], peaks = new int[3], sds = new int[2];
 
             Assert.Equal(1, VFCalcCore.GetCurveImage(rev, rev.Length, 64, curve, peaks, peaks.Length, sds, sds.Length));
-            for (int t = 0; t < 400; t++)
-                Assert.InRange(curve[t] - (64 - Speed((t + 50) % 100)), -2, 2);
-            // Whole peaks at phase 20; the one at 370 is cut off by the end.
+            double[] error = Enumerable.Range(0, 700).Select(t => 64 - curve[t] - Speed((t + 100) % 200)).ToArray();
+            Assert.All(error, e => Assert.InRange(e, -2, 2));
+            Assert.InRange(error.Average(), -0.5, 0.5);
+            // Whole peaks at phase 30: columns 130, 330, 530.
             for (int i = 0; i < 3; i++)
-                Assert.InRange(peaks[i], 67 + 100 * i, 73 + 100 * i);
+                Assert.InRange(peaks[i], 127 + 200 * i, 133 + 200 * i);
+            // End-diastole in the first cycle's diastole (from column 155 to the second upstroke), at its 4 bins.
             Assert.Equal(peaks[0], sds[0]);
-            Assert.InRange(sds[1], 147, 153);
+            Assert.InRange(sds[1], 155, 310);
+            Assert.InRange(64 - curve[sds[1]], 3, 5);
         }
 
         [Fact]
@@ -60,10 +78,9 @@ namespace Tests
         [Fact]
         public void FeaturelessInputsAreNotFound()
         {
-            // Callers take anything but 1 (remove the marks) and false (fallback diameter) as not found.
-            var random = new Random(3);
-            byte[] noise = new byte[300 * 128];
-            for (int i = 0; i < noise.Length; i++) noise[i] = (byte)random.Next(12);
+            // Callers take anything but 1 (remove the marks) and false (fallback diameter) as not found:
+            // a PW gate off the vessel hears only noise.
+            byte[] noise = Spectrum(300, null, new Random(3));
             Assert.Equal(0, VFCalcCore.GetCurveImage(noise, noise.Length, 64, new int[300], new int[3], 3, new int[2], 2));
 
             byte[] flat = new byte[100 * 100];

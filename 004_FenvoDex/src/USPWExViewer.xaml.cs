@@ -1778,7 +1778,7 @@ namespace FenvoDex
         protected override void AutoDrawVesselBottom(Canvas MeasureCanvasView, Image WaveImage, double widthScale, Int32[] peaks, Int32[] sds)
         {
             #region 峰值点的获取
-            if (peaks.Count(p => p >= 0) >= 2)
+            if (peaks.Count() > 2)
             {
                 // Peak positions are converted from curve columns to pixels with widthScale. The
                 // two vertical lines built here are not added to any canvas; only the anchors are
@@ -1794,7 +1794,7 @@ namespace FenvoDex
                 lineStart.X2 = PipStartPointX;
                 lineStart.Y2 = PipStartPointY;
 
-                var PipEndPointX = peaks.Last(p => p >= 0) * widthScale;
+                var PipEndPointX = peaks.Last() * widthScale;
                 Line lineEnd = new Line();
                 lineEnd.Stroke = Brushes.Lime;
                 lineEnd.StrokeThickness = 2;

@@ -12,53 +12,93 @@ namespace FenvoDex.USTools
 		/// <summary>
 		/// Maximum-velocity curve of a PW spectrum. rawData holds one 128-byte column per time step
 		/// (column t is rawData[t * 128] to rawData[t * 128 + 127]), rows from the top, with zero
-		/// velocity between rows baseLine - 1 and baseLine. curveData[t] gets the row of the flow's
-		/// outer edge on the side of the baseline that holds the flow (baseLine where there is none).
+		/// velocity in row baseLine - 1, flow toward the probe above it and away below it, one row a
+		/// Doppler bin. curveData[t] gets baseLine minus the envelope's speed in rows on the side of
+		/// the baseline that holds the flow (baseLine plus it below; baseLine where there is none).
 		/// peaks gets the columns of successive whole systolic peaks, and sds the systolic peak and
 		/// the end-diastolic column of the first whole cycle (then S and D of the next cycles).
-		/// Slots not found are -1. Returns 1 when the spectrum holds flow, otherwise 0. Array lengths
-		/// are passed alongside each array, as the former native call had them.
+		/// Returns 1 when the spectrum holds flow with at least two whole cycles; the peak slots past
+		/// the last peak found repeat it, so the first and the last slot span the cycles found.
+		/// Otherwise returns 0. Array lengths are passed alongside each array, as the former native
+		/// call had them.
 		/// </summary>
 		internal static int GetCurveImage(byte[] rawData, int rawDataLength, int baseLine, int[] curveData, int[] peaks, int peakCount, int[] sds, int sdCount)
 		{
 			int n = Math.Min(rawDataLength / ColumnHeight, curveData.Length);
 			for (int i = 0; i < peakCount; i++) peaks[i] = -1;
 			for (int i = 0; i < sdCount; i++) sds[i] = -1;
-			if (n <= 0) return 0;
-			// Noise floor at the 25th percentile of grey, signal at the 99.5th; a pixel is flow a
-			// quarter of the way up from the floor.
-			int[] histogram = new int[256];
-			for (int i = 0; i < n * ColumnHeight; i++) histogram[rawData[i]]++;
-			int floor = Percentile(histogram, n * ColumnHeight, 0.25);
-			int top = Percentile(histogram, n * ColumnHeight, 0.995);
-			if (top - floor < 16) return 0;
-			int threshold = floor + (top - floor) / 4;
-			// The flow is on the side with more flow pixels, leaving out the clutter next to the baseline.
-			int above = 0, below = 0;
-			for (int i = 0; i < n * ColumnHeight; i++)
-			{
-				int row = i % ColumnHeight;
-				if (rawData[i] <= threshold) continue;
-				if (row < baseLine - 3) above++;
-				else if (row >= baseLine + 3) below++;
-			}
+			for (int t = 0; t < n; t++) curveData[t] = baseLine;
+			int zero = baseLine - 1;
+			if (n <= 0 || zero < 8 || zero > ColumnHeight - 9) return 0;
+			// Columns the history has not filled yet are all 0.
+			bool[] filled = new bool[n];
+			int filledCount = 0;
+			for (int t = 0; t < n; t++)
+				for (int r = 0; r < ColumnHeight && !filled[t]; r++)
+					if (rawData[t * ColumnHeight + r] != 0) { filled[t] = true; filledCount++; }
+			if (filledCount == 0) return 0;
+			// Mean grey of each row. The flow is on the side whose rows next to zero are brighter; the
+			// noise is the other side away from zero. Without flow both sides are alike.
+			double[] rowMean = new double[ColumnHeight];
+			for (int t = 0; t < n; t++)
+				if (filled[t])
+					for (int r = 0; r < ColumnHeight; r++) rowMean[r] += rawData[t * ColumnHeight + r] / (double)filledCount;
+			double above = 0, below = 0;
+			for (int d = 1; d <= 3; d++) { above += rowMean[zero - d] / 3; below += rowMean[zero + d] / 3; }
 			bool up = above >= below;
-			// Outer edge per column: the first run of two flow pixels coming in from the outside.
+			int sign = up ? -1 : 1, reach = up ? zero : ColumnHeight - 1 - zero;
+			int[] histogram = new int[256];
+			int noiseCount = 0;
+			for (int t = 0; t < n; t++)
+				if (filled[t])
+					for (int d = 8; d <= (up ? ColumnHeight - 1 - zero : zero); d++) { histogram[rawData[t * ColumnHeight + zero - sign * d]]++; noiseCount++; }
+			int noise = Percentile(histogram, noiseCount, 0.5);
+			if (Math.Max(above, below) - noise < 16) return 0;
+			// Each column's grey d rows from zero on the flow side, averaged over about 1/250 of the
+			// columns around it, and its brightest value.
+			int half = Math.Max(2, n / 500);
+			double[][] grey = new double[n][];
+			double[] level = new double[n];
+			List<double> strengths = new List<double>();
+			for (int t = 0; t < n; t++)
+			{
+				if (!filled[t]) continue;
+				grey[t] = new double[reach + 2];
+				int count = 0;
+				for (int k = Math.Max(0, t - half); k <= Math.Min(n - 1, t + half); k++)
+				{
+					if (!filled[k]) continue;
+					count++;
+					for (int d = 0; d <= reach; d++) grey[t][d] += rawData[k * ColumnHeight + zero + sign * d];
+				}
+				for (int d = 0; d <= reach; d++) grey[t][d] /= count;
+				for (int d = 1; d < reach; d++) level[t] = Math.Max(level[t], (grey[t][d - 1] + grey[t][d] + grey[t][d + 1]) / 3);
+				grey[t][reach + 1] = noise;
+				if (level[t] - noise >= 16) strengths.Add(level[t] - noise);
+			}
+			if (strengths.Count == 0) return 0;
+			strengths.Sort();
+			double strength = strengths[strengths.Count / 2];
+			// Past the fastest flow the grey falls off like a parabola (the Doppler bins' Gaussian
+			// spread, in dB): a fall f is reached sqrt(f) times some rows out. So where a column has
+			// fallen by fall1 (1/12 of the typical height above the noise) it is as far beyond its
+			// fastest flow as the fall by fall2 (four times as much) lies beyond that; that distance is
+			// taken on average over the strong columns.
+			double fall1 = strength / 12, fall2 = strength / 3, spread = 0;
+			int strong = 0;
+			for (int t = 0; t < n; t++)
+				if (filled[t] && level[t] - noise >= strength / 2)
+				{
+					spread += Crossing(grey[t], reach, level[t] - fall2) - Crossing(grey[t], reach, level[t] - fall1);
+					strong++;
+				}
+			spread /= strong;
 			int[] edge = new int[n];
 			for (int t = 0; t < n; t++)
 			{
-				int c = t * ColumnHeight;
 				edge[t] = baseLine;
-				if (up)
-				{
-					for (int r = 0; r < baseLine; r++)
-						if (rawData[c + r] > threshold && (r + 1 == baseLine || rawData[c + r + 1] > threshold)) { edge[t] = r; break; }
-				}
-				else
-				{
-					for (int r = ColumnHeight - 1; r >= baseLine; r--)
-						if (rawData[c + r] > threshold && (r == baseLine || rawData[c + r - 1] > threshold)) { edge[t] = r + 1; break; }
-				}
+				if (filled[t] && level[t] - noise >= 16)
+					edge[t] = baseLine + sign * (int)Math.Round(Math.Max(0, Crossing(grey[t], reach, level[t] - fall1) - spread));
 			}
 			// A median over 5 columns takes out speckle; v is the speed in rows off the baseline.
 			int[] v = new int[n];
@@ -89,9 +129,10 @@ namespace FenvoDex.USTools
 				else if (v[t] < lo) state = 1;
 				else if (state == 1 && v[t] > hi) { state = 2; best = t; }
 			}
-			for (int i = 0; i < peakCount && i < found.Count; i++) peaks[i] = found[i];
-			// End-diastole of a cycle: the last column before the next peak within a row of the lowest
-			// speed between the two peaks, i.e. the foot of the next upstroke.
+			if (found.Count < 2) return 0;
+			for (int i = 0; i < peakCount; i++) peaks[i] = found[Math.Min(i, found.Count - 1)];
+			// End-diastole of a cycle: the last column before the next peak at the lowest speed between
+			// the two peaks, i.e. the foot of the next upstroke.
 			for (int i = 0; i < sdCount && i / 2 < found.Count; i++)
 			{
 				int s = found[i / 2];
@@ -100,9 +141,18 @@ namespace FenvoDex.USTools
 				int next = found[i / 2 + 1], low = v[s];
 				for (int t = s; t < next; t++) low = Math.Min(low, v[t]);
 				for (int t = next - 1; t >= s; t--)
-					if (v[t] <= low + 1) { sds[i] = t; break; }
+					if (v[t] <= low) { sds[i] = t; break; }
 			}
 			return 1;
+		}
+
+		// Outermost distance from zero at which s (past reach it is the noise) reaches level,
+		// interpolated between rows.
+		private static double Crossing(double[] s, int reach, double level)
+		{
+			for (int d = reach; d >= 0; d--)
+				if (s[d] >= level) return d + (s[d] - level) / Math.Max(s[d] - s[d + 1], 1e-9);
+			return 0;
 		}
 
 		private static int Percentile(int[] histogram, int count, double fraction)
