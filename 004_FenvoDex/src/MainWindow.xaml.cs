@@ -65,6 +65,43 @@ namespace FenvoDex
         }
 
         /// <summary>
+        /// Sets the gain of the mode the probe is in: B (also B/M and dual B), colour and power, or PW.
+        /// </summary>
+        private void GainSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            if (!IsLoaded)
+            {
+                return;
+            }
+            EVRELIOManager manager = EVRELIOManager.GetInstance(null);
+            int gain = (int)e.NewValue;
+            switch (manager.CurrentDriverMode)
+            {
+                case ProbeMode.MODE_COLOR:
+                case ProbeMode.MODE_PDI:
+                    manager.OperateProbe.SetBCGain(gain);
+                    break;
+                case ProbeMode.MODE_PW:
+                    manager.OperateProbe.SetBDGain(gain);
+                    break;
+                default:
+                    manager.OperateProbe.SetGain(gain);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Sets the B-mode focus, by index (the depths ChangeFocus steps through).
+        /// </summary>
+        private void FocusSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            if (IsLoaded)
+            {
+                EVRELIOManager.GetInstance(null).OperateProbe.SetFocusPos((int)e.NewValue);
+            }
+        }
+
+        /// <summary>
         /// Adds the shown image, with its measures and a picture of the viewer, to the exam.
         /// </summary>
         private void SaveImage_Click(object sender, RoutedEventArgs e)
