@@ -181,7 +181,7 @@ namespace Tests
         }
 
         [Fact]
-        public void DualBFramesRenewTheChosenSideAndKeepTheOther()
+        public void DualViewFramesRenewTheChosenSideAndKeepTheOther()
         {
             USBBImageFactory factory = USBBImageFactory.GetInstance();
             WithProbe("SC-1C", (manager, probe) =>
@@ -201,6 +201,15 @@ namespace Tests
                 Assert.Same(frozen, right.LImage);
                 Assert.Same(frozen, later.LImage);
                 Assert.NotSame(right.RImage, later.RImage);
+
+                // As "Dual colour" and "Dual PW" (the probe's mode, then the image mode): the probe's
+                // colour or PW frames fill the chosen half.
+                probe.SetDriverMode(ProbeMode.MODE_COLOR);
+                manager.CurrentDriverMode = ProbeMode.MODE_BB;
+                Assert.Same(frozen, Next<SUSBBImage>(f => f.RImage is EVRELIOColorExImage).LImage);
+                probe.SetDriverMode(ProbeMode.PW);
+                manager.CurrentDriverMode = ProbeMode.MODE_BB;
+                Assert.Same(frozen, Next<SUSBBImage>(f => f.RImage is SUSPWExImage).LImage);
                 factory.IsLeft = true;
             });
         }

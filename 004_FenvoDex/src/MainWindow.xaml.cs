@@ -50,9 +50,13 @@ namespace FenvoDex
             };
         }
 
+        /// <summary>The probe's mode for each entry of the mode box.</summary>
+        private static readonly ProbeMode[] probeModes = { ProbeMode.B, ProbeMode.B, ProbeMode.B, ProbeMode.MODE_COLOR, ProbeMode.MODE_PDI, ProbeMode.PW, ProbeMode.MODE_COLOR, ProbeMode.MODE_COLOR, ProbeMode.MODE_PDI, ProbeMode.PW };
+
         /// <summary>
-        /// B/M and dual B are B frames that EVRELIOManager turns into their images; duplex is
-        /// colour that USCDExViewer switches to PW and back.
+        /// B/M is B frames that EVRELIOManager turns into M images; the dual views (B, colour,
+        /// power, PW) put the probe's frames into the side USBBViewer chooses; duplex is colour
+        /// that USCDExViewer switches to PW and back.
         /// </summary>
         private void ModeBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -61,8 +65,7 @@ namespace FenvoDex
                 return;
             }
             EVRELIOManager manager = EVRELIOManager.GetInstance(null);
-            ProbeMode[] probeModes = { ProbeMode.B, ProbeMode.B, ProbeMode.B, ProbeMode.MODE_COLOR, ProbeMode.MODE_PDI, ProbeMode.PW, ProbeMode.MODE_COLOR };
-            ProbeMode[] imageModes = { ProbeMode.B, ProbeMode.M, ProbeMode.MODE_BB, ProbeMode.MODE_COLOR, ProbeMode.MODE_PDI, ProbeMode.PW, ProbeMode.MODE_COLOR };
+            ProbeMode[] imageModes = { ProbeMode.B, ProbeMode.M, ProbeMode.MODE_BB, ProbeMode.MODE_COLOR, ProbeMode.MODE_PDI, ProbeMode.PW, ProbeMode.MODE_COLOR, ProbeMode.MODE_BB, ProbeMode.MODE_BB, ProbeMode.MODE_BB };
             int index = ModeBox.SelectedIndex;
             manager.OperateProbe.SetDriverMode(probeModes[index]);
             manager.CurrentDriverMode = imageModes[index];
@@ -70,7 +73,8 @@ namespace FenvoDex
         }
 
         /// <summary>
-        /// Sets the gain of the mode the probe is in: B (also B/M and dual B), colour and power, or PW.
+        /// Sets the gain of the mode the probe is in: B (also B/M and dual B), colour and power
+        /// (also duplex), or PW, alone or in a dual view.
         /// </summary>
         private void GainSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
@@ -80,7 +84,7 @@ namespace FenvoDex
             }
             EVRELIOManager manager = EVRELIOManager.GetInstance(null);
             int gain = (int)e.NewValue;
-            switch (manager.CurrentDriverMode)
+            switch (probeModes[ModeBox.SelectedIndex])
             {
                 case ProbeMode.MODE_COLOR:
                 case ProbeMode.MODE_PDI:
