@@ -33,15 +33,7 @@ namespace FenvoDex
             imageView.Width = BaseSizeCanvas.ActualWidth;
             imageView.Height = BaseSizeCanvas.ActualHeight;
             imageView.Source = ColorDsc.DscImage(image)?.ToBitmapSource();
-            timeLabel.Text = image.TimeCap.ToString("yyyy-MM-dd HH:mm:ss");
-            gainLabel.Content = string.Format("GN:{0}dB", image.Gain);
-            depthLabel.Content = string.Format("D:{0}mm", image.GetNominalDepth());
-            USParam param = image.GetUSParam(image.IsColorExImage() ? ProbeMode.MODE_COLOR : ProbeMode.MODE_PDI, image.Harmonic);
-            MILabel.Content = param.MI.ToString("0.0");
-            TISLabel.Content = param.TIS.ToString("0.0");
-            ENHLabel.Content = "ENH: " + image.EnhanceLevel;
-            DRLabel.Content = "DR: " + image.DynamicRange;
-            FLabel.Content = "F: " + (image.Harmonic ? "H" : "") + image.Frequency.ToString("0.0") + " MHz";
+            ShowImageLabels(image, image.IsColorExImage() ? ProbeMode.MODE_COLOR : ProbeMode.MODE_PDI);
         }
 
         /// <summary>
@@ -85,52 +77,25 @@ namespace FenvoDex
         /// <summary>
         /// Frozen: traces and moves marks (RectangleCanvas_MouseMove). Live: drags the colour box.
         /// </summary>
-        private void path_MouseMove(object sender, MouseEventArgs e)
-        {
-            if (!IsLive)
-            {
-                RectangleCanvas_MouseMove(sender, e);
-            }
-            else if (IsMouseDown && e.LeftButton == MouseButtonState.Pressed)
-            {
-                MoveColorBox(e.GetPosition(MeasureCanvasView));
-            }
-        }
+        private void path_MouseMove(object sender, MouseEventArgs e) => ColorBoxMouseMove(sender, e, IsMouseDown, MeasureCanvasView, RectangleCanvas_MouseMove, MoveColorBox);
 
-        private void ColorCanvas_MouseMove(object sender, MouseEventArgs e)
-        {
-            if (!IsLive)
-            {
-                RectangleCanvas_MouseMove(sender, e);
-            }
-            else if (IsMouseDown && e.LeftButton == MouseButtonState.Pressed)
-            {
-                MoveColorBox(e.GetPosition(ColorCanvas));
-            }
-        }
+        private void ColorCanvas_MouseMove(object sender, MouseEventArgs e) => ColorBoxMouseMove(sender, e, IsMouseDown, ColorCanvas, RectangleCanvas_MouseMove, MoveColorBox);
 
         /// <summary>
-        /// The drag from the press point, in lines and samples, moves the box the press took from
-        /// the probe, or while isSizeAdjustable grows it about its centre (at least 4 samples
-        /// deep). The probe answers with the box it took (-1 for a side it kept), which is drawn.
+        /// The box the press took from the probe, dragged to point (DragColorBox), drawn as the
+        /// probe took it.
         /// </summary>
         private void MoveColorBox(Point point)
         {
-            if (!OperateProbe.IsConnected)
+            var res = DragColorBox(ColorDsc, mousePointColor, point, MouseDown_LineStart, MouseDown_LineEnd, MouseDown_SampleStart, MouseDown_Volume);
+            if (res == null)
             {
                 return;
             }
-            var box = DraggedColorBox(ColorDsc.ReDSCMap(mousePointColor.X, mousePointColor.Y), ColorDsc.ReDSCMap(point.X, point.Y),
-                MouseDown_LineStart, MouseDown_LineEnd, MouseDown_SampleStart, MouseDown_Volume);
-            if (box == null)
-            {
-                return;
-            }
-            var res = OperateProbe.SetColorRectangle(box.Value.lineStart, box.Value.lineEnd, box.Value.sampleStart, box.Value.sampleEnd, !isSizeAdjustable);
-            if (res.Item1 >= 0) lineStart = res.Item1;
-            if (res.Item2 >= 0) lineEnd = res.Item2;
-            if (res.Item3 >= 0) sampleStart = res.Item3;
-            if (res.Item4 >= 0) sampleEnd = res.Item4;
+            if (res.Value.lineStart >= 0) lineStart = res.Value.lineStart;
+            if (res.Value.lineEnd >= 0) lineEnd = res.Value.lineEnd;
+            if (res.Value.sampleStart >= 0) sampleStart = res.Value.sampleStart;
+            if (res.Value.sampleEnd >= 0) sampleEnd = res.Value.sampleEnd;
             UpdateRectangle();
         }
     }

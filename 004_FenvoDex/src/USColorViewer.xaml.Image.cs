@@ -17,14 +17,8 @@ namespace FenvoDex
         /// </summary>
         public override void SetRawImage(EVRELIORawImage rawImage)
         {
-            if (rawImage == null)
+            if (!ReadyToShow(rawImage, ColorCanvas))
             {
-                return;
-            }
-            generalImage = rawImage;
-            if (ColorCanvas.ActualWidth <= 0 || ColorCanvas.ActualHeight <= 0)
-            {
-                NeedReloadImage = true;
                 return;
             }
             enhanceImage = rawImage as EVRELIOEnhanceImage;
@@ -39,7 +33,7 @@ namespace FenvoDex
                 needRefeshRuler = false;
                 GrayImage.Source = dsc.GetGrayBar()?.ToBitmapSource();
             }
-            UpdateImageInfo(enhanceImage);
+            ShowImageLabels(enhanceImage, enhanceImage.IsColorImage() ? ProbeMode.MODE_COLOR : ProbeMode.MODE_PDI);
             if (rawImage is EVRELIOColorImage color)
             {
                 PutColorImage(color);
@@ -48,19 +42,6 @@ namespace FenvoDex
             {
                 PutPowerImage(power);
             }
-        }
-
-        private void UpdateImageInfo(EVRELIOEnhanceImage image)
-        {
-            timeLabel.Text = image.TimeCap.ToString("yyyy-MM-dd HH:mm:ss");
-            gainLabel.Content = string.Format("GN:{0}dB", image.Gain);
-            depthLabel.Content = string.Format("D:{0}mm", image.GetNominalDepth());
-            USParam param = image.GetUSParam(image.IsColorImage() ? ProbeMode.MODE_COLOR : ProbeMode.MODE_PDI, image.Harmonic);
-            MILabel.Content = param.MI.ToString("0.0");
-            TISLabel.Content = param.TIS.ToString("0.0");
-            ENHLabel.Content = "ENH: " + image.EnhanceLevel;
-            DRLabel.Content = "DR: " + image.DynamicRange;
-            FLabel.Content = "F: " + (image.Harmonic ? "H" : "") + image.Frequency.ToString("0.0") + " MHz";
         }
 
         /// <summary>

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using FenvoDex.ExtensionMethods;
 using FenvoDex.Model;
 using FenvoDex.USMainPages;
 using FenvoDex.wirelessusg3;
@@ -155,14 +157,37 @@ namespace FenvoDex.USViewers
         }
 
         /// <summary>
-        /// The colour box after a drag from down to now (raw line, sample): moved by the drag, or
-        /// while isSizeAdjustable grown about its centre; null when that leaves it under 4
-        /// samples deep. volume counts both ends, as GetBCVolume.
+        /// A mouse move over a colour viewer's image: frozen, the marks take it (frozenMove); live,
+        /// with the button held since the press, the colour box is dragged to the point over canvas.
         /// </summary>
-        protected static (int lineStart, int lineEnd, int sampleStart, int sampleEnd)? DraggedColorBox(USPoint down, USPoint now, int lineStart, int lineEnd, int sampleStart, int volume)
+        protected static void ColorBoxMouseMove(object sender, MouseEventArgs e, bool mouseDown, IInputElement canvas, MouseEventHandler frozenMove, Action<Point> moveBox)
         {
-            int dx = (int)(now.X - down.X);
-            int dy = (int)(now.Y - down.Y);
+            if (!IsLive)
+            {
+                frozenMove(sender, e);
+            }
+            else if (mouseDown && e.LeftButton == MouseButtonState.Pressed)
+            {
+                moveBox(e.GetPosition(canvas));
+            }
+        }
+
+        /// <summary>
+        /// The live colour-box drag from down to now (canvas points, through dsc): the box the press
+        /// took from the probe (lines, first sample, volume counting both ends as GetBCVolume) is
+        /// moved, or while isSizeAdjustable grown about its centre, and set on the probe, which
+        /// answers with the box it took (-1 for a side it kept). Null when no probe is connected or
+        /// the box would be under 4 samples deep.
+        /// </summary>
+        protected (int lineStart, int lineEnd, int sampleStart, int sampleEnd)? DragColorBox(OldUSKit.USDSC.USDSCor dsc, Point down, Point now, int lineStart, int lineEnd, int sampleStart, int volume)
+        {
+            if (!OperateProbe.IsConnected)
+            {
+                return null;
+            }
+            USPoint from = dsc.ReDSCMap(down.X, down.Y), to = dsc.ReDSCMap(now.X, now.Y);
+            int dx = (int)(to.X - from.X);
+            int dy = (int)(to.Y - from.Y);
             if (isSizeAdjustable)
             {
                 if (volume + dy < 4)
@@ -180,7 +205,78 @@ namespace FenvoDex.USViewers
                 lineEnd += dx;
                 sampleStart = Math.Max(0, sampleStart + dy);
             }
-            return (lineStart, lineEnd, sampleStart, sampleStart + volume - 1);
+            return OperateProbe.SetColorRectangle(lineStart, lineEnd, sampleStart, sampleStart + volume - 1, !isSizeAdjustable);
+        }
+
+        /// <summary>
+        /// The start of a viewer's SetRawImage: the frame becomes generalImage. False when there is
+        /// none, or before sizedBy has a size, when the frame is kept (NeedReloadImage) for the
+        /// viewer's Loaded handler.
+        /// </summary>
+        protected bool ReadyToShow(EVRELIORawImage rawImage, FrameworkElement sizedBy)
+        {
+            if (rawImage == null)
+            {
+                return false;
+            }
+            generalImage = rawImage;
+            if (sizedBy.ActualWidth <= 0 || sizedBy.ActualHeight <= 0)
+            {
+                NeedReloadImage = true;
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The labels of a frame that the colour and PW viewers show alike, on the elements their
+        /// XAML name alike: time, gain, depth, MI and TIS in this mode, enhancement, dynamic range
+        /// and frequency.
+        /// </summary>
+        protected void ShowImageLabels(EVRELIOEnhanceImage image, ProbeMode mode)
+        {
+            ((TextBlock)FindName("timeLabel")).Text = image.TimeCap.ToString("yyyy-MM-dd HH:mm:ss");
+            ((Label)FindName("gainLabel")).Content = string.Format("GN:{0}dB", image.Gain);
+            ((Label)FindName("depthLabel")).Content = string.Format("D:{0}mm", image.GetNominalDepth());
+            USParam param = image.GetUSParam(mode, image.Harmonic);
+            ((Label)FindName("MILabel")).Content = param.MI.ToString("0.0");
+            ((Label)FindName("TISLabel")).Content = param.TIS.ToString("0.0");
+            ((Label)FindName("ENHLabel")).Content = "ENH: " + image.EnhanceLevel;
+            ((Label)FindName("DRLabel")).Content = "DR: " + image.DynamicRange;
+            ((Label)FindName("FLabel")).Content = "F: " + (image.Harmonic ? "H" : "") + image.Frequency.ToString("0.0") + " MHz";
+        }
+
+        private double pwRulerScale, pwRulerFocus = -1;
+
+        /// <summary>
+        /// Shows what both PW viewers (USPWViewer, USPWExViewer) show of a PW frame, on the elements
+        /// their XAML name alike: the B image with the grey bar, the spectrum, the depth ruler with
+        /// the PW focus (redrawn when the scale or the focus changes), the PW sound and the labels.
+        /// </summary>
+        protected void ShowPWFrame(EVRELIOEnhanceImage pw, EVRELIORawPw rawPW, int baseLineIndex, double adaptFocus, OldUSKit.USDSC.USDSCor dsc)
+        {
+            ((Image)FindName("imageView")).Source = dsc.DscImage(pw)?.ToBitmapSource();
+            ((Image)FindName("GrayImage")).Source = dsc.GetGrayBar()?.ToBitmapSource();
+            if (rawPW.pwWaveData != null && rawPW.pwWaveData.Length > 0)
+            {
+                ((Image)FindName("WaveImage")).Source = rawPW.GetWaveBitmap(baseLineIndex);
+            }
+            // PW sound, as in the duplex viewer: on unless trace sound is on or the service is in B mode.
+            if (TraceOpenSound == false && (App.usService == null || App.usService.IsBmMode == false))
+            {
+                Utils.PWThreadHelper.OnPWUpdate(rawPW.pwWaveData);
+            }
+            double focus = 1000 * adaptFocus;
+            if (pwRulerScale != dsc.M_dbScalePixel || pwRulerFocus != focus)
+            {
+                pwRulerScale = dsc.M_dbScalePixel;
+                pwRulerFocus = focus;
+                USScaleView.DrawScaleFocus((Canvas)FindName("CanvasRuler"), new double[] { focus }, dsc.M_dbScalePixel, System.Windows.Media.Brushes.Lime);
+            }
+            ShowImageLabels(pw, ProbeMode.PW);
+            ((Label)FindName("GNLabel")).Content = "GN: " + rawPW.gain;
+            ((Label)FindName("SteerLabel")).Content = "Steer: " + rawPW.steerDegree;
+            ((Label)FindName("AngleLabel")).Content = "Angle: " + rawPW.angle;
         }
 
         /// <summary>
