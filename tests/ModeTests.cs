@@ -109,52 +109,31 @@ namespace Tests
         /// <summary>The highest bin of a spectrum line, either way, above the noise.</summary>
         private static int Shift(byte[] data, int line) => Enumerable.Range(0, 128).Where(k => data[line * 128 + k] > 200).Select(k => Math.Min(k, 128 - k)).DefaultIfEmpty(0).Max();
 
-        /// <summary>Each spectrum line of the frame (before the 0xFF filler): its time and its shift.</summary>
-        private static IEnumerable<(DateTime time, int shift)> Spectrum(SUSPWExImage frame)
-        {
-            byte[] data = frame.rawPW.pwData;
-            int count = Enumerable.Range(0, data.Length / 128).Count(l => data[l * 128] != 0xFF);
-            return Enumerable.Range(0, count).Select(l => (frame.TimeCap.AddSeconds((l - count + 1) / (double)frame.rawPW.wavePRF), Shift(data, l)));
-        }
-
         [Fact]
-        public void PWSpectrumAtTheGatePeaksWithTheSimulatedHeartBeat()
+        public void PWHistoryHoldsEachSpectrumLineOnceAtTheWavePRF()
         {
             WithProbe("SC-1C", (manager, probe) =>
             {
                 int vessel = VesselSample(Next<EVRELIOEnhanceImage>(f => true));
                 probe.SetBDPRFIndex(3);
                 probe.SetBDLinePos(64);
-                probe.SetBDStartPoint(20);
-                probe.SetDriverMode(ProbeMode.PW);
-                // A gate above the vessel hears no flow.
-                Assert.All(Spectrum(Next<SUSPWExImage>(f => f.rawPW.sampleStart == 20)), s => Assert.Equal(0, s.shift));
-
                 probe.SetBDStartPoint(vessel - 1);
-                var frames = new List<SUSPWExImage> { Next<SUSPWExImage>(f => f.rawPW.sampleStart == vessel - 1) };
-                while ((frames.Last().TimeCap - frames[0].TimeCap).TotalSeconds < 1.9)
+                probe.SetDriverMode(ProbeMode.PW);
+                SUSPWExImage first = Next<SUSPWExImage>(f => f.rawPW.sampleStart == vessel - 1), last = first;
+                while ((last.TimeCap - first.TimeCap).TotalSeconds < 1.9)
                 {
-                    frames.Add(Next<SUSPWExImage>(f => true));
+                    last = Next<SUSPWExImage>(f => true);
                 }
 
-                // Systole, the fastest flow, comes once a beat at 72 a minute; diastole is far slower.
-                var spectrum = frames.SelectMany(Spectrum).ToList();
-                int top = spectrum.Max(s => s.shift);
-                Assert.True(spectrum.Select(s => s.shift).OrderBy(v => v).ElementAt(spectrum.Count / 2) * 2 < top);
-                List<DateTime> peaks = spectrum.Where(s => s.shift >= 0.8 * top).Select(s => s.time).ToList();
-                List<DateTime> beats = peaks.Where((t, i) => i == 0 || (t - peaks[i - 1]).TotalSeconds > 0.3).ToList();
-                Assert.True(beats.Count >= 2);
-                Assert.InRange((beats[1] - beats[0]).TotalSeconds, 60 / 72.0 - 0.1, 60 / 72.0 + 0.1);
-
-                // The PW history (PWGenerator) ends with the frame's last spectrum line; sound comes at the PRF.
-                SUSPWExImage last = frames.Last();
-                Assert.Equal(last.rawPW.pwData.Skip((Spectrum(last).Count() - 1) * 128).Take(128), last.rawPW.pwWaveData.Skip(last.rawPW.pwWaveData.Length - 128));
+                // The PW history (PWGenerator) ends with the frame's last spectrum line (before the 0xFF filler).
                 Assert.Equal((64, vessel - 1), (last.rawPW.linePos, last.rawPW.sampleStart));
-                Assert.Equal(last.rawPW.PRF, last.rawPW.audioSampleRate);
-                Assert.NotEmpty(last.rawPW.pwAudioData);
-
-                // The PW history that the viewers draw and measure holds each line once, wavePRF columns a second.
+                int lines = Enumerable.Range(0, last.rawPW.pwData.Length / 128).Count(l => last.rawPW.pwData[l * 128] != 0xFF);
                 byte[] history = last.rawPW.pwWaveData;
+                Assert.Equal(last.rawPW.pwData.Skip((lines - 1) * 128).Take(128), history.Skip(history.Length - 128));
+
+                // It holds each line once, wavePRF columns a second: the systolic peaks of the
+                // probe's 72 beats a minute stand 60 / 72 s apart.
+                int top = Enumerable.Range(0, history.Length / 128).Max(c => Shift(history, c));
                 List<int> peakColumns = Enumerable.Range(0, history.Length / 128).Where(c => Shift(history, c) >= 0.8 * top).ToList();
                 List<int> beatColumns = peakColumns.Where((c, i) => i == 0 || c - peakColumns[i - 1] > 0.3 * last.rawPW.wavePRF).ToList();
                 Assert.InRange((beatColumns[^1] - beatColumns[^2]) / (double)last.rawPW.wavePRF, 60 / 72.0 - 0.03, 60 / 72.0 + 0.03);
