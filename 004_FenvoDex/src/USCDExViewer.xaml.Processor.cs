@@ -924,7 +924,7 @@ namespace FenvoDex
                     AutoDrawMeasureTAMAX(MeasureCanvasView, WaveImage, curveDataScale, peaks, sds);
 
                     //自动绘制测量血管直径PWPD
-                    AddBloodDiameterEventHandler();
+                    AddBloodDiameterEventHandler?.Invoke();
 
                     AutoDrawMeasureVesselDia(MeasureCanvasView, (BitmapSource)imageView.Source,
                         this.CDDsc, PWImage.LineCount, PWImage.rawPW.sampleStart, PWImage.rawPW.sampleEnd,
@@ -1055,7 +1055,7 @@ namespace FenvoDex
                 }
             }
 
-            AddBloodDiameterEventHandler();
+            AddBloodDiameterEventHandler?.Invoke();
             //血管直径计算
             getVesselDia();
         }

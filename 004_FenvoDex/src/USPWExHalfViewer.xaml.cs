@@ -1527,7 +1527,7 @@ namespace FenvoDex
                     // The curve data is set before AutoDrawMeasureTAMAX draws with it.
                     tamax.SetCurveData(curveData);
                     AutoDrawMeasureTAMAX(MeasureCanvasView, WaveImage, ratio, peaks, sds);
-                    AddBloodDiameterEventHandler();//把血管直径结果显示出来
+                    AddBloodDiameterEventHandler?.Invoke();//把血管直径结果显示出来
                     AutoDrawMeasureVesselDia(MeasureCanvasView, (BitmapSource)imageView.Source, PWDsc, PWImage.LineCount, PWImage.rawPW.sampleStart, PWImage.rawPW.sampleEnd, PWImage.rawPW.sampleVolume, PWImage.rawPW.linePos, PWImage.rawPW.steerDegree);
                 }
                 //创建速度测量
@@ -1666,7 +1666,7 @@ namespace FenvoDex
                 }
             }
             // Runs even when fewer than three peaks were found.
-            AddBloodDiameterEventHandler();  //把血管直径结果显示出来
+            AddBloodDiameterEventHandler?.Invoke();  //把血管直径结果显示出来
             getVesselDia();
         }
 

@@ -1375,13 +1375,22 @@ namespace FenvoDex
             // Both calls run, and only the slot that is set does anything.
             MarkView.CreatingAnnotate?.InitActiveArea(this.MeasureCanvasView);
             MarkView.CreatingMeasure?.InitActiveArea(this.MeasureCanvasView);
-            //自动画全部功能，目前仅用于SDPI自动描记
+            // Measures drawn from the traced spectrum are finished automatically.
             await AutoFinishMeasure(MarkView.CreatingMeasure);
         }
         private async Task AutoFinishMeasure(USMeasure creatingMeasure)
         {
-            // Only SDPI is finished automatically; other measures wait for user anchors.
-            if (creatingMeasure is USMeasurePWSDPI measurePWSDPI)
+            // SDPI, TAMAX and the vessel measure are finished from the traced spectrum (TAMAX and
+            // the vessel read that curve); other measures wait for user anchors.
+            if (creatingMeasure is USMeasureTAMAX)
+            {
+                await GetPWCurveImage();
+            }
+            else if (creatingMeasure is USMeasurePWVessel)
+            {
+                await CreatePWexVesselAll();
+            }
+            else if (creatingMeasure is USMeasurePWSDPI measurePWSDPI)
             {
                 int baseLine = 64;
                 int[] data2 = new int[this.PWImage.rawPW.pwWaveData.Length];
@@ -1615,7 +1624,7 @@ namespace FenvoDex
                 {
                     tamax.SetCurveData(curveData);
                     AutoDrawMeasureTAMAX(MeasureCanvasView, WaveImage, widthScale, peaks, sds);
-                    AddBloodDiameterEventHandler();
+                    AddBloodDiameterEventHandler?.Invoke();
                     // The diameter search starts only after the TAMAX anchors are placed, and then
                     // a velocity SD measure is created.
                     AutoDrawMeasureVesselDia(MeasureCanvasView, (BitmapSource)imageView.Source, PWDsc, PWImage.LineCount, PWImage.rawPW.sampleStart, PWImage.rawPW.sampleEnd, PWImage.rawPW.sampleVolume, PWImage.rawPW.linePos, PWImage.rawPW.steerDegree);
@@ -2065,7 +2074,7 @@ namespace FenvoDex
         //在项目中的使用称为求取血管内径
         private void getVesselDia()
         {
-            AddBloodDiameterEventHandler();
+            AddBloodDiameterEventHandler?.Invoke();
             double grayscale = PWDsc.M_dbScalePixel;
             int lineCount = PWImage.LineCount;
             int sampleVolumes = (int)(PWImage.rawPW.sampleStart + PWImage.rawPW.sampleVolume / 2.0);
