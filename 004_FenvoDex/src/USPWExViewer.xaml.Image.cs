@@ -23,7 +23,7 @@ namespace FenvoDex
             PWImage = pw;
             lineCount = pw.LineCount;
             sampleCount = pw.SampleCount;
-            ShowPWFrame(pw, pw.rawPW, pw.BaseLineIndex, pw.RawHeader.AdaptFocus, PWDsc);
+            ShowPWFrame(pw, pw.rawPW, pw.BaseLineIndex, pw.RawHeader.AdaptFocus, PWDsc, ref oldScale, ref oldFocus);
             DrawContainerLine(pw);
             PWLabel.Content = "PW";
             BCF0Label.Content = "CF：" + pw.rawPW.f0.ToString("0.0Mhz");

@@ -23,7 +23,7 @@ namespace FenvoDex
             PWImage = pw;
             lineCount = pw.LineCount;
             sampleCount = pw.SampleCount;
-            ShowPWFrame(pw, pw.rawPW, pw.BaseLineIndex, pw.RawHeader.AdaptFocus, PWDsc);
+            ShowPWFrame(pw, pw.rawPW, pw.BaseLineIndex, pw.RawHeader.AdaptFocus, PWDsc, ref oldScale, ref oldFocuses);
             DrawContainerLine(pw);
             PWLabel.Content = "PRF: " + (pw.rawPW.PRF / 1000.0) + "K";
             VolumeLabel.Content = "SV: " + pw.rawPW.sampleVolume;

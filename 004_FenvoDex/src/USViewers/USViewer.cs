@@ -246,14 +246,13 @@ namespace FenvoDex.USViewers
             ((Label)FindName("FLabel")).Content = "F: " + (image.Harmonic ? "H" : "") + image.Frequency.ToString("0.0") + " MHz";
         }
 
-        private double pwRulerScale, pwRulerFocus = -1;
-
         /// <summary>
         /// Shows what both PW viewers (USPWViewer, USPWExViewer) show of a PW frame, on the elements
         /// their XAML name alike: the B image with the grey bar, the spectrum, the depth ruler with
-        /// the PW focus (redrawn when the scale or the focus changes), the PW sound and the labels.
+        /// the PW focus (redrawn when the scale or the focus differs from the viewer's rulerScale and
+        /// rulerFocus, which then take the new values), the PW sound and the labels.
         /// </summary>
-        protected void ShowPWFrame(EVRELIOEnhanceImage pw, EVRELIORawPw rawPW, int baseLineIndex, double adaptFocus, OldUSKit.USDSC.USDSCor dsc)
+        protected void ShowPWFrame(EVRELIOEnhanceImage pw, EVRELIORawPw rawPW, int baseLineIndex, double adaptFocus, OldUSKit.USDSC.USDSCor dsc, ref double rulerScale, ref double rulerFocus)
         {
             ((Image)FindName("imageView")).Source = dsc.DscImage(pw)?.ToBitmapSource();
             ((Image)FindName("GrayImage")).Source = dsc.GetGrayBar()?.ToBitmapSource();
@@ -267,10 +266,10 @@ namespace FenvoDex.USViewers
                 Utils.PWThreadHelper.OnPWUpdate(rawPW.pwWaveData);
             }
             double focus = 1000 * adaptFocus;
-            if (pwRulerScale != dsc.M_dbScalePixel || pwRulerFocus != focus)
+            if (rulerScale != dsc.M_dbScalePixel || rulerFocus != focus)
             {
-                pwRulerScale = dsc.M_dbScalePixel;
-                pwRulerFocus = focus;
+                rulerScale = dsc.M_dbScalePixel;
+                rulerFocus = focus;
                 USScaleView.DrawScaleFocus((Canvas)FindName("CanvasRuler"), new double[] { focus }, dsc.M_dbScalePixel, System.Windows.Media.Brushes.Lime);
             }
             ShowImageLabels(pw, ProbeMode.PW);
