@@ -762,7 +762,7 @@ namespace FenvoDex
                 var current_lineStart = MouseDown_LineStart;
                 var current_lineEnd = MouseDown_LineEnd;
                 var current_sampleStart = MouseDown_SampleStart;
-                var current_sampleEnd = current_sampleStart + MouseDown_Volume - 1;
+                var current_sampleEnd = current_sampleStart + MouseDown_Volume;
 
 
                 //离线模式
@@ -856,7 +856,7 @@ namespace FenvoDex
                         if (MouseDown_Volume + yDistance < 4)
                             return;
                         current_sampleStart = MouseDown_SampleStart - yDistance / 2;
-                        current_sampleEnd = current_sampleStart + MouseDown_Volume + yDistance - 1;
+                        current_sampleEnd = current_sampleStart + MouseDown_Volume + yDistance;
                     }
                     else
                     {
@@ -902,12 +902,12 @@ namespace FenvoDex
                             if ((sampleEnd + yDistance) < 0 || (float)(sampleEnd + yDistance) < 0)
                             {
                                 current_sampleStart = 0;
-                                current_sampleEnd = current_sampleStart + MouseDown_Volume - 1;
+                                current_sampleEnd = current_sampleStart + MouseDown_Volume;
                             }
                             else
                             {
                                 current_sampleStart = MouseDown_SampleStart + yDistance;
-                                current_sampleEnd = current_sampleStart + MouseDown_Volume - 1;
+                                current_sampleEnd = current_sampleStart + MouseDown_Volume;
                             }
                         }
                     }
@@ -1092,7 +1092,7 @@ namespace FenvoDex
                 var current_lineStart = MouseDown_LineStart;
                 var current_lineEnd = MouseDown_LineEnd;
                 var current_sampleStart = MouseDown_SampleStart;
-                var current_sampleEnd = current_sampleStart + MouseDown_Volume - 1;
+                var current_sampleEnd = current_sampleStart + MouseDown_Volume;
 
 
                 //离线模式
@@ -1163,7 +1163,7 @@ namespace FenvoDex
                         if (MouseDown_Volume + yDistance < 4)
                             return;
                         current_sampleStart = MouseDown_SampleStart - yDistance / 2;
-                        current_sampleEnd = current_sampleStart + MouseDown_Volume + yDistance - 1;
+                        current_sampleEnd = current_sampleStart + MouseDown_Volume + yDistance;
                     }
                     else
                     {
@@ -1206,12 +1206,12 @@ namespace FenvoDex
                             if ((sampleEnd + yDistance) < 0 || (float)(sampleEnd + yDistance) < 0)
                             {
                                 current_sampleStart = 0;
-                                current_sampleEnd = current_sampleStart + MouseDown_Volume - 1;
+                                current_sampleEnd = current_sampleStart + MouseDown_Volume;
                             }
                             else
                             {
                                 current_sampleStart = MouseDown_SampleStart + yDistance;
-                                current_sampleEnd = current_sampleStart + MouseDown_Volume - 1;
+                                current_sampleEnd = current_sampleStart + MouseDown_Volume;
                             }
                         }
                     }
