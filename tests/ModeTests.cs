@@ -101,13 +101,32 @@ namespace Tests
                 Assert.Equal(box, (colour.RawColor.LineStart, colour.RawColor.LineEnd, colour.RawColor.SampleStart, colour.RawColor.SampleEnd));
                 probe.SetDriverMode(ProbeMode.MODE_PDI);
                 Next<EVRELIOPowerImage>(f => true);
+
+                // The old kit's PW readers (USPWViewer, the PW heart-rate measure) take PRF / 16 columns a second.
+                int vessel = VesselSample(colour);
+                probe.SetBDLinePos(64);
+                probe.SetBDStartPoint(vessel - 1);
                 probe.SetDriverMode(ProbeMode.PW);
-                Assert.NotEmpty(Next<SUSPWImage>(f => true).rawPW.pwWaveData);
+                SUSPWImage first = Next<SUSPWImage>(f => f.rawPW.sampleStart == vessel - 1), last = first;
+                while ((last.TimeCap - first.TimeCap).TotalSeconds < 1.9)
+                {
+                    last = Next<SUSPWImage>(f => true);
+                }
+                Assert.InRange(BeatSeconds(last.rawPW.pwWaveData, last.rawPW.PRF / 16.0), 60 / 72.0 - 0.03, 60 / 72.0 + 0.03);
             });
         }
 
         /// <summary>The highest bin of a spectrum line, either way, above the noise.</summary>
         private static int Shift(byte[] data, int line) => Enumerable.Range(0, 128).Where(k => data[line * 128 + k] > 200).Select(k => Math.Min(k, 128 - k)).DefaultIfEmpty(0).Max();
+
+        /// <summary>The seconds between the last two systolic peaks of a spectrum history read at this many columns a second.</summary>
+        private static double BeatSeconds(byte[] history, double columnsPerSecond)
+        {
+            int top = Enumerable.Range(0, history.Length / 128).Max(c => Shift(history, c));
+            List<int> peakColumns = Enumerable.Range(0, history.Length / 128).Where(c => Shift(history, c) >= 0.8 * top).ToList();
+            List<int> beatColumns = peakColumns.Where((c, i) => i == 0 || c - peakColumns[i - 1] > 0.3 * columnsPerSecond).ToList();
+            return (beatColumns[^1] - beatColumns[^2]) / columnsPerSecond;
+        }
 
         [Fact]
         public void PWHistoryHoldsEachSpectrumLineOnceAtTheWavePRF()
@@ -133,10 +152,7 @@ namespace Tests
 
                 // It holds each line once, wavePRF columns a second: the systolic peaks of the
                 // probe's 72 beats a minute stand 60 / 72 s apart.
-                int top = Enumerable.Range(0, history.Length / 128).Max(c => Shift(history, c));
-                List<int> peakColumns = Enumerable.Range(0, history.Length / 128).Where(c => Shift(history, c) >= 0.8 * top).ToList();
-                List<int> beatColumns = peakColumns.Where((c, i) => i == 0 || c - peakColumns[i - 1] > 0.3 * last.rawPW.wavePRF).ToList();
-                Assert.InRange((beatColumns[^1] - beatColumns[^2]) / (double)last.rawPW.wavePRF, 60 / 72.0 - 0.03, 60 / 72.0 + 0.03);
+                Assert.InRange(BeatSeconds(history, last.rawPW.wavePRF), 60 / 72.0 - 0.03, 60 / 72.0 + 0.03);
             });
         }
 

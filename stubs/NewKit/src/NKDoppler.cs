@@ -84,8 +84,8 @@ namespace NewKit.NewKit
             return data;
         }
 
-        /// <summary>The spectrum and sound since the last call at the gate on line, samples start..end.</summary>
-        internal NKPWData MakePWData(NKBData b, int line, int start, int end, double steerDegree, int prf, int gain, int dynamicRange, double f0, DateTime time)
+        /// <summary>The spectrum and sound since the last call at the gate on line, samples start..end; a spectrum line every pulsesPerLine pulses.</summary>
+        internal NKPWData MakePWData(NKBData b, int line, int start, int end, double steerDegree, int prf, int gain, int dynamicRange, double f0, DateTime time, int pulsesPerLine = 8)
         {
             double seconds = last == default(DateTime) ? 0.05 : Math.Min(0.2, (time - last).TotalSeconds);
             last = time;
@@ -96,7 +96,7 @@ namespace NewKit.NewKit
             int points = (end - start) * 4 + 1;
             double[] shares = Enumerable.Range(0, points).Select(k => NKDoppler.Toward(b, line, start + k / 4.0, steerDegree) / nyquist).ToArray();
 
-            double lineRate = prf / 8.0;
+            double lineRate = prf / (double)pulsesPerLine;
             lineCarry += seconds * lineRate;
             int lines = Math.Min(FrameLines, (int)lineCarry);
             lineCarry -= (int)lineCarry;

@@ -185,11 +185,12 @@ namespace OldUSKit.OldUSKit
 
         /// <summary>
         /// The spectrum and sound at the gate since the last frame; the spectrum lines (without
-        /// the 0xFF filler) also join the last 4 s of spectrum, which the probe sends for display.
+        /// the 0xFF filler), one every 16 pulses as the old kit's readers take them, also join the last
+        /// 4 s of spectrum, which the probe sends for display.
         /// </summary>
         private USRawPw MakePW(NKBData b, int prf, double f0, DateTime time)
         {
-            NKPWData pw = pwMaker.MakePWData(b, bdLinePos, bdStartPoint, bdStartPoint + bdVolume, bdSteer, prf, bdGain, bdDynamicRange, f0, time);
+            NKPWData pw = pwMaker.MakePWData(b, bdLinePos, bdStartPoint, bdStartPoint + bdVolume, bdSteer, prf, bdGain, bdDynamicRange, f0, time, 16);
             byte[] lines = Enumerable.Range(0, pw.waveData.Length / 128).Where(l => pw.waveData[l * 128] != 0xFF).SelectMany(l => pw.waveData.Skip(l * 128).Take(128)).ToArray();
             int window = pw.waveSampleRate * 4 * 128, added = Math.Min(window, lines.Length);
             var history = new byte[window];
