@@ -73,8 +73,9 @@ namespace FenvoDex
         }
 
         /// <summary>
-        /// Sets the gain of the mode the probe is in: B (also B/M and dual B), colour and power
-        /// (also duplex), or PW, alone or in a dual view.
+        /// Sets the gain of the mode the probe is in: B (also B/M and dual B), colour and power,
+        /// or PW, alone or in a dual view; in duplex the mode that USCDExViewer's colour and PW
+        /// buttons last set.
         /// </summary>
         private void GainSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
@@ -84,7 +85,7 @@ namespace FenvoDex
             }
             EVRELIOManager manager = EVRELIOManager.GetInstance(null);
             int gain = (int)e.NewValue;
-            switch (probeModes[ModeBox.SelectedIndex])
+            switch (UltrasoundPage.GetInstance().DuplexMode ? manager.CurrentDriverMode : probeModes[ModeBox.SelectedIndex])
             {
                 case ProbeMode.MODE_COLOR:
                 case ProbeMode.MODE_PDI:
