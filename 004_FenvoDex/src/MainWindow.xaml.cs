@@ -112,6 +112,30 @@ namespace FenvoDex
         }
 
         /// <summary>
+        /// The biopsy guides, each with its adjust buttons (which the viewers' own buttons hide),
+        /// and the image flips, which the viewers apply to the image and the guides.
+        /// </summary>
+        private void InPlaneGuide_Click(object sender, RoutedEventArgs e)
+        {
+            Biopsy.GetInstance().InPlaneVisible = Biopsy.GetInstance().InPlaneFivebuttonsVisible = ((ToggleButton)sender).IsChecked == true ? Visibility.Visible : Visibility.Hidden;
+        }
+
+        private void OutPlaneGuide_Click(object sender, RoutedEventArgs e)
+        {
+            Biopsy.GetInstance().OutPlaneVisible = Biopsy.GetInstance().OutPlaneSevenbuttonsVisible = ((ToggleButton)sender).IsChecked == true ? Visibility.Visible : Visibility.Hidden;
+        }
+
+        private void FlipLeftRight_Click(object sender, RoutedEventArgs e)
+        {
+            Biopsy.GetInstance().HorizontalRevert = ((ToggleButton)sender).IsChecked == true;
+        }
+
+        private void FlipUpDown_Click(object sender, RoutedEventArgs e)
+        {
+            Biopsy.GetInstance().VerticalRevert = ((ToggleButton)sender).IsChecked == true;
+        }
+
+        /// <summary>
         /// Adds the shown image, with its measures and a picture of the viewer, to the exam, and
         /// makes a DICOM file of it for the PACS window's C-Store page.
         /// </summary>
