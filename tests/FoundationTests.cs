@@ -71,14 +71,21 @@ namespace Tests
             string ssid = "TEST " + Guid.NewGuid().ToString("N");
             string folder = Path.Combine(NKIxlaRio.basedirectory, ssid, "InsideParam");
             Directory.CreateDirectory(folder);
-            for (int sensor = 16; sensor >= 1; sensor--)
+            try
             {
-                File.WriteAllText(Path.Combine(folder, sensor + ".txt"), sensor + ",0.5\n" + (sensor + 100));
+                for (int sensor = 16; sensor >= 1; sensor--)
+                {
+                    File.WriteAllText(Path.Combine(folder, sensor + ".txt"), sensor + ",0.5\n" + (sensor + 100));
+                }
+                NKIxlaRio.ReloadInsideCalibrationDataFromLocal(ssid);
+                double[] expected = Enumerable.Range(1, 16).SelectMany(s => new double[] { s, 0.5, s + 100 }).ToArray();
+                Assert.Equal(expected, NKIxlaRio.InsideParas);
+                Assert.Null(NKIxlaRio.ReadDataFromFile(Path.Combine(folder, "missing")));
             }
-            NKIxlaRio.ReloadInsideCalibrationDataFromLocal(ssid);
-            double[] expected = Enumerable.Range(1, 16).SelectMany(s => new double[] { s, 0.5, s + 100 }).ToArray();
-            Assert.Equal(expected, NKIxlaRio.InsideParas);
-            Assert.Null(NKIxlaRio.ReadDataFromFile(Path.Combine(folder, "missing")));
+            finally
+            {
+                Directory.Delete(Path.Combine(NKIxlaRio.basedirectory, ssid), true);
+            }
         }
 
         [Fact]
@@ -96,18 +103,31 @@ namespace Tests
         {
             string defaultFolder = SaveLocationManager.DefaultFolder;
             Assert.Throws<IOException>(() => SaveLocationManager.SetSaveFolder(Path.Combine(defaultFolder, "inner")));
+            Directory.Delete(Path.Combine(defaultFolder, "inner"));
 
             Directory.CreateDirectory(defaultFolder);
             string kept = Path.Combine(defaultFolder, "kept.txt");
             File.WriteAllText(kept, "exam");
             string elsewhere = Path.Combine(Path.GetTempPath(), "save-" + Guid.NewGuid().ToString("N"));
-            Assert.Throws<ExistingSaveDataException>(() => SaveLocationManager.SetSaveFolder(elsewhere));
-            Assert.True(File.Exists(kept));
+            try
+            {
+                Assert.Throws<ExistingSaveDataException>(() => SaveLocationManager.SetSaveFolder(elsewhere));
+                Assert.True(File.Exists(kept));
+            }
+            finally
+            {
+                File.Delete(kept);
+                if (Directory.Exists(elsewhere))
+                {
+                    Directory.Delete(elsewhere, true);
+                }
+            }
 
             string sub = SaveLocationManager.GetSaveFolderPath("patients/2024:01");
             Assert.Equal(SaveLocationManager.CurrentFolder, Path.GetDirectoryName(sub));
             Assert.DoesNotContain("/", Path.GetFileName(sub));
             Assert.True(Directory.Exists(sub));
+            Directory.Delete(sub);
         }
     }
 }
