@@ -38,10 +38,7 @@ namespace FenvoDex
             Icon = AppInfo.ApplicationIcon;
             MainFrame.Content = UltrasoundPage.GetInstance();
             FreezeButton.Command = UltrasoundPage.GetInstance().FreezeCommand;
-            foreach (MenuItem item in USMeasureFactory.BuildMeasureMenu(() => UltrasoundPage.GetInstance().CurrentViewer))
-            {
-                MeasureMenu.Items.Add(item);
-            }
+            USMeasureFactory.BuildMeasureMenu(MeasureMenu, () => UltrasoundPage.GetInstance().CurrentViewer);
             // Saved M-mode and PW measures are scaled to the screen they are loaded into.
             MainFrame.SizeChanged += (s, a) =>
             {

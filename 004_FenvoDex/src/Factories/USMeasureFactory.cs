@@ -282,34 +282,46 @@ namespace FenvoDex.Factories
 		}
 
         /// <summary>
-        /// The keys the measure menu offers, one per tool, grouped by the image they fit.
+        /// The viewers of one B image whose code takes the single-image measures (the B/M viewer
+        /// takes them on its B/M image), and the PW viewers.
         /// </summary>
-        public static readonly (string Group, string[] Keys)[] MenuKeys =
+        private static readonly Type[] singleBViewers = { typeof(USMagEnhanceViewer), typeof(USBMHalfViewer), typeof(USColorViewer), typeof(USColorExViewer) };
+        private static readonly Type[] pwViewers = { typeof(USPWExViewer), typeof(USPWViewer), typeof(USCDExViewer) };
+
+        /// <summary>
+        /// The keys the measure menu offers, one per tool, grouped by the image they fit, with the
+        /// viewers whose code takes them: residual urine (canvas-pixel anchors) and cardiac AI
+        /// (processed on creation) only in the B viewer, the traced PW measures only in the
+        /// full-screen PW viewer.
+        /// </summary>
+        public static readonly (string Group, Type[] Viewers, string[] Keys)[] MenuKeys =
         {
-            ("B-mode", new[] { "btnMeasureLength", "btnMeasureAngle", "btnMeasureAreaCir", "btnMeasureTrace", "USMeasureTraceRatio",
-                "残余尿量", "btnMeasureCardiac" }),
-            ("Obstetrics", new[] { "btnMeasureBPD", "btnMeasureHC", "btnMeasureAC", "btnMeasureFL", "btnMeasureCRL", "btnMeasureGSD",
+            ("B-mode", singleBViewers, new[] { "btnMeasureLength", "btnMeasureAngle", "btnMeasureAreaCir", "btnMeasureTrace", "USMeasureTraceRatio" }),
+            ("Residual urine, cardiac", new[] { typeof(USMagEnhanceViewer) }, new[] { "残余尿量", "btnMeasureCardiac" }),
+            ("Obstetrics", singleBViewers, new[] { "btnMeasureBPD", "btnMeasureHC", "btnMeasureAC", "btnMeasureFL", "btnMeasureCRL", "btnMeasureGSD",
                 "btnMeasureBPD_EFW", "btnMeasureFL_EFW" }),
-            ("Pelvic floor", new[] { "逼尿肌厚度", "子宫内膜厚度", "脏器移动距离", "腹直肌分离距离", "耻骨联合距离", "腹壁脂肪厚度", "尿道倾斜角", "肛直肠角" }),
-            ("Dual (BB)", new[] { "BB长度", "BB角度", "BB面积/周长", "BB轨迹", "BB体积", "BB残余尿量", "BB双顶径", "BB头围", "BB腹围", "BB股骨长",
+            ("Pelvic floor", singleBViewers, new[] { "逼尿肌厚度", "子宫内膜厚度", "脏器移动距离", "腹直肌分离距离", "耻骨联合距离", "腹壁脂肪厚度", "尿道倾斜角", "肛直肠角" }),
+            ("Dual (BB)", new[] { typeof(USBBViewer) }, new[] { "BB长度", "BB角度", "BB面积/周长", "BB轨迹", "BB体积", "BB残余尿量", "BB双顶径", "BB头围", "BB腹围", "BB股骨长",
                 "BB头臀长", "BB孕囊直径", "BB胎重_双顶径", "BB胎重_股骨长", "BB逼尿肌厚度", "BB子宫内膜厚度", "BB脏器移动距离",
                 "BB腹直肌分离距离", "BB耻骨联合距离", "BB腹壁脂肪厚度", "BB尿道倾斜角", "BB肛直肠角",
                 "btnMeasureBBHeartRate", "btnMeasureBBSD", "btnMeasureBBLVID",
                 // Their scale is that of the half of a dual image that holds both anchors.
                 "btnMeasureVolumeLength", "btnMeasureVolumeWidth", "btnMeasureVolumeThickness" }),
-            ("M-mode", new[] { "btnBMMeasureDistance", "btnBMMeasureTime", "btnBMMeasureHeartRate", "btnBMMeasureLVID" }),
-            ("PW", new[] { "btnPWMeasureVelocity", "btnPWMeasureSD", "btnPWMeasureHeartRate2", "btnPWMeasureSDPI",
-                "btnPWMeasureTAMAX", "btnPWMeasureVessel", "btnPWMeasureVesselDia" }),
+            ("M-mode", new[] { typeof(USBMHalfViewer) }, new[] { "btnBMMeasureDistance", "btnBMMeasureTime", "btnBMMeasureHeartRate", "btnBMMeasureLVID" }),
+            ("PW", pwViewers, new[] { "btnPWMeasureVelocity", "btnPWMeasureSD", "btnPWMeasureHeartRate2" }),
+            ("PW trace", new[] { typeof(USPWExViewer) }, new[] { "btnPWMeasureSDPI", "btnPWMeasureTAMAX", "btnPWMeasureVessel", "btnPWMeasureVesselDia" }),
         };
 
         /// <summary>
-        /// The measure menu: a submenu per MenuKeys group, then Annotate and Arrow. A click builds
-        /// the mark for the image of the viewer currentViewer gives and hands it to that viewer's
-        /// CreatMark; with no viewer it does nothing.
+        /// The measure menu under menu: a submenu per MenuKeys group, then Annotate and Arrow. On
+        /// opening it shows the groups the current viewer takes, Annotate always, and Arrow in the
+        /// viewers that place one on the next click (B, B/M, dual B). A click builds the mark for
+        /// the image of the viewer currentViewer gives and hands it to that viewer's CreatMark;
+        /// with no viewer it does nothing.
         /// </summary>
-        public static List<MenuItem> BuildMeasureMenu(Func<USViewer> currentViewer)
+        public static void BuildMeasureMenu(MenuItem menu, Func<USViewer> currentViewer)
         {
-            List<MenuItem> items = new List<MenuItem>();
+            Dictionary<MenuItem, Type[]> viewersOf = new Dictionary<MenuItem, Type[]>();
             foreach (var group in MenuKeys)
             {
                 MenuItem groupItem = new MenuItem { Header = group.Group };
@@ -317,11 +329,21 @@ namespace FenvoDex.Factories
                 {
                     groupItem.Items.Add(MarkMenuItem(key, currentViewer, image => GetMeasureByName(key, image)));
                 }
-                items.Add(groupItem);
+                viewersOf[groupItem] = group.Viewers;
+                menu.Items.Add(groupItem);
             }
-            items.Add(MarkMenuItem("Annotate", currentViewer, image => GetAnnotate(image)));
-            items.Add(MarkMenuItem("Arrow", currentViewer, image => new USArrowAnnotate { CurrentRawImage = image }));
-            return items;
+            menu.Items.Add(MarkMenuItem("Annotate", currentViewer, image => GetAnnotate(image)));
+            MenuItem arrowItem = MarkMenuItem("Arrow", currentViewer, image => new USArrowAnnotate { CurrentRawImage = image });
+            viewersOf[arrowItem] = new[] { typeof(USMagEnhanceViewer), typeof(USBMHalfViewer), typeof(USBBViewer) };
+            menu.Items.Add(arrowItem);
+            menu.SubmenuOpened += (s, e) =>
+            {
+                Type viewer = currentViewer()?.GetType();
+                foreach (var pair in viewersOf)
+                {
+                    pair.Key.Visibility = Array.IndexOf(pair.Value, viewer) >= 0 ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+                }
+            };
         }
 
         private static MenuItem MarkMenuItem(string header, Func<USViewer> currentViewer, Func<EVRELIORawImage, USMark> build)
