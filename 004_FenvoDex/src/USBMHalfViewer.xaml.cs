@@ -1212,7 +1212,11 @@ namespace FenvoDex
                     if (MarkView.CreatingMeasure != null && !MarkView.CreatingMeasure.IsCreateYet() && MarkView.CreatingMeasure is USMeasureTrace)
                     {
                         ((USMeasureTrace)MarkView.CreatingMeasure).ClosePath();
-                        MarkView.CreatingMeasure = null;
+                        // A trace ratio takes a second outline before it is complete.
+                        if (MarkView.CreatingMeasure.IsCreateYet())
+                        {
+                            MarkView.CreatingMeasure = null;
+                        }
                         MarkView?.Draw(MeasureCanvasView, null);
                         // Removes every temporary trace segment, one per pass. The list is
                         // rescanned after each removal because removing shifts indices. The scan

@@ -1382,7 +1382,11 @@ namespace FenvoDex
                         MarkView.CreatingMeasure is USMeasureTrace)
                     {
                         (MarkView.CreatingMeasure as USMeasureTrace).ClosePath();
-                        MarkView.CreatingMeasure = null;
+                        // A trace ratio takes a second outline before it is complete.
+                        if (MarkView.CreatingMeasure.IsCreateYet())
+                        {
+                            MarkView.CreatingMeasure = null;
+                        }
                         MarkView?.Draw(MeasureCanvasView);
                         // Each pass removes the first child named "TraceLine" and restarts the
                         // scan, because removing a child shifts the later indices. The method
@@ -1468,7 +1472,11 @@ namespace FenvoDex
                         MarkView.CreatingMeasure is USMeasureTrace)
                     {
                         (MarkView.CreatingMeasure as USMeasureTrace).ClosePath();
-                        MarkView.CreatingMeasure = null;
+                        // A trace ratio takes a second outline before it is complete.
+                        if (MarkView.CreatingMeasure.IsCreateYet())
+                        {
+                            MarkView.CreatingMeasure = null;
+                        }
                         MarkView?.Draw(MeasureCanvasView);
                         while (true)
                         {

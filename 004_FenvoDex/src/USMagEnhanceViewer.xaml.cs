@@ -1013,7 +1013,8 @@ private void ultrasoundView_MouseUp(object sender, MouseButtonEventArgs e)
                         }
                     }
                     // The collected canvas points are converted to scan-converted coordinates
-                    // before they become anchors. The trace is then closed and creation ends.
+                    // before they become anchors. The trace is then closed; creation ends unless
+                    // a trace ratio still needs its second outline.
                     for (int i = 0; i < MeasureTracePointList.Count; i++)
                     {
                         var point = MeasureTracePointList[i];
