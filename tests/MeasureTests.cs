@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using FenvoDex;
+using FenvoDex.USMeasures;
 using USMeasures.Tools;
 using Xunit;
 
@@ -36,6 +37,34 @@ namespace Tests
         {
             public FLEFW() : base(null, null) { }
             public string Run(double fl) { measureGaBPD_EFW(fl); return stringEFW; }
+        }
+
+        private class BBResidualUrine : USMeasureBBCanniaoYuliang
+        {
+            public BBResidualUrine() : base(null) { }
+
+            private static Anchor At(double x, double y)
+            {
+                Anchor anchor = Bare<Anchor>();
+                anchor.positionX = x;
+                anchor.positionY = y;
+                return anchor;
+            }
+
+            /// <summary>The axes at 0.5 mm a pixel, the anchors placed in AddAnchor's order: short, short, long, long.</summary>
+            public (double Short, double Long) Run(double shortPixels, double longPixels)
+            {
+                (ShortAxis_FirstAnchor, ShortAxis_SecondAnchor) = (At(10, 10), At(10 + shortPixels, 10));
+                (LongAxis_FirstAnchor, LongAxis_SecondAnchor) = (At(20, 20), At(20, 20 + longPixels));
+                scale = 0.5;
+                return (CalcShortAxis(), CalcLongAxis());
+            }
+        }
+
+        [Fact]
+        public void DualResidualUrineReadsEachAxisFromItsOwnAnchors()
+        {
+            Assert.Equal((30.0, 50.0), Bare<BBResidualUrine>().Run(60, 100));
         }
 
         private static string DueIn(int days) => DateTime.Now.AddDays(days).ToString("yyyy-M-d");

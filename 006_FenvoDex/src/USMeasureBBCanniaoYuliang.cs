@@ -445,10 +445,10 @@ namespace FenvoDex
         protected double CalcLongAxis()
         {
             double result = 0;
-            if (ShortAxis_FirstAnchor != null && ShortAxis_SecondAnchor != null)
+            if (LongAxis_FirstAnchor != null && LongAxis_SecondAnchor != null)
             {
-                double x = ShortAxis_FirstAnchor.positionX - ShortAxis_SecondAnchor.positionX;
-                double y = ShortAxis_FirstAnchor.positionY - ShortAxis_SecondAnchor.positionY;
+                double x = LongAxis_FirstAnchor.positionX - LongAxis_SecondAnchor.positionX;
+                double y = LongAxis_FirstAnchor.positionY - LongAxis_SecondAnchor.positionY;
                 result = Math.Sqrt(x * x + y * y) * scale;
 
 
@@ -462,10 +462,10 @@ namespace FenvoDex
         protected double CalcShortAxis()
         {
             double result = 0;
-            if (LongAxis_FirstAnchor != null && LongAxis_SecondAnchor != null)
+            if (ShortAxis_FirstAnchor != null && ShortAxis_SecondAnchor != null)
             {
-                double x = LongAxis_FirstAnchor.positionX - LongAxis_SecondAnchor.positionX;
-                double y = LongAxis_FirstAnchor.positionY - LongAxis_SecondAnchor.positionY;
+                double x = ShortAxis_FirstAnchor.positionX - ShortAxis_SecondAnchor.positionX;
+                double y = ShortAxis_FirstAnchor.positionY - ShortAxis_SecondAnchor.positionY;
                 result = Math.Sqrt(x * x + y * y) * scale;
             }
             return result;
