@@ -36,7 +36,7 @@ namespace FenvoDex
 		protected string Meas_info_GA_HC = "";
 		protected string Meas_info_EDD = "";
 
-		public USMeasureBBHC(string meas_info_GA, string meas_info_GA_HC, string meas_info_EDD)
+		public USMeasureBBHC(string meas_info_GA, string meas_info_EDD, string meas_info_GA_HC)
 			: base(meas_info_GA,meas_info_GA_HC)
 		{
 			Meas_info_GA = meas_info_GA;
