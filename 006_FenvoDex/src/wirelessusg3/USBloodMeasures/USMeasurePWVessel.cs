@@ -698,6 +698,8 @@ namespace FenvoDex.wirelessusg3.USBloodMeasures
                 // Diameter is the on-screen handle distance converted with the scan converter's
                 // pixel scale after it is reset to the current image.
                 double dia = Math.Sqrt(diaX * diaX + diaY * diaY) * dsc.M_dbScalePixel;
+                // TAMAX sets the image's velocity scale first, so PS and ED use the same scale.
+                double tamax = calcTAMAX(canvas);
                 // Velocity is measured from a baseline at 0.6 + index/10 of the canvas height,
                 // pixel distance times the velocity scale.
                 double diaT = (canvas.ActualHeight * (0.6f + BaseLineIndex / 10f) - SDFirstAnchor.positionY) * scale;
@@ -705,7 +707,6 @@ namespace FenvoDex.wirelessusg3.USBloodMeasures
                 // RI and S/D divide by diaT and diaS; a handle placed on the baseline makes these
                 // infinite or NaN.
                 double ri = Math.Abs((diaT - diaS) / diaT);
-                double tamax = calcTAMAX(canvas);
                 double tamean = tamax * 0.58f;
                 double flow = calcFlow(tamean, dia);
                 // PI divides by TAMAX; when the window is off the curve TAMAX is 0 and PI becomes
@@ -716,7 +717,7 @@ namespace FenvoDex.wirelessusg3.USBloodMeasures
                     $"\r\nED:" +
                     $"{diaS.ToString("0.0cm/s")}" +
                     $"\r\nTAMAX:" +
-                    $"{tamax.ToString("0.0m/s")}" +
+                    $"{tamax.ToString("0.0cm/s")}" +
                     $"\r\nTAMEAN:" +
                     $"{tamean.ToString("0.00cm/s")}" +
                     $"\r\nPI:" +
