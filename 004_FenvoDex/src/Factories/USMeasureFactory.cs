@@ -291,8 +291,8 @@ namespace FenvoDex.Factories
         /// <summary>
         /// The keys the measure menu offers, one per tool, grouped by the image they fit, with the
         /// viewers whose code takes them: residual urine (canvas-pixel anchors) and cardiac AI
-        /// (processed on creation) only in the B viewer, the traced PW measures only in the
-        /// full-screen PW viewer.
+        /// (processed on creation) only in the B viewer, TAMAX and vessel diameter in the
+        /// full-screen PW and duplex viewers, SDPI and the vessel measure in the full-screen one.
         /// </summary>
         public static readonly (string Group, Type[] Viewers, string[] Keys)[] MenuKeys =
         {
@@ -309,7 +309,8 @@ namespace FenvoDex.Factories
                 "btnMeasureVolumeLength", "btnMeasureVolumeWidth", "btnMeasureVolumeThickness" }),
             ("M-mode", new[] { typeof(USBMHalfViewer) }, new[] { "btnBMMeasureDistance", "btnBMMeasureTime", "btnBMMeasureHeartRate", "btnBMMeasureLVID" }),
             ("PW", pwViewers, new[] { "btnPWMeasureVelocity", "btnPWMeasureSD", "btnPWMeasureHeartRate2" }),
-            ("PW trace", new[] { typeof(USPWExViewer) }, new[] { "btnPWMeasureSDPI", "btnPWMeasureTAMAX", "btnPWMeasureVessel", "btnPWMeasureVesselDia" }),
+            ("PW TAMAX", new[] { typeof(USPWExViewer), typeof(USCDExViewer) }, new[] { "btnPWMeasureTAMAX", "btnPWMeasureVesselDia" }),
+            ("PW SDPI, vessel", new[] { typeof(USPWExViewer) }, new[] { "btnPWMeasureSDPI", "btnPWMeasureVessel" }),
         };
 
         /// <summary>
