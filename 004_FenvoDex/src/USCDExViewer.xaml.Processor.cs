@@ -844,6 +844,11 @@ namespace FenvoDex
             MarkView.CreatingAnnotate?.InitActiveArea(MeasureCanvasView);
 
             MarkView.CreatingMeasure?.InitActiveArea(MeasureCanvasView);
+            // A TAMAX is finished from the traced spectrum, as the patient-ID double click does.
+            if (MarkView.CreatingMeasure is USMeasureTAMAX)
+            {
+                await GetPWCurveImage();
+            }
         }
 
         private void RectangleCanvas_MouseLeave(object sender, MouseEventArgs e)
