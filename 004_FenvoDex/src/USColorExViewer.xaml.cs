@@ -432,7 +432,7 @@ namespace FenvoDex
                         }
                         else
                         {
-                            MarkView.CreatingMeasure.AddAnchor(new Point(dp.X, dp.Y));
+                            MarkView.CreatingMeasure.AddAnchor(dp.X, dp.Y);
                             if (MarkView.CreatingMeasure.IsCreateYet())
                             {
                                 HideMoveMeasureControls();
@@ -543,7 +543,7 @@ namespace FenvoDex
                         }
                         else
                         {
-                            MarkView.CreatingMeasure.AddAnchor(new Point(dp.X, dp.Y));
+                            MarkView.CreatingMeasure.AddAnchor(dp.X, dp.Y);
                             if (MarkView.CreatingMeasure.IsCreateYet())
                             {
                                 HideMoveMeasureControls();

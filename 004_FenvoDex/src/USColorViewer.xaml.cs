@@ -557,11 +557,11 @@ namespace FenvoDex
                     {
                         if (MarkView.CreatingMeasure.IsTrace())
                         {
-                            MarkView.CreatingMeasure.AddAnchor(new Point(mapPoint.X, mapPoint.Y), "0");
+                            MarkView.CreatingMeasure.AddAnchor(mapPoint.X, mapPoint.Y, "0");
                             return;
                         }
 
-                        MarkView.CreatingMeasure.AddAnchor(new Point(mapPoint.X, mapPoint.Y), "0");
+                        MarkView.CreatingMeasure.AddAnchor(mapPoint.X, mapPoint.Y, "0");
                         // Once the last anchor is placed the measure stops being created, so the
                         // next click hit-tests and selects instead of adding anchors.
                         if (MarkView.CreatingMeasure.IsCreateYet())
@@ -667,11 +667,11 @@ namespace FenvoDex
                     {
                         if (MarkView.CreatingMeasure.IsTrace())
                         {
-                            MarkView.CreatingMeasure.AddAnchor(new Point(mapPoint.X, mapPoint.Y), "0");
+                            MarkView.CreatingMeasure.AddAnchor(mapPoint.X, mapPoint.Y, "0");
                             return;
                         }
 
-                        MarkView.CreatingMeasure.AddAnchor(new Point(mapPoint.X, mapPoint.Y), "0");
+                        MarkView.CreatingMeasure.AddAnchor(mapPoint.X, mapPoint.Y, "0");
                         if (MarkView.CreatingMeasure.IsCreateYet())
                         {
                             HideMoveMeasureControls();
@@ -817,7 +817,7 @@ namespace FenvoDex
 
                             // Every move of a trace adds one anchor, so the trace's anchor count
                             // follows the number of mouse-move events, not the distance drawn.
-                            MarkView.CreatingMeasure.AddAnchor(new Point(mapPoint.X, mapPoint.Y), "0");
+                            MarkView.CreatingMeasure.AddAnchor(mapPoint.X, mapPoint.Y, "0");
 
                             return;
                         }
@@ -1134,7 +1134,7 @@ namespace FenvoDex
                             }
 
                             var mapPoint = ColorDsc.ReDSCMap(point.X, point.Y);
-                            MarkView.CreatingMeasure.AddAnchor(new Point(mapPoint.X, mapPoint.Y), "0");
+                            MarkView.CreatingMeasure.AddAnchor(mapPoint.X, mapPoint.Y, "0");
 
                             return;
                         }
@@ -1567,11 +1567,11 @@ namespace FenvoDex
                 {
                     if (MarkView.CreatingMeasure.IsTrace())
                     {
-                        MarkView.CreatingMeasure.AddAnchor(new Point(mapPoint.X, mapPoint.Y), "0");
+                        MarkView.CreatingMeasure.AddAnchor(mapPoint.X, mapPoint.Y, "0");
                     }
                     else
                     {
-                        MarkView.CreatingMeasure.AddAnchor(new Point(mapPoint.X, mapPoint.Y), "0");
+                        MarkView.CreatingMeasure.AddAnchor(mapPoint.X, mapPoint.Y, "0");
                         if (MarkView.CreatingMeasure.IsCreateYet())
                         {
                             MarkView.CreatingMeasure = null;
@@ -1675,7 +1675,7 @@ namespace FenvoDex
                         }
 
                         var mapPoint = ColorDsc.ReDSCMap(point.X, point.Y);
-                        MarkView.CreatingMeasure.AddAnchor(new Point(mapPoint.X, mapPoint.Y), "0");
+                        MarkView.CreatingMeasure.AddAnchor(mapPoint.X, mapPoint.Y, "0");
 
                         return;
                     }
