@@ -1212,11 +1212,7 @@ namespace FenvoDex
                     if (MarkView.CreatingMeasure != null && !MarkView.CreatingMeasure.IsCreateYet() && MarkView.CreatingMeasure is USMeasureTrace)
                     {
                         ((USMeasureTrace)MarkView.CreatingMeasure).ClosePath();
-                        // A trace ratio takes a second outline before it is complete.
-                        if (MarkView.CreatingMeasure.IsCreateYet())
-                        {
-                            MarkView.CreatingMeasure = null;
-                        }
+                        MarkView.CreatingMeasure = null;
                         MarkView?.Draw(MeasureCanvasView, null);
                         // Removes every temporary trace segment, one per pass. The list is
                         // rescanned after each removal because removing shifts indices. The scan

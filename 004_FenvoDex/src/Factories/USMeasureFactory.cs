@@ -283,9 +283,9 @@ namespace FenvoDex.Factories
 
         /// <summary>
         /// The viewers of one B image whose code takes the single-image measures (the B/M viewer
-        /// takes them on its B/M image), and the PW viewers.
+        /// takes the M-mode ones on its M strip), and the PW viewers.
         /// </summary>
-        private static readonly Type[] singleBViewers = { typeof(USMagEnhanceViewer), typeof(USBMHalfViewer), typeof(USColorViewer), typeof(USColorExViewer) };
+        private static readonly Type[] singleBViewers = { typeof(USMagEnhanceViewer), typeof(USColorViewer), typeof(USColorExViewer) };
         private static readonly Type[] pwViewers = { typeof(USPWExViewer), typeof(USPWViewer), typeof(USCDExViewer) };
 
         /// <summary>
