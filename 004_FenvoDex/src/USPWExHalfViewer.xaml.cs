@@ -285,12 +285,9 @@ namespace FenvoDex
         public async override void SetRawImage(EVRELIORawImage rawImage)
         {
             //线程等待
-            while (CanvasRuler.ActualWidth <= 0)
-            {
-                // Polls until the ruler canvas has a width, because the scale drawing below
-                // depends on it.
-                Thread.Sleep(1);
-            }
+            // Waits off the UI thread until the ruler canvas has a width, because the scale
+            // drawing below depends on it; the rest resumes on the UI thread.
+            await Task.Run(ho);
 
             if (!(rawImage is SUSPWExImage))
             {
@@ -364,8 +361,8 @@ namespace FenvoDex
             }
         }
         /// <summary>
-        /// Same wait as at the start of SetRawImage: returns once CanvasRuler has a width, sleeping
-        /// 1 ms between checks.
+        /// The wait at the start of SetRawImage, run on a worker thread: returns once CanvasRuler
+        /// has a width, sleeping 1 ms between checks.
         /// </summary>
         private void ho()
         {
