@@ -94,7 +94,7 @@ namespace FenvoDex
 
 			flag = CalculateNewScale(canvas);
 			// If this branch is taken, only the length line is shown, with no GA or EDD lines.
-			if (flag < -1)
+			if (flag < 0)
 			{
 				measureInfo.Content = Meas_info_GA_FL + ": --";
 				this.Height = measureInfo.ActualHeight;
