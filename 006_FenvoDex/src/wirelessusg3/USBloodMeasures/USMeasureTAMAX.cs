@@ -351,7 +351,7 @@ namespace FenvoDex.wirelessusg3.USBloodMeasures
 			//计算结果
 			double calcFlow_gr = calcTAMAX(canvas)* 0.58f;
 			double calcFlow_ml = (double)this.calcFlow(calcFlow_gr);
-			measureInfo.Content = "TAMEAN:" + calcFlow_gr.ToString("0.00") + "cm/s\r\n" + "Flow:" + calcFlow_ml.ToString("0.00") + "bpm";
+			measureInfo.Content = "TAMEAN:" + calcFlow_gr.ToString("0.00") + "cm/s\r\n" + "Flow:" + calcFlow_ml.ToString("0.00") + "ml/min";
 			// ActualHeight is 0 until WPF has laid the label out, so 53 is used until then.
 			this.Height = measureInfo.ActualHeight;
 			if (this.Height < 10f)
