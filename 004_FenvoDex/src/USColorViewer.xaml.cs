@@ -543,8 +543,8 @@ namespace FenvoDex
                     SelectedPoint = mousePoint;
                     startPoint = new Point(mousePoint.X, mousePoint.Y);
                     var dsc = ColorDsc;
-                    // Anchors are added in ReDSCMap coordinates, while hit testing below uses the
-                    // raw canvas point.
+                    // Measure anchors are added in ReDSCMap coordinates, while an annotation and
+                    // hit testing below use the raw canvas point.
                     var mapPoint = dsc.ReDSCMap(mousePoint.X, mousePoint.Y);
 
                     MarkView.Deselect();
@@ -580,7 +580,7 @@ namespace FenvoDex
                         var x = (float)mousePoint.X;
                         var y = (float)mousePoint.Y;
                         var newRect = new USRect(x, y, 100, 50);
-                        MarkView.CreatingAnnotate.AddAnchor(new Point(mapPoint.X, mapPoint.Y), "0");
+                        MarkView.CreatingAnnotate.AddAnchor(mousePoint, "0");
                         if (MarkView.CreatingAnnotate.IsCreateYet())
                         {
                             MarkView.SelectedAnnotate = MarkView.CreatingAnnotate;
@@ -688,7 +688,7 @@ namespace FenvoDex
                         var x = (float)mousePoint.X;
                         var y = (float)mousePoint.Y;
                         var newRect = new USRect(x, y, 100, 50);
-                        MarkView.CreatingAnnotate.AddAnchor(new Point(mapPoint.X, mapPoint.Y), "0");
+                        MarkView.CreatingAnnotate.AddAnchor(mousePoint, "0");
                         if (MarkView.CreatingAnnotate.IsCreateYet())
                         {
                             MarkView.SelectedAnnotate = MarkView.CreatingAnnotate;
@@ -1593,7 +1593,7 @@ namespace FenvoDex
                     var x = (float)mousePoint.X;
                     var y = (float)mousePoint.Y;
                     var newRect = new USRect(x, y, 100, 50);
-                    MarkView.CreatingAnnotate.AddAnchor(new Point(mapPoint.X, mapPoint.Y), "0");
+                    MarkView.CreatingAnnotate.AddAnchor(mousePoint, "0");
                     if (MarkView.CreatingAnnotate.IsCreateYet())
                     {
                         MarkView.SelectedAnnotate = MarkView.CreatingAnnotate;
