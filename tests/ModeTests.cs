@@ -112,7 +112,8 @@ namespace Tests
                 {
                     last = Next<SUSPWImage>(f => true);
                 }
-                Assert.InRange(BeatSeconds(last.rawPW.pwWaveData, last.rawPW.PRF / 16.0), 60 / 72.0 - 0.03, 60 / 72.0 + 0.03);
+                // Speckle moves the column where each beat first nears its peak by up to about 8 columns (0.03 s at 250 a second).
+                Assert.InRange(BeatSeconds(last.rawPW.pwWaveData, last.rawPW.PRF / 16.0), 60 / 72.0 - 0.06, 60 / 72.0 + 0.06);
             });
         }
 
