@@ -112,7 +112,7 @@ namespace Tests
                 {
                     last = Next<SUSPWImage>(f => true);
                 }
-                // Speckle moves the column where each beat first nears its peak by up to about 8 columns (0.03 s at 250 a second).
+                // Speckle moves the column where each beat first nears its peak by up to about 8 columns (0.03 s at 250 a second) in each of the two beats.
                 Assert.InRange(BeatSeconds(last.rawPW.pwWaveData, last.rawPW.PRF / 16.0), 60 / 72.0 - 0.06, 60 / 72.0 + 0.06);
             });
         }
