@@ -245,24 +245,26 @@ namespace FenvoDex.USViewModels
                 // through the await; the association events go to the UI thread themselves.
                 await Task.Factory.StartNew(() =>
                 {
-                    DicomClient verify = new DicomClient();
-                    verify.AssociationAccepted += Client_AssociationAccepted;
-                    verify.AssociationRejected += Client_AssociationRejected;
-                    verify.AssociationReleased += Client_AssociationReleased;
-
-                    verify.NegotiateAsyncOps(0, 0);
-                    var dcm = new DicomDataset();
-                    dcm.Add(DicomTag.AffectedSOPClassUID, "1.2.840.10008.1.1");
-                    dcm.Add(DicomTag.CommandField, "48");
-                    dcm.Add(DicomTag.MessageID, "1");
-                    dcm.Add(DicomTag.CommandDataSetType, "257");
-
-                    for (int i = 0; i < 1; i++)
                     {
-                        verify.AddRequest(new DicomCEchoRequest(dcm));
-                    }
+                        DicomClient verify = new DicomClient();
+                        verify.AssociationAccepted += Client_AssociationAccepted;
+                        verify.AssociationRejected += Client_AssociationRejected;
+                        verify.AssociationReleased += Client_AssociationReleased;
 
-                    verify.Send(ip, port, false, scuAet, aclledAet, 1000);
+                        verify.NegotiateAsyncOps(0, 0);
+                        var dcm = new DicomDataset();
+                        dcm.Add(DicomTag.AffectedSOPClassUID, "1.2.840.10008.1.1");
+                        dcm.Add(DicomTag.CommandField, "48");
+                        dcm.Add(DicomTag.MessageID, "1");
+                        dcm.Add(DicomTag.CommandDataSetType, "257");
+
+                        for (int i = 0; i < 1; i++)
+                        {
+                            verify.AddRequest(new DicomCEchoRequest(dcm));
+                        }
+
+                        verify.Send(ip, port, false, scuAet, aclledAet, 1000);
+                    }
 
                 });
             }
