@@ -107,10 +107,7 @@ namespace NewKit.NewKit
 
         private void tick(object state)
         {
-            // A tick still running when the next is due makes that one skip.
-            if (!Monitor.TryEnter(tickLock))
-                return;
-            try
+            Tick(tickLock, () =>
             {
                 NKDriver current = driver;
                 if (timer == null)
@@ -119,10 +116,24 @@ namespace NewKit.NewKit
                     connect();
                 else
                     run(current);
+            });
+        }
+
+        /// <summary>
+        /// One timer tick of a simulated probe link (this one and the old kit's USManager): a tick
+        /// still running when the next is due makes that one skip, and an exception must not end
+        /// the timer thread (it would end the program).
+        /// </summary>
+        internal static void Tick(object tickLock, Action body)
+        {
+            if (!Monitor.TryEnter(tickLock))
+                return;
+            try
+            {
+                body();
             }
             catch (Exception)
             {
-                // An exception must not end the timer thread (it would end the program).
             }
             finally
             {
@@ -175,9 +186,15 @@ namespace NewKit.NewKit
             }
         }
 
-        private void notify(Action<INKMonitorObserver> call)
+        private void notify(Action<INKMonitorObserver> call) => Notify(observers, call);
+
+        /// <summary>
+        /// Calls call on each observer registered now (this link's and the old kit's USManager's);
+        /// one failing observer must not keep the others from their call-backs.
+        /// </summary>
+        internal static void Notify<T>(List<T> observers, Action<T> call)
         {
-            INKMonitorObserver[] targets;
+            T[] targets;
             lock (observers)
             {
                 targets = observers.ToArray();
@@ -190,7 +207,6 @@ namespace NewKit.NewKit
                 }
                 catch (Exception)
                 {
-                    // One failing observer must not keep the others from their call-backs.
                 }
             }
         }

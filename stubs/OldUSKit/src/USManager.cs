@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using NewKit.NewKit;
 using OldUSKit.SmartUSTools;
 using USModels;
 
@@ -108,12 +109,7 @@ namespace OldUSKit.OldUSKit
 
         private void Tick(object state)
         {
-            // A tick still running when the next is due makes that one skip.
-            if (!Monitor.TryEnter(tickLock))
-            {
-                return;
-            }
-            try
+            NKMonitor.Tick(tickLock, () =>
             {
                 USDriver driver = currentDriver;
                 if (timer == null)
@@ -128,15 +124,7 @@ namespace OldUSKit.OldUSKit
                 {
                     Run((USEnhanceDriver)driver);
                 }
-            }
-            catch (Exception)
-            {
-                // An exception must not end the timer thread (it would end the program).
-            }
-            finally
-            {
-                Monitor.Exit(tickLock);
-            }
+            });
         }
 
         private void Connect()
@@ -175,25 +163,7 @@ namespace OldUSKit.OldUSKit
             }
         }
 
-        private void Notify(Action<IUSManagerObserver> call)
-        {
-            IUSManagerObserver[] targets;
-            lock (observers)
-            {
-                targets = observers.ToArray();
-            }
-            foreach (var observer in targets)
-            {
-                try
-                {
-                    call(observer);
-                }
-                catch (Exception)
-                {
-                    // One failing observer must not keep the others from their call-backs.
-                }
-            }
-        }
+        private void Notify(Action<IUSManagerObserver> call) => NKMonitor.Notify(observers, call);
 
         public USDriver GetCurrentDriver() => currentDriver;
 
