@@ -59,6 +59,17 @@ namespace Tests
             throw new TimeoutException(typeof(T).Name);
         }
 
+        /// <summary>The first frame of first's type taken at least seconds after it.</summary>
+        private T FrameAfter<T>(double seconds, T first) where T : EVRELIORawImage
+        {
+            T last = first;
+            while ((last.TimeCap - first.TimeCap).TotalSeconds < seconds)
+            {
+                last = Next<T>(f => true);
+            }
+            return last;
+        }
+
         /// <summary>The sample at which the phantom's vessel crosses the middle line, 40 mm deep.</summary>
         private static int VesselSample(EVRELIORawImage frame) => (int)(40 * frame.SampleCount / frame.NominalDepth);
 
@@ -107,11 +118,7 @@ namespace Tests
                 probe.SetBDLinePos(64);
                 probe.SetBDStartPoint(vessel - 1);
                 probe.SetDriverMode(ProbeMode.PW);
-                SUSPWImage first = Next<SUSPWImage>(f => f.rawPW.sampleStart == vessel - 1), last = first;
-                while ((last.TimeCap - first.TimeCap).TotalSeconds < 1.9)
-                {
-                    last = Next<SUSPWImage>(f => true);
-                }
+                SUSPWImage last = FrameAfter(1.9, Next<SUSPWImage>(f => f.rawPW.sampleStart == vessel - 1));
                 // Speckle moves the column where each beat first nears its peak by up to about 8 columns (0.03 s at 250 a second) in each of the two beats.
                 Assert.InRange(BeatSeconds(last.rawPW.pwWaveData, last.rawPW.PRF / 16.0), 60 / 72.0 - 0.06, 60 / 72.0 + 0.06);
             });
@@ -139,11 +146,7 @@ namespace Tests
                 probe.SetBDLinePos(64);
                 probe.SetBDStartPoint(vessel - 1);
                 probe.SetDriverMode(ProbeMode.PW);
-                SUSPWExImage first = Next<SUSPWExImage>(f => f.rawPW.sampleStart == vessel - 1), last = first;
-                while ((last.TimeCap - first.TimeCap).TotalSeconds < 1.9)
-                {
-                    last = Next<SUSPWExImage>(f => true);
-                }
+                SUSPWExImage last = FrameAfter(1.9, Next<SUSPWExImage>(f => f.rawPW.sampleStart == vessel - 1));
 
                 // The PW history (PWGenerator) ends with the frame's last spectrum line (before the 0xFF filler).
                 Assert.Equal((64, vessel - 1), (last.rawPW.linePos, last.rawPW.sampleStart));
