@@ -55,7 +55,7 @@ namespace FenvoDex
 			double flag = -1;
 
 			flag = CalculateNewScale(canvas);
-			if (scale < 0)
+			if (flag < 0)
 			{
 				stringBPD = Meas_info_GA_BPD + ": --";
 				stringEFW = MeasureEFW + ": --";
