@@ -301,6 +301,7 @@ namespace TorriLin.EVRELIOProbeManuals
         /// <returns></returns>
         public double GetDeadRegion(EVRELIORawImage rawImage)
         {
+            if (rawImage.DeadRegion == Double.MaxValue) return 60.0;
             return (double)rawImage.DeadRegion;
         }
 
