@@ -692,17 +692,16 @@ namespace TorriLin.NKManager
             if (nkDriver != NKDriver.Null)
             {
                 var vTransducerControl = nkDriver.controlForKey("TRANSDUCER") as NKTransducerControl;
-                if (vTransducerControl != null)
+                // Skipped when no probe object has been built.
+                if (vTransducerControl != null && currentProbe != null)
                 {
                     var transducer = vTransducerControl.transducerKeyWithTransducerIndex(vTransducerControl.transducerIndex());
-                    // currentProbe must be non-null here, which holds only after a connect that
-                    // produced an NKProbeInner.
                     currentProbe.ProbeType = nkDriver.probe.probeType();
-                    ExaminationMark = currentProbe.ExaminationMark;
-                    // ExaminationMark is taken from the old probe mark before SetExaminationMark
-                    // recomputes it, so the defaults looked up here use the previous mark.
-                    currentProbe.defaultExamination = USParamsSaveWrapper.defaultExamination;
                     SetExaminationMark(nkDriver.probe, currentProbe);
+                    ExaminationMark = currentProbe.ExaminationMark;
+                    // ExaminationMark is taken from the probe mark after SetExaminationMark
+                    // recomputes it, so the defaults looked up here use the new mark.
+                    currentProbe.defaultExamination = USParamsSaveWrapper.defaultExamination;
                     foreach (var observer in theObservers)
                     {
                         observer.OnRefreshProbe(vTransducerControl.transducerIndex());
@@ -733,9 +732,8 @@ namespace TorriLin.NKManager
                 if (sub.Key == "UpdateFlexible")
                 {
                     bool isLinear = IsLinearProbe();
-                    // Throws NullReferenceException if no probe is connected. Nothing in this
-                    // method catches it.
-                    if (currentProbe.IsLinear != isLinear)
+                    // Skipped when no probe object has been built.
+                    if (currentProbe != null && currentProbe.IsLinear != isLinear)
                     {
                         currentProbe.IsLinear = isLinear;
                         RefreshProbe();
