@@ -101,6 +101,7 @@ namespace TorriLin.OldUSKit {
             this.defaultEnhanceLevel = this.Preferences.GetInt(KeyEnhanceLevel(ProbeType), 0);
             this.defaultFocusPos = this.Preferences.GetInt(KeyFocusPos(ProbeType), 3);
             this.defaultHarmonic = this.Preferences.GetBoolean(KeyHarmonic(ProbeType), false);
+            this.defaultCompound = this.Preferences.GetBoolean(KeyCompound(ProbeType), false);
 
 
             for (int i = 0; i < 8; i++)
@@ -132,6 +133,7 @@ namespace TorriLin.OldUSKit {
             this.bdDefaultAngle = this.Preferences.GetInt(keyBDAngle(ProbeType), 0);
             this.bdDefaultFocusPos = this.Preferences.GetInt(keyBDFocusPos(ProbeType), 2);
             this.bdDefaultDynamicRange = this.Preferences.GetInt(keyBDDynamicRange(ProbeType), 60);
+            this.bdDefaultPRFIndex = this.Preferences.GetInt(keyBDPRFIndex(ProbeType), 0);
 
         }
         
