@@ -1227,7 +1227,7 @@ namespace TorriLin.OldUSKit
                     }
                     else if (lineEnd - (float)minWidth > 0f)
                     {
-                        lineStart = (float)(lineCount - minWidth + 1);
+                        lineStart = lineEnd - (float)minWidth + 1f;
                     }
                 }
                 // When the box is too wide, it snaps back to the current Left and takes the
