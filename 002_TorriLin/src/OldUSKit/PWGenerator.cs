@@ -39,9 +39,9 @@ namespace TorriLin.OldUSKit
                     if (instance == null)
                     {
                         instance = new PWGenerator();
-                        // 512000 bytes, shared by the single instance. The window
-                        // (currentLineCount * 128 bytes) must fit in it. With the defaults, 4000 /
-                        // 8 * 4 = 2000 lines * 128 = 256000 bytes, half the buffer.
+                        // 512000 bytes, shared by the single instance. ResetBuffer enlarges it when
+                        // the window (currentLineCount * 128 bytes) does not fit. With the defaults,
+                        // 4000 / 8 * 4 = 2000 lines * 128 = 256000 bytes, half the buffer.
                         theBuffer = new byte[256000 * 2];
                         // This must run before SetPRF. SetPRF divides by waveDivIndex, which is
                         // still 0 here and would throw DivideByZeroException. With currentPRF
@@ -101,10 +101,15 @@ namespace TorriLin.OldUSKit
         }
 
         /// <summary>
-        /// Clears only the active window, not the rest of theBuffer.
+        /// Clears only the active window, not the rest of theBuffer, enlarging theBuffer first
+        /// when the window does not fit in it.
         /// </summary>
         public void ResetBuffer()
         {
+            if (currentLineCount * LINE_LENGTH > theBuffer.Length)
+            {
+                theBuffer = new byte[currentLineCount * LINE_LENGTH];
+            }
             for (int i = 0; i < currentLineCount * LINE_LENGTH; i++)
             {
                 theBuffer[i] = 0;
