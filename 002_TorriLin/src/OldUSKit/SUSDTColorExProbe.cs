@@ -62,6 +62,10 @@ namespace TorriLin.OldUSKit
                 this.EnhanceParameter = CurrentProbe.EnhanceParameter;
                 this.defaultExamination = CurrentProbe.defaultExamination;
             }
+            if (CurrentProbe == null)
+            {
+                return;
+            }
             var lineCount = CurrentProbe.LineCount();
             var lineS = CurrentProbe.BcDefaultLineStart();
             var lineE = CurrentProbe.BcDefaultLineEnd();
