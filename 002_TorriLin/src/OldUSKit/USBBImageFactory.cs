@@ -122,9 +122,9 @@ namespace TorriLin.OldUSKit
                 }
             }
 
-            // On the left side, the final if/else decides what is stored. A SUSBMEnhanceImage is
-            // stored as is, and every other type is cast to EVRELIOEnhanceImage. A type not derived
-            // from EVRELIOEnhanceImage therefore throws InvalidCastException here.
+            // On the left side, the final if/else decides what is stored. A SUSBMEnhanceImage or a
+            // SUSBMImage is stored as is, and every other type is cast to EVRELIOEnhanceImage. Any
+            // other type not derived from EVRELIOEnhanceImage therefore throws InvalidCastException here.
             if (IsLeft)
             {
 
@@ -155,6 +155,10 @@ namespace TorriLin.OldUSKit
                     {
                         LeftImage = (EVRELIOEnhanceImage)newImage;
                     }
+                }
+                else if (newImageType == typeof(SUSBMImage))
+                {
+                    LeftImage = newImage;
                 }
                 else
                 {
