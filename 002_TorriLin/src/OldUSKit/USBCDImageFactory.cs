@@ -25,6 +25,7 @@ namespace TorriLin.OldUSKit
         {
             ColorExImage = null;
             PWExImage = null;
+            rawPwBData = null;
         }
         public SUSBCDImage CreateUSBCDImage(EVRELIORawImage newImage)
         {
