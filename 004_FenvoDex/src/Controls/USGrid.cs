@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
@@ -237,9 +238,9 @@ namespace FenvoDex.Controls
 
             private void DrawGridRectangle(DrawingContext drawingContext, double startX, double startY, double endX, double endY)
             {
-                // String formatting and parsing use the current culture, so a comma decimal
-                // separator can make fractional sizes fail to parse.
-                Rect rectangle = Rect.Parse(string.Format("{0},{1},{2},{3}", startX, startY, endX, endY));
+                // String formatting and parsing use the invariant culture, so fractional sizes
+                // parse the same on every system.
+                Rect rectangle = Rect.Parse(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", startX, startY, endX, endY));
                 drawingContext.DrawRectangle(null, BorderPen, rectangle);
             }
 
