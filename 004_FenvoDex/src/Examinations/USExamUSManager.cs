@@ -662,9 +662,9 @@ namespace FenvoDex.Examinations
                         }
                     }
 
-                    // Seeding happens only the first time a probe is seen. Saved user values for
-                    // an existing probe are never overwritten here.
-                    if (CustomExaminationsParams.SelectToken(transducerMark) == null)
+                    // Seeding happens only the first time a probe is seen under the current save
+                    // mode. Saved user values for an existing probe are never overwritten here.
+                    if (CustomExaminationsParams.SelectToken(transducerMark) == null || CustomExaminationsParams.SelectToken(transducerMark).SelectToken(mode) == null)
                     {
                         if (treeIndex.Count > 0)
                         {
@@ -673,7 +673,9 @@ namespace FenvoDex.Examinations
                                 string mystr1 = ((JObject)DefaultExaminationsParams.SelectToken(treeIndex.Last())).ToString();
                                 // The custom node is first seeded from the topmost ancestor,
                                 // placed under the current save-mode key.
-                                CustomExaminationsParams.Add(new JProperty(transducerMark, new JObject(new JProperty(((int)ExaminationSaveMode).ToString(), JObject.Parse(mystr1)))));
+                                if (CustomExaminationsParams.SelectToken(transducerMark) == null)
+                                    CustomExaminationsParams.Add(new JProperty(transducerMark, new JObject()));
+                                ((JObject)CustomExaminationsParams.SelectToken(transducerMark)).Add(new JProperty(mode, JObject.Parse(mystr1)));
                                 // The tree is walked from the root down to the probe, so values
                                 // from a nearer node overwrite those from its ancestors. For
                                 // example, if the root sets gain to 50 and the probe sets it to
@@ -739,9 +741,9 @@ namespace FenvoDex.Examinations
                                     examStringList.Add(examStr);
                                 }
 
-                                // For a probe already stored under another save mode, this is
-                                // null, and the property access two lines below throws. The catch
-                                // then returns whatever list has been built so far.
+                                // When the defaults had no seed for this probe, this is null, and
+                                // the property access two lines below throws. The catch then
+                                // returns whatever list has been built so far.
                                 JObject tmpJobj = (JObject)CustomExaminationsParams.SelectToken(transducerMark).SelectToken(mode);
                                 if (tmpJobj != null && !tmpJobj.ContainsKey(examStr))
                                 {
