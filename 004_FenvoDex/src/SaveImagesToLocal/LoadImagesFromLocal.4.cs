@@ -236,22 +236,16 @@ namespace FenvoDex.SaveImagesToLocal
 
                             var aspart_Length = aspart.Length;
                             var year = int.Parse(strDateInfo);
-                            year = sampledatatime.Year;
                             strDateInfo = aspart.Substring(6, 2);
                             var month = int.Parse(strDateInfo);
-                            month = sampledatatime.Month;
                             strDateInfo = aspart.Substring(9, 2);
                             var day = int.Parse(strDateInfo);
-                            day = sampledatatime.Day;
                             strDateInfo = aspart.Substring(12, 2);
                             var hour = int.Parse(strDateInfo);
-                            hour = sampledatatime.Hour;
                             strDateInfo = aspart.Substring(15, 2);
                             var minute = int.Parse(strDateInfo);
-                            minute = sampledatatime.Minute;
                             strDateInfo = aspart.Substring(18, 2);
                             var second = int.Parse(strDateInfo);
-                            second = sampledatatime.Second;
                             var substrlen = aspart_Length - 21;
                             strDateInfo = aspart.Substring(21, substrlen);
                             var MicroSecond = 0;
@@ -533,9 +527,10 @@ namespace FenvoDex.SaveImagesToLocal
                         //remove double quote
 
                         DateTime sampledatatime = new DateTime();
+                        bool istime = false;
                         try
                         {
-                            DateTime.TryParse(aspart.Replace("\"", ""), out sampledatatime);
+                            istime = DateTime.TryParse(aspart.Replace("\"", ""), out sampledatatime);
                         }
                         catch (Exception ex)
                         {
@@ -545,22 +540,22 @@ namespace FenvoDex.SaveImagesToLocal
 
                         var aspart_Length = aspart.Length;
                         var year = int.Parse(strDateInfo);
-                        year = sampledatatime.Year;
+                        year = istime ? sampledatatime.Year : year;
                         strDateInfo = aspart.Substring(6, 2);
                         var month = int.Parse(strDateInfo);
-                        month = sampledatatime.Month;
+                        month = istime ? sampledatatime.Month : month;
                         strDateInfo = aspart.Substring(9, 2);
                         var day = int.Parse(strDateInfo);
-                        day = sampledatatime.Day;
+                        day = istime ? sampledatatime.Day : day;
                         strDateInfo = aspart.Substring(12, 2);
                         var hour = int.Parse(strDateInfo);
-                        hour = sampledatatime.Hour;
+                        hour = istime ? sampledatatime.Hour : hour;
                         strDateInfo = aspart.Substring(15, 2);
                         var minute = int.Parse(strDateInfo);
-                        minute = sampledatatime.Minute;
+                        minute = istime ? sampledatatime.Minute : minute;
                         strDateInfo = aspart.Substring(18, 2);
                         var second = int.Parse(strDateInfo);
-                        second = sampledatatime.Second;
+                        second = istime ? sampledatatime.Second : second;
                         var substrlen = aspart_Length - 21;
                         strDateInfo = aspart.Substring(21, substrlen);
                         var MicroSecond = 0;
