@@ -267,9 +267,9 @@ namespace FenvoDex.SaveImagesToLocal
             else if (originalTy == typeof(SUSBMImage))
             {
                 itemData = SaveUSBMImage((SUSBMImage)rawimageForSave);
-                // The result is never used. The line throws if the BM stream has no lines, because
-                // index 0 does not exist then.
-                var firstLineJson = itemData["rawbm"]["bmRawLines"][0]["timeCap"].Parent.ToString();
+                // The result is never used. It is null if the BM stream has no lines, because
+                // there is no first line then.
+                var firstLineJson = itemData["rawbm"]["bmRawLines"].FirstOrDefault()?["timeCap"]?.Parent?.ToString();
             }
             else if (originalTy == typeof(EVRELIOColorImage))
             {
