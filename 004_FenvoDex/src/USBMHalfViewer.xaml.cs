@@ -110,10 +110,10 @@ namespace FenvoDex
         private int lineCount = 128;
         private int sampleCount = 512;
         /// <summary>
-        /// Static, so only the first viewer's Loaded event runs the initial scan line placement;
-        /// later loads only reposition the nudge grid.
+        /// Per viewer, so only each viewer's first Loaded event runs the initial scan line
+        /// placement; later loads of that viewer only reposition the nudge grid.
         /// </summary>
-        private static bool loaded = false;
+        private bool loaded = false;
         private BMMoveImage MoveImage = new FenvoDex.BMMoveImage();
         private Point mousePointColor;
         private bool Freeze = true;
