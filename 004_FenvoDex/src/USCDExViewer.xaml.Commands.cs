@@ -42,7 +42,12 @@ namespace FenvoDex
                     //等待某段时间后自动恢复到PW模式
                     if (ColorModeStopwatch.ElapsedMilliseconds > 1500)
                     {
+                        PWAudioPlayer.GetInstance().EnablePlayer(true);
                         OperateProbe?.SetDriverMode(USModels.ProbeMode.NK_MODE_PW);
+                        this.Dispatcher.Invoke(() =>
+                        {
+                            UpdateCommandState();
+                        });
                         return;
                     }
 
