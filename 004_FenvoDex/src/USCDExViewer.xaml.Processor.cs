@@ -1363,7 +1363,7 @@ namespace FenvoDex
         public void CorrectAngle()
         {
             var results = GetVesselParams();
-            if (!results.HasValue || OperateProbe == null)
+            if (!results.HasValue || !results.Value.Item1 || OperateProbe == null)
             {
                 return;
             }
@@ -1379,7 +1379,7 @@ namespace FenvoDex
             // Folds the end-point angle relative to steer, then subtracts steer again. Points at
             // 30° with steer 10 give 20 − 10 = 10.
             num = (int)((Math.Atan(Math.Tan((Math.Atan2(p2.Y - p1.Y, p2.X - p1.X) / Math.PI * 180 - steer) / 180 * Math.PI)) / Math.PI * 180) - steer);
-            if (OperateProbe.IsConnected == true)
+            if (OperateProbe.IsConnected != true)
             {
                 return;
             }
