@@ -369,6 +369,9 @@ namespace FenvoDex
                 int Height_of_4part = (int)(WaveCanvas.ActualHeight);
                 int Center_height_of_input_wave = (int)(Height_of_1part * PWImage.BaseLineIndex);
 
+                // Rebuilds the wave canvas scale so the lines and labels below are added to a fresh set.
+                DrawWaveTick(WaveCanvas, pw, true);
+
                 //绘制第二条水平基线
                 Line horizontalLine = new Line();
                 horizontalLine.X1 = 0;
@@ -1313,6 +1316,10 @@ namespace FenvoDex
                 {
                     new_LineStart = 0;
                 }
+                if (new_LineEnd > lineCount - 1)
+                {
+                    new_LineEnd = lineCount - 1;
+                }
                 // A box that falls off the line range, or whose width is outside [min, max], is
                 // recentred on the middle line. With 128 lines and 64 that gives 33..95.
                 if (new_LineStart > lineCount - 1 || new_LineEnd <= 0 || new_LineEnd - new_LineStart > ColorLineCount || new_LineEnd - new_LineStart < minColorLineCount)
@@ -1326,7 +1333,7 @@ namespace FenvoDex
                 int new_Start = sampStart - sampleVolume / 2;
                 if ((new_Start + sampleVolume) >= sampleCount - 1)
                 {
-                    new_Start = sampleCount - 1;
+                    new_Start = sampleCount - 1 - sampleVolume;
                 }
                 if (new_Start < 0)
                 {
