@@ -1085,14 +1085,14 @@ namespace FenvoDex
         /// <summary>
         /// Runs on a worker thread from SetRawImage and spins until MeasureCanvasView has been laid
         /// out, so the DSC destination size exists before mapping. If the canvas is never measured,
-        /// this loop never returns and the awaiting SetRawImage never continues. It also reads a
-        /// WPF property off the UI thread.
+        /// this loop never returns and the awaiting SetRawImage never continues. The width is read
+        /// through the UI thread's dispatcher.
         /// </summary>
         private void fs()
         {
             while (true)
             {
-                if (MeasureCanvasView.ActualWidth > 0)
+                if (Dispatcher.Invoke(() => MeasureCanvasView.ActualWidth) > 0)
                 {
                     return;
                 }
