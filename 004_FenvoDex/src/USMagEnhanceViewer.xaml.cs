@@ -985,6 +985,10 @@ private void ultrasoundView_MouseUp(object sender, MouseButtonEventArgs e)
                     while (loop)
                     {
                         int count = MeasureCanvasView.Children.Count;
+                        if (count == 0)
+                        {
+                            loop = false;
+                        }
                         int t = 0;
                         for (t = 0; t < count; t++)
                         {
