@@ -261,6 +261,10 @@ namespace FenvoDex.USMainPages
             string rootDirectory = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "WirelessUSG";
             string rootDirectory2 = "\\Patients";
             DirectoryInfo root = new DirectoryInfo(rootDirectory + rootDirectory2);
+            if (!root.Exists)
+            {
+                return;
+            }
             foreach (DirectoryInfo item in root.GetDirectories())
             {
                 string droot = item.FullName;
