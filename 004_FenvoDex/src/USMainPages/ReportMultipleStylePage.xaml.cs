@@ -428,6 +428,7 @@ namespace FenvoDex.USMainPages
             if (GridList != null && GridList.Count > 0)
             {
                 CurrentGrid = GridList.Last().Grid;
+                CurrentPageIndex = GridList.Count - 1;
                 ////更正样式
                 DependencyObject fixedPageTemp = CurrentGrid.Parent;
                 if (fixedPageTemp != null)
@@ -1080,8 +1081,8 @@ namespace FenvoDex.USMainPages
                     {
                         string[] temp = img.Name.ToString().Split('_');
                         bool isPage = temp[0].Contains("page");
-                        bool IsExam = temp[1].Contains("Exam");
-                        bool IsIMG = temp[2].Contains("IMG");
+                        bool IsExam = temp.Length == 3 && temp[1].Contains("Exam");
+                        bool IsIMG = temp.Length == 3 && temp[2].Contains("IMG");
                         if (img.Name != null && img.Source == null && temp.Length == 3 && temp[0].Contains("page") && temp[1].Contains("Exam") && temp[2].Contains("IMG"))
                         {
                             
@@ -1095,8 +1096,8 @@ namespace FenvoDex.USMainPages
                     var img_ = uiElement as Image;
                     string[] temp = img_.Name.ToString().Split('_');
                     bool isPage = temp[0].Contains("page");
-                    bool IsExam = temp[1].Contains("Exam");
-                    bool IsIMG = temp[2].Contains("IMG");
+                    bool IsExam = temp.Length == 3 && temp[1].Contains("Exam");
+                    bool IsIMG = temp.Length == 3 && temp[2].Contains("IMG");
                     if (img_.Name != null && img_.Source == null && temp.Length == 3 && temp[0].Contains("page") && temp[1].Contains("Exam") && temp[2].Contains("IMG"))
                     {
 
@@ -2236,6 +2237,7 @@ namespace FenvoDex.USMainPages
                 if (GridList != null && GridList.Count > 0)
                 {
                     CurrentGrid = GridList.First().Grid;
+                    CurrentPageIndex = 0;
                     ////更正样式
                     DependencyObject fixedPageTemp = CurrentGrid.Parent;
                     if (fixedPageTemp != null)
@@ -2682,6 +2684,7 @@ namespace FenvoDex.USMainPages
             if (GridList != null && GridList.Count > 0)
             {
                 CurrentGrid = GridList.Last().Grid;
+                CurrentPageIndex = GridList.Count - 1;
                 ////更正样式
                 DependencyObject fixedPageTemp = CurrentGrid.Parent;
                 if (fixedPageTemp != null)
@@ -2727,7 +2730,7 @@ namespace FenvoDex.USMainPages
             {
                 CurrentReport.ReportJson.Remove(PageNameForDelete);
             }
-            for (int i = 0; i < PageImageListDic.Count; i++)
+            for (int i = 0; i < GridList.Count; i++)
             {
                 var CurrentPageName = String.Format("page{0}", i);
                 var NextPageName = String.Format("page{0}", i + 1);
@@ -2760,6 +2763,7 @@ namespace FenvoDex.USMainPages
             reportFixedDocument.FixedDocumentForShow = new FixedDocument();
             reportFixedDocument.FixedDocumentForSave = new FixedDocument();
             ReloadPagesAfterDelete();
+            CurrentPageIndex = GridList.Count - 1;
 
 
             if (GridList != null && GridList.Count > 0)
@@ -3015,6 +3019,7 @@ namespace FenvoDex.USMainPages
             if (GridList != null && GridList.Count > 0)
             {
                 CurrentGrid = GridList.Last().Grid;
+                CurrentPageIndex = GridList.Count - 1;
                 ////更正样式
                 DependencyObject fixedPageTemp = CurrentGrid.Parent;
                 if (fixedPageTemp != null)
