@@ -2158,7 +2158,7 @@ namespace FenvoDex
                     if (((USMark)(MarkView.CreatingMeasure)).IsCreateYet())
                     {
                         USMeasurePWVesselDia vesselDia = MarkView.CreatingMeasure as USMeasurePWVesselDia;
-                        if (vesselDia != null)
+                        if (vesselDia != null && VesselResultParameter.HasValue)
                         {
                             // On this path the wall angle is read from
                             // VesselResultParameter.Value, which is only present when
@@ -2262,11 +2262,15 @@ namespace FenvoDex
                 angleLine.X2 = PtAngleOriginDown.X;
                 angleLine.Y2 = PtAngleOriginDown.Y;
                 // The corrected angle is written back into the raw frame, so the next redraw from
-                // rawPW.angle uses it. An angle of 0 is not written.
+                // rawPW.angle uses it. An angle of 0 is written in the branch below.
                 PWImage.rawPW.angle = (int)angle;
             }
             else
             {
+                if (PWImage != null)
+                {
+                    PWImage.rawPW.angle = 0;
+                }
                 angleLine.X1 = 0;
                 angleLine.Y1 = 0;
                 angleLine.X2 = 0;
@@ -2532,8 +2536,8 @@ namespace FenvoDex
                 angle = limitNPHalpPi(angle);
                 // Stored relative to the steer angle, like UpdateCorrectingAngle.
                 angleCorrecting = (int)(angle - steer);
-                // While a probe is connected the angle is not sent from here.
-                if (OperateProbe.IsConnected)
+                // The angle is only sent from here while a probe is connected.
+                if (!OperateProbe.IsConnected)
                 {
                     return;
                 }
