@@ -355,7 +355,11 @@ namespace FenvoDex
         //绘制波门引导线
         private void CanvasLineImage_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            // Requires lines to hold at least six entries.
+            // The six guide lines are created on the first press; MouseMove positions them.
+            while (lines.Count < 6)
+            {
+                lines.Add(new Line());
+            }
             for (int i = 0; i < 6; i++)
             {
                 if (!CanvasLineImage.Children.Contains(lines[i]))
@@ -1023,6 +1027,8 @@ namespace FenvoDex
                         while (true)
                         {
                             int x = MeasureCanvasView.Children.Count;
+                            if (x == 0)
+                                return;
                             int i = 0;
                             for (i = 0; i < x; i++)
                             {
