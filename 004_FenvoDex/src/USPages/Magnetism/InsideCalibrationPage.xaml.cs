@@ -89,9 +89,6 @@ namespace FenvoDex.USPages.Magnetism
             //数据绑定
             this.DataContext = this;
 
-            //渲染时候每隔一段时间运行
-            CompositionTarget.Rendering += OnCompositionTargetRendering;
-
             BtnResetData.Content = Properties.Resources.ResetData;
             BtnFreeze.Content = Properties.Resources.FreezeText;
             CalInsideButton.Content = Properties.Resources.Calibration;
@@ -647,9 +644,14 @@ namespace FenvoDex.USPages.Magnetism
                     });
                     FileTaskList.Add(CurrentTask);
                 }
-                // Waits up to 10 seconds and does not report a timeout; a sensor still running
-                // then leaves its slice of the result at zeros.
-                Task.WaitAll(FileTaskList.ToArray(), 10000);
+                // Waits up to 10 seconds without blocking the UI; a sensor still running then
+                // ends the run before anything is sent or stored.
+                Task allFileTask = Task.WhenAll(FileTaskList);
+                if (await Task.WhenAny(allFileTask, Task.Delay(10000)) != allFileTask)
+                {
+                    throw new TimeoutException("计算内参超时");
+                }
+                await allFileTask;
 
                 DebugInfo.Content = "计算内参完成";
 
@@ -1380,6 +1382,9 @@ position = new double[] { 0, 0,         0,
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
+            //渲染时候每隔一段时间运行，页面卸载时取消
+            CompositionTarget.Rendering -= OnCompositionTargetRendering;
+            CompositionTarget.Rendering += OnCompositionTargetRendering;
             LastGeomagneticState = NKIxlaRio.CurrentNeedleState;
             NKIxlaRio.EnableInsideParamsCalibration();
         }
@@ -1492,6 +1497,7 @@ position = new double[] { 0, 0,         0,
 
         private void Page_Unloaded(object sender, RoutedEventArgs e)
         {
+            CompositionTarget.Rendering -= OnCompositionTargetRendering;
             //如果原来是待处理状态，那么此时应该恢复原样
             if (LastGeomagneticState == IxlaRio.Geomagnetic.WAIT_CONFIRM)
             {
