@@ -761,7 +761,7 @@ namespace FenvoDex.USPages.Magnetism
                 IsOK = false;
                 // For X spreads up to 9 mm the alpha falls as the spread grows. A 4.5 mm spread
                 // gives 63, which is raised to 100.
-                alphaType1 = (byte)(Math.Pow(1- diffLong / maxL, 2) * 255);
+                alphaType1 = (byte)(Math.Pow(1- Math.Min(diffLong / maxL, 1), 2) * 255);
                 if (alphaType1 < MinAlpha)
                 {
                     alphaType1 = MinAlpha;
