@@ -35,9 +35,15 @@ namespace FenvoDex.USPages.Magnetism
             // The parameter page is hosted inside this page's frame, so its state lives only as
             // long as this page.
             this.NeedleSetFrame.Content = new NeedleParamsSetPage();
-            // A static event; the handler keeps this page alive and runs once per frame until it
-            // is unsubscribed.
+            // A static event that holds this page while subscribed: Unloaded unsubscribes it so a
+            // closed page is released, and Loaded subscribes again if the page is shown once more.
             CompositionTarget.Rendering += this.OnCompositionTargetRendering;
+            this.Loaded += (s, e) =>
+            {
+                CompositionTarget.Rendering -= this.OnCompositionTargetRendering;
+                CompositionTarget.Rendering += this.OnCompositionTargetRendering;
+            };
+            this.Unloaded += (s, e) => CompositionTarget.Rendering -= this.OnCompositionTargetRendering;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
