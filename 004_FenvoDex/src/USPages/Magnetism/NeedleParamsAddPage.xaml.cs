@@ -48,19 +48,28 @@ namespace FenvoDex.USPages.Magnetism
             // Brings the length-entry overlay back up so the next item begins with a length.
             NeedleLengthSetGrid.Visibility = Visibility.Visible;
             NeedleParamsSetDataItem item = new NeedleParamsSetDataItem();
-            // double.Parse throws on empty or badly formed text, and AddItemAction is then never
-            // called. Parsing follows the current culture.
-            item.NeedleLength = double.Parse(NeedleLenghtTextbox.Text);
-            item.Display = string.Format("{0}mm", item.NeedleLength);
-            item.L_S_E = double.Parse(LSETextbox.Text);
-            item.NeedleLengthen = double.Parse(NeedleLengthenTextbox.Text);
-            item.Se = double.Parse(SETextbox.Text);
-            item.Sl = double.Parse(SLTextbox.Text);
-            item.Lm = double.Parse(LMTextbox.Text);
-            item.Hd = double.Parse(HDTextbox.Text);
-            item.Dh = double.Parse(DHTextbox.Text);
-            // SDTextbox has no character filter, so any non-space text can reach this parse.
-            item.Sd = double.Parse(SDTextbox.Text);
+            // double.Parse throws on empty or badly formed text; the user is told, the form stays
+            // open for correction and AddItemAction is not called. Parsing follows the current culture.
+            try
+            {
+                item.NeedleLength = double.Parse(NeedleLenghtTextbox.Text);
+                item.Display = string.Format("{0}mm", item.NeedleLength);
+                item.L_S_E = double.Parse(LSETextbox.Text);
+                item.NeedleLengthen = double.Parse(NeedleLengthenTextbox.Text);
+                item.Se = double.Parse(SETextbox.Text);
+                item.Sl = double.Parse(SLTextbox.Text);
+                item.Lm = double.Parse(LMTextbox.Text);
+                item.Hd = double.Parse(HDTextbox.Text);
+                item.Dh = double.Parse(DHTextbox.Text);
+                // SDTextbox has no character filter, so any non-space text can reach this parse.
+                item.Sd = double.Parse(SDTextbox.Text);
+            }
+            catch (FormatException)
+            {
+                NeedleLengthSetGrid.Visibility = Visibility.Collapsed;
+                MessageBox.Show("参数设置有错误");
+                return;
+            }
 
             AddItemAction?.Invoke(item);
         }
