@@ -47,18 +47,19 @@ namespace FenvoDex.USPages.Magnetism
                 button.Background = Brushes.Yellow;
                 // The button's text is the point index, so every button's Content must stay a
                 // plain integer.
-                CalOutsideParameterDLL.CurrentIndex = int.Parse(button.Content.ToString());
-                // Polling runs off the UI thread with no timeout, so the button stays yellow until
-                // that point reports captured.
+                int index = int.Parse(button.Content.ToString());
+                CalOutsideParameterDLL.CurrentIndex = index;
+                // Polling runs off the UI thread until this point reports captured or another
+                // point is chosen (samples then go to that one); the button then shows lime or red.
                 await Task.Run(() =>
                 {
-                    while (!CalOutsideParameterDLL.GetCurrentState(CalOutsideParameterDLL.CurrentIndex))
+                    while (CalOutsideParameterDLL.CurrentIndex == index && !CalOutsideParameterDLL.GetCurrentState(index))
                     {
                         Thread.Sleep(100);
                     }
                 });
                 // This runs back on the UI thread after the await, so the button can be recolored.
-                button.Background = Brushes.Lime;
+                button.Background = CalOutsideParameterDLL.GetCurrentState(index) ? Brushes.Lime : Brushes.Red;
             }
         }
 
@@ -109,6 +110,7 @@ namespace FenvoDex.USPages.Magnetism
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString());
+                return;
             }
             MessageBox.Show("外参计算完成");
         }
