@@ -39,6 +39,7 @@ namespace FenvoDex.USTools
             infoDic?.Clear();
             canvas?.Children.Clear();
             TimestampDic.Clear();
+            droppedCount = 0;
             if (canvas != null)
                 canvas.Visibility = Visibility.Collapsed;
         }
@@ -70,6 +71,7 @@ namespace FenvoDex.USTools
         List<int> peaksIndex = new List<int>();
         List<int> valleysIndex = new List<int>();
         Dictionary<int, DateTime?> TimestampDic = new Dictionary<int, DateTime?>();
+        private int droppedCount;
         Dictionary<int, Ellipse> PeaksDic = new Dictionary<int, Ellipse>();
         Dictionary<int, Ellipse> ValleyDic = new Dictionary<int, Ellipse>();
         Dictionary<int, TextBlock> infoDic = new Dictionary<int, TextBlock>();
@@ -98,6 +100,7 @@ namespace FenvoDex.USTools
                 return;
             if (volume < 0)
                 volume = 0;
+            index -= droppedCount;
             if (index >= 0 && index < volumeArr.Count)
             {
                 if (volumeArr[index] != volume)
@@ -116,7 +119,7 @@ namespace FenvoDex.USTools
                     {
                         return;
                     }
-                    TimestampDic[index] = dateTime;
+                    TimestampDic[index + droppedCount] = dateTime;
                     // MaxVolume only grows, so the vertical scale never shrinks until Clear resets
                     // it to 1.
                     if (MaxVolume < volume)
@@ -126,12 +129,13 @@ namespace FenvoDex.USTools
                     line.Stroke = Brushes.Lime;
                     line.StrokeThickness = 1;
                     Lines.Add(line);
-                    // Keeps at most ImageMaxAmount samples by dropping the oldest. Indexes shift
-                    // by one after this, but the keys of TimestampDic do not.
+                    // Keeps at most ImageMaxAmount samples by dropping the oldest. Positions shift
+                    // by one after this; droppedCount records the shift against caller indexes.
                     if (this.volumeArr.Count() > Preset.GetInstance().ImageMaxAmount)
                     {
                         volumeArr.RemoveAt(0);
                         Lines.RemoveAt(0);
+                        droppedCount++;
                     }
                     CurrentIndex = this.volumeArr.Count() - 1;
                 }
@@ -253,8 +257,8 @@ namespace FenvoDex.USTools
                     double HR = -1;
                     if (valleysIndex.Count >= 2)
                     {
-                        var time1 = TimestampDic[valleysIndex.First()];
-                        var time2 = TimestampDic[valleysIndex.Last()];
+                        var time1 = TimestampDic[valleysIndex.First() + droppedCount];
+                        var time2 = TimestampDic[valleysIndex.Last() + droppedCount];
                         if (time1.HasValue && time2.HasValue)
                         {
                             var timeSpan = time2.Value.Subtract(time1.Value);
@@ -416,11 +420,11 @@ namespace FenvoDex.USTools
             return newList;
         }
         /// <summary>
-        /// Requires a visible CurrentCanvas. newList[0] throws on an empty array.
+        /// Requires a visible CurrentCanvas and at least one sample.
         /// </summary>
         private void findPeak(List<double> volumeArr)
         {
-            if (volumeArr == null || CurrentCanvas == null || CurrentCanvas.Visibility != Visibility.Visible) return;
+            if (volumeArr == null || volumeArr.Count == 0 || CurrentCanvas == null || CurrentCanvas.Visibility != Visibility.Visible) return;
             List<double> newList = new List<double>();
             newList = GaussianFilter();
             peaksIndex.Clear();
