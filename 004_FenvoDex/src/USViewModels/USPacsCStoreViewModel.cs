@@ -197,8 +197,8 @@ namespace FenvoDex.USViewModels
                     }
 
                     // Uploaded files are only deleted from the source folder when IsDel is set; a
-                    // file of the same name already in UploadedDicomFiles is always deleted, and
-                    // nothing is copied there.
+                    // file of the same name already in UploadedDicomFiles is replaced by a copy of
+                    // the uploaded file.
                     foreach (string file in FilesForMove)
                     {
                         FileInfo info = new FileInfo(file);
@@ -216,6 +216,7 @@ namespace FenvoDex.USViewModels
                                 {
                                     File.Delete(dest);
                                 }
+                                File.Copy(file, dest);
                                 if(USPacsDicom2Setting.GetInstance().IsDel == true)
                                 {
                                     File.Delete(file);
