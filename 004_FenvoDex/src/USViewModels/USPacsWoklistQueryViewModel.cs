@@ -68,17 +68,19 @@ namespace FenvoDex.USViewModels
                 // Sex is mapped to the localized Male or Female text for "M"/"F" and their Chinese
                 // equivalents, compared case-insensitively for the Latin letters; any other value,
                 // including empty, is stored unchanged.
-                if (SelectedWorklistItem.Sex.Content.ToUpper() == "M" || SelectedWorklistItem.Sex.Content.ToUpper() == "男")
+                // A tag the server left out keeps the item's Content null, so it is read as empty.
+                string sex = SelectedWorklistItem.Sex.Content ?? "";
+                if (sex.ToUpper() == "M" || sex.ToUpper() == "男")
                 {
                     Patient.GetInstance().Gender = Properties.Resources.Male;
                 }
-                else if (SelectedWorklistItem.Sex.Content.ToUpper() == "F" || SelectedWorklistItem.Sex.Content.ToUpper() == "女")
+                else if (sex.ToUpper() == "F" || sex.ToUpper() == "女")
                 {
                     Patient.GetInstance().Gender = Properties.Resources.Female;
                 }
                 else
                 {
-                    Patient.GetInstance().Gender = SelectedWorklistItem.Sex.Content;
+                    Patient.GetInstance().Gender = sex;
                 }
 
                 string birthday = SelectedWorklistItem.BirthDate.Content;
