@@ -818,7 +818,19 @@ namespace FenvoDex.USWindows
         }
         private void tConnectwifi(object ssid)
         {
-            if (client.Interfaces[0].InterfaceState == Wlan.WlanInterfaceState.Connected || client.Interfaces[0].InterfaceState == Wlan.WlanInterfaceState.Disconnected)
+            bool ready = false;
+            try
+            {
+                WlanClient wlanClient = client;
+                WlanClient.WlanInterface[] interfaces = wlanClient != null ? wlanClient.Interfaces : null;
+                ready = interfaces != null && interfaces.Length > 0
+                    && (interfaces[0].InterfaceState == Wlan.WlanInterfaceState.Connected || interfaces[0].InterfaceState == Wlan.WlanInterfaceState.Disconnected);
+            }
+            catch (Exception)
+            {
+                ready = false;
+            }
+            if (ready)
             {
                 ConnectWifi(ssid.ToString());
             }
