@@ -133,10 +133,19 @@ namespace CalroLin.Windowing {
 
                     if (result == System.Windows.MessageBoxResult.Yes) {
                         // Errors from this second attempt are not caught by the catch below,
-                        // because they are raised inside a catch block. They propagate to the
-                        // caller.
-                        SaveLocationManager.SetSaveFolder(dialog.SelectedPath, true);
-                        RefreshPath();
+                        // because they are raised inside a catch block. They are reported here
+                        // instead.
+                        try {
+                            SaveLocationManager.SetSaveFolder(dialog.SelectedPath, true);
+                            RefreshPath();
+                        } catch (Exception ex) {
+                            System.Windows.MessageBox.Show(
+                                Window.GetWindow(this),
+                                "The selected folder cannot be used: " + ex.Message,
+                                "CalroLin",
+                                System.Windows.MessageBoxButton.OK,
+                                System.Windows.MessageBoxImage.Exclamation);
+                        }
                     }
                 } catch (Exception ex) {
                     System.Windows.MessageBox.Show(
