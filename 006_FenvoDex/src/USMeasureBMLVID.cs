@@ -430,9 +430,10 @@ namespace FenvoDex
                 //这已关系到计算t
                 if (firstAnchor != null)
                 {
-                    // The first anchor's screen X is moved to the second click, so the first
-                    // diameter line is drawn vertically.
+                    // The first anchor's screen X and DscX are moved to the second click, so the
+                    // first diameter line is drawn vertically.
                     firstAnchor.positionX = point.X;
+                    firstAnchor.Location.DscX = secondAnchor.Location.DscX;
                 }
 
                 SelectedAnchor = null;
