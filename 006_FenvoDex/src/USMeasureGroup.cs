@@ -153,8 +153,7 @@ namespace FenvoDex
 
         /// <summary>
         /// Clears every member from the canvas and resets the free count to 4. AnchorTypeStore
-        /// keeps the order in which types were returned, so later rents follow that order rather
-        /// than 3, 2, 1, 0.
+        /// is refilled with 0 to 3, so later rents again follow 3, 2, 1, 0.
         /// </summary>
         public override void Clear(Canvas canvas)
         {
@@ -165,6 +164,10 @@ namespace FenvoDex
                     measure.Clear(canvas);
                 }
                 MeasureList.Clear();
+                for (int i = 0; i < AnchorTypeStore.Length; i++)
+                {
+                    AnchorTypeStore[i] = i;
+                }
                 ValidAnchorTypeCount = 4;
             }
         }
