@@ -231,9 +231,9 @@ namespace FenvoDex
 
                 // The span between the two markers counts as two beats, so the rate is 120 /
                 // interval. For example, markers 200 px apart with a time scale of 100 px/s give
-                // an interval of 2 s and a result of 2 / 2 * 60 + 0.5 = 60.5. The "0bpm" format
+                // an interval of 2 s and a result of 2 / 2 * 60 = 60. The "0bpm" format
                 // then rounds it to a whole number.
-                result = 2 / interval * 60+0.5;
+                result = 2 / interval * 60;
             }
 
 
