@@ -231,7 +231,7 @@ namespace USModels
 
 
         private int _pditgcnegative;
-        [XmlElement(ElementName = "_pditgcnegative")]
+        [XmlIgnore]
         [DriveParam]
         [DisplayName("肝脾模式")]
         public int PDITGCNegative
@@ -245,6 +245,18 @@ namespace USModels
                 PDITGC += d1;
                 _pditgcnegative = value;
             }
+        }
+
+        /// <summary>
+        /// Stored form of PDITGCNegative. The saved PDITGC already includes this value, so loading
+        /// sets the field directly without shifting PDITGC.
+        /// </summary>
+        [XmlElement(ElementName = "_pditgcnegative")]
+        [Browsable(false)]
+        public int PDITGCNegativeStored
+        {
+            get => _pditgcnegative;
+            set => _pditgcnegative = value;
         }
         private int _pdigain;
         [XmlElement(ElementName = "_pdigain")]
