@@ -56,7 +56,7 @@ namespace USModels
         }
 
         /// <summary>
-        /// Scalar values are converted with Convert. Array entries must already be int[] and are
+        /// Scalar values are converted with Convert. Array entries are read as JSON int arrays and are
         /// copied only up to the target's existing length. Unknown names, and the two gate names,
         /// are ignored.
         /// </summary>
@@ -100,12 +100,12 @@ namespace USModels
                     DriverParamListItem.DopplerTGC=Convert.ToInt32(propertyValue); 
                     break;
                 case "DopplerTGC_V":
-                    temparr = (int[])propertyValue;
+                    temparr = propertyValue == null ? null : JsonConvert.DeserializeObject<int[]>((string)propertyValue);
                     if (temparr != null)
                         System.Array.Copy(temparr, DriverParamListItem.DopplerTGC_V, DriverParamListItem.DopplerTGC_V.Length);
                     break;
                 case "DopplerFocuspoint":
-                    temparr = (int[])propertyValue;
+                    temparr = propertyValue == null ? null : JsonConvert.DeserializeObject<int[]>((string)propertyValue);
                     if (temparr != null)
                         System.Array.Copy(temparr, DriverParamListItem.DopplerFocuspoint, DriverParamListItem.DopplerFocuspoint.Length);
                     break;
@@ -155,7 +155,7 @@ namespace USModels
                     DriverParamListItem.MiddleCCvalue=Convert.ToInt32(propertyValue); 
                     break;
                 case "PDIFocuspoint":
-                    temparr = (int[])propertyValue;
+                    temparr = propertyValue == null ? null : JsonConvert.DeserializeObject<int[]>((string)propertyValue);
                     if (temparr != null)
                         System.Array.Copy(temparr, DriverParamListItem.PDIFocuspoint, DriverParamListItem.PDIFocuspoint.Length);
 
@@ -176,7 +176,7 @@ namespace USModels
                     DriverParamListItem.PDITGC=Convert.ToInt32(propertyValue); 
                     break;
                 case "PDITGC_V":
-                    temparr = (int[])propertyValue;
+                    temparr = propertyValue == null ? null : JsonConvert.DeserializeObject<int[]>((string)propertyValue);
                     if (temparr != null)
                         System.Array.Copy(temparr, DriverParamListItem.PDITGC_V, DriverParamListItem.PDITGC_V.Length);
                     break;
