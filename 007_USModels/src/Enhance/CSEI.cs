@@ -99,6 +99,7 @@ namespace USModels.Enhance
             templetL = GenerateGaussianTemplate(new int[7], 2, 8.33);
             templetL0 = GenerateGaussianTemplate(new int[7], 2, 10.33);
             srcPSFs = PSFPool.getInstance().getPSFs();
+            SelectEnhanceMode(0);
             return true;
         }
         int[] m_Mag_LUT_15 = new int[136];
@@ -140,6 +141,10 @@ namespace USModels.Enhance
                 dstILout = new int[length];
                 dstIL0 = new int[length];
                 dstIL0out = new int[length];
+                IH = dstIH;
+                IM = dstIM;
+                IL = dstIL;
+                IL0 = dstIL0;
             }
 
             this.vector_copyarray_gpu(src, dstIM, dstIL, dstIL0, dstIH);
@@ -371,13 +376,13 @@ namespace USModels.Enhance
 
                 int val2 = val1;
                 if (bx)
-                    val2 = src[srcidx + srcW];
+                    val2 = src[srcidx + 1];
 
                 int val3, val4;
                 if (by)
                 {
-                    val3 = src[srcidx];
-                    val4 = src[srcidx + srcW];
+                    val3 = src[srcidx + srcW];
+                    val4 = src[srcidx + srcW + (bx ? 1 : 0)];
                 }
                 else
                 {
@@ -388,18 +393,18 @@ namespace USModels.Enhance
                 dstMat[dstidx] = src[srcidx];
                 // The in-between columns are linear steps from the cell value towards its
                 // neighbour: the midpoint first, then the two quarter points from the midpoint.
-                dstMat[dstidx + 2] = (val1 + val3) / 2;
+                dstMat[dstidx + 2] = (val1 + val2) / 2;
                 dstMat[dstidx + 1] = (val1 + dstMat[dstidx + 2]) / 2;
-                dstMat[dstidx + 3] = (val3 + dstMat[dstidx + 2]) / 2;
+                dstMat[dstidx + 3] = (val2 + dstMat[dstidx + 2]) / 2;
 
 
                 dstidx += dstW;
                 srcidx += srcW;
                 // The second output row holds the averages with the next source row.
-                dstMat[dstidx] = (val1 + val2) / 2;
+                dstMat[dstidx] = (val1 + val3) / 2;
                 dstMat[dstidx + 2] = (val1 + val2 + val3 + val4) / 4;
                 dstMat[dstidx + 1] = (dstMat[dstidx] + dstMat[dstidx + 2]) / 2;
-                dstMat[dstidx + 3] = ((val3 + val4) / 2 + dstMat[dstidx + 2]) / 2;
+                dstMat[dstidx + 3] = ((val2 + val4) / 2 + dstMat[dstidx + 2]) / 2;
 
             }
         }
