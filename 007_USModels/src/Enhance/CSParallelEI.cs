@@ -376,16 +376,16 @@ namespace USModels.Enhance
         
                 int pret11 = src[tz1];
                 int pret12 = pret11;
-                if (bLine)
+                if (bRow)
                 {
                     pret12 = src[tz1 + srcW];
                 }
                 int pret21;
                 int pret22;
-                if (bRow)
+                if (bLine)
                 {
-                    pret21 = src[tz1];
-                    pret22 = src[tz1 + srcW];
+                    pret21 = src[tz1 + 1];
+                    pret22 = bRow ? src[tz1 + srcW + 1] : pret21;
                 }
                 else
                 {
