@@ -212,7 +212,7 @@ namespace TorriLin.OldUSKit
 
         public string GetProbeType()
         {
-            return CurrentProbe.GetCurrentProbe().probeType;
+            return CurrentProbe?.GetCurrentProbe().probeType ?? "";
         }
         public int GetBDGain()
         {
