@@ -2279,12 +2279,12 @@ namespace FenvoDex
 
         /// <summary>
         /// Sets the probe's correction angle from the vessel direction found near the gate. Does
-        /// nothing if the crop is empty or SetROI throws.
+        /// nothing if the crop is empty, SetROI throws or finds no vessel.
         /// </summary>
         public void CorrectAngle()
         {
             var angleResultTuple = this.GetVesselParams();
-            if (!angleResultTuple.HasValue)
+            if (!angleResultTuple.HasValue || !angleResultTuple.Value.Item1)
             {
                 return;
             }
