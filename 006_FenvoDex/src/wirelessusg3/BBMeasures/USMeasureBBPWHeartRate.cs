@@ -437,9 +437,9 @@ namespace FenvoDex.wirelessusg3.BBMeasures
                 // Pixels divided by pixels per second gives the seconds between markers.
                 double displayDistance = distance / this.timeScale; //当前波形显示距离和时间的比;
                 // Two beats per that span, scaled to a minute. Example: 320 px at 200 px/s is 1.6
-                // s, which gives 75 bpm. The 0.5 is added before the value is formatted.
+                // s, which gives 75 bpm. The "0bpm" format rounds it to a whole number.
                 double second = (2 / displayDistance * 60);
-                result = second + 0.5;
+                result = second;
 
 
             }
