@@ -470,12 +470,12 @@ namespace OldReportLoader
                             string dateStr = timecap.Split(new string[] { ": " }, StringSplitOptions.RemoveEmptyEntries)[1];
 
                             DateTime dt = new DateTime();
+                            bool istime = false;
                             try
                             {
                                 // TryParse needs the quotes stripped. On failure dt is left at
-                                // DateTime's default value and no exception is raised. The fields
-                                // below all end up taken from dt.
-                                DateTime.TryParse(dateStr.Replace("\"", ""), out dt);
+                                // DateTime's default value and the parsed fields below are used.
+                                istime = DateTime.TryParse(dateStr.Replace("\"", ""), out dt);
 
                             }
                             catch (Exception ex)
@@ -490,34 +490,34 @@ namespace OldReportLoader
                             // quote is at 0, the year at 1..4, the month at 6..7, the day at
                             // 9..10, the hour at 12..13, the minute at 15..16, the second at
                             // 18..19, and the fraction from 21. Each Substring/int.Parse pair acts
-                            // only as a format check. A shorter or non-digit value throws and
-                            // drops into the outer catch. The parsed number is then replaced by
-                            // the matching dt component.
+                            // as a format check and as the fallback. A shorter or non-digit value
+                            // throws and drops into the outer catch. When TryParse succeeded the
+                            // parsed number is replaced by the matching dt component.
                             string yearpara = dateStr.Substring(1, 4);
                             int numberLenth = dateStr.Length;
                             int year = int.Parse(yearpara);
-                            year = dt.Year;
+                            year = istime ? dt.Year : year;
 
 
                             yearpara = dateStr.Substring(6, 2);
                             int monthpara = int.Parse(yearpara);
-                            monthpara = dt.Month;
+                            monthpara = istime ? dt.Month : monthpara;
 
                             yearpara = dateStr.Substring(9, 2);
                             int daypara = int.Parse(yearpara);
-                            daypara = dt.Day;
+                            daypara = istime ? dt.Day : daypara;
 
                             yearpara = dateStr.Substring(12, 2);
                             int Hourpara = int.Parse(yearpara);
-                            Hourpara = dt.Hour;
+                            Hourpara = istime ? dt.Hour : Hourpara;
 
                             yearpara = dateStr.Substring(15, 2);
                             int Minutepara = int.Parse(yearpara);
-                            Minutepara = dt.Minute;
+                            Minutepara = istime ? dt.Minute : Minutepara;
 
                             yearpara = dateStr.Substring(18, 2);
                             int secondpara = int.Parse(yearpara);
-                            secondpara = dt.Second;
+                            secondpara = istime ? dt.Second : secondpara;
 
                             // Everything from index 21 to the end is the fractional part plus the
                             // closing quote. With three fraction digits the text is 25 characters
@@ -548,9 +548,8 @@ namespace OldReportLoader
                             Millsecond *= multiTimes;
                             Millsecond = dt.Millisecond;
 
-                            // Every component comes from dt, so a timeCap that TryParse rejected
-                            // yields the default DateTime here. The substring checks above have
-                            // still passed in that case.
+                            // A timeCap that TryParse rejected keeps the parsed date and time,
+                            // with milliseconds 0.
                             DateTime timecapOut = new System.DateTime(year, monthpara, daypara, Hourpara, Minutepara, secondpara, Millsecond);
                             // sampleData must be valid base64, or FormatException aborts the
                             // remaining lines and the image. Lines already added stay in rawBM.
@@ -699,12 +698,13 @@ namespace OldReportLoader
                             string dateStr = timecap.Split(new string[] { ": " }, StringSplitOptions.RemoveEmptyEntries)[1];
 
                             DateTime dt = new DateTime();
+                            bool istime = false;
                             try
                             {
                                 // The quotes must be removed for TryParse to succeed. On failure
-                                // dt keeps the default DateTime, and every field below is taken
-                                // from dt.
-                                DateTime.TryParse(dateStr.Replace("\"", ""), out dt);
+                                // dt keeps the default DateTime, and the parsed fields below are
+                                // used.
+                                istime = DateTime.TryParse(dateStr.Replace("\"", ""), out dt);
 
                             }
                             catch (Exception ex)
@@ -717,33 +717,33 @@ namespace OldReportLoader
 
                             // The fixed offsets expect a quoted "YYYY-MM-DDTHH:MM:SS.fff..." text,
                             // with the quote at index 0 and the fraction starting at 21. The
-                            // int.Parse results are overwritten by dt; they only make a malformed
-                            // value throw.
+                            // int.Parse results are replaced by dt when TryParse succeeded; a
+                            // malformed value throws.
                             string yearpara = dateStr.Substring(1, 4);
                             int numberLenth = dateStr.Length;
                             int year = int.Parse(yearpara);
-                            year = dt.Year;
+                            year = istime ? dt.Year : year;
 
 
                             yearpara = dateStr.Substring(6, 2);
                             int monthpara = int.Parse(yearpara);
-                            monthpara = dt.Month;
+                            monthpara = istime ? dt.Month : monthpara;
 
                             yearpara = dateStr.Substring(9, 2);
                             int daypara = int.Parse(yearpara);
-                            daypara = dt.Day;
+                            daypara = istime ? dt.Day : daypara;
 
                             yearpara = dateStr.Substring(12, 2);
                             int Hourpara = int.Parse(yearpara);
-                            Hourpara = dt.Hour;
+                            Hourpara = istime ? dt.Hour : Hourpara;
 
                             yearpara = dateStr.Substring(15, 2);
                             int Minutepara = int.Parse(yearpara);
-                            Minutepara = dt.Minute;
+                            Minutepara = istime ? dt.Minute : Minutepara;
 
                             yearpara = dateStr.Substring(18, 2);
                             int secondpara = int.Parse(yearpara);
-                            secondpara = dt.Second;
+                            secondpara = istime ? dt.Second : secondpara;
 
                             // The slice covers the fraction digits plus the closing quote. With
                             // three digits, length 25 − 21 = 4 characters.
@@ -771,8 +771,8 @@ namespace OldReportLoader
                             Millsecond *= multiTimes;
                             Millsecond = dt.Millisecond;
 
-                            // All parts come from dt, so an unparsable timeCap that still passed
-                            // the substring checks gives the default DateTime.
+                            // An unparsable timeCap that still passed the substring checks keeps
+                            // the parsed date and time, with milliseconds 0.
                             DateTime timecapOut = new System.DateTime(year, monthpara, daypara, Hourpara, Minutepara, secondpara, Millsecond);
                             // Invalid base64 in sampleData throws and stops the loop. Earlier
                             // lines stay added.
@@ -1065,11 +1065,12 @@ namespace OldReportLoader
                             string dateStr = timecap.Split(new string[] { ": " }, StringSplitOptions.RemoveEmptyEntries)[1];
 
                             DateTime dt = new DateTime();
+                            bool istime = false;
                             try
                             {
                                 // The quotes must be stripped for TryParse. On failure dt stays at
-                                // the default DateTime.
-                                DateTime.TryParse(dateStr.Replace("\"", ""), out dt);
+                                // the default DateTime and the parsed fields below are used.
+                                istime = DateTime.TryParse(dateStr.Replace("\"", ""), out dt);
 
                             }
                             catch (Exception ex)
@@ -1081,33 +1082,33 @@ namespace OldReportLoader
 
 
                             // Fixed offsets for a quoted "YYYY-MM-DDTHH:MM:SS.fff" value, with the
-                            // quote at index 0. Each parsed part is replaced by dt; the parse only
-                            // makes bad text throw.
+                            // quote at index 0. Each parsed part is replaced by dt when TryParse
+                            // succeeded; bad text throws.
                             string yearpara = dateStr.Substring(1, 4);
                             int numberLenth = dateStr.Length;
                             int year = int.Parse(yearpara);
-                            year = dt.Year;
+                            year = istime ? dt.Year : year;
 
 
                             yearpara = dateStr.Substring(6, 2);
                             int monthpara = int.Parse(yearpara);
-                            monthpara = dt.Month;
+                            monthpara = istime ? dt.Month : monthpara;
 
                             yearpara = dateStr.Substring(9, 2);
                             int daypara = int.Parse(yearpara);
-                            daypara = dt.Day;
+                            daypara = istime ? dt.Day : daypara;
 
                             yearpara = dateStr.Substring(12, 2);
                             int Hourpara = int.Parse(yearpara);
-                            Hourpara = dt.Hour;
+                            Hourpara = istime ? dt.Hour : Hourpara;
 
                             yearpara = dateStr.Substring(15, 2);
                             int Minutepara = int.Parse(yearpara);
-                            Minutepara = dt.Minute;
+                            Minutepara = istime ? dt.Minute : Minutepara;
 
                             yearpara = dateStr.Substring(18, 2);
                             int secondpara = int.Parse(yearpara);
-                            secondpara = dt.Second;
+                            secondpara = istime ? dt.Second : secondpara;
 
                             // Fraction digits plus the closing quote. For three digits, 25 − 21
                             // gives 4 characters.
@@ -1135,8 +1136,8 @@ namespace OldReportLoader
                             Millsecond *= multiTimes;
                             Millsecond = dt.Millisecond;
 
-                            // Every field is taken from dt, so a rejected timeCap produces the
-                            // default DateTime here.
+                            // A rejected timeCap keeps the parsed date and time, with
+                            // milliseconds 0.
                             DateTime timecapOut = new System.DateTime(year, monthpara, daypara, Hourpara, Minutepara, secondpara, Millsecond);
                             // Non-base64 sample data throws and ends the loop. Lines added before
                             // that remain.
@@ -1244,11 +1245,12 @@ namespace OldReportLoader
                             string dateStr = timecap.Split(new string[] { ": " }, StringSplitOptions.RemoveEmptyEntries)[1];
 
                             DateTime dt = new DateTime();
+                            bool istime = false;
                             try
                             {
-                                // On a failed TryParse, dt keeps the default DateTime, and every
-                                // component below uses dt.
-                                DateTime.TryParse(dateStr.Replace("\"", ""), out dt);
+                                // On a failed TryParse, dt keeps the default DateTime, and the
+                                // parsed components below are used.
+                                istime = DateTime.TryParse(dateStr.Replace("\"", ""), out dt);
 
                             }
                             catch (Exception ex)
@@ -1260,33 +1262,33 @@ namespace OldReportLoader
 
 
                             // The offsets assume a quote at index 0 followed by
-                            // "YYYY-MM-DDTHH:MM:SS.fff". The parse only validates, since each
-                            // value is replaced from dt.
+                            // "YYYY-MM-DDTHH:MM:SS.fff". Each value is replaced from dt when
+                            // TryParse succeeded.
                             string yearpara = dateStr.Substring(1, 4);
                             int numberLenth = dateStr.Length;
                             int year = int.Parse(yearpara);
-                            year = dt.Year;
+                            year = istime ? dt.Year : year;
 
 
                             yearpara = dateStr.Substring(6, 2);
                             int monthpara = int.Parse(yearpara);
-                            monthpara = dt.Month;
+                            monthpara = istime ? dt.Month : monthpara;
 
                             yearpara = dateStr.Substring(9, 2);
                             int daypara = int.Parse(yearpara);
-                            daypara = dt.Day;
+                            daypara = istime ? dt.Day : daypara;
 
                             yearpara = dateStr.Substring(12, 2);
                             int Hourpara = int.Parse(yearpara);
-                            Hourpara = dt.Hour;
+                            Hourpara = istime ? dt.Hour : Hourpara;
 
                             yearpara = dateStr.Substring(15, 2);
                             int Minutepara = int.Parse(yearpara);
-                            Minutepara = dt.Minute;
+                            Minutepara = istime ? dt.Minute : Minutepara;
 
                             yearpara = dateStr.Substring(18, 2);
                             int secondpara = int.Parse(yearpara);
-                            secondpara = dt.Second;
+                            secondpara = istime ? dt.Second : secondpara;
 
                             // Length minus 21 covers the fraction digits and the trailing quote,
                             // e.g. 4 characters for three digits.
@@ -1314,8 +1316,8 @@ namespace OldReportLoader
                             Millsecond *= multiTimes;
                             Millsecond = dt.Millisecond;
 
-                            // Built entirely from dt, so an unparsable timestamp becomes the
-                            // default DateTime.
+                            // An unparsable timestamp keeps the parsed date and time, with
+                            // milliseconds 0.
                             DateTime timecapOut = new System.DateTime(year, monthpara, daypara, Hourpara, Minutepara, secondpara, Millsecond);
                             // Invalid base64 throws, so the method falls back to an empty
                             // SUSBMImage and the lines read so far are lost.
