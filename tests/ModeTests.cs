@@ -157,6 +157,10 @@ namespace Tests
                 // It holds each line once, wavePRF columns a second: the systolic peaks of the
                 // probe's 72 beats a minute stand 60 / 72 s apart.
                 Assert.InRange(BeatSeconds(history, last.rawPW.wavePRF), 60 / 72.0 - 0.03, 60 / 72.0 + 0.03);
+
+                // At the highest PRF the history, 10000 / 8 * 4 lines, outgrows the first buffer and still comes.
+                probe.SetBDPRFIndex(7);
+                Assert.Equal(10000 / 8 * 4 * 128, Next<SUSPWExImage>(f => f.rawPW.PRF == 10000).rawPW.pwWaveData.Length);
             });
         }
 
