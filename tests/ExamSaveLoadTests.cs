@@ -103,6 +103,16 @@ namespace Tests
         }
 
         [Fact]
+        public void BMImageWithNoLinesIsStillSaved()
+        {
+            var bm = new SUSBMImage { rawBM = new USRawBM() };
+            SetCommon(bm, 3);
+            JObject record = ImageRecord(bm);
+            Assert.Equal("SUSBMImage", record["imagetype"].ToString());
+            Assert.Empty(record["rawbm"]["bmRawLines"]);
+        }
+
+        [Fact]
         public void SingleFocusNumberOfOlderFilesLoadsAsOneFocus()
         {
             var image = new EVRELIOEnhanceImage();
