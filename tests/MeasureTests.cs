@@ -43,7 +43,7 @@ namespace Tests
         {
             public BBResidualUrine() : base(null) { }
 
-            private static Anchor At(double x, double y)
+            public static Anchor At(double x, double y)
             {
                 Anchor anchor = Bare<Anchor>();
                 anchor.positionX = x;
@@ -59,6 +59,27 @@ namespace Tests
                 scale = 0.5;
                 return (CalcShortAxis(), CalcLongAxis());
             }
+        }
+
+        private class PWHeartRate : USMeasurePWHeartRate
+        {
+            public PWHeartRate() : base(null, null) { }
+            /// <summary>Two markers 200 px apart on a time axis of 100 px a second.</summary>
+            public string Run() { (firstAnchor, secondAnchor, timeScale) = (BBResidualUrine.At(10, 0), BBResidualUrine.At(210, 0), 100); return calcHeartbeat().ToString("0bpm"); }
+        }
+
+        private class BBPWHeartRate : FenvoDex.wirelessusg3.BBMeasures.USMeasureBBPWHeartRate
+        {
+            public BBPWHeartRate() : base(null, null) { }
+            public string Run() { (firstAnchor, secondAnchor, timeScale) = (BBResidualUrine.At(10, 0), BBResidualUrine.At(210, 0), 100); return calcPWHeartbeat(null).ToString("0bpm"); }
+        }
+
+        [Fact]
+        public void PWHeartRateCountsTwoBeatsBetweenTheMarkers()
+        {
+            // 2 s for two beats: 60 bpm, in the single and the dual view.
+            Assert.Equal("60bpm", Bare<PWHeartRate>().Run());
+            Assert.Equal("60bpm", Bare<BBPWHeartRate>().Run());
         }
 
         [Fact]
