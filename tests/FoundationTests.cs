@@ -47,8 +47,10 @@ namespace Tests
 
             list.USSaveParmetersByNameAction("DopplerPRF", "42");
             list.DriverParamList[0].DopplerTGC_V[0] = 9;
+            list.USSaveParmetersByNameAction("DopplerTGC_V", "[7,8,9]");
 
             Assert.Equal(42, list.DriverParamListItem.DopplerPRF);
+            Assert.Equal(new[] { 7, 8, 9 }, list.DriverParamListItem.DopplerTGC_V);
             Assert.NotEqual(42, list.DriverParamList[1].DopplerPRF);
             Assert.Equal(1, list.DriverParamList[1].DopplerTGC_V[0]);
             Assert.Equal(1, source.DopplerTGC_V[0]);
