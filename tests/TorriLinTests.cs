@@ -73,5 +73,17 @@ namespace Tests
 
             Assert.Equal(gain, NextFrame(f => true).Gain);
         }
+
+        [Fact]
+        public void ParamsSaveWrapperReadsBackStoredCompoundAndPWPRF()
+        {
+            // As after a restart: the stored presets of a probe not seen yet in this run.
+            string mark = "READBACK-TEST";
+            USPreferences.GetInstance().PutBoolean(mark + "_ENH_COMPOUND", true);
+            USPreferences.GetInstance().PutInt(mark + "_COLOR_BD_PRF_INDEX", 5);
+            EVRELIOParamsSaveWrapper wrapper = EVRELIOParamsSaveWrapper.GetInstance(mark, null);
+            Assert.True(wrapper.DefaultCompound());
+            Assert.Equal(5, wrapper.BdDefaultPRFIndex());
+        }
     }
 }
