@@ -253,17 +253,17 @@ namespace TorriLin
                 {
                     return ex.RawColor.FocusPos;
                 }
-                if (evrelioRawImage is EVRELIOPowerExImage spwe)
+                if (evrelioRawImage is EVRELIOPowerExImage powerExImage)
                 {
-                    return spwe.rawPower.focusPos;
+                    return powerExImage.rawPower.focusPos;
                 }
-                if (evrelioRawImage is EVRELIOColorImage spw)
+                if (evrelioRawImage is EVRELIOColorImage colorImage)
                 {
-                    return spw.RawColor.FocusPos;
+                    return colorImage.RawColor.FocusPos;
                 }
-                if (evrelioRawImage is EVRELIOPowerImage spwimg)
+                if (evrelioRawImage is EVRELIOPowerImage powerImage)
                 {
-                    return spwimg.rawPower.focusPos;
+                    return powerImage.rawPower.focusPos;
                 }
                 return 0;
             }
@@ -409,8 +409,8 @@ namespace TorriLin
                         // is ignored and nothing plays.
                         if (!audioPlayers.ContainsKey(rate))
                         {
-                            IAudioPlayer playerr = PlayerFactory.CreateAudioPlayer(0, rate, 2, 16, 1);
-                            audioPlayers.Add(rate, playerr);
+                            IAudioPlayer player = PlayerFactory.CreateAudioPlayer(0, rate, 2, 16, 1);
+                            audioPlayers.Add(rate, player);
                         }
                         //播放
                         PlayPWAudio(pwImage, rate);

@@ -274,9 +274,9 @@ namespace TorriLin.EVRELIOProbeManuals
         {
             if (!ProbeGuiderDic.ContainsKey(SSID))
             {
-                NKProbe probee = (NKProbe)NKProbeFactory.MakeProbeWithSSID_FromFile(SSID);
+                NKProbe probe = (NKProbe)NKProbeFactory.MakeProbeWithSSID_FromFile(SSID);
 
-                NKProbeGuider probeGuider = probee.probeGuider();
+                NKProbeGuider probeGuider = probe.probeGuider();
 
                 ProbeGuiderDic[SSID] = probeGuider;
             }
@@ -302,7 +302,7 @@ namespace TorriLin.EVRELIOProbeManuals
         public double GetDeadRegion(EVRELIORawImage rawImage)
         {
             if (rawImage.DeadRegion == Double.MaxValue) return 60.0;
-            return (double)rawImage.DeadRegion;
+            return rawImage.DeadRegion;
         }
 
         /// <summary>
@@ -312,22 +312,22 @@ namespace TorriLin.EVRELIOProbeManuals
         /// <returns></returns>
         public double GetColorExFocusPosition(EVRELIORawImage rawImage)
         {
-            var foucuPos = -1;
+            var focusPos = -1;
 
             if (rawImage is EVRELIOColorExImage colorExImage)
             {
-                foucuPos = colorExImage.RawColor.FocusPos;
+                focusPos = colorExImage.RawColor.FocusPos;
             }
 
             // A power Ex image overrides the colour value; -1 is returned when the image is
             // neither type.
             if (rawImage is EVRELIOPowerExImage powerExImage)
             {
-                foucuPos = powerExImage.rawPower.focusPos;
+                focusPos = powerExImage.rawPower.focusPos;
             }
 
 
-            return foucuPos;
+            return focusPos;
         }
 
         /// <summary>
@@ -337,19 +337,19 @@ namespace TorriLin.EVRELIOProbeManuals
         /// <returns></returns>
         public double GetPWExFocusPosition(EVRELIORawImage rawImage)
         {
-            var foucuPos = -1;
-            if (rawImage is SUSPWExImage powerExImage)
+            var focusPos = -1;
+            if (rawImage is SUSPWExImage pwExImage)
             {
-                foucuPos = powerExImage.rawPW.focusPos;
+                focusPos = pwExImage.rawPW.focusPos;
             }
             else
             {
-                if (rawImage is EVRELIOPowerExImage powerExImagee)
+                if (rawImage is EVRELIOPowerExImage powerExImage)
                 {
-                    foucuPos = powerExImagee.rawPower.focusPos;
+                    focusPos = powerExImage.rawPower.focusPos;
                 }
             }
-            return foucuPos;
+            return focusPos;
         }
     }
 }

@@ -20,19 +20,19 @@ namespace TorriLin.ImageStructs
         /// with the source object. bdHarmonicAvailable is not copied and keeps its default of
         /// false.
         /// </summary>
-        public static SUSIMAGING_COLOR_PARAMETER GenerateBy(IMAGING_COLOR_PARAMETER mAGING_COLOR_PARAMETER)
+        public static SUSIMAGING_COLOR_PARAMETER GenerateBy(IMAGING_COLOR_PARAMETER colorParameter)
         {
             return new SUSIMAGING_COLOR_PARAMETER()
             {
-                focusCount = mAGING_COLOR_PARAMETER.focusCount,
-                focusPos = mAGING_COLOR_PARAMETER.focusPos,
-                audioSampleRate = mAGING_COLOR_PARAMETER.audioSampleRate,
-                pwVolumeStep = mAGING_COLOR_PARAMETER.pwVolumeStep,
-                pwVolumeSampleCnt = mAGING_COLOR_PARAMETER.pwVolumeSampleCnt,
-                PRF = mAGING_COLOR_PARAMETER.PRF,
-                bdWaveDiv = mAGING_COLOR_PARAMETER.bdWaveDiv,
-                f0 = mAGING_COLOR_PARAMETER.f0,
-                bcHarmonicAvailable = mAGING_COLOR_PARAMETER.bcHarmonicAvailable
+                focusCount = colorParameter.focusCount,
+                focusPos = colorParameter.focusPos,
+                audioSampleRate = colorParameter.audioSampleRate,
+                pwVolumeStep = colorParameter.pwVolumeStep,
+                pwVolumeSampleCnt = colorParameter.pwVolumeSampleCnt,
+                PRF = colorParameter.PRF,
+                bdWaveDiv = colorParameter.bdWaveDiv,
+                f0 = colorParameter.f0,
+                bcHarmonicAvailable = colorParameter.bcHarmonicAvailable
             };
         }
     }

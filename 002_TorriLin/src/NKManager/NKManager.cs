@@ -518,7 +518,7 @@ namespace TorriLin.NKManager
             // Line count is half the wave rate, for example 1000 becomes 500. The line length is
             // fixed at 128.
             pwexImage.rawPW.pwLineCount = pwexImage.rawPW.wavePRF / 2;
-            pwexImage.rawPW.pwLineLength = 128;
+            pwexImage.rawPW.pwLineLength = PWGenerator.LINE_LENGTH;
             pwexImage.rawPW.f0 = (float)extraData.f0;
         }
 

@@ -444,7 +444,7 @@ namespace TorriLin.OldManager
             return evrelioColorExImage;
         }
 
-        private EVRELIOPowerExImage GenerateUSPowerExImage(global::OldUSKit.OldUSKit.USPowerExImage enhanceImage)
+        private EVRELIOPowerExImage GenerateEVRELIOPowerExImage(global::OldUSKit.OldUSKit.USPowerExImage enhanceImage)
         {
             EVRELIOPowerExImage evrelioPowerExImage = new EVRELIOPowerExImage();
             evrelioPowerExImage.SSID = CurrentUSDeviceSSID;
@@ -630,7 +630,7 @@ namespace TorriLin.OldManager
                 global::OldUSKit.OldUSKit.USPowerExImage powerExImage = rawImage as global::OldUSKit.OldUSKit.USPowerExImage;
                 if (powerExImage != null)
                 {
-                    evrelioRawImage = GenerateUSPowerExImage(powerExImage);
+                    evrelioRawImage = GenerateEVRELIOPowerExImage(powerExImage);
                 }
             }
             else if (type == typeof(global::OldUSKit.OldUSKit.USPWExImage))
@@ -670,11 +670,9 @@ namespace TorriLin.OldManager
             // DeadRegion, SectorAngle, SampleRate and InvolvedSample.
             if (rawImage != null)
             {
-                global::OldUSKit.OldUSKit.USRawImage param0 = rawImage;
                 if (evrelioRawImage != null)
                 {
-                    EVRELIORawImage param1 = evrelioRawImage;
-                    CopyUSRawImageParam2EVRELIORawImage(param0, param1);
+                    CopyUSRawImageParam2EVRELIORawImage(rawImage, evrelioRawImage);
                 }
             }
             // For B-mode frames the enhance copy runs last, so its values win over the shared

@@ -42,7 +42,7 @@ namespace TorriLin.OldUSKit
             USRawBMSample sample = new USRawBMSample(bmData, sampleLine, timeCap);
             bmList.Add(sample);
             // Drops the oldest sample once a 101st arrives, keeping at most 100 in capture order.
-            if (bmList.Count() > 100)
+            if (bmList.Count() > USRawBM.COLUMNS)
             {
                 bmList.RemoveAt(0);
             }

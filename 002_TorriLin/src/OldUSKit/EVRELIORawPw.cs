@@ -11,23 +11,23 @@ namespace TorriLin.OldUSKit
         /// focusPos in the source is an index into colorParameter.focusPos, and the value stored is
         /// the entry at that index. PRF and f0 are not copied and keep their defaults.
         /// </summary>
-        public static EVRELIORawPw GenerateBy(USRawPw rawExPw, IMAGING_COLOR_PARAMETER colorParameter)
+        public static EVRELIORawPw GenerateBy(USRawPw rawPw, IMAGING_COLOR_PARAMETER colorParameter)
         {
             EVRELIORawPw evrelioRawPw = new EVRELIORawPw();
-            evrelioRawPw.pwData = rawExPw.pwData;
-            evrelioRawPw.steerDegree = rawExPw.steerDegree;
-            evrelioRawPw.linePos = rawExPw.linePos;
-            evrelioRawPw.sampleStart = rawExPw.sampleStart;
-            evrelioRawPw.sampleEnd = rawExPw.sampleEnd;
-            evrelioRawPw.sampleVolume = rawExPw.sampleVolume;
-            evrelioRawPw.angle = rawExPw.angle;
-            evrelioRawPw.gain = rawExPw.gain;
-            evrelioRawPw.focusPos = (int)colorParameter.focusPos[rawExPw.focusPos];
-            evrelioRawPw.audioSampleRate = rawExPw.audioSampleRate;
-            evrelioRawPw.pwAudioData = rawExPw.pwAudioData;
-            evrelioRawPw.pwWaveData = rawExPw.pwWaveData;
-            evrelioRawPw.pwLineCount = rawExPw.pwLineCount;
-            evrelioRawPw.pwLineLength = rawExPw.pwLineLength;
+            evrelioRawPw.pwData = rawPw.pwData;
+            evrelioRawPw.steerDegree = rawPw.steerDegree;
+            evrelioRawPw.linePos = rawPw.linePos;
+            evrelioRawPw.sampleStart = rawPw.sampleStart;
+            evrelioRawPw.sampleEnd = rawPw.sampleEnd;
+            evrelioRawPw.sampleVolume = rawPw.sampleVolume;
+            evrelioRawPw.angle = rawPw.angle;
+            evrelioRawPw.gain = rawPw.gain;
+            evrelioRawPw.focusPos = (int)colorParameter.focusPos[rawPw.focusPos];
+            evrelioRawPw.audioSampleRate = rawPw.audioSampleRate;
+            evrelioRawPw.pwAudioData = rawPw.pwAudioData;
+            evrelioRawPw.pwWaveData = rawPw.pwWaveData;
+            evrelioRawPw.pwLineCount = rawPw.pwLineCount;
+            evrelioRawPw.pwLineLength = rawPw.pwLineLength;
             return evrelioRawPw;
         }
 
@@ -133,7 +133,7 @@ namespace TorriLin.OldUSKit
                     , 246, 228, 193, 247, 229, 196, 247, 229, 197, 247, 230, 198, 247, 231, 200, 248, 232, 202, 248
                     , 232, 203, 248, 232, 203
                 };
-            int lineLenth = 128;
+            int lineLenth = PWGenerator.LINE_LENGTH;
             int frameCount = this.pwWaveData.Length / lineLenth;
             int[] colorValues = new int[frameCount * lineLenth];
             int baseLine = 32 * baseLineIndex - 1;
@@ -198,20 +198,20 @@ namespace TorriLin.OldUSKit
                         int index1 = (yLine + i) * frameCount + Y;
                         int index2 = (yLine + i - 5) * frameCount + Y;
                         int index3 = (yLine + i + 5) * frameCount + Y;
-                        int[] colorValues1111 = new int[3];
-                        int[] colorValues2222 = new int[3];
+                        int[] above = new int[3];
+                        int[] below = new int[3];
                         for (int j = 0; j < 3; j++)
                         {
-                            colorValues1111[j] = colorValues[index2 + j];
-                            colorValues2222[j] = colorValues[index3 + j];
-                            int a1 = ((colorValues1111[j] >> 24) & 0x000000ff);
-                            int r1 = ((colorValues1111[j] >> 16) & 0x000000ff);
-                            int g1 = ((colorValues1111[j] >> 8) & 0x000000ff);
-                            int b1 = ((colorValues1111[j]) & 0x000000ff);
-                            int a2 = ((colorValues2222[j] >> 24) & 0x000000ff);
-                            int r2 = ((colorValues2222[j] >> 16) & 0x000000ff);
-                            int g2 = ((colorValues2222[j] >> 8) & 0x000000ff);
-                            int b2 = ((colorValues2222[j]) & 0x000000ff);
+                            above[j] = colorValues[index2 + j];
+                            below[j] = colorValues[index3 + j];
+                            int a1 = ((above[j] >> 24) & 0x000000ff);
+                            int r1 = ((above[j] >> 16) & 0x000000ff);
+                            int g1 = ((above[j] >> 8) & 0x000000ff);
+                            int b1 = ((above[j]) & 0x000000ff);
+                            int a2 = ((below[j] >> 24) & 0x000000ff);
+                            int r2 = ((below[j] >> 16) & 0x000000ff);
+                            int g2 = ((below[j] >> 8) & 0x000000ff);
+                            int b2 = ((below[j]) & 0x000000ff);
                             colorValues[index1 + j] = (((a1 + a2) / 2) << 24)
                                     | (((r1 + r2) / 2) << 16)
                                     | (((g1 + g2) / 2) << 8) | ((b1 + b2) / 2);

@@ -27,7 +27,7 @@ namespace TorriLin.OldUSKit
                 double PRF = (double)this.rawPW.PRF;
                 double F0 = this.rawPW.f0 * 1000000;
                 double C = 154000;
-                double cos = (double)Math.Cos(this.rawPW.angle / 180f * Math.PI);
+                double cos = Math.Cos(this.rawPW.angle / 180f * Math.PI);
                 velocity = (C * PRF) / (4 * F0 * cos);
             }
             catch (Exception ex)
