@@ -28,7 +28,7 @@ namespace USModels
         [DriveParam()]
         public int U3_PE
         {
-            get { return (int)_u3_pe; }
+            get { return _u3_pe; }
             set
             {
                 _u3_pe = value;
@@ -47,7 +47,7 @@ namespace USModels
         [DisplayName("动态范围")]
         public double U3_DynamicRange
         {
-            get { return (double)_u3_dynamicrange; }
+            get { return _u3_dynamicrange; }
             set
             {
                 _u3_dynamicrange = value;
@@ -62,7 +62,7 @@ namespace USModels
         [DriveParam()]
         public double U3_PPRFExcessMod
         {
-            get { return (double)_u3_prfexcessmod; }
+            get { return _u3_prfexcessmod; }
             set
             {
                 _u3_prfexcessmod = value;
@@ -74,7 +74,7 @@ namespace USModels
         [DriveParam()]
         public int U3_AvPRF
         {
-            get { return (int)_u3_avprf; }
+            get { return _u3_avprf; }
             set
             {
                 _u3_avprf = value;
@@ -136,7 +136,7 @@ namespace USModels
         [DriveParam()]
         public int MidFocP
         {
-            get { return (int)_midfocp; }
+            get { return _midfocp; }
             set
             {
                 _midfocp = value;
@@ -148,7 +148,7 @@ namespace USModels
         [DriveParam()]
         public int U2_Vel
         {
-            get { return (int)_u2_vel; }
+            get { return _u2_vel; }
             set
             {
                 _u2_vel = value;
@@ -162,7 +162,7 @@ namespace USModels
         [DisplayName("轨迹指数表")]
         public int u3_trackingdatasvoffsetdb
         {
-            get { return (int)_trackingdatasvoffsetdb; }
+            get { return _trackingdatasvoffsetdb; }
             set
             {
                 _trackingdatasvoffsetdb = value;

@@ -24,7 +24,7 @@ namespace USModels
 		[DriveParam()]
 		public int u3_CWCF
 		{
-			get { return (int)_u3_CWCF; }
+			get { return _u3_CWCF; }
 			set
 			{
 				_u3_CWCF = value;
@@ -41,7 +41,7 @@ namespace USModels
 		[DriveParam()]
 		public double u3_overrateexcessmod
 		{
-			get { return (double)_u3_overrateexcessmod; }
+			get { return _u3_overrateexcessmod; }
 			set
 			{
 				_u3_overrateexcessmod = value;

@@ -770,7 +770,7 @@ namespace USModels.Enhance
             return templet;
         }
         
-        private double[] GenerateeLUT(double start, double stop)
+        private double[] GenerateLUT(double start, double stop)
         {
             m_size = (int)(stop - start + 1);
 
@@ -839,7 +839,7 @@ namespace USModels.Enhance
 
             // The table holds the values 0..135 divided by 135, giving 136 points from 0 to 1. The
             // breakpoint is given in these normalised units.
-            double[] gaussianTemplate = GenerateeLUT(0.0, 135.0);
+            double[] gaussianTemplate = GenerateLUT(0.0, 135.0);
 
             for (int i = 0; i < gaussianTemplate.Length; i++)
                 gaussianTemplate[i] /= 135.0;

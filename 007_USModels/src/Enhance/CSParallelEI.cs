@@ -739,7 +739,7 @@ namespace USModels.Enhance
         /// <summary>
         /// Fills the shared m_buffer, which holds 136 entries, so stop-start must not exceed 135.
         /// </summary>
-        double[] GenerateeLUT(double start, double stop)
+        double[] GenerateLUT(double start, double stop)
         {
             m_size = (int)(stop - start + 1);
             for (int i = 0; i < m_size; i++)
@@ -803,7 +803,7 @@ namespace USModels.Enhance
 
             prevBreakPoint = mBreakPoint;
             prevSlop = mSlop;
-            double[] temp = GenerateeLUT(0, 135);
+            double[] temp = GenerateLUT(0, 135);
 
             for (int i = 0; i < temp.Length; i++)
             {//0-1之间
