@@ -493,30 +493,30 @@ namespace OldReportLoader
                             // as a format check and as the fallback. A shorter or non-digit value
                             // throws and drops into the outer catch. When TryParse succeeded the
                             // parsed number is replaced by the matching dt component.
-                            string yearpara = dateStr.Substring(1, 4);
+                            string datePart = dateStr.Substring(1, 4);
                             int numberLenth = dateStr.Length;
-                            int year = int.Parse(yearpara);
+                            int year = int.Parse(datePart);
                             year = istime ? dt.Year : year;
 
 
-                            yearpara = dateStr.Substring(6, 2);
-                            int monthpara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(6, 2);
+                            int monthpara = int.Parse(datePart);
                             monthpara = istime ? dt.Month : monthpara;
 
-                            yearpara = dateStr.Substring(9, 2);
-                            int daypara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(9, 2);
+                            int daypara = int.Parse(datePart);
                             daypara = istime ? dt.Day : daypara;
 
-                            yearpara = dateStr.Substring(12, 2);
-                            int Hourpara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(12, 2);
+                            int Hourpara = int.Parse(datePart);
                             Hourpara = istime ? dt.Hour : Hourpara;
 
-                            yearpara = dateStr.Substring(15, 2);
-                            int Minutepara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(15, 2);
+                            int Minutepara = int.Parse(datePart);
                             Minutepara = istime ? dt.Minute : Minutepara;
 
-                            yearpara = dateStr.Substring(18, 2);
-                            int secondpara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(18, 2);
+                            int secondpara = int.Parse(datePart);
                             secondpara = istime ? dt.Second : secondpara;
 
                             // Everything from index 21 to the end is the fractional part plus the
@@ -524,9 +524,9 @@ namespace OldReportLoader
                             // long, so restofLen = 4 and the slice is the three digits followed by
                             // the quote. A text shorter than 21 characters makes Substring throw.
                             int restofLen = numberLenth - 21;
-                            yearpara = dateStr.Substring(21, restofLen);
+                            datePart = dateStr.Substring(21, restofLen);
                             int Millsecond = 0;
-                            int subLen = yearpara.Length;
+                            int subLen = datePart.Length;
                             int multiTimes = 1;
                             // Trims one trailing character per failed parse until the rest is
                             // numeric, scaling by 10 per trim. For "678" plus the quote, one trim
@@ -536,12 +536,12 @@ namespace OldReportLoader
                             {
                                 try
                                 {
-                                    Millsecond = int.Parse(yearpara);
+                                    Millsecond = int.Parse(datePart);
                                     break;
                                 }
                                 catch (Exception ex)
                                 {
-                                    yearpara = yearpara.Remove(yearpara.Length - 1);
+                                    datePart = datePart.Remove(datePart.Length - 1);
                                     multiTimes *= 10;
                                 }
                             }
@@ -719,38 +719,38 @@ namespace OldReportLoader
                             // with the quote at index 0 and the fraction starting at 21. The
                             // int.Parse results are replaced by dt when TryParse succeeded; a
                             // malformed value throws.
-                            string yearpara = dateStr.Substring(1, 4);
+                            string datePart = dateStr.Substring(1, 4);
                             int numberLenth = dateStr.Length;
-                            int year = int.Parse(yearpara);
+                            int year = int.Parse(datePart);
                             year = istime ? dt.Year : year;
 
 
-                            yearpara = dateStr.Substring(6, 2);
-                            int monthpara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(6, 2);
+                            int monthpara = int.Parse(datePart);
                             monthpara = istime ? dt.Month : monthpara;
 
-                            yearpara = dateStr.Substring(9, 2);
-                            int daypara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(9, 2);
+                            int daypara = int.Parse(datePart);
                             daypara = istime ? dt.Day : daypara;
 
-                            yearpara = dateStr.Substring(12, 2);
-                            int Hourpara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(12, 2);
+                            int Hourpara = int.Parse(datePart);
                             Hourpara = istime ? dt.Hour : Hourpara;
 
-                            yearpara = dateStr.Substring(15, 2);
-                            int Minutepara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(15, 2);
+                            int Minutepara = int.Parse(datePart);
                             Minutepara = istime ? dt.Minute : Minutepara;
 
-                            yearpara = dateStr.Substring(18, 2);
-                            int secondpara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(18, 2);
+                            int secondpara = int.Parse(datePart);
                             secondpara = istime ? dt.Second : secondpara;
 
                             // The slice covers the fraction digits plus the closing quote. With
                             // three digits, length 25 − 21 = 4 characters.
                             int restofLen = numberLenth - 21;
-                            yearpara = dateStr.Substring(21, restofLen);
+                            datePart = dateStr.Substring(21, restofLen);
                             int Millsecond = 0;
-                            int subLen = yearpara.Length;
+                            int subLen = datePart.Length;
                             int multiTimes = 1;
                             // Drops trailing characters until int.Parse succeeds, multiplying by
                             // 10 each time. "678" plus the quote becomes 678 after one trim,
@@ -759,12 +759,12 @@ namespace OldReportLoader
                             {
                                 try
                                 {
-                                    Millsecond = int.Parse(yearpara);
+                                    Millsecond = int.Parse(datePart);
                                     break;
                                 }
                                 catch (Exception ex)
                                 {
-                                    yearpara = yearpara.Remove(yearpara.Length - 1);
+                                    datePart = datePart.Remove(datePart.Length - 1);
                                     multiTimes *= 10;
                                 }
                             }
@@ -1084,38 +1084,38 @@ namespace OldReportLoader
                             // Fixed offsets for a quoted "YYYY-MM-DDTHH:MM:SS.fff" value, with the
                             // quote at index 0. Each parsed part is replaced by dt when TryParse
                             // succeeded; bad text throws.
-                            string yearpara = dateStr.Substring(1, 4);
+                            string datePart = dateStr.Substring(1, 4);
                             int numberLenth = dateStr.Length;
-                            int year = int.Parse(yearpara);
+                            int year = int.Parse(datePart);
                             year = istime ? dt.Year : year;
 
 
-                            yearpara = dateStr.Substring(6, 2);
-                            int monthpara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(6, 2);
+                            int monthpara = int.Parse(datePart);
                             monthpara = istime ? dt.Month : monthpara;
 
-                            yearpara = dateStr.Substring(9, 2);
-                            int daypara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(9, 2);
+                            int daypara = int.Parse(datePart);
                             daypara = istime ? dt.Day : daypara;
 
-                            yearpara = dateStr.Substring(12, 2);
-                            int Hourpara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(12, 2);
+                            int Hourpara = int.Parse(datePart);
                             Hourpara = istime ? dt.Hour : Hourpara;
 
-                            yearpara = dateStr.Substring(15, 2);
-                            int Minutepara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(15, 2);
+                            int Minutepara = int.Parse(datePart);
                             Minutepara = istime ? dt.Minute : Minutepara;
 
-                            yearpara = dateStr.Substring(18, 2);
-                            int secondpara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(18, 2);
+                            int secondpara = int.Parse(datePart);
                             secondpara = istime ? dt.Second : secondpara;
 
                             // Fraction digits plus the closing quote. For three digits, 25 − 21
                             // gives 4 characters.
                             int restofLen = numberLenth - 21;
-                            yearpara = dateStr.Substring(21, restofLen);
+                            datePart = dateStr.Substring(21, restofLen);
                             int Millsecond = 0;
-                            int subLen = yearpara.Length;
+                            int subLen = datePart.Length;
                             int multiTimes = 1;
                             // Strips trailing non-digits one at a time, scaling by 10 per strip,
                             // e.g. "678" plus the quote gives 6780. dt.Millisecond then replaces
@@ -1124,12 +1124,12 @@ namespace OldReportLoader
                             {
                                 try
                                 {
-                                    Millsecond = int.Parse(yearpara);
+                                    Millsecond = int.Parse(datePart);
                                     break;
                                 }
                                 catch (Exception ex)
                                 {
-                                    yearpara = yearpara.Remove(yearpara.Length - 1);
+                                    datePart = datePart.Remove(datePart.Length - 1);
                                     multiTimes *= 10;
                                 }
                             }
@@ -1264,38 +1264,38 @@ namespace OldReportLoader
                             // The offsets assume a quote at index 0 followed by
                             // "YYYY-MM-DDTHH:MM:SS.fff". Each value is replaced from dt when
                             // TryParse succeeded.
-                            string yearpara = dateStr.Substring(1, 4);
+                            string datePart = dateStr.Substring(1, 4);
                             int numberLenth = dateStr.Length;
-                            int year = int.Parse(yearpara);
+                            int year = int.Parse(datePart);
                             year = istime ? dt.Year : year;
 
 
-                            yearpara = dateStr.Substring(6, 2);
-                            int monthpara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(6, 2);
+                            int monthpara = int.Parse(datePart);
                             monthpara = istime ? dt.Month : monthpara;
 
-                            yearpara = dateStr.Substring(9, 2);
-                            int daypara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(9, 2);
+                            int daypara = int.Parse(datePart);
                             daypara = istime ? dt.Day : daypara;
 
-                            yearpara = dateStr.Substring(12, 2);
-                            int Hourpara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(12, 2);
+                            int Hourpara = int.Parse(datePart);
                             Hourpara = istime ? dt.Hour : Hourpara;
 
-                            yearpara = dateStr.Substring(15, 2);
-                            int Minutepara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(15, 2);
+                            int Minutepara = int.Parse(datePart);
                             Minutepara = istime ? dt.Minute : Minutepara;
 
-                            yearpara = dateStr.Substring(18, 2);
-                            int secondpara = int.Parse(yearpara);
+                            datePart = dateStr.Substring(18, 2);
+                            int secondpara = int.Parse(datePart);
                             secondpara = istime ? dt.Second : secondpara;
 
                             // Length minus 21 covers the fraction digits and the trailing quote,
                             // e.g. 4 characters for three digits.
                             int restofLen = numberLenth - 21;
-                            yearpara = dateStr.Substring(21, restofLen);
+                            datePart = dateStr.Substring(21, restofLen);
                             int Millsecond = 0;
-                            int subLen = yearpara.Length;
+                            int subLen = datePart.Length;
                             int multiTimes = 1;
                             // Trims trailing characters until the remainder parses, multiplying by
                             // 10 each time. "678" plus the quote gives 6780, which dt.Millisecond
@@ -1304,12 +1304,12 @@ namespace OldReportLoader
                             {
                                 try
                                 {
-                                    Millsecond = int.Parse(yearpara);
+                                    Millsecond = int.Parse(datePart);
                                     break;
                                 }
                                 catch (Exception ex)
                                 {
-                                    yearpara = yearpara.Remove(yearpara.Length - 1);
+                                    datePart = datePart.Remove(datePart.Length - 1);
                                     multiTimes *= 10;
                                 }
                             }
@@ -1465,11 +1465,11 @@ namespace OldReportLoader
                     if (((JObject)item["rawcolor"]).ContainsKey("colordata"))
                     {
                         string colordataStr = item["rawcolor"]["colordata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                        sbyte[] sbyteArr = new sbyte[byteTempp.Length];
+                        byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                        sbyte[] sbyteArr = new sbyte[decoded.Length];
                         // BlockCopy reinterprets each byte as a signed value without range checks,
                         // so 0xFF becomes -1 and 0x80 becomes -128. Color velocity data is signed.
-                        Buffer.BlockCopy(byteTempp, 0, sbyteArr, 0, byteTempp.Length);
+                        Buffer.BlockCopy(decoded, 0, sbyteArr, 0, decoded.Length);
                         colorImage.rawColor.colorData = sbyteArr;
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("samplestart"))
@@ -1517,10 +1517,10 @@ namespace OldReportLoader
                     if (((JObject)item["rawcolor"]).ContainsKey("interpolatecolordata"))
                     {
                         string colordataStr = item["rawcolor"]["interpolatecolordata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                        sbyte[] sbyteArr = new sbyte[byteTempp.Length];
+                        byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                        sbyte[] sbyteArr = new sbyte[decoded.Length];
                         // Same signed reinterpretation as colordata: byte 0xFF becomes sbyte -1.
-                        Buffer.BlockCopy(byteTempp, 0, sbyteArr, 0, byteTempp.Length);
+                        Buffer.BlockCopy(decoded, 0, sbyteArr, 0, decoded.Length);
                         colorImage.rawColor.interpolatedColorData = sbyteArr;
                     }
                 }
@@ -1625,11 +1625,11 @@ namespace OldReportLoader
                     if (((JObject)item["rawcolor"]).ContainsKey("colordata"))
                     {
                         string colordataStr = item["rawcolor"]["colordata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                        sbyte[] sbyteArr = new sbyte[byteTempp.Length];
+                        byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                        sbyte[] sbyteArr = new sbyte[decoded.Length];
                         // Bytes become signed values one for one (0xFF gives -1), so the stored
                         // color data is signed.
-                        Buffer.BlockCopy(byteTempp, 0, sbyteArr, 0, byteTempp.Length);
+                        Buffer.BlockCopy(decoded, 0, sbyteArr, 0, decoded.Length);
                         colorImage.rawColor.colorData = sbyteArr;
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("samplestart"))
@@ -1676,10 +1676,10 @@ namespace OldReportLoader
                     if (((JObject)item["rawcolor"]).ContainsKey("interpolatecolordata"))
                     {
                         string colordataStr = item["rawcolor"]["interpolatecolordata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                        sbyte[] sbyteArr = new sbyte[byteTempp.Length];
+                        byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                        sbyte[] sbyteArr = new sbyte[decoded.Length];
                         // Same signed reinterpretation as colordata.
-                        Buffer.BlockCopy(byteTempp, 0, sbyteArr, 0, byteTempp.Length);
+                        Buffer.BlockCopy(decoded, 0, sbyteArr, 0, decoded.Length);
                         colorImage.rawColor.interpolatedColorData = sbyteArr;
                     }
                 }
@@ -1757,7 +1757,7 @@ namespace OldReportLoader
         /// <returns></returns>
         public static TorriLin.OldUSKit.EVRELIOPowerExImage CreateEVRELIOPowerExImage(JObject item, DirectoryInfo directoryInfo)
         {
-            USPowerExImage colorImage = new USPowerExImage();
+            USPowerExImage powerExImage = new USPowerExImage();
             try
             {
                 string imagedataStr = item["imagedata"].ToString();
@@ -1774,109 +1774,109 @@ namespace OldReportLoader
                     string probetype = item["probetype"].ToString();
                 }
                 string imagepath = string.Empty;
-                MakeProbe(item, colorImage);
+                MakeProbe(item, powerExImage);
                 if (item.ContainsKey("zoom"))
                 {
-                    colorImage.zoom = int.Parse(item["zoom"].ToString());
+                    powerExImage.zoom = int.Parse(item["zoom"].ToString());
                 }
                 if (item.ContainsKey("enhance"))
                 {
-                    colorImage.enhanceLevel = int.Parse(item["enhance"].ToString());
+                    powerExImage.enhanceLevel = int.Parse(item["enhance"].ToString());
                 }
                 if (item.ContainsKey("gain"))
                 {
-                    colorImage.gain = int.Parse(item["gain"].ToString());
+                    powerExImage.gain = int.Parse(item["gain"].ToString());
                 }
                 if (item.ContainsKey("focuspos"))
                 {
-                    colorImage.focusPos = int.Parse(item["focuspos"].ToString());
+                    powerExImage.focusPos = int.Parse(item["focuspos"].ToString());
                 }
                 if (item.ContainsKey("dynamic"))
                 {
-                    colorImage.dynamicRange = int.Parse(item["dynamic"].ToString());
+                    powerExImage.dynamicRange = int.Parse(item["dynamic"].ToString());
                 }
                 if (item.ContainsKey("harmonic"))
                 {
-                    colorImage.harmonic = bool.Parse(item["harmonic"].ToString());
+                    powerExImage.harmonic = bool.Parse(item["harmonic"].ToString());
                 }
                 if (item.ContainsKey("time"))
                 {
-                    colorImage.timeCap = DateTime.Parse(item["time"].ToString());
+                    powerExImage.timeCap = DateTime.Parse(item["time"].ToString());
                 }
                 // rawPower is always created, so it is non-null even without "rawcolor". Power
                 // data is stored under the "rawcolor" key in this format.
-                colorImage.rawPower = new USRawExPower();
+                powerExImage.rawPower = new USRawExPower();
                 if (item.ContainsKey("rawcolor"))
                 {
 
 
                     if (((JObject)item["rawcolor"]).ContainsKey("prf"))
                     {
-                        colorImage.rawPower.PRF = int.Parse(item["rawcolor"]["prf"].ToString());
+                        powerExImage.rawPower.PRF = int.Parse(item["rawcolor"]["prf"].ToString());
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("wfindex"))
                     {
-                        colorImage.rawPower.WFIndex = int.Parse(item["rawcolor"]["wfindex"].ToString());
+                        powerExImage.rawPower.WFIndex = int.Parse(item["rawcolor"]["wfindex"].ToString());
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("f0"))
                     {
                         // float.Parse uses the current culture. A value written with a different
                         // decimal separator may fail to parse or read wrong.
-                        colorImage.rawPower.f0 = float.Parse(item["rawcolor"]["f0"].ToString());
+                        powerExImage.rawPower.f0 = float.Parse(item["rawcolor"]["f0"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("focuspos"))
                     {
-                        colorImage.rawPower.focusPos = int.Parse(item["rawcolor"]["focuspos"].ToString());
+                        powerExImage.rawPower.focusPos = int.Parse(item["rawcolor"]["focuspos"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("colorgain"))
                     {
-                        colorImage.rawPower.gain = int.Parse(item["rawcolor"]["colorgain"].ToString());
+                        powerExImage.rawPower.gain = int.Parse(item["rawcolor"]["colorgain"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("lineend"))
                     {
-                        colorImage.rawPower.lineEnd = int.Parse(item["rawcolor"]["lineend"].ToString());
+                        powerExImage.rawPower.lineEnd = int.Parse(item["rawcolor"]["lineend"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("linestart"))
                     {
-                        colorImage.rawPower.lineStart = int.Parse(item["rawcolor"]["linestart"].ToString());
+                        powerExImage.rawPower.lineStart = int.Parse(item["rawcolor"]["linestart"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("proceedpowerdata"))
                     {
                         string powerdataStr = item["rawcolor"]["proceedpowerdata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(powerdataStr);
+                        byte[] decoded = System.Convert.FromBase64String(powerdataStr);
                         // Processed power data stays as unsigned bytes, unlike color data, which
                         // is converted to sbyte.
-                        colorImage.rawPower.procedPowerData = byteTempp;
+                        powerExImage.rawPower.procedPowerData = decoded;
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("rawpowerdata"))
                     {
                         string colordataStr = item["rawcolor"]["rawpowerdata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                        colorImage.rawPower.rawPowerData = byteTempp;
+                        byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                        powerExImage.rawPower.rawPowerData = decoded;
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("sampleend"))
                     {
-                        colorImage.rawPower.sampleEnd = int.Parse(item["rawcolor"]["sampleend"].ToString());
+                        powerExImage.rawPower.sampleEnd = int.Parse(item["rawcolor"]["sampleend"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("samplestart"))
                     {
-                        colorImage.rawPower.sampleStart = int.Parse(item["rawcolor"]["samplestart"].ToString());
+                        powerExImage.rawPower.sampleStart = int.Parse(item["rawcolor"]["samplestart"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("steerdegree"))
                     {
-                        colorImage.rawPower.steerDegree = int.Parse(item["rawcolor"]["steerdegree"].ToString());
+                        powerExImage.rawPower.steerDegree = int.Parse(item["rawcolor"]["steerdegree"].ToString());
                     }
                 }
-                colorImage.rawData = rawByte;
+                powerExImage.rawData = rawByte;
 
                 if (item.ContainsKey("previewimage"))
                 {
@@ -1897,7 +1897,7 @@ namespace OldReportLoader
 
                 // The cast requires ConvertUS2EVRELIO to return a EVRELIOPowerExImage. Any failure yields
                 // an empty EVRELIOPowerExImage after the error is shown.
-                return (TorriLin.OldUSKit.EVRELIOPowerExImage)OldManager.ConvertUS2EVRELIO(colorImage);
+                return (TorriLin.OldUSKit.EVRELIOPowerExImage)OldManager.ConvertUS2EVRELIO(powerExImage);
             }
             catch (Exception ex)
             {
@@ -1914,7 +1914,7 @@ namespace OldReportLoader
         /// <returns></returns>
         public static USPowerExImage CreateUSPowerExImage(JObject item, DirectoryInfo directoryInfo)
         {
-            USPowerExImage colorImage = new USPowerExImage();
+            USPowerExImage powerExImage = new USPowerExImage();
             try
             {
                 string imagedataStr = item["imagedata"].ToString();
@@ -1931,105 +1931,105 @@ namespace OldReportLoader
                     string probetype = item["probetype"].ToString();
                 }
                 string imagepath = string.Empty;
-                MakeProbe(item, colorImage);
+                MakeProbe(item, powerExImage);
                 if (item.ContainsKey("zoom"))
                 {
-                    colorImage.zoom = int.Parse(item["zoom"].ToString());
+                    powerExImage.zoom = int.Parse(item["zoom"].ToString());
                 }
                 if (item.ContainsKey("enhance"))
                 {
-                    colorImage.enhanceLevel = int.Parse(item["enhance"].ToString());
+                    powerExImage.enhanceLevel = int.Parse(item["enhance"].ToString());
                 }
                 if (item.ContainsKey("gain"))
                 {
-                    colorImage.gain = int.Parse(item["gain"].ToString());
+                    powerExImage.gain = int.Parse(item["gain"].ToString());
                 }
                 if (item.ContainsKey("focuspos"))
                 {
-                    colorImage.focusPos = int.Parse(item["focuspos"].ToString());
+                    powerExImage.focusPos = int.Parse(item["focuspos"].ToString());
                 }
                 if (item.ContainsKey("dynamic"))
                 {
-                    colorImage.dynamicRange = int.Parse(item["dynamic"].ToString());
+                    powerExImage.dynamicRange = int.Parse(item["dynamic"].ToString());
                 }
                 if (item.ContainsKey("harmonic"))
                 {
-                    colorImage.harmonic = bool.Parse(item["harmonic"].ToString());
+                    powerExImage.harmonic = bool.Parse(item["harmonic"].ToString());
                 }
                 if (item.ContainsKey("time"))
                 {
-                    colorImage.timeCap = DateTime.Parse(item["time"].ToString());
+                    powerExImage.timeCap = DateTime.Parse(item["time"].ToString());
                 }
                 // Always attached, so callers can read rawPower fields without a null check.
-                colorImage.rawPower = new USRawExPower();
+                powerExImage.rawPower = new USRawExPower();
                 if (item.ContainsKey("rawcolor"))
                 {
 
 
                     if (((JObject)item["rawcolor"]).ContainsKey("prf"))
                     {
-                        colorImage.rawPower.PRF = int.Parse(item["rawcolor"]["prf"].ToString());
+                        powerExImage.rawPower.PRF = int.Parse(item["rawcolor"]["prf"].ToString());
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("wfindex"))
                     {
-                        colorImage.rawPower.WFIndex = int.Parse(item["rawcolor"]["wfindex"].ToString());
+                        powerExImage.rawPower.WFIndex = int.Parse(item["rawcolor"]["wfindex"].ToString());
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("f0"))
                     {
                         // f0 is parsed with the current culture's decimal separator.
-                        colorImage.rawPower.f0 = float.Parse(item["rawcolor"]["f0"].ToString());
+                        powerExImage.rawPower.f0 = float.Parse(item["rawcolor"]["f0"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("focuspos"))
                     {
-                        colorImage.rawPower.focusPos = int.Parse(item["rawcolor"]["focuspos"].ToString());
+                        powerExImage.rawPower.focusPos = int.Parse(item["rawcolor"]["focuspos"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("colorgain"))
                     {
-                        colorImage.rawPower.gain = int.Parse(item["rawcolor"]["colorgain"].ToString());
+                        powerExImage.rawPower.gain = int.Parse(item["rawcolor"]["colorgain"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("lineend"))
                     {
-                        colorImage.rawPower.lineEnd = int.Parse(item["rawcolor"]["lineend"].ToString());
+                        powerExImage.rawPower.lineEnd = int.Parse(item["rawcolor"]["lineend"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("linestart"))
                     {
-                        colorImage.rawPower.lineStart = int.Parse(item["rawcolor"]["linestart"].ToString());
+                        powerExImage.rawPower.lineStart = int.Parse(item["rawcolor"]["linestart"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("proceedpowerdata"))
                     {
                         string powerdataStr = item["rawcolor"]["proceedpowerdata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(powerdataStr);
-                        colorImage.rawPower.procedPowerData = byteTempp;
+                        byte[] decoded = System.Convert.FromBase64String(powerdataStr);
+                        powerExImage.rawPower.procedPowerData = decoded;
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("rawpowerdata"))
                     {
                         string colordataStr = item["rawcolor"]["rawpowerdata"].ToString();
-                        byte[] byteTempp = Convert.FromBase64String(colordataStr);
-                        colorImage.rawPower.rawPowerData = byteTempp;
+                        byte[] decoded = Convert.FromBase64String(colordataStr);
+                        powerExImage.rawPower.rawPowerData = decoded;
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("sampleend"))
                     {
-                        colorImage.rawPower.sampleEnd = int.Parse(item["rawcolor"]["sampleend"].ToString());
+                        powerExImage.rawPower.sampleEnd = int.Parse(item["rawcolor"]["sampleend"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("samplestart"))
                     {
-                        colorImage.rawPower.sampleStart = int.Parse(item["rawcolor"]["samplestart"].ToString());
+                        powerExImage.rawPower.sampleStart = int.Parse(item["rawcolor"]["samplestart"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("steerdegree"))
                     {
-                        colorImage.rawPower.steerDegree = int.Parse(item["rawcolor"]["steerdegree"].ToString());
+                        powerExImage.rawPower.steerDegree = int.Parse(item["rawcolor"]["steerdegree"].ToString());
                     }
                 }
-                colorImage.rawData = rawByte;
+                powerExImage.rawData = rawByte;
 
                 if (item.ContainsKey("previewimage"))
                 {
@@ -2048,19 +2048,19 @@ namespace OldReportLoader
                     int.Parse(item["previewimagewidth"].ToString());
                 }
 
-                return colorImage;
+                return powerExImage;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString());
                 USModels.USLog.LogInfo(ex.ToString());
             }
-            return colorImage;
+            return powerExImage;
         }
 
         private static USPowerImage CreateUSPowerImage(JObject item, DirectoryInfo directoryInfo)
         {
-            USPowerImage colorImage = new USPowerImage();
+            USPowerImage powerImage = new USPowerImage();
             try
             {
                 string imagedataStr = item["imagedata"].ToString();
@@ -2074,106 +2074,106 @@ namespace OldReportLoader
                 {
                     string probetype = item["probetype"].ToString();
                 }
-                MakeProbe(item, colorImage);
+                MakeProbe(item, powerImage);
                 if (item.ContainsKey("zoom"))
                 {
-                    colorImage.zoom = int.Parse(item["zoom"].ToString());
+                    powerImage.zoom = int.Parse(item["zoom"].ToString());
                 }
                 if (item.ContainsKey("enhance"))
                 {
-                    colorImage.enhanceLevel = int.Parse(item["enhance"].ToString());
+                    powerImage.enhanceLevel = int.Parse(item["enhance"].ToString());
                 }
                 if (item.ContainsKey("gain"))
                 {
-                    colorImage.gain = int.Parse(item["gain"].ToString());
+                    powerImage.gain = int.Parse(item["gain"].ToString());
                 }
                 if (item.ContainsKey("focuspos"))
                 {
-                    colorImage.focusPos = int.Parse(item["focuspos"].ToString());
+                    powerImage.focusPos = int.Parse(item["focuspos"].ToString());
                 }
                 if (item.ContainsKey("dynamic"))
                 {
-                    colorImage.dynamicRange = int.Parse(item["dynamic"].ToString());
+                    powerImage.dynamicRange = int.Parse(item["dynamic"].ToString());
                 }
                 if (item.ContainsKey("harmonic"))
                 {
-                    colorImage.harmonic = bool.Parse(item["harmonic"].ToString());
+                    powerImage.harmonic = bool.Parse(item["harmonic"].ToString());
                 }
                 if (item.ContainsKey("time"))
                 {
-                    colorImage.timeCap = DateTime.Parse(item["time"].ToString());
+                    powerImage.timeCap = DateTime.Parse(item["time"].ToString());
                 }
                 // USRawPower keeps power data as unsigned bytes, read from "colordata" inside
                 // "rawcolor".
-                colorImage.rawPower = new USRawPower();
+                powerImage.rawPower = new USRawPower();
                 if (item.ContainsKey("rawcolor"))
                 {
                     if (((JObject)item["rawcolor"]).ContainsKey("colordata"))
                     {
                         string colordataStr = item["rawcolor"]["colordata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
+                        byte[] decoded = System.Convert.FromBase64String(colordataStr);
                         // No sbyte conversion here, unlike the color images, so values 128..255
                         // stay positive.
-                        colorImage.rawPower.powerData = byteTempp;
+                        powerImage.rawPower.powerData = decoded;
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("samplestart"))
                     {
-                        colorImage.rawPower.sampleStart = int.Parse(item["rawcolor"]["samplestart"].ToString());
+                        powerImage.rawPower.sampleStart = int.Parse(item["rawcolor"]["samplestart"].ToString());
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("sampleend"))
                     {
-                        colorImage.rawPower.sampleEnd = int.Parse(item["rawcolor"]["sampleend"].ToString());
+                        powerImage.rawPower.sampleEnd = int.Parse(item["rawcolor"]["sampleend"].ToString());
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("steerdegree"))
                     {
-                        colorImage.rawPower.steerDegree = int.Parse(item["rawcolor"]["steerdegree"].ToString());
+                        powerImage.rawPower.steerDegree = int.Parse(item["rawcolor"]["steerdegree"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("colorgain"))
                     {
-                        colorImage.rawPower.gain = int.Parse(item["rawcolor"]["colorgain"].ToString());
+                        powerImage.rawPower.gain = int.Parse(item["rawcolor"]["colorgain"].ToString());
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("focuspos"))
                     {
-                        colorImage.rawPower.focusPos = int.Parse(item["rawcolor"]["focuspos"].ToString());
+                        powerImage.rawPower.focusPos = int.Parse(item["rawcolor"]["focuspos"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("interpolatecolordata"))
                     {
                         string colordataStr = item["rawcolor"]["interpolatecolordata"].ToString();
-                        byte[] byteTempp = Convert.FromBase64String(colordataStr);
+                        byte[] decoded = Convert.FromBase64String(colordataStr);
                         // The interpolated data also stays as unsigned bytes.
-                        colorImage.rawPower.interpolatedPowerData = byteTempp;
+                        powerImage.rawPower.interpolatedPowerData = decoded;
                     }
 
 
                     if (((JObject)item["rawcolor"]).ContainsKey("linestart"))
                     {
-                        colorImage.rawPower.lineStart = int.Parse(item["rawcolor"]["linestart"].ToString());
+                        powerImage.rawPower.lineStart = int.Parse(item["rawcolor"]["linestart"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("lineend"))
                     {
-                        colorImage.rawPower.lineEnd = int.Parse(item["rawcolor"]["lineend"].ToString());
+                        powerImage.rawPower.lineEnd = int.Parse(item["rawcolor"]["lineend"].ToString());
                     }
                 }
-                colorImage.rawData = rawByte;
+                powerImage.rawData = rawByte;
 
                 // On failure the catch returns the same instance, carrying whatever fields were
                 // set before the exception.
-                return colorImage;
+                return powerImage;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString());
                 USModels.USLog.LogInfo(ex.ToString());
             }
-            return colorImage;
+            return powerImage;
         }
 
         public static TorriLin.OldUSKit.EVRELIOPowerImage CreateEVRELIOPowerImage(JObject item, DirectoryInfo directoryInfo)
         {
-            USPowerImage colorImage = new USPowerImage();
+            USPowerImage powerImage = new USPowerImage();
             try
             {
                 string imagedataStr = item["imagedata"].ToString();
@@ -2189,89 +2189,89 @@ namespace OldReportLoader
                     string probetype = item["probetype"].ToString();
                 }
                 
-                MakeProbe(item, colorImage);
+                MakeProbe(item, powerImage);
                 if (item.ContainsKey("zoom"))
                 {
-                    colorImage.zoom = int.Parse(item["zoom"].ToString());
+                    powerImage.zoom = int.Parse(item["zoom"].ToString());
                 }
                 if (item.ContainsKey("enhance"))
                 {
-                    colorImage.enhanceLevel = int.Parse(item["enhance"].ToString());
+                    powerImage.enhanceLevel = int.Parse(item["enhance"].ToString());
                 }
                 if (item.ContainsKey("gain"))
                 {
-                    colorImage.gain = int.Parse(item["gain"].ToString());
+                    powerImage.gain = int.Parse(item["gain"].ToString());
                 }
                 if (item.ContainsKey("focuspos"))
                 {
-                    colorImage.focusPos = int.Parse(item["focuspos"].ToString());
+                    powerImage.focusPos = int.Parse(item["focuspos"].ToString());
                 }
                 if (item.ContainsKey("dynamic"))
                 {
-                    colorImage.dynamicRange = int.Parse(item["dynamic"].ToString());
+                    powerImage.dynamicRange = int.Parse(item["dynamic"].ToString());
                 }
                 if (item.ContainsKey("harmonic"))
                 {
-                    colorImage.harmonic = bool.Parse(item["harmonic"].ToString());
+                    powerImage.harmonic = bool.Parse(item["harmonic"].ToString());
                 }
                 if (item.ContainsKey("time"))
                 {
-                    colorImage.timeCap = DateTime.Parse(item["time"].ToString());
+                    powerImage.timeCap = DateTime.Parse(item["time"].ToString());
                 }
                 // Always created, so the converted image never has a null rawPower.
-                colorImage.rawPower = new USRawPower();
+                powerImage.rawPower = new USRawPower();
                 if (item.ContainsKey("rawcolor"))
                 {
                     if (((JObject)item["rawcolor"]).ContainsKey("colordata"))
                     {
                         string colordataStr = item["rawcolor"]["colordata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                        colorImage.rawPower.powerData = byteTempp;
+                        byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                        powerImage.rawPower.powerData = decoded;
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("samplestart"))
                     {
-                        colorImage.rawPower.sampleStart = int.Parse(item["rawcolor"]["samplestart"].ToString());
+                        powerImage.rawPower.sampleStart = int.Parse(item["rawcolor"]["samplestart"].ToString());
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("sampleend"))
                     {
-                        colorImage.rawPower.sampleEnd = int.Parse(item["rawcolor"]["sampleend"].ToString());
+                        powerImage.rawPower.sampleEnd = int.Parse(item["rawcolor"]["sampleend"].ToString());
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("steerdegree"))
                     {
-                        colorImage.rawPower.steerDegree = int.Parse(item["rawcolor"]["steerdegree"].ToString());
+                        powerImage.rawPower.steerDegree = int.Parse(item["rawcolor"]["steerdegree"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("colorgain"))
                     {
-                        colorImage.rawPower.gain = int.Parse(item["rawcolor"]["colorgain"].ToString());
+                        powerImage.rawPower.gain = int.Parse(item["rawcolor"]["colorgain"].ToString());
                     }
                     if (((JObject)item["rawcolor"]).ContainsKey("focuspos"))
                     {
-                        colorImage.rawPower.focusPos = int.Parse(item["rawcolor"]["focuspos"].ToString());
+                        powerImage.rawPower.focusPos = int.Parse(item["rawcolor"]["focuspos"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("interpolatecolordata"))
                     {
                         string colordataStr = item["rawcolor"]["interpolatecolordata"].ToString();
-                        byte[] byteTempp = Convert.FromBase64String(colordataStr);
-                        colorImage.rawPower.interpolatedPowerData = byteTempp;
+                        byte[] decoded = Convert.FromBase64String(colordataStr);
+                        powerImage.rawPower.interpolatedPowerData = decoded;
                     }
 
 
                     if (((JObject)item["rawcolor"]).ContainsKey("linestart"))
                     {
-                        colorImage.rawPower.lineStart = int.Parse(item["rawcolor"]["linestart"].ToString());
+                        powerImage.rawPower.lineStart = int.Parse(item["rawcolor"]["linestart"].ToString());
                     }
 
                     if (((JObject)item["rawcolor"]).ContainsKey("lineend"))
                     {
-                        colorImage.rawPower.lineEnd = int.Parse(item["rawcolor"]["lineend"].ToString());
+                        powerImage.rawPower.lineEnd = int.Parse(item["rawcolor"]["lineend"].ToString());
                     }
                 }
-                colorImage.rawData = rawByte;
+                powerImage.rawData = rawByte;
                 // If ConvertUS2EVRELIO does not return a EVRELIOPowerImage, the cast throws and an empty
                 // EVRELIOPowerImage is returned.
-                return (TorriLin.OldUSKit.EVRELIOPowerImage)OldManager.ConvertUS2EVRELIO(colorImage);
+                return (TorriLin.OldUSKit.EVRELIOPowerImage)OldManager.ConvertUS2EVRELIO(powerImage);
             }
             catch (Exception ex)
             {
@@ -2283,12 +2283,12 @@ namespace OldReportLoader
 
         private static USPowerImage CreateUSSavedImage_USPowerImage(JObject item, DirectoryInfo directoryInfo)
         {
-            USPowerImage colorImage = new USPowerImage();
+            USPowerImage powerImage = new USPowerImage();
             try
             {
                 // Errors inside CreateUSPowerImage are handled there, so this catch only sees the
                 // preview size parses.
-                colorImage = CreateUSPowerImage(item, directoryInfo);
+                powerImage = CreateUSPowerImage(item, directoryInfo);
 
 
                 if (item.ContainsKey("previewimageheight"))
@@ -2306,17 +2306,17 @@ namespace OldReportLoader
                 MessageBox.Show(ex.ToString());
                 USModels.USLog.LogInfo(ex.ToString());
             }
-            return colorImage;
+            return powerImage;
         }
 
         private static USPWExImage CreateUSSavedImage_USPWExImage(JObject item, DirectoryInfo directoryInfo)
         {
-            USPWExImage colorImage = new USPWExImage();
+            USPWExImage pwExImage = new USPWExImage();
             try
             {
                 // CreateUSPWExImage has no try/catch of its own. A parse or base64 error there
                 // lands in this catch, and a new empty USPWExImage is returned.
-                colorImage = CreateUSPWExImage(item, directoryInfo);
+                pwExImage = CreateUSPWExImage(item, directoryInfo);
 
 
                 if (item.ContainsKey("previewimageheight"))
@@ -2334,7 +2334,7 @@ namespace OldReportLoader
                 MessageBox.Show(ex.ToString());
                 USModels.USLog.LogInfo(ex.ToString());
             }
-            return colorImage;
+            return pwExImage;
         }
         /// <summary>
         /// 根据Json创建USPWExImage对象
@@ -2346,7 +2346,7 @@ namespace OldReportLoader
         {
             // This method has no try/catch. Any missing "imagedata", bad number or bad base64
             // propagates to the caller.
-            USPWExImage colorImage = new USPWExImage();
+            USPWExImage pwExImage = new USPWExImage();
             // "imagedata" is required. Without it, item["imagedata"] is null and ToString throws
             // NullReferenceException.
             string imagedataStr = item["imagedata"].ToString();
@@ -2359,130 +2359,130 @@ namespace OldReportLoader
                 string probetype = item["probetype"].ToString();
             }
 
-            MakeProbe(item, colorImage);
+            MakeProbe(item, pwExImage);
             if (item.ContainsKey("zoom"))
             {
-                colorImage.zoom = int.Parse(item["zoom"].ToString());
+                pwExImage.zoom = int.Parse(item["zoom"].ToString());
             }
             if (item.ContainsKey("enhance"))
             {
-                colorImage.enhanceLevel = int.Parse(item["enhance"].ToString());
+                pwExImage.enhanceLevel = int.Parse(item["enhance"].ToString());
             }
             if (item.ContainsKey("gain"))
             {
-                colorImage.gain = int.Parse(item["gain"].ToString());
+                pwExImage.gain = int.Parse(item["gain"].ToString());
             }
             if (item.ContainsKey("focuspos"))
             {
-                colorImage.focusPos = int.Parse(item["focuspos"].ToString());
+                pwExImage.focusPos = int.Parse(item["focuspos"].ToString());
             }
             if (item.ContainsKey("dynamic"))
             {
-                colorImage.dynamicRange = int.Parse(item["dynamic"].ToString());
+                pwExImage.dynamicRange = int.Parse(item["dynamic"].ToString());
             }
             if (item.ContainsKey("harmonic"))
             {
-                colorImage.harmonic = bool.Parse(item["harmonic"].ToString());
+                pwExImage.harmonic = bool.Parse(item["harmonic"].ToString());
             }
             if (item.ContainsKey("time"))
             {
-                colorImage.timeCap = DateTime.Parse(item["time"].ToString());
+                pwExImage.timeCap = DateTime.Parse(item["time"].ToString());
             }
             // baselineindex is set on the image itself, not on rawPW.
             if (item.ContainsKey("baselineindex"))
             {
-                colorImage.BaseLineIndex = int.Parse(item["baselineindex"].ToString());
+                pwExImage.BaseLineIndex = int.Parse(item["baselineindex"].ToString());
             }
             // rawPW is always created, so callers get zeroed Doppler fields when "rawpw" is
             // absent.
-            colorImage.rawPW = new USRawExPw();
+            pwExImage.rawPW = new USRawExPw();
             if (item.ContainsKey("rawpw"))
             {
                 // "rawpw" must be a JSON object, or the cast throws.
                 if (((JObject)item["rawpw"]).ContainsKey("pwdata"))
                 {
                     string colordataStr = item["rawpw"]["pwdata"].ToString();
-                    byte[] byteTempp = System.Convert.FromBase64String(colordataStr);                   
-                    colorImage.rawPW.pwData = byteTempp;
+                    byte[] decoded = System.Convert.FromBase64String(colordataStr);                   
+                    pwExImage.rawPW.pwData = decoded;
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("steerdegree"))
                 {
-                    colorImage.rawPW.steerDegree = int.Parse(item["rawpw"]["steerdegree"].ToString());
+                    pwExImage.rawPW.steerDegree = int.Parse(item["rawpw"]["steerdegree"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("linepos"))
                 {
-                    colorImage.rawPW.linePos = int.Parse(item["rawpw"]["linepos"].ToString());
+                    pwExImage.rawPW.linePos = int.Parse(item["rawpw"]["linepos"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("samplestart"))
                 {
-                    colorImage.rawPW.sampleStart = int.Parse(item["rawpw"]["samplestart"].ToString());
+                    pwExImage.rawPW.sampleStart = int.Parse(item["rawpw"]["samplestart"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("sampleend"))
                 {
-                    colorImage.rawPW.sampleEnd = int.Parse(item["rawpw"]["sampleend"].ToString());
+                    pwExImage.rawPW.sampleEnd = int.Parse(item["rawpw"]["sampleend"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("samplevolume"))
                 {
-                    colorImage.rawPW.sampleVolume = int.Parse(item["rawpw"]["samplevolume"].ToString());
+                    pwExImage.rawPW.sampleVolume = int.Parse(item["rawpw"]["samplevolume"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("angle"))
                 {
-                    colorImage.rawPW.angle = int.Parse(item["rawpw"]["angle"].ToString());
+                    pwExImage.rawPW.angle = int.Parse(item["rawpw"]["angle"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("gain"))
                 {
-                    colorImage.rawPW.gain = int.Parse(item["rawpw"]["gain"].ToString());
+                    pwExImage.rawPW.gain = int.Parse(item["rawpw"]["gain"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("focuspos"))
                 {
-                    colorImage.rawPW.focusPos = int.Parse(item["rawpw"]["focuspos"].ToString());
+                    pwExImage.rawPW.focusPos = int.Parse(item["rawpw"]["focuspos"].ToString());
                 }
 
                 if (((JObject)item["rawpw"]).ContainsKey("prf"))
                 {
-                    colorImage.rawPW.PRF = int.Parse(item["rawpw"]["prf"].ToString());
+                    pwExImage.rawPW.PRF = int.Parse(item["rawpw"]["prf"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("audiosamplerate"))
                 {
-                    colorImage.rawPW.audioSampleRate = int.Parse(item["rawpw"]["audiosamplerate"].ToString());
+                    pwExImage.rawPW.audioSampleRate = int.Parse(item["rawpw"]["audiosamplerate"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("pwaudiodata"))
                 {
                     string colordataStr = item["rawpw"]["pwaudiodata"].ToString();
-                    byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                    colorImage.rawPW.pwAudioData = byteTempp;
+                    byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                    pwExImage.rawPW.pwAudioData = decoded;
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("pwwavedata"))
                 {
                     string colordataStr = item["rawpw"]["pwwavedata"].ToString();
-                    byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                    colorImage.rawPW.pwWaveData = byteTempp;
+                    byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                    pwExImage.rawPW.pwWaveData = decoded;
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("pwlinecount"))
                 {
-                    colorImage.rawPW.pwLineCount = int.Parse(item["rawpw"]["pwlinecount"].ToString());
+                    pwExImage.rawPW.pwLineCount = int.Parse(item["rawpw"]["pwlinecount"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("pwlinelength"))
                 {
-                    colorImage.rawPW.pwLineLength = int.Parse(item["rawpw"]["pwlinelength"].ToString());
+                    pwExImage.rawPW.pwLineLength = int.Parse(item["rawpw"]["pwlinelength"].ToString());
                 }
 
                 if (((JObject)item["rawpw"]).ContainsKey("waveprf"))
                 {
-                    colorImage.rawPW.wavePRF = int.Parse(item["rawpw"]["waveprf"].ToString());
+                    pwExImage.rawPW.wavePRF = int.Parse(item["rawpw"]["waveprf"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("f0"))
                 {
                     // float.Parse here depends on the current culture's decimal separator.
-                    colorImage.rawPW.f0 = float.Parse(item["rawpw"]["f0"].ToString());
+                    pwExImage.rawPW.f0 = float.Parse(item["rawpw"]["f0"].ToString());
                 }
 
             }
             // The B-mode raw data is assigned last. An exception anywhere above means no image is
             // returned at all.
-            colorImage.rawData = rawByte;
+            pwExImage.rawData = rawByte;
 
-            return colorImage;
+            return pwExImage;
         }
 
         /// <summary>
@@ -2495,7 +2495,7 @@ namespace OldReportLoader
         {
             // There is no try/catch, so unlike most public creators this one propagates exceptions
             // to its caller instead of returning an empty image.
-            USPWExImage colorImage = new USPWExImage();
+            USPWExImage pwExImage = new USPWExImage();
             string imagedataStr = item["imagedata"].ToString();
             string previewimagePath = string.Empty;
             byte[] rawByte = base64ToBitmap(imagedataStr);
@@ -2506,126 +2506,126 @@ namespace OldReportLoader
                 string probetype = item["probetype"].ToString();
             }
 
-            MakeProbe(item, colorImage);
+            MakeProbe(item, pwExImage);
             if (item.ContainsKey("zoom"))
             {
-                colorImage.zoom = int.Parse(item["zoom"].ToString());
+                pwExImage.zoom = int.Parse(item["zoom"].ToString());
             }
             if (item.ContainsKey("enhance"))
             {
-                colorImage.enhanceLevel = int.Parse(item["enhance"].ToString());
+                pwExImage.enhanceLevel = int.Parse(item["enhance"].ToString());
             }
             if (item.ContainsKey("gain"))
             {
-                colorImage.gain = int.Parse(item["gain"].ToString());
+                pwExImage.gain = int.Parse(item["gain"].ToString());
             }
             if (item.ContainsKey("focuspos"))
             {
-                colorImage.focusPos = int.Parse(item["focuspos"].ToString());
+                pwExImage.focusPos = int.Parse(item["focuspos"].ToString());
             }
             if (item.ContainsKey("dynamic"))
             {
-                colorImage.dynamicRange = int.Parse(item["dynamic"].ToString());
+                pwExImage.dynamicRange = int.Parse(item["dynamic"].ToString());
             }
             if (item.ContainsKey("harmonic"))
             {
-                colorImage.harmonic = bool.Parse(item["harmonic"].ToString());
+                pwExImage.harmonic = bool.Parse(item["harmonic"].ToString());
             }
             if (item.ContainsKey("time"))
             {
-                colorImage.timeCap = DateTime.Parse(item["time"].ToString());
+                pwExImage.timeCap = DateTime.Parse(item["time"].ToString());
             }
             if (item.ContainsKey("baselineindex"))
             {
-                colorImage.BaseLineIndex = int.Parse(item["baselineindex"].ToString());
+                pwExImage.BaseLineIndex = int.Parse(item["baselineindex"].ToString());
             }
             // Always attached, even when "rawpw" is missing.
-            colorImage.rawPW = new USRawExPw();
+            pwExImage.rawPW = new USRawExPw();
             if (item.ContainsKey("rawpw"))
             {
                 if (((JObject)item["rawpw"]).ContainsKey("pwdata"))
                 {
                     string colordataStr = item["rawpw"]["pwdata"].ToString();
-                    byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                    colorImage.rawPW.pwData = byteTempp;
+                    byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                    pwExImage.rawPW.pwData = decoded;
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("steerdegree"))
                 {
-                    colorImage.rawPW.steerDegree = int.Parse(item["rawpw"]["steerdegree"].ToString());
+                    pwExImage.rawPW.steerDegree = int.Parse(item["rawpw"]["steerdegree"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("linepos"))
                 {
-                    colorImage.rawPW.linePos = int.Parse(item["rawpw"]["linepos"].ToString());
+                    pwExImage.rawPW.linePos = int.Parse(item["rawpw"]["linepos"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("samplestart"))
                 {
-                    colorImage.rawPW.sampleStart = int.Parse(item["rawpw"]["samplestart"].ToString());
+                    pwExImage.rawPW.sampleStart = int.Parse(item["rawpw"]["samplestart"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("sampleend"))
                 {
-                    colorImage.rawPW.sampleEnd = int.Parse(item["rawpw"]["sampleend"].ToString());
+                    pwExImage.rawPW.sampleEnd = int.Parse(item["rawpw"]["sampleend"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("samplevolume"))
                 {
-                    colorImage.rawPW.sampleVolume = int.Parse(item["rawpw"]["samplevolume"].ToString());
+                    pwExImage.rawPW.sampleVolume = int.Parse(item["rawpw"]["samplevolume"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("angle"))
                 {
-                    colorImage.rawPW.angle = int.Parse(item["rawpw"]["angle"].ToString());
+                    pwExImage.rawPW.angle = int.Parse(item["rawpw"]["angle"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("gain"))
                 {
-                    colorImage.rawPW.gain = int.Parse(item["rawpw"]["gain"].ToString());
+                    pwExImage.rawPW.gain = int.Parse(item["rawpw"]["gain"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("focuspos"))
                 {
-                    colorImage.rawPW.focusPos = int.Parse(item["rawpw"]["focuspos"].ToString());
+                    pwExImage.rawPW.focusPos = int.Parse(item["rawpw"]["focuspos"].ToString());
                 }
 
                 if (((JObject)item["rawpw"]).ContainsKey("prf"))
                 {
-                    colorImage.rawPW.PRF = int.Parse(item["rawpw"]["prf"].ToString());
+                    pwExImage.rawPW.PRF = int.Parse(item["rawpw"]["prf"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("audiosamplerate"))
                 {
-                    colorImage.rawPW.audioSampleRate = int.Parse(item["rawpw"]["audiosamplerate"].ToString());
+                    pwExImage.rawPW.audioSampleRate = int.Parse(item["rawpw"]["audiosamplerate"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("pwaudiodata"))
                 {
                     string colordataStr = item["rawpw"]["pwaudiodata"].ToString();
-                    byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                    colorImage.rawPW.pwAudioData = byteTempp;
+                    byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                    pwExImage.rawPW.pwAudioData = decoded;
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("pwwavedata"))
                 {
                     string colordataStr = item["rawpw"]["pwwavedata"].ToString();
-                    byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                    colorImage.rawPW.pwWaveData = byteTempp;
+                    byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                    pwExImage.rawPW.pwWaveData = decoded;
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("pwlinecount"))
                 {
-                    colorImage.rawPW.pwLineCount = int.Parse(item["rawpw"]["pwlinecount"].ToString());
+                    pwExImage.rawPW.pwLineCount = int.Parse(item["rawpw"]["pwlinecount"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("pwlinelength"))
                 {
-                    colorImage.rawPW.pwLineLength = int.Parse(item["rawpw"]["pwlinelength"].ToString());
+                    pwExImage.rawPW.pwLineLength = int.Parse(item["rawpw"]["pwlinelength"].ToString());
                 }
 
                 if (((JObject)item["rawpw"]).ContainsKey("waveprf"))
                 {
-                    colorImage.rawPW.wavePRF = int.Parse(item["rawpw"]["waveprf"].ToString());
+                    pwExImage.rawPW.wavePRF = int.Parse(item["rawpw"]["waveprf"].ToString());
                 }
                 if (((JObject)item["rawpw"]).ContainsKey("f0"))
                 {
                     // Culture-dependent float parse, as in the other f0 fields.
-                    colorImage.rawPW.f0 = float.Parse(item["rawpw"]["f0"].ToString());
+                    pwExImage.rawPW.f0 = float.Parse(item["rawpw"]["f0"].ToString());
                 }
 
             }
-            colorImage.rawData = rawByte;
+            pwExImage.rawData = rawByte;
             // The direct cast throws if the converter returns another type, and nothing here
             // catches it.
-            return (TorriLin.OldUSKit.SUSPWExImage)OldManager.ConvertUS2EVRELIO(colorImage);
+            return (TorriLin.OldUSKit.SUSPWExImage)OldManager.ConvertUS2EVRELIO(pwExImage);
         }
 
         /// <summary>
@@ -2721,19 +2721,19 @@ namespace OldReportLoader
                 if (((JObject)item["rawcolor"]).ContainsKey("proceedcolordata"))
                 {
                     string colordataStr = item["rawcolor"]["proceedcolordata"].ToString();
-                    byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                    sbyte[] sbyteArr = new sbyte[byteTempp.Length];
+                    byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                    sbyte[] sbyteArr = new sbyte[decoded.Length];
                     // Processed color data is reinterpreted as signed (0xFF gives -1). The raw
                     // color data below stays as unsigned bytes.
-                    Buffer.BlockCopy(byteTempp, 0, sbyteArr, 0, byteTempp.Length);
+                    Buffer.BlockCopy(decoded, 0, sbyteArr, 0, decoded.Length);
                     colorImage.rawColor.procedColorData = sbyteArr;
                 }
 
                 if (((JObject)item["rawcolor"]).ContainsKey("rawcolordata"))
                 {
                     string colordataStr = item["rawcolor"]["rawcolordata"].ToString();
-                    byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                    colorImage.rawColor.rawColorData = byteTempp;
+                    byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                    colorImage.rawColor.rawColorData = decoded;
                 }
 
                 if (((JObject)item["rawcolor"]).ContainsKey("sampleend"))
@@ -2847,19 +2847,19 @@ namespace OldReportLoader
                 if (((JObject)item["rawcolor"]).ContainsKey("proceedcolordata"))
                 {
                     string colordataStr = item["rawcolor"]["proceedcolordata"].ToString();
-                    byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                    sbyte[] sbyteArr = new sbyte[byteTempp.Length];
+                    byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                    sbyte[] sbyteArr = new sbyte[decoded.Length];
                     // Signed reinterpretation of the processed color bytes, e.g. 0x80 becomes
                     // -128.
-                    Buffer.BlockCopy(byteTempp, 0, sbyteArr, 0, byteTempp.Length);
+                    Buffer.BlockCopy(decoded, 0, sbyteArr, 0, decoded.Length);
                     colorImage.rawColor.procedColorData = sbyteArr;
                 }
 
                 if (((JObject)item["rawcolor"]).ContainsKey("rawcolordata"))
                 {
                     string colordataStr = item["rawcolor"]["rawcolordata"].ToString();
-                    byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                    colorImage.rawColor.rawColorData = byteTempp;
+                    byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                    colorImage.rawColor.rawColorData = decoded;
                 }
 
                 if (((JObject)item["rawcolor"]).ContainsKey("sampleend"))
@@ -2886,7 +2886,7 @@ namespace OldReportLoader
 
         private static USPWImage CreateUSPWImage(JObject item, DirectoryInfo directoryInfo)
         {
-            USPWImage colorImage = new USPWImage();
+            USPWImage pwImage = new USPWImage();
             try
             {
                 string imagedataStr = item["imagedata"].ToString();
@@ -2902,126 +2902,126 @@ namespace OldReportLoader
                     string probetype = item["probetype"].ToString();
                 }
                 
-                MakeProbe(item, colorImage);
+                MakeProbe(item, pwImage);
                 if (item.ContainsKey("zoom"))
                 {
-                    colorImage.zoom = int.Parse(item["zoom"].ToString());
+                    pwImage.zoom = int.Parse(item["zoom"].ToString());
                 }
                 if (item.ContainsKey("enhance"))
                 {
-                    colorImage.enhanceLevel = int.Parse(item["enhance"].ToString());
+                    pwImage.enhanceLevel = int.Parse(item["enhance"].ToString());
                 }
                 if (item.ContainsKey("gain"))
                 {
-                    colorImage.gain = int.Parse(item["gain"].ToString());
+                    pwImage.gain = int.Parse(item["gain"].ToString());
                 }
                 if (item.ContainsKey("focuspos"))
                 {
-                    colorImage.focusPos = int.Parse(item["focuspos"].ToString());
+                    pwImage.focusPos = int.Parse(item["focuspos"].ToString());
                 }
                 if (item.ContainsKey("dynamic"))
                 {
-                    colorImage.dynamicRange = int.Parse(item["dynamic"].ToString());
+                    pwImage.dynamicRange = int.Parse(item["dynamic"].ToString());
                 }
                 if (item.ContainsKey("harmonic"))
                 {
-                    colorImage.harmonic = bool.Parse(item["harmonic"].ToString());
+                    pwImage.harmonic = bool.Parse(item["harmonic"].ToString());
                 }
                 if (item.ContainsKey("time"))
                 {
-                    colorImage.timeCap = DateTime.Parse(item["time"].ToString());
+                    pwImage.timeCap = DateTime.Parse(item["time"].ToString());
                 }
                 if (item.ContainsKey("baselineindex"))
                 {
-                    colorImage.BaseLineIndex = int.Parse(item["baselineindex"].ToString());
+                    pwImage.BaseLineIndex = int.Parse(item["baselineindex"].ToString());
                 }
                 // The older Doppler type, USRawPw, differs from the Ex variant: it has no prf,
                 // waveprf or f0 fields.
-                colorImage.rawPW = new USRawPw();
+                pwImage.rawPW = new USRawPw();
                 if (item.ContainsKey("rawpw"))
                 {
                     if (((JObject)item["rawpw"]).ContainsKey("pwdata"))
                     {
                         string colordataStr = item["rawpw"]["pwdata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                        colorImage.rawPW.pwData = byteTempp;
+                        byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                        pwImage.rawPW.pwData = decoded;
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("steerdegree"))
                     {
-                        colorImage.rawPW.steerDegree = int.Parse(item["rawpw"]["steerdegree"].ToString());
+                        pwImage.rawPW.steerDegree = int.Parse(item["rawpw"]["steerdegree"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("linepos"))
                     {
-                        colorImage.rawPW.linePos = int.Parse(item["rawpw"]["linepos"].ToString());
+                        pwImage.rawPW.linePos = int.Parse(item["rawpw"]["linepos"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("samplestart"))
                     {
-                        colorImage.rawPW.sampleStart = int.Parse(item["rawpw"]["samplestart"].ToString());
+                        pwImage.rawPW.sampleStart = int.Parse(item["rawpw"]["samplestart"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("sampleend"))
                     {
-                        colorImage.rawPW.sampleEnd = int.Parse(item["rawpw"]["sampleend"].ToString());
+                        pwImage.rawPW.sampleEnd = int.Parse(item["rawpw"]["sampleend"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("samplevolume"))
                     {
-                        colorImage.rawPW.sampleVolume = int.Parse(item["rawpw"]["samplevolume"].ToString());
+                        pwImage.rawPW.sampleVolume = int.Parse(item["rawpw"]["samplevolume"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("angle"))
                     {
-                        colorImage.rawPW.angle = int.Parse(item["rawpw"]["angle"].ToString());
+                        pwImage.rawPW.angle = int.Parse(item["rawpw"]["angle"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("gain"))
                     {
-                        colorImage.rawPW.gain = int.Parse(item["rawpw"]["gain"].ToString());
+                        pwImage.rawPW.gain = int.Parse(item["rawpw"]["gain"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("focuspos"))
                     {
-                        colorImage.rawPW.focusPos = int.Parse(item["rawpw"]["focuspos"].ToString());
+                        pwImage.rawPW.focusPos = int.Parse(item["rawpw"]["focuspos"].ToString());
                     }
 
                     if (((JObject)item["rawpw"]).ContainsKey("audiosamplerate"))
                     {
-                        colorImage.rawPW.audioSampleRate = int.Parse(item["rawpw"]["audiosamplerate"].ToString());
+                        pwImage.rawPW.audioSampleRate = int.Parse(item["rawpw"]["audiosamplerate"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("pwaudiodata"))
                     {
                         string colordataStr = item["rawpw"]["pwaudiodata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(colordataStr);                       
-                        colorImage.rawPW.pwAudioData = byteTempp;
+                        byte[] decoded = System.Convert.FromBase64String(colordataStr);                       
+                        pwImage.rawPW.pwAudioData = decoded;
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("pwwavedata"))
                     {
                         string colordataStr = item["rawpw"]["pwwavedata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                        colorImage.rawPW.pwWaveData = byteTempp;
+                        byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                        pwImage.rawPW.pwWaveData = decoded;
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("pwlinecount"))
                     {
-                        colorImage.rawPW.pwLineCount = int.Parse(item["rawpw"]["pwlinecount"].ToString());
+                        pwImage.rawPW.pwLineCount = int.Parse(item["rawpw"]["pwlinecount"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("pwlinelength"))
                     {
-                        colorImage.rawPW.pwLineLength = int.Parse(item["rawpw"]["pwlinelength"].ToString());
+                        pwImage.rawPW.pwLineLength = int.Parse(item["rawpw"]["pwlinelength"].ToString());
                     }
 
                 }
                 // The raw data is set only if every field above parsed. Otherwise the catch
                 // returns the partly filled image.
-                colorImage.rawData = rawByte;
+                pwImage.rawData = rawByte;
 
-                return colorImage;
+                return pwImage;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString());
                 USModels.USLog.LogInfo(ex.ToString());
             }
-            return colorImage;
+            return pwImage;
         }
 
         public static TorriLin.OldUSKit.SUSPWImage CreateSUSPWImage(JObject item, DirectoryInfo directoryInfo)
         {
-            USPWImage colorImage = new USPWImage();
+            USPWImage pwImage = new USPWImage();
             try
             {
                 string imagedataStr = item["imagedata"].ToString();
@@ -3037,112 +3037,112 @@ namespace OldReportLoader
                     string probetype = item["probetype"].ToString();
                 }
 
-                MakeProbe(item, colorImage);
+                MakeProbe(item, pwImage);
                 if (item.ContainsKey("zoom"))
                 {
-                    colorImage.zoom = int.Parse(item["zoom"].ToString());
+                    pwImage.zoom = int.Parse(item["zoom"].ToString());
                 }
                 if (item.ContainsKey("enhance"))
                 {
-                    colorImage.enhanceLevel = int.Parse(item["enhance"].ToString());
+                    pwImage.enhanceLevel = int.Parse(item["enhance"].ToString());
                 }
                 if (item.ContainsKey("gain"))
                 {
-                    colorImage.gain = int.Parse(item["gain"].ToString());
+                    pwImage.gain = int.Parse(item["gain"].ToString());
                 }
                 if (item.ContainsKey("focuspos"))
                 {
-                    colorImage.focusPos = int.Parse(item["focuspos"].ToString());
+                    pwImage.focusPos = int.Parse(item["focuspos"].ToString());
                 }
                 if (item.ContainsKey("dynamic"))
                 {
-                    colorImage.dynamicRange = int.Parse(item["dynamic"].ToString());
+                    pwImage.dynamicRange = int.Parse(item["dynamic"].ToString());
                 }
                 if (item.ContainsKey("harmonic"))
                 {
-                    colorImage.harmonic = bool.Parse(item["harmonic"].ToString());
+                    pwImage.harmonic = bool.Parse(item["harmonic"].ToString());
                 }
                 if (item.ContainsKey("time"))
                 {
-                    colorImage.timeCap = DateTime.Parse(item["time"].ToString());
+                    pwImage.timeCap = DateTime.Parse(item["time"].ToString());
                 }
                 if (item.ContainsKey("baselineindex"))
                 {
-                    colorImage.BaseLineIndex = int.Parse(item["baselineindex"].ToString());
+                    pwImage.BaseLineIndex = int.Parse(item["baselineindex"].ToString());
                 }
                 // Always created, so the converted image has a Doppler part even without "rawpw".
-                colorImage.rawPW = new USRawPw();
+                pwImage.rawPW = new USRawPw();
                 if (item.ContainsKey("rawpw"))
                 {
                     if (((JObject)item["rawpw"]).ContainsKey("pwdata"))
                     {
                         string colordataStr = item["rawpw"]["pwdata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                        colorImage.rawPW.pwData = byteTempp;
+                        byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                        pwImage.rawPW.pwData = decoded;
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("steerdegree"))
                     {
-                        colorImage.rawPW.steerDegree = int.Parse(item["rawpw"]["steerdegree"].ToString());
+                        pwImage.rawPW.steerDegree = int.Parse(item["rawpw"]["steerdegree"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("linepos"))
                     {
-                        colorImage.rawPW.linePos = int.Parse(item["rawpw"]["linepos"].ToString());
+                        pwImage.rawPW.linePos = int.Parse(item["rawpw"]["linepos"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("samplestart"))
                     {
-                        colorImage.rawPW.sampleStart = int.Parse(item["rawpw"]["samplestart"].ToString());
+                        pwImage.rawPW.sampleStart = int.Parse(item["rawpw"]["samplestart"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("sampleend"))
                     {
-                        colorImage.rawPW.sampleEnd = int.Parse(item["rawpw"]["sampleend"].ToString());
+                        pwImage.rawPW.sampleEnd = int.Parse(item["rawpw"]["sampleend"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("samplevolume"))
                     {
-                        colorImage.rawPW.sampleVolume = int.Parse(item["rawpw"]["samplevolume"].ToString());
+                        pwImage.rawPW.sampleVolume = int.Parse(item["rawpw"]["samplevolume"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("angle"))
                     {
-                        colorImage.rawPW.angle = int.Parse(item["rawpw"]["angle"].ToString());
+                        pwImage.rawPW.angle = int.Parse(item["rawpw"]["angle"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("gain"))
                     {
-                        colorImage.rawPW.gain = int.Parse(item["rawpw"]["gain"].ToString());
+                        pwImage.rawPW.gain = int.Parse(item["rawpw"]["gain"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("focuspos"))
                     {
-                        colorImage.rawPW.focusPos = int.Parse(item["rawpw"]["focuspos"].ToString());
+                        pwImage.rawPW.focusPos = int.Parse(item["rawpw"]["focuspos"].ToString());
                     }
 
                     if (((JObject)item["rawpw"]).ContainsKey("audiosamplerate"))
                     {
-                        colorImage.rawPW.audioSampleRate = int.Parse(item["rawpw"]["audiosamplerate"].ToString());
+                        pwImage.rawPW.audioSampleRate = int.Parse(item["rawpw"]["audiosamplerate"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("pwaudiodata"))
                     {
                         string colordataStr = item["rawpw"]["pwaudiodata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                        colorImage.rawPW.pwAudioData = byteTempp;
+                        byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                        pwImage.rawPW.pwAudioData = decoded;
                     }
                     if (((JObject) item["rawpw"]).ContainsKey("pwwavedata"))
                     {
                         string colordataStr = item["rawpw"]["pwwavedata"].ToString();
-                        byte[] byteTempp = System.Convert.FromBase64String(colordataStr);
-                        colorImage.rawPW.pwWaveData = byteTempp;
+                        byte[] decoded = System.Convert.FromBase64String(colordataStr);
+                        pwImage.rawPW.pwWaveData = decoded;
                     }
                     if (((JObject) item["rawpw"]).ContainsKey("pwlinecount"))
                     {
-                        colorImage.rawPW.pwLineCount = int.Parse(item["rawpw"]["pwlinecount"].ToString());
+                        pwImage.rawPW.pwLineCount = int.Parse(item["rawpw"]["pwlinecount"].ToString());
                     }
                     if (((JObject)item["rawpw"]).ContainsKey("pwlinelength"))
                     {
-                        colorImage.rawPW.pwLineLength = int.Parse(item["rawpw"]["pwlinelength"].ToString());
+                        pwImage.rawPW.pwLineLength = int.Parse(item["rawpw"]["pwlinelength"].ToString());
                     }
 
                 }
-                colorImage.rawData = rawByte;
+                pwImage.rawData = rawByte;
                 // A cast mismatch or any parse error ends in the catch, which returns an empty
                 // SUSPWImage.
-                return (TorriLin.OldUSKit.SUSPWImage)OldManager.ConvertUS2EVRELIO(colorImage);
+                return (TorriLin.OldUSKit.SUSPWImage)OldManager.ConvertUS2EVRELIO(pwImage);
             }
             catch (Exception ex)
             {
@@ -3154,7 +3154,7 @@ namespace OldReportLoader
 
         private static USPWImage CreateUSSavedImage_USPWImage(JObject item, DirectoryInfo directoryInfo)
         {
-            USPWImage colorImage = new USPWImage();
+            USPWImage pwImage = new USPWImage();
             try
             {
                 string imagedataStr = item["imagedata"].ToString();
@@ -3169,7 +3169,7 @@ namespace OldReportLoader
 
                 // CreateUSPWImage catches its own errors, so a failed parse still returns an image
                 // here, partly filled.
-                colorImage = CreateUSPWImage(item, directoryInfo);
+                pwImage = CreateUSPWImage(item, directoryInfo);
 
 
                 if (item.ContainsKey("previewimage"))
@@ -3191,7 +3191,7 @@ namespace OldReportLoader
                 MessageBox.Show(ex.ToString());
                 USModels.USLog.LogInfo(ex.ToString());
             }
-            return colorImage;
+            return pwImage;
         }
 
 
