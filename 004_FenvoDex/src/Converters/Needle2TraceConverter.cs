@@ -7,7 +7,7 @@ namespace FenvoDex.Converters
 {
     /// <summary>
     /// Gives one end coordinate of the needle's trajectory line: the needle line extended from
-    /// row 0 to row 1000, as IntersectionPointPage.UpdateTraceLine_Backup draws it. The
+    /// row 0 to row 1000, as IntersectionPointPage.UpdateTraceLine draws it. The
     /// parameter is a LineStrModel naming the needle line and "x1", "y1", "x2" or "y2".
     /// </summary>
     public class Needle2TraceConverter : IValueConverter

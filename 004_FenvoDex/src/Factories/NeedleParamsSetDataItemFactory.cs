@@ -74,7 +74,7 @@ namespace FenvoDex.Factories
         /// <summary>
         /// maxError and st default to -1 when not given. Only some built-ins pass their own values.
         /// </summary>
-        private NeedleParamsSetDataItem GenerateNeedleParamsSetDataItem(string unit, string display, double lse, double needlelength, double se, double sl, double lm, double lm2, double hd, double dh, double sd, double needlelengththen, bool allowEdit, string needleref, string gvalue, string lengthvalue, string model, double maxError = -1, double st = -1)
+        private NeedleParamsSetDataItem GenerateNeedleParamsSetDataItem(string unit, string display, double lse, double needlelength, double se, double sl, double lm, double lm2, double hd, double dh, double sd, double needlelengthen, bool allowEdit, string needleref, string gvalue, string lengthvalue, string model, double maxError = -1, double st = -1)
         {
             return new NeedleParamsSetDataItem
             (
@@ -91,7 +91,7 @@ namespace FenvoDex.Factories
                 sd: sd,
                 maxError: maxError,
                 st: st,
-                needlelengththen: needlelengththen,
+                needlelengthen: needlelengthen,
                 _allowEdit: allowEdit,
                 needleref: needleref,
                 gvalue: gvalue,
@@ -118,7 +118,7 @@ namespace FenvoDex.Factories
             double hd = 0;
             double dh = 0;
             double sd = 0;
-            double needlelengththen = 0;
+            double needlelengthen = 0;
             bool allowEdit = false;
             string needleref = "98-32";
             string gvalue = "7G";
@@ -132,7 +132,7 @@ namespace FenvoDex.Factories
                 // SP120 entries set it, and allowEdit stays false for every built-in.
                 lse = -1;
                 needlelength = 30;
-                needlelengththen = 1;
+                needlelengthen = 1;
                 se = 0;
                 sl = 0.05;
                 lm = 41;
@@ -147,13 +147,11 @@ namespace FenvoDex.Factories
                 lengthvalue = "__mm";
                 model = "其它短针";
 
-                var sm = GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengththen, allowEdit, needleref, gvalue, lengthvalue, model, maxError: 5000000d, st: 0.9d);
-
-                NeedleParamsDataForSetList.Add(sm);
+                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengthen, allowEdit, needleref, gvalue, lengthvalue, model, maxError: 5000000d, st: 0.9d));
 
                 lse = -1;
                 needlelength = 28;
-                needlelengththen = 2;
+                needlelengthen = 2;
                 se = 0;
                 sl = 10;
                 lm = 41;
@@ -166,13 +164,11 @@ namespace FenvoDex.Factories
                 lengthvalue = "25mm";
                 model = "Injection";
 
-                var gaos = GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengththen, allowEdit, needleref, gvalue, lengthvalue, model, st: 0.9d);
-
-                NeedleParamsDataForSetList.Add(gaos);
+                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengthen, allowEdit, needleref, gvalue, lengthvalue, model, st: 0.9d));
 
                 lse = 1;
                 needlelength = 35;
-                needlelengththen = 0;
+                needlelengthen = 0;
                 se = 12345;
                 sl = 5;
                 lm = 16;
@@ -186,14 +182,14 @@ namespace FenvoDex.Factories
                 model = "细短针(多极)";
 
 
-                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengththen, allowEdit, needleref, gvalue, lengthvalue, model, st: 1.05d));
+                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengthen, allowEdit, needleref, gvalue, lengthvalue, model, st: 1.05d));
 
 
 
 
                 lse = -1;
                 needlelength = 36;
-                needlelengththen = 4;
+                needlelengthen = 4;
                 se = 2;
                 sl = 10;
                 lm = 41;
@@ -205,13 +201,11 @@ namespace FenvoDex.Factories
                 gvalue = "7G";
                 lengthvalue = "30mm";
                 model = "Injection";
-                var po = GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengththen, allowEdit, needleref, gvalue, lengthvalue, model);
-
-                NeedleParamsDataForSetList.Add(po);
+                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengthen, allowEdit, needleref, gvalue, lengthvalue, model));
 
                 lse = -1;
                 needlelength = 43;
-                needlelengththen = 2;
+                needlelengthen = 2;
                 se = 2;
                 sl = 10;
                 lm = 43;
@@ -224,11 +218,11 @@ namespace FenvoDex.Factories
                 lengthvalue = "40mm";
                 model = "Needle Knife40";
 
-                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengththen, allowEdit, needleref, gvalue, lengthvalue, model));
+                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengthen, allowEdit, needleref, gvalue, lengthvalue, model));
 
                 lse = -1;
                 needlelength = 28;
-                needlelengththen = 2;
+                needlelengthen = 2;
                 se = 2;
                 sl = 10;
                 lm = 43;
@@ -241,11 +235,11 @@ namespace FenvoDex.Factories
                 lengthvalue = "25mm";
                 model = "Needle Knife25";
 
-                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengththen, allowEdit, needleref, gvalue, lengthvalue, model));
+                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengthen, allowEdit, needleref, gvalue, lengthvalue, model));
 
                 lse = 1;
                 needlelength = 50;
-                needlelengththen = 0;
+                needlelengthen = 0;
                 se = 2;
                 sl = 10;
                 lm = 22;
@@ -258,11 +252,11 @@ namespace FenvoDex.Factories
                 lengthvalue = "50mm";
                 model = "Needle Knife50";
 
-                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengththen, allowEdit, needleref, gvalue, lengthvalue, model));
+                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengthen, allowEdit, needleref, gvalue, lengthvalue, model));
 
                 lse = 1;
                 needlelength = 101;
-                needlelengththen = 2;
+                needlelengthen = 2;
                 se = 2;
                 sl = 40;
                 lm = 40;
@@ -275,11 +269,11 @@ namespace FenvoDex.Factories
                 lengthvalue = "90mm";
                 model = "Anaesthesia";
 
-                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengththen, allowEdit, needleref, gvalue, lengthvalue, model));
+                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengthen, allowEdit, needleref, gvalue, lengthvalue, model));
 
                 lse = 3;
                 needlelength = 55;
-                needlelengththen = 0;
+                needlelengthen = 0;
                 se = 2;
                 sl = 30;
                 lm = 19;
@@ -293,11 +287,11 @@ namespace FenvoDex.Factories
                 lengthvalue = "19mm";
                 model = "SP120-24-19-W";
 
-                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengththen, allowEdit, needleref, gvalue, lengthvalue, model));
+                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengthen, allowEdit, needleref, gvalue, lengthvalue, model));
 
                 lse = 3;
                 needlelength = 58.5;
-                needlelengththen = 0;
+                needlelengthen = 0;
                 se = 2;
                 sl = 70;
                 lm = 20;
@@ -311,7 +305,7 @@ namespace FenvoDex.Factories
                 lengthvalue = "25mm";
                 model = "SP120-22-25";
 
-                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengththen, allowEdit, needleref, gvalue, lengthvalue, model));
+                NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengthen, allowEdit, needleref, gvalue, lengthvalue, model));
             }
 
             //额外的
@@ -351,7 +345,7 @@ namespace FenvoDex.Factories
             double hd = 0;
             double dh = 0;
             double sd = 0;
-            double needlelengththen = 0;
+            double needlelengthen = 0;
             double maxError = 0;
             double st = 0;
             bool allowEdit = true;
@@ -460,7 +454,7 @@ namespace FenvoDex.Factories
                             {
                                 if (double.TryParse(preset[CalculateNeedleDLL.NeedleLengthenStr].ToString(), out var d))
                                 {
-                                    needlelengththen = d;
+                                    needlelengthen = d;
                                 }
                             }
 
@@ -540,7 +534,7 @@ namespace FenvoDex.Factories
 
                             // Presets loaded from the file stay editable, so the next save
                             // writes them back.
-                            NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengththen, allowEdit, needleref, gvalue, lengthvalue, model, maxError, st));
+                            NeedleParamsDataForSetList.Add(GenerateNeedleParamsSetDataItem(unit, display, lse, needlelength, se, sl, lm, lm2, hd, dh, sd, needlelengthen, allowEdit, needleref, gvalue, lengthvalue, model, maxError, st));
                         }
                     }
 

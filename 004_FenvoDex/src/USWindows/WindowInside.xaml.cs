@@ -64,16 +64,15 @@ namespace FenvoDex.USWindows
         }
 
         /// <summary>
-        /// Treats the argument as a directory path, not a file. Reads only the files whose names
-        /// are the shortest or the longest in it, shortest first, and returns every number found in
-        /// them in that order.
+        /// Reads only the files whose names are the shortest or the longest in the directory,
+        /// shortest first, and returns every number found in them in that order.
         /// </summary>
-        private static double[] ReadDataFromFile(string PreferenceJsonFile)
+        private static double[] ReadDataFromFile(string directoryPath)
         {
           
             List<double> tmplist = new List<double>();
 
-                DirectoryInfo dir = new DirectoryInfo( PreferenceJsonFile);
+                DirectoryInfo dir = new DirectoryInfo( directoryPath);
                 System.IO.FileInfo[] files = dir.GetFiles();
 
                 // Start values for the scan; with an empty directory both lists stay empty and the

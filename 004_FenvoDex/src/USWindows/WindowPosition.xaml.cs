@@ -67,15 +67,15 @@ namespace FenvoDex.USWindows
         }
 
         /// <summary>
-        /// Treats the argument as a directory. Collects numbers from the files with the shortest
-        /// and the longest names, shortest first; names of equal length are counted twice.
+        /// Collects numbers from the files in the directory with the shortest and the longest
+        /// names, shortest first; names of equal length are counted twice.
         /// </summary>
-        private static double[] ReadDataFromFile(string PreferenceJsonFile)
+        private static double[] ReadDataFromFile(string directoryPath)
         {
 
             List<double> tmplist = new List<double>();
 
-            DirectoryInfo dir = new DirectoryInfo(PreferenceJsonFile);
+            DirectoryInfo dir = new DirectoryInfo(directoryPath);
             FileInfo[] files = dir.GetFiles();
 
             // With no files, both lists stay empty and an empty array comes back.

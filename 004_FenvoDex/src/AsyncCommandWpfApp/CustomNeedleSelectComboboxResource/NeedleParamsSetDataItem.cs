@@ -67,7 +67,7 @@ namespace AsyncCommandWpfApp.CustomNeedleSelectComboboxResource
         /// and assigns before the lock is applied. allowEdit is set last, after all values are
         /// written, so a locked item can still be filled here.
         /// </summary>
-        public NeedleParamsSetDataItem(string unit,string display, double lse, double needlelength, double se, double sl, double lm, double lm2, double hd, double dh, double sd,double maxError,double st,double needlelengththen,bool _allowEdit,string needleref="79-32",string gvalue="10G",string lengthvalue="32",string model = "")
+        public NeedleParamsSetDataItem(string unit,string display, double lse, double needlelength, double se, double sl, double lm, double lm2, double hd, double dh, double sd,double maxError,double st,double needlelengthen,bool _allowEdit,string needleref="79-32",string gvalue="10G",string lengthvalue="32",string model = "")
         {
             Unit = unit;
             Display = display;
@@ -82,7 +82,7 @@ namespace AsyncCommandWpfApp.CustomNeedleSelectComboboxResource
             this.Sd = sd;
             MaxError = maxError;
             ST = st;
-            NeedleLengthen = needlelengththen;
+            NeedleLengthen = needlelengthen;
             NeedleRef = needleref;
             GValue = gvalue;
             LengthValue = lengthvalue;

@@ -222,9 +222,9 @@ namespace FenvoDex.USPages.Magnetism
                                         }
                                         if(!double.IsNaN(points[1].X))
                                         {
-                                            // With animal at 0 the direct-set branch below is used
+                                            // With animate at 0 the direct-set branch below is used
                                             // and the animated branch is not taken.
-                                            int animal = 0;
+                                            int animate = 0;
                                             // The offsets are set again on every update, so
                                             // outside changes to OffsetX and OffsetY do not last
                                             // past the next frame.
@@ -234,20 +234,20 @@ namespace FenvoDex.USPages.Magnetism
                                             Point3D tip = new Point3D(points[0].X, points[0].Y, points[0].Z);
                                             Point3D tail = new Point3D(points[1].X, points[1].Y, points[1].Z);
 
-                                            if (animal != 0)
+                                            if (animate != 0)
                                             {
                                                 List<DoubleAnimation> doubleAnimations = new List<DoubleAnimation>();
-                                                var to1 = -tip.Y + OffsetY;
-                                                DoubleAnimation X1 = DoubleAnimationGenerator(this.Needle, this.Needle.X1, to1, "X1");
+                                                var toX1 = -tip.Y + OffsetY;
+                                                DoubleAnimation X1 = DoubleAnimationGenerator(this.Needle, this.Needle.X1, toX1, "X1");
 
-                                                var to2 = tip.X + OffsetX;
-                                                DoubleAnimation Y1 = DoubleAnimationGenerator(this.Needle, this.Needle.Y1, to2, "Y1");
+                                                var toY1 = tip.X + OffsetX;
+                                                DoubleAnimation Y1 = DoubleAnimationGenerator(this.Needle, this.Needle.Y1, toY1, "Y1");
 
-                                                var to3 = -tail.Y + OffsetY;
-                                                DoubleAnimation X2 = DoubleAnimationGenerator(this.Needle, this.Needle.X2, to3, "X2");
+                                                var toX2 = -tail.Y + OffsetY;
+                                                DoubleAnimation X2 = DoubleAnimationGenerator(this.Needle, this.Needle.X2, toX2, "X2");
 
-                                                var to4 = tail.X + OffsetX;
-                                                DoubleAnimation Y2 = DoubleAnimationGenerator(this.Needle, this.Needle.Y2, to4, "Y2");
+                                                var toY2 = tail.X + OffsetX;
+                                                DoubleAnimation Y2 = DoubleAnimationGenerator(this.Needle, this.Needle.Y2, toY2, "Y2");
 
                                                 doubleAnimations.Add(X1);
                                                 doubleAnimations.Add(Y1);
@@ -399,16 +399,16 @@ namespace FenvoDex.USPages.Magnetism
                 // The colour depends on the distance along y, whichever side it is on.
                 var abs = Math.Abs(pInter.y);//取得绝对值
                 var percent = 0d;
-                var net = 14d;
+                var near = 14d;
                 var far = 24d;
 
                 // Between 14 and 24 the percent stays at 0, which gives pure green: (255, 0, 255,
                 // 0).
-                if (abs < net)
+                if (abs < near)
                 {
                     // Near band, clamped to 0.7–1. For example, abs 10 gives 0.4, which is raised
                     // to 0.7.
-                    percent = (net - abs) / 10;//近端
+                    percent = (near - abs) / 10;//近端
                     if (percent > 1)
                     {
                         percent = 1;

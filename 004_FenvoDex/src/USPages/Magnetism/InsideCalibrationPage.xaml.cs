@@ -702,7 +702,7 @@ namespace FenvoDex.USPages.Magnetism
                 await Task.Run(() =>
                 {
                     Thread.Sleep(500);
-                    for (int SimpleTime = 0; SimpleTime < 60; SimpleTime++)
+                    for (int attempt = 0; attempt < 60; attempt++)
                     {
                         if (OperateProbe.MagReadState() == false)
                         {
@@ -711,7 +711,7 @@ namespace FenvoDex.USPages.Magnetism
                         }
 
                         Thread.Sleep(500);
-                        if (SimpleTime % 10 == 0)
+                        if (attempt % 10 == 0)
                         {
                             OperateProbe?.EnableMagRead(true);
                         }
@@ -959,23 +959,23 @@ namespace FenvoDex.USPages.Magnetism
         private void AddCalibrationInsideParam(List<double> DoubleArr)
         {
             //保存数据
-            List<double> TemperatureCalibrationData = new List<double>();
+            List<double> row = new List<double>();
             foreach (var item in DoubleArr)
             {
-                TemperatureCalibrationData.Add(item);
+                row.Add(item);
             }
-            IxlaRio.CalculateNeedleDLL.SensorParamsForInsideCalibrationList.Add(TemperatureCalibrationData);
+            IxlaRio.CalculateNeedleDLL.SensorParamsForInsideCalibrationList.Add(row);
         }
         /// <summary>
         /// 从文件中读取数据
         /// </summary>
-        /// <param name="PreferenceJsonFile"></param>
+        /// <param name="filePath"></param>
         /// <returns></returns>
-        private static List<double> ReadDataFromFile(string PreferenceJsonFile)
+        private static List<double> ReadDataFromFile(string filePath)
         {
             List<double> resultInfo = new List<double>();
             StringBuilder r = new StringBuilder();
-            using (FileStream fs = new FileStream(PreferenceJsonFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 using (StreamReader readers = new StreamReader(fs))
                 {
@@ -1389,7 +1389,7 @@ position = new double[] { 0, 0,         0,
             NKIxlaRio.EnableInsideParamsCalibration();
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void CheckInsideParams_Click(object sender, RoutedEventArgs e)
         {
             List<double> InsideData = new List<double>();
             int SensorFileIndex = 0;

@@ -549,7 +549,7 @@ namespace FenvoDex.USPages.Magnetism
                                     // This must run after the Needle endpoints are set. It reads
                                     // ForNeedleEnhanceAngle, which is only recomputed further
                                     // down, so it uses the angle from the previous update.
-                                    UpdateTraceLine_Backup();
+                                    UpdateTraceLine();
 
                                     // 更新尖端位置
                                     UpdateNeedleTipPosition();
@@ -720,10 +720,10 @@ namespace FenvoDex.USPages.Magnetism
         {
             bool IsOK = false;
             // 透明度
-            byte alphaType1 = 255;
-            byte R = 255;
-            byte G = 0;
-            byte B = 0;
+            byte needleAlpha = 255;
+            byte needleGreen = 255;
+            byte needleRed = 0;
+            byte needleBlue = 0;
 
             double maxS = 9;
             double maxL = 9;
@@ -746,34 +746,32 @@ namespace FenvoDex.USPages.Magnetism
                 double maxY = Math.Max(Math.Abs(first.Y), Math.Abs(second.Y));
                 // Alpha falls with the end farthest from the plane and never drops below MinAlpha.
                 // maxY = 2 gives 163, and maxY = 5 gives 63, which is raised to 100.
-                alphaType1 = (byte)(Math.Pow(1 - maxY / 10, 2) *255 );
-                if (alphaType1 < MinAlpha)
+                needleAlpha = (byte)(Math.Pow(1 - maxY / 10, 2) *255 );
+                if (needleAlpha < MinAlpha)
                 {
-                    alphaType1 = MinAlpha;
+                    needleAlpha = MinAlpha;
                 }
 
-                // The value named G goes into the red channel below. No tilt draws pure green, and
-                // a 4.5 mm Y spread adds red 63.
-                G = (byte)((Math.Pow(diffSlant / maxS,2)) * 255);
+                // No tilt draws pure green, and a 4.5 mm Y spread adds red 63.
+                needleRed = (byte)((Math.Pow(diffSlant / maxS,2)) * 255);
             }
             else
             {
                 IsOK = false;
                 // For X spreads up to 9 mm the alpha falls as the spread grows. A 4.5 mm spread
                 // gives 63, which is raised to 100.
-                alphaType1 = (byte)(Math.Pow(1- Math.Min(diffLong / maxL, 1), 2) * 255);
-                if (alphaType1 < MinAlpha)
+                needleAlpha = (byte)(Math.Pow(1- Math.Min(diffLong / maxL, 1), 2) * 255);
+                if (needleAlpha < MinAlpha)
                 {
-                    alphaType1 = MinAlpha;
+                    needleAlpha = MinAlpha;
                 }
-                G = 255;
-                R = 0;
-                B = 0;           
+                needleRed = 255;
+                needleGreen = 0;
+                needleBlue = 0;           
             }
 
-            // Color.FromArgb takes (a, r, g, b). The variable G fills the red channel and R fills
-            // the green, so in-plane needles draw green to yellow and the others draw red.
-            SolidColorBrush needleStroke = new SolidColorBrush(Color.FromArgb(alphaType1, G, R, B));
+            // In-plane needles draw green to yellow and the others draw red.
+            SolidColorBrush needleStroke = new SolidColorBrush(Color.FromArgb(needleAlpha, needleRed, needleGreen, needleBlue));
             Needle.Stroke = needleStroke;
 
             if (!IsOK)
@@ -812,23 +810,22 @@ namespace FenvoDex.USPages.Magnetism
                     {
                         ZMagnify = 0;
                     }
-                    byte Ra = (byte)(255 - 255 * ZMagnify * ZMagnify);
-                    byte Ga = 255;
-                    byte Ba = 0;
-                    byte Aa = 0;
-                    var first_c = IntersectionRectangle.Stroke.GetType();
+                    byte rectAlpha = (byte)(255 - 255 * ZMagnify * ZMagnify);
+                    byte rectRed = 255;
+                    byte rectGreen = 0;
+                    byte rectBlue = 0;
                     // The Stroke was set to Brushes.Red just above, so this copies R = 255, G = 0,
-                    // B = 0. GenerateBrush takes alpha first, so Ra becomes the alpha.
+                    // B = 0.
                     var color = IntersectionRectangle.Stroke as SolidColorBrush;
                     if(color != null)
                     {
-                        Ga= color.Color.R;
-                        Ba= color.Color.G;
-                        Aa= color.Color.B;
+                        rectRed= color.Color.R;
+                        rectGreen= color.Color.G;
+                        rectBlue= color.Color.B;
                     }
 
                     // 如果针体靠近探头的当前的Z位置较远的情况下
-                    IntersectionRectangle.Stroke = GenerateBrush(Ra, Ga, Ba, Aa);
+                    IntersectionRectangle.Stroke = GenerateBrush(rectAlpha, rectRed, rectGreen, rectBlue);
                 }
                 else if(interClip < interLimitZ && interClip > interLimitX/2)
                 {
@@ -923,7 +920,7 @@ namespace FenvoDex.USPages.Magnetism
         }
 
         // 更新轨迹
-        private void UpdateTraceLine_Backup()
+        private void UpdateTraceLine()
         {
             // 计算针体的走向两个位置
             double u1 = Needle.X1;
@@ -959,51 +956,47 @@ namespace FenvoDex.USPages.Magnetism
             // skips the trace, and A = 0 would otherwise divide by zero below.
             if (A != 0 && B != 0)
             {
-                // x1 and x2 hold row (v) values and y1 and y2 hold the matching column (u). With
-                // the example above, row 0 gives u = -(-100·0 - 5000)/100 = 50.
-                double x1 = 0; // 0
-                double y1 = -(B * x1 + C) / A;
+                // With the example above, row 0 gives u = -(-100·0 - 5000)/100 = 50.
+                double row1 = 0; // 0
+                double column1 = -(B * row1 + C) / A;
 
                 // 计算偏移量,计算穿刺增强数据
                 if (CurrentDSC != null)
                 {
-                    CurrentDSC.ReDSCMap(y1, x1);
+                    CurrentDSC.ReDSCMap(column1, row1);
                     USModels.USPoint usdscDCS = CurrentDSC.DscMap(new USPoint(0, 0));
 
-                    // This u0 is in millimetres (origin column × mm per pixel). The u0 in Update
-                    // is in pixels.
-                    double u0 = CurrentDSC.M_dbScalePixel * usdscDCS.X;
+                    double originMm = CurrentDSC.M_dbScalePixel * usdscDCS.X;
                     // This is the trace column at row 0, converted to millimetres and measured
                     // from the image origin, less 19.2. For example, u = 50 px, origin 320 px and
                     // 0.1 mm/px give 5 - 32 - 19.2 = -46.2 mm.
-                    double offset = CurrentDSC.M_dbScalePixel * y1 - u0 - 19.2;
+                    double offset = CurrentDSC.M_dbScalePixel * column1 - originMm - 19.2;
 
                     double angle = ForNeedleEnhanceAngle;
-                    double xx = offset;
                     // The probe is set only when the angle and the offset have the same sign. A
                     // zero or a sign mismatch leaves the last enhancement setting in place.
-                    if (angle * xx > 0)
+                    if (angle * offset > 0)
                     {
-                        OperateProbe?.SetBiopsyEnhance(EnableBiopsyEnhance, angle, xx);
+                        OperateProbe?.SetBiopsyEnhance(EnableBiopsyEnhance, angle, offset);
 
                         // 设置方向系统计算推导的针体与轨迹相交点
                         this.positionTB.Text = "增强:" + EnableBiopsyEnhance.ToString() + " "
-                            + angle.ToString("0.0°") + "  " + xx.ToString("0.0mm")
+                            + angle.ToString("0.0°") + "  " + offset.ToString("0.0mm")
                             + "  " + (OperateProbe != null).ToString();
                     }
                 }
 
                 // 计算第二个点
-                double x2 = 1000;
+                double row2 = 1000;
                 // Row 1000 gives u = 1050 in the same example.
-                double y2 = -(B * x2 + C) / A;
+                double column2 = -(B * row2 + C) / A;
 
-                // The X and Y pairs are swapped on purpose: u goes to X and the row goes to Y. The
-                // trace therefore runs from row 0 to row 1000 along the needle's line.
-                NeedleTrace.X1 = y1;
-                NeedleTrace.Y1 = x1;
-                NeedleTrace.X2 = y2;
-                NeedleTrace.Y2 = x2;
+                // The column (u) goes to X and the row goes to Y. The trace therefore runs from
+                // row 0 to row 1000 along the needle's line.
+                NeedleTrace.X1 = column1;
+                NeedleTrace.Y1 = row1;
+                NeedleTrace.X2 = column2;
+                NeedleTrace.Y2 = row2;
             }
             else
             {
