@@ -265,8 +265,8 @@ namespace FenvoDex
 
                 Image image = new Image();
                 image.Source = bitmapImage;
-                image.Width = 30;
-                image.Height = 30;
+                image.Width = Anchor.anchorimageWidth;
+                image.Height = Anchor.anchorimageHeight;
 
                 BitmapImage selectedImage = new BitmapImage();
                 if (this is USMeasureTrace)
@@ -281,8 +281,8 @@ namespace FenvoDex
 
                 Image imageSel = new Image();
                 imageSel.Source = selectedImage;
-                imageSel.Width = 30;
-                imageSel.Height = 30;
+                imageSel.Width = Anchor.anchorimageWidth;
+                imageSel.Height = Anchor.anchorimageHeight;
 
                 AnchorBitmap = image;
                 SelectedAnchorBitmap = imageSel;
@@ -413,11 +413,11 @@ namespace FenvoDex
             int minTimeIndex = 0;
             for (int i = 1; i < GAArray.Length; ++i)
             {
-                double ddvv = Math.Abs(GAArray[i][0] - calcLength);
-                if (ddvv < minLengthDv)
+                double lengthDv = Math.Abs(GAArray[i][0] - calcLength);
+                if (lengthDv < minLengthDv)
                 {
                     minTimeIndex = i;
-                    minLengthDv = ddvv;
+                    minLengthDv = lengthDv;
                 }
             }
             int result = GAArray[minTimeIndex][1];

@@ -80,10 +80,10 @@ namespace FenvoDex
                 TimeSpan ts = d1.Subtract(d2);
                 // Milliseconds since epoch plus the time left to 40 weeks: at 21w+5d that is
                 // (40-21)*7 days minus 5 days, 128 days ahead of now.
-                Int64 TimeStericks = ts.Ticks / 10000 + (40 - weeks) * 7 * 24 * 60 * 60 * 1000 - days * 24 * 60 * 60 * 1000;
+                Int64 dueMilliseconds = ts.Ticks / 10000 + (40 - weeks) * 7 * 24 * 60 * 60 * 1000 - days * 24 * 60 * 60 * 1000;
                 // Appending four zeros multiplies by 10000, turning milliseconds back into 100 ns
                 // ticks; sub-millisecond time is dropped.
-                long ticks = long.Parse(TimeStericks.ToString() + "0000");
+                long ticks = long.Parse(dueMilliseconds.ToString() + "0000");
                 TimeSpan toNow = new TimeSpan(ticks);
                 System.DateTime targetDt = d2.Add(toNow);
                 string str = targetDt.ToString("yyyy-M-d");

@@ -530,7 +530,7 @@ namespace FenvoDex
             double y;
             x = this.firstAnchor.positionX;
             y = this.firstAnchor.positionY;
-            this.ellipse.Width = (double)Math.Sqrt((x2 - x) * (x2 - x) + (y2 - y) * (y2 - y));
+            this.ellipse.Width = Math.Sqrt((x2 - x) * (x2 - x) + (y2 - y) * (y2 - y));
             // The angle is converted to degrees for RotateTransform. The rotation pivots on the
             // ellipse's left edge at half its height, which is the first anchor.
             double angle = Math.Atan2(y2 - y, x2 - x) * r2d;
@@ -590,7 +590,7 @@ namespace FenvoDex
             double B = -(x2 - x1);
             double C = -x1 * (y2 - y1) + y1 * (x2 - x1);
             double molecular = A * thirdAnchor.positionX + B * thirdAnchor.positionY + C;
-            double demominator = (double)Math.Sqrt(A * A + B * B);
+            double demominator = Math.Sqrt(A * A + B * B);
             // When the first two anchors coincide, the denominator is 0 and Distance keeps its
             // previous value.
             if (demominator != 0)

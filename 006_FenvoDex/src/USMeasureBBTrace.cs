@@ -470,18 +470,18 @@ namespace FenvoDex
             return Math.Abs(d / 2 * scale*scale/100);
         }
 
-        Point GetSPFromDsc(Point ppp)
+        Point GetSPFromDsc(Point point)
         {
 
-            USPoint dscPoint = USDSCor.GetInstance().DscMap(new USPoint(ppp.X, ppp.Y));
+            USPoint dscPoint = USDSCor.GetInstance().DscMap(new USPoint(point.X, point.Y));
 
             return new Point(dscPoint.X, dscPoint.Y);
         }
 
 
-        Point GetSPFromDsc(Canvas canvas, PathSegment ppp)
+        Point GetSPFromDsc(Canvas canvas, PathSegment segment)
         {
-            LineSegment ls = (LineSegment)ppp;
+            LineSegment ls = (LineSegment)segment;
 
             // Sets the shared converter's destination size to this canvas, which affects every
             // later DscMap call made through the singleton.

@@ -117,16 +117,16 @@ namespace FenvoDex
 		public override void InitActiveArea(Canvas canvas)
 		{
 			base.InitActiveArea(canvas);
-			var xx = 0d;
+			var x = 0d;
 			// Placement is limited to the lower 2/5 of the canvas, starting at 3/5 of its height.
 			var y = CurrentMeasureCanvas.ActualHeight * 3 / 5;
 			var width = CurrentMeasureCanvas.ActualWidth;
-			var heith = CurrentMeasureCanvas.ActualHeight * 2 / 5;
-			ValidMeasureReact = new USRect(xx, y, width, heith);
+			var height = CurrentMeasureCanvas.ActualHeight * 2 / 5;
+			ValidMeasureReact = new USRect(x, y, width, height);
 			// The placement rectangle is resized only while anchors are still missing.
 			if (!IsCreateYet() && ActiveMeasureRectangle != null)
 			{
-				ActiveMeasureRectangle.Height = heith;
+				ActiveMeasureRectangle.Height = height;
 				ActiveMeasureRectangle.Width = width;
 				Canvas.SetTop(ActiveMeasureRectangle, y);
 			}

@@ -89,17 +89,16 @@ namespace FenvoDex
             // this point.
             DateTime d2 = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
             TimeSpan span1 = now1.Subtract(d2);
-            // Despite the name, this holds milliseconds since the epoch: ticks / 10000.
-            long days1 = span1.Ticks / 10000;
+            long nowMilliseconds = span1.Ticks / 10000;
             // Milliseconds left until 40 weeks; at 28w5d this is ((40-28)*7 - 5) = 79 days, or
             // 6,825,600,000 ms.
-            long days2 = ((40L - weeks) * 7 - days) * 24 * 60 * 60 * 1000;
-            long tt = days1 + days2;
+            long remainingMilliseconds = ((40L - weeks) * 7 - days) * 24 * 60 * 60 * 1000;
+            long dueMilliseconds = nowMilliseconds + remainingMilliseconds;
             // Appending "0000" multiplies by 10000, which turns milliseconds back into ticks for
             // the TimeSpan.
-            string tt1 = tt.ToString() + "0000";
-            long tt4 = long.Parse(tt1);
-            TimeSpan t3 = new TimeSpan(tt4);
+            string dueTicksText = dueMilliseconds.ToString() + "0000";
+            long dueTicks = long.Parse(dueTicksText);
+            TimeSpan t3 = new TimeSpan(dueTicks);
             DateTime d3 = d2.Add(t3);
 
             string s = d3.ToString("yyyy-M-d");

@@ -49,7 +49,7 @@ namespace FenvoDex
             TimeSpan ts = startTime.Subtract(bgTime);
             // Due date = now + (40 weeks − current age) in milliseconds; e.g. at 7w+2d that is
             // (280−51)=229 days. The bgTime epoch cancels out once it is added back.
-            long currentTimeStamp = (long)ts.Ticks / 10000 + (((40 - weekLong) * 7 - dayLong) * 24 * 60 * 60 * 1000);//(40-又是周+又是天)*一天的毫秒数
+            long currentTimeStamp = ts.Ticks / 10000 + (((40 - weekLong) * 7 - dayLong) * 24 * 60 * 60 * 1000);//(40-又是周+又是天)*一天的毫秒数
             // Appending "0000" multiplies milliseconds by 10000 to get ticks. A negative value
             // still parses, so ages past 40 weeks give a past date.
             Int64 Interval = long.Parse(currentTimeStamp + "0000");

@@ -662,7 +662,7 @@ namespace FenvoDex
                 for (int k = j + 1; k < count; k++)
                 {
                     Point p2 = pointFS[k];
-                    double tempDistance = (double)Math.Sqrt(Math.Pow(p2.X - p1.X, 2) + Math.Pow(p2.Y - p1.Y, 2));
+                    double tempDistance = Math.Sqrt(Math.Pow(p2.X - p1.X, 2) + Math.Pow(p2.Y - p1.Y, 2));
                     double tempHDistance = Math.Abs(p2.Y - p1.Y);
                     //根据权重计算最大距离
                     if (((tempDistance * weight1) + (tempHDistance * weight2)) > maxDistance)
@@ -682,15 +682,15 @@ namespace FenvoDex
                 maxHundredPoint = maxZeroPoint;
                 maxZeroPoint = pointFS[rectIndex2];
             }
-            double dssssss = (double)Math.Sqrt(Math.Pow(maxHundredPoint.X - maxZeroPoint.X, 2) + Math.Pow(maxHundredPoint.Y - maxZeroPoint.Y, 2));
+            double axisLength = Math.Sqrt(Math.Pow(maxHundredPoint.X - maxZeroPoint.X, 2) + Math.Pow(maxHundredPoint.Y - maxZeroPoint.Y, 2));
             // theta comes from the extreme Y points, not from the axis pair. When those two points
             // share the same X, the division gives infinity and Atan returns π/2, a vertical step.
-            double theta = (double)Math.Atan(Math.Abs(p3.Y - p4.Y) / Math.Abs(p3.X - p4.X));
+            double theta = Math.Atan(Math.Abs(p3.Y - p4.Y) / Math.Abs(p3.X - p4.X));
             // The axis is cut into 20 steps. For example, an axis of 100 px gives ds 5, and with
             // theta 90° each step moves 5 px down and 0 px sideways.
-            double ds = dssssss / 20;
-            double dHeight = (double)(ds * Math.Sin(theta));
-            double dWidth = (double)(ds * Math.Cos(theta));
+            double ds = axisLength / 20;
+            double dHeight = ds * Math.Sin(theta);
+            double dWidth = ds * Math.Cos(theta);
             Plane preSurface = null;
             double sumVolume = 0;
             for (int i = 0; i < 20; i++)
@@ -712,12 +712,12 @@ namespace FenvoDex
                 double[] dSValues = calcY(RectPoint, pointFS);
                 double[] dSValuesTempForSort = new double[dSValues.Length];
                 Array.Copy(dSValues, dSValuesTempForSort, dSValuesTempForSort.Length);
-                List<double> bbb = dSValuesTempForSort.ToList();
-                bbb.Sort();
-                dSValuesTempForSort = bbb.ToArray();
+                List<double> sortedValues = dSValuesTempForSort.ToList();
+                sortedValues.Sort();
+                dSValuesTempForSort = sortedValues.ToArray();
                 int pBuChangDuArrayIndex1 = 0;
                 int pBuChangDuArrayIndex2 = 0;
-                int[] LeftTemp = new int[CLA_COUNT];
+                int[] leftCandidates = new int[CLA_COUNT];
                 int Lefindex = 0;
                 for (int j = 0; j < dSValuesTempForSort.Length; j++)
                 {
@@ -731,7 +731,7 @@ namespace FenvoDex
                             {
                                 // Slots that remain unfilled keep the value 0, so they refer to
                                 // pointFS[0].
-                                LeftTemp[Lefindex] = k;
+                                leftCandidates[Lefindex] = k;
                                 Lefindex++;
                                 break;
                             }
@@ -742,7 +742,7 @@ namespace FenvoDex
                         break;
                     }
                 }
-                int[] maxTemp = new int[CLA_COUNT];
+                int[] rightCandidates = new int[CLA_COUNT];
                 Lefindex = 0;
                 for (int j = 0; j < dSValuesTempForSort.Length; j++)
                 {
@@ -753,7 +753,7 @@ namespace FenvoDex
                         {
                             if (pointFS[k].X > RectPoint.X)
                             {
-                                maxTemp[Lefindex] = k;
+                                rightCandidates[Lefindex] = k;
                                 Lefindex++;
                                 break;
                             }
@@ -772,19 +772,19 @@ namespace FenvoDex
                 // the disc diameter.
                 for (int n = 0; n < CLA_COUNT; n++)
                 {
-                    Point ptt = pointFS[LeftTemp[n]];
+                    Point ptt = pointFS[leftCandidates[n]];
                     double tempCha = ptt.X - RectPointX;
                     if (tempCha < minCha)
                     {
                         minCha = tempCha;
-                        pBuChangDuArrayIndex2 = LeftTemp[n];
+                        pBuChangDuArrayIndex2 = leftCandidates[n];
                     }
-                    ptt = pointFS[maxTemp[n]];
+                    ptt = pointFS[rightCandidates[n]];
                     tempCha = ptt.X - RectPointX;
                     if (tempCha > maxP)
                     {
                         maxP = tempCha;
-                        pBuChangDuArrayIndex1 = maxTemp[n];
+                        pBuChangDuArrayIndex1 = rightCandidates[n];
                     }
                 }
                 pointA = pointFS[pBuChangDuArrayIndex1];
@@ -1050,14 +1050,14 @@ namespace FenvoDex
                         int postfix = k + 1;
                         if (prefix > 0 && postfix < points.Count)
                         {
-                            int aaa = (int)Math.Abs(points[k].Y - points[prefix].Y);
-                            if (yValues.ContainsKey(aaa))
+                            int gap = (int)Math.Abs(points[k].Y - points[prefix].Y);
+                            if (yValues.ContainsKey(gap))
                             {
-                                yValues[aaa]++;
+                                yValues[gap]++;
                             }
                             else
                             {
-                                yValues[aaa] = 1;
+                                yValues[gap] = 1;
                             }
                         }
                     }
@@ -1086,8 +1086,8 @@ namespace FenvoDex
                             if (prefix > 0 && postfix < points.Count)
                             {
                                 int newDistance = (int)Math.Abs(points[k].Y - points[prefix].Y);
-                                int dssss = (int)Math.Abs(points[postfix].Y - points[k].Y);
-                                if (newDistance <= yMaxKey && dssss <= yMaxKey)
+                                int nextDistance = (int)Math.Abs(points[postfix].Y - points[k].Y);
+                                if (newDistance <= yMaxKey && nextDistance <= yMaxKey)
                                 {
                                     points.Remove(points[k]);
                                 }

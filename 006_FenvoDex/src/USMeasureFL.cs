@@ -46,7 +46,7 @@ namespace FenvoDex
             TimeSpan ts = startTime.Subtract(bgTime);
             // Same due-date arithmetic as CRL: 40 weeks minus the age, in days, converted to
             // milliseconds; e.g. 20w0d gives 140 days.
-            long currentTimeStamp = (long)ts.Ticks / 10000 + (((40 - weekLong) * 7 - dayLong) * 24 * 60 * 60 * 1000);//(40-又是周+又是天)*一天的毫秒数
+            long currentTimeStamp = ts.Ticks / 10000 + (((40 - weekLong) * 7 - dayLong) * 24 * 60 * 60 * 1000);//(40-又是周+又是天)*一天的毫秒数
             Int64 Interval = long.Parse(currentTimeStamp + "0000");
             TimeSpan spanTime = new TimeSpan(Interval);
             DateTime returnTime = bgTime + spanTime;

@@ -72,12 +72,12 @@ namespace FenvoDex
 
             // Milliseconds from the local epoch to now, plus the days left to 40 weeks. For
             // example, at 6w+3d that is (40-6)*7-3 = 235 days.
-            long ticks = myspan.Ticks / 10000 + ((40 - nWeek) * 7 - nDay) * 24 * 3600 * 1000;
+            long milliseconds = myspan.Ticks / 10000 + ((40 - nWeek) * 7 - nDay) * 24 * 3600 * 1000;
             // Appending four zeros multiplies the milliseconds by 10000, which turns them into
             // TimeSpan ticks.
-            long hah = Int64.Parse(ticks.ToString() + "0000");//毫秒加4个0
-            TimeSpan tt = new TimeSpan(hah);
-            DateTime dt = timezoneTime.Add(tt);
+            long ticks = Int64.Parse(milliseconds.ToString() + "0000");//毫秒加4个0
+            TimeSpan sinceEpoch = new TimeSpan(ticks);
+            DateTime dt = timezoneTime.Add(sinceEpoch);
             string newStr = dt.ToString("yyyy-M-d");
 
             stringGA = Meas_info_GA + ":" + sGA;    //检查时的孕龄

@@ -68,11 +68,11 @@ namespace FenvoDex
             TimeSpan myspan = current.Subtract(timezoneTime);
 
             // Days to 40 weeks. For example, at 17w+5d that is 23*7-5 = 156.
-            long ticks = myspan.Ticks / 10000 + ((40 - nWeek) * 7 - nDay) * 24 * 3600 * 1000;
+            long milliseconds = myspan.Ticks / 10000 + ((40 - nWeek) * 7 - nDay) * 24 * 3600 * 1000;
             // Milliseconds times 10000 gives ticks.
-            long hah = Int64.Parse(ticks.ToString() + "0000");//毫秒加4个0
-            TimeSpan tt = new TimeSpan(hah);
-            DateTime dt = timezoneTime.Add(tt);
+            long ticks = Int64.Parse(milliseconds.ToString() + "0000");//毫秒加4个0
+            TimeSpan sinceEpoch = new TimeSpan(ticks);
+            DateTime dt = timezoneTime.Add(sinceEpoch);
             string newStr = dt.ToString("yyyy-M-d");
 
             stringGA = Meas_info_GA + ":" + sGA;    //检查时的孕龄

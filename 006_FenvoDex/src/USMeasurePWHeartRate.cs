@@ -151,7 +151,7 @@ namespace FenvoDex
             float PRF = PWImage.rawPW.PRF;   //脉冲重复频率 压缩前
             double f0 = PWImage.rawPW.f0 * 1000000;    //多普勒发射频率
             const double C = 154000;    //v = f0*Δi
-            double Cos = (double)Math.Cos(PWImage.rawPW.angle / 180f * Math.PI);
+            double Cos = Math.Cos(PWImage.rawPW.angle / 180f * Math.PI);
 
             // This is the largest velocity the PRF can represent at this transmit frequency and
             // angle. At 60° the cosine is 0.5, which doubles the range compared with 0°.
@@ -182,7 +182,7 @@ namespace FenvoDex
             double PRF = PWImage.rawPW.PRF;   //脉冲重复频率 压缩前
             double f0 = PWImage.rawPW.f0 * 1000000;    //多普勒发射频率
             const double C = 154000;    //v = f0*Δi
-            double Cos = (double)Math.Cos(PWImage.rawPW.angle / 180f * Math.PI);
+            double Cos = Math.Cos(PWImage.rawPW.angle / 180f * Math.PI);
 
             double MaximumVel = (C * PRF) / (4 * f0 * Cos);
 

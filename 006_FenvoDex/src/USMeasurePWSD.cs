@@ -147,7 +147,7 @@ namespace FenvoDex
             TimeSpan tsNow = dtNow.Subtract(dt1970);
             // Milliseconds since the local epoch plus the time left to 40 weeks; for 25w3d that is
             // (15*7-3)=102 days, or 8,812,800,000 ms.
-            Int64 lMesEmDate = (Int64)tsNow.Ticks / 10000 + ((40 - lWeek) * 7 - lDay) * 24 * 60 * 60 * 1000L;
+            Int64 lMesEmDate = tsNow.Ticks / 10000 + ((40 - lWeek) * 7 - lDay) * 24 * 60 * 60 * 1000L;
             // Appending four zeros multiplies milliseconds by 10,000 to get TimeSpan ticks.
             long tick = long.Parse(lMesEmDate.ToString() + "0000");
             TimeSpan ts = new TimeSpan(tick);

@@ -125,7 +125,7 @@ namespace FenvoDex
             DateTime dt1970 = new DateTime(1970, 1, 1);
             dt1970 = TimeZone.CurrentTimeZone.ToLocalTime(dt1970);
             TimeSpan tsNow = dtNow.Subtract(dt1970);
-            Int64 lMesEmDate = (Int64)tsNow.Ticks / 10000 + ((40 - lWeek) * 7 - lDay) * 24 * 60 * 60 * 1000L;
+            Int64 lMesEmDate = tsNow.Ticks / 10000 + ((40 - lWeek) * 7 - lDay) * 24 * 60 * 60 * 1000L;
             long tick = long.Parse(lMesEmDate.ToString() + "0000");
             TimeSpan ts = new TimeSpan(tick);
             DateTime dtBrith = dt1970.Add(ts);

@@ -54,14 +54,14 @@ namespace FenvoDex
         private USModels.USPoint GetScreenPoint(FenvoDex.USMeasures.Anchor anchor)
         {
             USModels.USPoint canvasPoint = new USModels.USPoint();
-            double devieX = 0;
-            double devieY = 0;
+            double offsetX = 0;
+            double offsetY = 0;
 
             // Only AreaIndex "0" is mapped; any other area index returns (0, 0).
             if (anchor.Location.AreaIndex == "0")
             {
 
-                devieX = 0;
+                offsetX = 0;
                 ScanConversion.ScanConversionPackage.SCPoint _dsPoint
                     = CurrentSpirit.dscMap(new ScanConversion.ScanConversionPackage.SCPoint(anchor.Location.DscX, anchor.Location.DscY), 0);
 
@@ -69,8 +69,8 @@ namespace FenvoDex
                 canvasPoint.Y = _dsPoint.y;
             }
 
-            canvasPoint.X += devieX;
-            canvasPoint.Y += devieY;
+            canvasPoint.X += offsetX;
+            canvasPoint.Y += offsetY;
 
             return canvasPoint;
         }
@@ -330,11 +330,11 @@ namespace FenvoDex
                 {
                     j = 0;
                 }
-                Point pevPoint = new Point(pointList[j].positionX, pointList[j].positionY);
+                Point prevPoint = new Point(pointList[j].positionX, pointList[j].positionY);
 
                 Point nextPoint = new Point(pointList[i].positionX, pointList[i].positionY);
 
-                double area = nextPoint.X * pevPoint.Y - pevPoint.X * nextPoint.Y;
+                double area = nextPoint.X * prevPoint.Y - prevPoint.X * nextPoint.Y;
                 s += area;
 
             }

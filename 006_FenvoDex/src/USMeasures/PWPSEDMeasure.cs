@@ -254,12 +254,12 @@ namespace FenvoDex.USMeasures
             absY = System.Math.Abs(absY);
             // Default half-size used for hit testing; it is replaced by half of the bitmap width,
             // 15 for the 30-pixel image.
-            int test = 15;
+            int hitRadius = 15;
             if (AnchorBitmap != null)
             {
-                test = (int)AnchorBitmap.Width / 2;
+                hitRadius = (int)AnchorBitmap.Width / 2;
             }
-            if (absX < test && absY < test)
+            if (absX < hitRadius && absY < hitRadius)
             {
                 return this;
             }

@@ -158,7 +158,7 @@ namespace FenvoDex.wirelessusg3.BBMeasures
             if (firstAnchor != null && secondAnchor != null && thirdAnchor != null && fourthAnchor != null)
             {
                 var firstAnchorScrP = new Point(firstAnchor.positionX, firstAnchor.positionY);
-                var secondcAnchorScrP = new Point(secondAnchor.positionX, secondAnchor.positionY);
+                var secondAnchorScrP = new Point(secondAnchor.positionX, secondAnchor.positionY);
                 var thirdAnchorScrP = new Point(thirdAnchor.positionX, thirdAnchor.positionY);
                 var fourthAnchorScrP = new Point(fourthAnchor.positionX, fourthAnchor.positionY);
 
@@ -170,14 +170,14 @@ namespace FenvoDex.wirelessusg3.BBMeasures
                 double threshold_limit = canvas.ActualWidth / 2;
                 if (CurrentRawImage != null)
                 {
-                    SUSBBImage bbbbsImage = CurrentRawImage as SUSBBImage;
-                    if (bbbbsImage != null)
+                    SUSBBImage bbImage = CurrentRawImage as SUSBBImage;
+                    if (bbImage != null)
                     {
-                        if (bbbbsImage.LeftIsBM())
+                        if (bbImage.LeftIsBM())
                         {
                             threshold_limit = threshold_limit + 1;
                         }
-                        else if (bbbbsImage.RightIsBM())
+                        else if (bbImage.RightIsBM())
                         {
                             threshold_limit = threshold_limit - 1;
                         }
@@ -186,18 +186,18 @@ namespace FenvoDex.wirelessusg3.BBMeasures
                 }
                 // A scale is only set when all four markers lie on the same half of the dual view.
                 // That half's image then drives the DSC converter.
-                if (firstAnchorScrP.X < threshold_limit && secondcAnchorScrP.X < threshold_limit && thirdAnchorScrP.X < threshold_limit && fourthAnchorScrP.X < threshold_limit)//重置 converter 映射坐标
+                if (firstAnchorScrP.X < threshold_limit && secondAnchorScrP.X < threshold_limit && thirdAnchorScrP.X < threshold_limit && fourthAnchorScrP.X < threshold_limit)//重置 converter 映射坐标
                 {
                     this.LeftEndPoint = 0;
                     this.RightEndPoint = canvas.ActualWidth / 2;
                     if (CurrentRawImage != null)
                     {
-                        SUSBBImage bbbbsImage = CurrentRawImage as SUSBBImage;
-                        if (bbbbsImage != null)
+                        SUSBBImage bbImage = CurrentRawImage as SUSBBImage;
+                        if (bbImage != null)
                         {
-                            if (bbbbsImage.LImage != null)
+                            if (bbImage.LImage != null)
                             {
-                                EVRELIORawImage tempRawImage = bbbbsImage.LImage;
+                                EVRELIORawImage tempRawImage = bbImage.LImage;
                                 if (tempRawImage is SUSBMImage || tempRawImage is SUSBMEnhanceImage || tempRawImage is SUSPWExImage || tempRawImage is SUSPWImage)
                                 {
                                     // The converter must be reset to this pane's image before
@@ -224,7 +224,7 @@ namespace FenvoDex.wirelessusg3.BBMeasures
                                 }
                                 else
                                 {
-                                    dscor.ResetCurrentDSConverter(bbbbsImage.LImage);
+                                    dscor.ResetCurrentDSConverter(bbImage.LImage);
                                     current_height = dscor.M_dbScalePixel;
 
                                 }
@@ -232,18 +232,18 @@ namespace FenvoDex.wirelessusg3.BBMeasures
                         }
                     }
                 }
-                else if (firstAnchorScrP.X > threshold_limit && secondcAnchorScrP.X > threshold_limit && thirdAnchorScrP.X > threshold_limit && fourthAnchorScrP.X > threshold_limit)
+                else if (firstAnchorScrP.X > threshold_limit && secondAnchorScrP.X > threshold_limit && thirdAnchorScrP.X > threshold_limit && fourthAnchorScrP.X > threshold_limit)
                 {
                     this.LeftEndPoint = canvas.ActualWidth / 2;
                     this.RightEndPoint = canvas.ActualWidth;
                     if (CurrentRawImage != null)
                     {
-                        SUSBBImage bbbbsImage = CurrentRawImage as SUSBBImage;
-                        if (bbbbsImage != null)
+                        SUSBBImage bbImage = CurrentRawImage as SUSBBImage;
+                        if (bbImage != null)
                         {
-                            if (bbbbsImage.RImage != null)
+                            if (bbImage.RImage != null)
                             {
-                                EVRELIORawImage tempRawImage = bbbbsImage.RImage;
+                                EVRELIORawImage tempRawImage = bbImage.RImage;
                                 if (tempRawImage is SUSBMImage || tempRawImage is SUSBMEnhanceImage || tempRawImage is SUSPWExImage || tempRawImage is SUSPWImage)
                                 {
                                     dscor.ResetCurrentDSConverter(tempRawImage);
@@ -285,56 +285,56 @@ namespace FenvoDex.wirelessusg3.BBMeasures
             if (firstAnchor != null && secondAnchor != null && thirdAnchor != null && fourthAnchor != null)
             {
                 var firstAnchorScrP = new Point(firstAnchor.positionX, firstAnchor.positionY);
-                var seconcAnchorScrP = new Point(secondAnchor.positionX, secondAnchor.positionY);
+                var secondAnchorScrP = new Point(secondAnchor.positionX, secondAnchor.positionY);
                 var thirdAnchorScrP = new Point(thirdAnchor.positionX, thirdAnchor.positionY);
                 var fourthAnchorScrP = new Point(fourthAnchor.positionX, fourthAnchor.positionY);
-                var disSqrtFirst = Math.Pow(firstAnchorScrP.Y - seconcAnchorScrP.Y, 2);
-                var disSqrtsecond = Math.Pow(firstAnchorScrP.X - seconcAnchorScrP.X, 2);
-                var toatleDistFirst = Math.Sqrt(disSqrtFirst + disSqrtsecond) * scale;
-                disSqrtFirst = Math.Pow(thirdAnchorScrP.Y - fourthAnchorScrP.Y, 2);
-                disSqrtsecond = Math.Pow(thirdAnchorScrP.X - fourthAnchorScrP.X, 2);
-                var toatleDistsecond = Math.Sqrt(disSqrtFirst + disSqrtsecond) * scale;
+                var dySquared = Math.Pow(firstAnchorScrP.Y - secondAnchorScrP.Y, 2);
+                var dxSquared = Math.Pow(firstAnchorScrP.X - secondAnchorScrP.X, 2);
+                var result1 = Math.Sqrt(dySquared + dxSquared) * scale;
+                dySquared = Math.Pow(thirdAnchorScrP.Y - fourthAnchorScrP.Y, 2);
+                dxSquared = Math.Pow(thirdAnchorScrP.X - fourthAnchorScrP.X, 2);
+                var result2 = Math.Sqrt(dySquared + dxSquared) * scale;
 
-                var toatleDistresutlend = 0.0;
-                var toatleDistresutlstar = 0.0;
+                var biggerLine = 0.0;
+                var lowerLine = 0.0;
                 //纵向比较，得到最大值
-                if (toatleDistFirst > toatleDistsecond)
+                if (result1 > result2)
                 {
-                    toatleDistresutlend = toatleDistFirst;
-                    toatleDistresutlstar = toatleDistsecond;
+                    biggerLine = result1;
+                    lowerLine = result2;
 
                 }
                 else
                 {
-                    toatleDistresutlend = toatleDistsecond;
-                    toatleDistresutlstar = toatleDistFirst;
+                    biggerLine = result2;
+                    lowerLine = result1;
                 }
 
                 StringBuilder stringBuilder = new StringBuilder();
                 stringBuilder.Append("LVIDd");
                 stringBuilder.Append(":");
-                stringBuilder.Append(toatleDistresutlend.ToString("0mm"));
+                stringBuilder.Append(biggerLine.ToString("0mm"));
                 stringBuilder.Append("\r\n");
                 stringBuilder.Append("LVIDs");
                 stringBuilder.Append(":");
-                stringBuilder.Append(toatleDistresutlstar.ToString("0mm"));
+                stringBuilder.Append(lowerLine.ToString("0mm"));
                 stringBuilder.Append("\r\n");
                 // The pixel distances are taken as millimetres, which matches the "0mm" labels
                 // above. Dividing by 10 gives centimetres, the unit the volume formula below
                 // expects.
-                toatleDistresutlend /= 10;
-                toatleDistresutlstar /= 10;
+                biggerLine /= 10;
+                lowerLine /= 10;
                 //即    7*Xd*Xd*Xd/(2.4+LVIDd)
-                var toatleDistDValue = ((7 * toatleDistresutlend) * toatleDistresutlend * toatleDistresutlend / (2.4 + toatleDistresutlend));
-                var toatleDistsValue = (7 * toatleDistresutlstar) * toatleDistresutlstar * toatleDistresutlstar / (2.4 + toatleDistresutlstar);
+                var biggerV = ((7 * biggerLine) * biggerLine * biggerLine / (2.4 + biggerLine));
+                var lowerV = (7 * lowerLine) * lowerLine * lowerLine / (2.4 + lowerLine);
 
                 // Stroke volume is the relaxed volume minus the contracted volume. With the
                 // numbers above, SV ≈ 118.2 − 35 = 83.2ml.
-                var SV = toatleDistDValue - toatleDistsValue;
+                var SV = biggerV - lowerV;
 
                 //SV       ml
                 //EF		%
-                var resultEjectionFraction = (int)(SV / toatleDistDValue * 100);
+                var resultEjectionFraction = (int)(SV / biggerV * 100);
 
 
 
@@ -470,21 +470,21 @@ namespace FenvoDex.wirelessusg3.BBMeasures
                 double v_top = CurrentMeasureCanvas.ActualHeight * 3 / 5;
                 double v_height = CurrentMeasureCanvas.ActualHeight * 2 / 5;
                 double v_width = CurrentMeasureCanvas.ActualWidth;
-                SUSBBImage bbbbsImage = CurrentRawImage as SUSBBImage;
-                if (bbbbsImage != null)
+                SUSBBImage bbImage = CurrentRawImage as SUSBBImage;
+                if (bbImage != null)
                 {
                     // When both halves are motion mode, the band keeps the full canvas width. When
                     // only one half is, the band is narrowed to that half.
-                    if (bbbbsImage.LeftIsBM() && bbbbsImage.RightIsBM())
+                    if (bbImage.LeftIsBM() && bbImage.RightIsBM())
                     {
 
                     }
-                    else if (bbbbsImage.LeftIsBM())
+                    else if (bbImage.LeftIsBM())
                     {
 
                         v_width = CurrentMeasureCanvas.ActualWidth / 2;
                     }
-                    else if (bbbbsImage.RightIsBM())
+                    else if (bbImage.RightIsBM())
                     {
                         v_left = CurrentMeasureCanvas.ActualWidth / 2;
                         v_width = CurrentMeasureCanvas.ActualWidth / 2;

@@ -195,13 +195,13 @@ namespace FenvoDex.wirelessusg3.BBMeasures
                 // sitting exactly on the split still counts as being on the PW panel.
                 if (CurrentRawImage != null)
                 {
-                    if (CurrentRawImage is SUSBBImage dsc)
+                    if (CurrentRawImage is SUSBBImage bbImage)
                     {
-                        if (dsc.LeftIsPW())
+                        if (bbImage.LeftIsPW())
                         {
                             CenterLineOfTheCanvas += 1;
                         }
-                        else if (dsc.RightIsPW())
+                        else if (bbImage.RightIsPW())
                         {
                             CenterLineOfTheCanvas -= 1;
                         }
@@ -219,9 +219,9 @@ namespace FenvoDex.wirelessusg3.BBMeasures
                     RightEndPoint = width / 2;
                     if (CurrentRawImage != null)
                     {
-                        if (CurrentRawImage is SUSBBImage dsc && dsc.LImage != null)
+                        if (CurrentRawImage is SUSBBImage bbImage && bbImage.LImage != null)
                         {
-                            EVRELIORawImage fullImage = dsc.LImage;
+                            EVRELIORawImage fullImage = bbImage.LImage;
                             // Both branches reset the converter. Only image types outside this
                             // list clear unsupportedType, and that makes the label show "--".
                             if (fullImage is SUSBMImage || fullImage is SUSBMEnhanceImage || fullImage is SUSPWExImage || fullImage is SUSPWImage)
@@ -251,9 +251,9 @@ namespace FenvoDex.wirelessusg3.BBMeasures
                     RightEndPoint = width;
                     if (CurrentRawImage != null)
                     {
-                        if (CurrentRawImage is SUSBBImage dsc && dsc.RImage != null)
+                        if (CurrentRawImage is SUSBBImage bbImage && bbImage.RImage != null)
                         {
-                            EVRELIORawImage fullImage = dsc.RImage;
+                            EVRELIORawImage fullImage = bbImage.RImage;
                             if (fullImage is SUSBMImage || fullImage is SUSBMEnhanceImage || fullImage is SUSPWExImage || fullImage is SUSPWImage)
                             {
                                 dscor.ResetCurrentDSConverter(fullImage);
@@ -413,17 +413,17 @@ namespace FenvoDex.wirelessusg3.BBMeasures
                 var heightFactor = CurrentMeasureCanvas.ActualHeight * 2d / 5d;
                 var widthFactor = CurrentMeasureCanvas.ActualWidth;
 
-                if (CurrentRawImage is SUSBBImage dsc)
+                if (CurrentRawImage is SUSBBImage bbImage)
                 {
-                    if (dsc.LeftIsPW() && dsc.RightIsPW())
+                    if (bbImage.LeftIsPW() && bbImage.RightIsPW())
                     {
                         
                     }
-                    else if (dsc.LeftIsPW() == true)
+                    else if (bbImage.LeftIsPW() == true)
                     {
                         widthFactor = CurrentMeasureCanvas.ActualWidth / 2;
                     }
-                    else if (dsc.RightIsPW() == true)
+                    else if (bbImage.RightIsPW() == true)
                     {
                         LeftStart = CurrentMeasureCanvas.ActualWidth / 2;
                         widthFactor = CurrentMeasureCanvas.ActualWidth / 2;

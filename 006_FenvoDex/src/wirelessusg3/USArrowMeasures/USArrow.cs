@@ -87,16 +87,16 @@ namespace FenvoDex.wirelessusg3.USArrowMeasures
 		/// </summary>
 		protected float LimitBM_Bottom(float s)
 		{
-			float opray = s;
+			float clamped = s;
 			if (s <= CurrentCanvasHeight * 3 / 5)
 			{
-				opray = (float)CurrentCanvasHeight * 3 / 5;
+				clamped = (float)CurrentCanvasHeight * 3 / 5;
 			}
 			if (s > CurrentCanvasHeight)
 			{
-				opray = (float)CurrentCanvasHeight;
+				clamped = (float)CurrentCanvasHeight;
 			}
-			return opray;
+			return clamped;
 		}
 
 		/// <summary>
@@ -104,16 +104,16 @@ namespace FenvoDex.wirelessusg3.USArrowMeasures
 		/// </summary>
 		protected float LimitBM_Top(float s)
 		{
-			float opray = s;
+			float clamped = s;
 			if (s >= CurrentCanvasHeight * 3 / 5)
 			{
-				opray = (float)CurrentCanvasHeight * 3 / 5;
+				clamped = (float)CurrentCanvasHeight * 3 / 5;
 			}
 			if (s < 0)
 			{
-				opray = 0;
+				clamped = 0;
 			}
-			return opray;
+			return clamped;
 		}
 
 		protected int AnchorType { get; set; }
@@ -183,15 +183,15 @@ namespace FenvoDex.wirelessusg3.USArrowMeasures
 			origin = USViewerTools.GetAnchorBitmap(GetAnchorType(), false);
 			Image _origin_image = new Image();
 			_origin_image.Source = origin;
-			_origin_image.Width = 30;
-			_origin_image.Height = 30;
+			_origin_image.Width = Anchor.anchorimageWidth;
+			_origin_image.Height = Anchor.anchorimageHeight;
 
 			System.Windows.Media.Imaging.BitmapImage select = new System.Windows.Media.Imaging.BitmapImage();
 			select = USViewerTools.GetAnchorBitmap(GetAnchorType(), true);
 			Image _select_image = new Image();
 			_select_image.Source = select;
-			_select_image.Width = 30;
-			_select_image.Height = 30;
+			_select_image.Width = Anchor.anchorimageWidth;
+			_select_image.Height = Anchor.anchorimageHeight;
 			AnchorBitmap = _origin_image;
 			SelectedAnchorBitmap = _select_image;
 		}

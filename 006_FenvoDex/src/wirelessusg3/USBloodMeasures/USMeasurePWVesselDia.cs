@@ -384,14 +384,14 @@ namespace FenvoDex.wirelessusg3.USBloodMeasures
 
                 firstAnchor.Convert2ScreenPointHandler += FirstAnchor_convert2NoPixelHandler;
                 {
-                    Image image = new Image { Width = 30, Height = 30 };
+                    Image image = new Image { Width = Anchor.anchorimageWidth, Height = Anchor.anchorimageHeight };
                     if (AnchorBitmap != null && AnchorBitmap.Source != null)
                     {
                         BitmapImage bitmapImage = (BitmapImage)AnchorBitmap.Source;
                         image.Source = bitmapImage;
                         firstAnchor.AnchorBitmap = image;
                     }
-                    Image selectedAnchorImage = new Image { Width = 30, Height = 30 };
+                    Image selectedAnchorImage = new Image { Width = Anchor.anchorimageWidth, Height = Anchor.anchorimageHeight };
                     if (SelectedAnchorBitmap != null && SelectedAnchorBitmap.Source != null)
                     {
                         BitmapImage bitmapImage = (BitmapImage)SelectedAnchorBitmap.Source;
