@@ -425,7 +425,7 @@ namespace FenvoDex.USMainPages
         /// Loads the images of the exam chosen in the date list, then refreshes the patient fields
         /// and marks the source as local.
         /// </summary>
-        private async void SelectedDatePatients_SelectionChanged_Old(object sender, SelectionChangedEventArgs e)
+        private async void SelectedDatePatients_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (sender == null) return;
             ListBox patientListBox = (ListBox)sender;

@@ -347,13 +347,13 @@ namespace FenvoDex.USMainPages
             {
                 return;
             }
-            Button btns = (Button)sender;
-            if (btns.Content == null || !(btns.Content is Image))
+            Button button = (Button)sender;
+            if (button.Content == null || !(button.Content is Image))
             {
                 return;
             }
-            Image btn = (Image)btns.Content;
-            btn.Source = null;
+            Image image = (Image)button.Content;
+            image.Source = null;
             
             // Slots are compacted in TL, TR, BL, BR order, each one pulling in the next. Because
             // each delete leaves at most one gap, this single pass keeps the filled slots

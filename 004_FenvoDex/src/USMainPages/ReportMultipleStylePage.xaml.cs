@@ -389,8 +389,8 @@ namespace FenvoDex.USMainPages
             // "pageN_Field_Kind", where N is the index this grid received in GridList. For
             // example, the third page gets "page2" and "page2_Obs_TXT". Lookups by temp[0], such
             // as PageImageListDic and the per-page JSON objects, depend on this prefix.
-            string ppp = string.Format("page{0}", GridList.Count - 1);
-            string ppp_ = string.Format("page{0}_", GridList.Count - 1);
+            string pageName = string.Format("page{0}", GridList.Count - 1);
+            string pagePrefix = string.Format("page{0}_", GridList.Count - 1);
 
             ////设置Grid的边距等等
             gridtmpcopy.Width = width - 4;
@@ -409,16 +409,16 @@ namespace FenvoDex.USMainPages
             ///将保存报告加入到处理报告文档中
             FixedPage fixedPagetmp_ = new FixedPage();
             Grid gridtmpcopy_ = DeeplyCopy(gridTemp);
-            gridtmpcopy_.Name = ppp;
+            gridtmpcopy_.Name = pageName;
             fixedPagetmp_.Children.Add(gridtmpcopy_);
             PageContent pageContendTmp_ = new PageContent();
             pageContendTmp_.Child = fixedPagetmp_;
             reportFixedDocument.FixedDocumentForSave.Pages.Add(pageContendTmp_);
 
             ////为项目进行重命名，不同页面要求不同名字
-            gridtmpcopy.Name = ppp;
-            RenameForControls(gridtmpcopy.Children, CurrentReport, ppp_);
-            RenameForControls(gridtmpcopy_.Children, CurrentReport, ppp_);
+            gridtmpcopy.Name = pageName;
+            RenameForControls(gridtmpcopy.Children, CurrentReport, pagePrefix);
+            RenameForControls(gridtmpcopy_.Children, CurrentReport, pagePrefix);
             YieldImage(gridtmpcopy.Children, PageImageListDic);
             SetContentForName(gridtmpcopy.Children, CurrentReport);
 
@@ -651,7 +651,6 @@ namespace FenvoDex.USMainPages
                 }
                 SetTextBoxBorderthickness(singleGrid.Grid.Children,new Thickness(1));
             }
-            int aa = (documentViewer.MasterPageNumber);
             // The event is left unhandled, so the click still reaches the TextBox or Image under
             // the cursor after the page is selected.
             e.Handled = false;
@@ -1263,8 +1262,8 @@ namespace FenvoDex.USMainPages
                     {
                         if (temp[1] + "_" + temp[2] == "InstitutionLogo_IMG")
                         {
-                            string ppp_ = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "logo.png";
-                            img_.Source = USImageConverter.GetBitmapSource(ppp_);
+                            string logoPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "logo.png";
+                            img_.Source = USImageConverter.GetBitmapSource(logoPath);
                         }
                     }
                     if (temp.Length == 3 && temp[1].Contains("Exam") && temp[2] == "IMG")
@@ -1300,8 +1299,8 @@ namespace FenvoDex.USMainPages
                     {
                         if (temp[1] + "_" + temp[2] == "InstitutionLogo_IMG")
                         {
-                            string ppp_ = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "logo.png";
-                            img__.Source = USImageConverter.GetBitmapSource(ppp_);
+                            string logoPath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "logo.png";
+                            img__.Source = USImageConverter.GetBitmapSource(logoPath);
                         }
                     }
                     if (temp.Length == 3 && temp[1].Contains("Exam") && temp[2] == "IMG")
@@ -1656,18 +1655,15 @@ namespace FenvoDex.USMainPages
                 {
                     return;
                 }
-                var test = parentgrid.Parent;
-                List<Grid> TestList = new List<Grid>();
+                List<Grid> ancestorGrids = new List<Grid>();
 
                 // This collects every ancestor Grid in the visual tree, from the inside out. The
                 // first one whose name contains "page" identifies the page, and its name is used
                 // as the PageImageListDic key.
-                GetParentObject<Grid>(item, "page0", TestList);
-                string TestStr = "";
+                GetParentObject<Grid>(item, "page0", ancestorGrids);
                 string PageStr = "0";
-                foreach (var item1 in TestList)
+                foreach (var item1 in ancestorGrids)
                 {
-                    TestStr += item1.Name.ToString() + "--";
                     if (item1.Name.Contains("page"))
                     {
                         PageStr = item1.Name.ToString();
@@ -2367,12 +2363,12 @@ namespace FenvoDex.USMainPages
             {
                 if(uiElement is TextBox)
                 {
-                    var testBox = uiElement as TextBox;
-                    string[] temp = testBox.Name.ToString().Split('_');
+                    var textBox = uiElement as TextBox;
+                    string[] temp = textBox.Name.ToString().Split('_');
                     // Only boxes whose names contain "Obs_TXT" or "Tips_TXT" get the phrase menu.
                     // Choosing an entry appends its "Content" to the box and moves the caret to
                     // the end.
-                    if (testBox.Name.Contains("Obs_TXT") && ObsJson != null)
+                    if (textBox.Name.Contains("Obs_TXT") && ObsJson != null)
                     {
                         ContextMenu TextCM = new ContextMenu();
                         //添加自定义的超声表现字段
@@ -2388,7 +2384,7 @@ namespace FenvoDex.USMainPages
                                         targetBox.Text += mi.Header.ToString();
                                         targetBox.SelectionStart = targetBox.Text.Length;
                                     };
-                                    CurrentMenuItem.Tag = testBox;
+                                    CurrentMenuItem.Tag = textBox;
                                     TextCM.Items.Add(CurrentMenuItem);
                                 }
 
@@ -2427,9 +2423,9 @@ namespace FenvoDex.USMainPages
                             #endregion
                         };
                         TextCM.Items.Add(CustomMenuItem);
-                        testBox.ContextMenu = TextCM;
+                        textBox.ContextMenu = TextCM;
                     }
-                    if (testBox.Name.Contains("Tips_TXT") && TipsJson != null)
+                    if (textBox.Name.Contains("Tips_TXT") && TipsJson != null)
                     {
                         ContextMenu TextCM = new ContextMenu();
                         //添加自定义的超声建议字段
@@ -2445,7 +2441,7 @@ namespace FenvoDex.USMainPages
                                         targetBox.Text += mi.Header.ToString();
                                         targetBox.SelectionStart = targetBox.Text.Length;
                                     };
-                                    CurrentMenuItem.Tag = testBox;
+                                    CurrentMenuItem.Tag = textBox;
                                     TextCM.Items.Add(CurrentMenuItem);
                                 }
                                
@@ -2479,7 +2475,7 @@ namespace FenvoDex.USMainPages
                             #endregion
                         };
                         TextCM.Items.Add(CustomMenuItem);
-                        testBox.ContextMenu = TextCM;
+                        textBox.ContextMenu = TextCM;
                     }
                 }
                 if (uiElement is Label)
@@ -2632,8 +2628,8 @@ namespace FenvoDex.USMainPages
             FixedPage fixedPagetmp = new FixedPage();
             Grid gridtmpcopy = DeeplyCopy(gridTemp);
             AddGridForGridList(gridtmpcopy, 0);
-            string ppp = string.Format("page{0}", GridList.Count - 1);
-            string ppp_ = string.Format("page{0}_", GridList.Count - 1);
+            string pageName = string.Format("page{0}", GridList.Count - 1);
+            string pagePrefix = string.Format("page{0}_", GridList.Count - 1);
 
 
             ////设置Grid的边距等等
@@ -2658,7 +2654,7 @@ namespace FenvoDex.USMainPages
 
             FixedPage fixedPagetmp_ = new FixedPage();
             Grid gridtmpcopy_ = DeeplyCopy(gridTemp);
-            gridtmpcopy_.Name = ppp;
+            gridtmpcopy_.Name = pageName;
             fixedPagetmp_.Children.Add(gridtmpcopy_);
             PageContent pageContendTmp_ = new PageContent();
             pageContendTmp_.Child = fixedPagetmp_;
@@ -2667,9 +2663,9 @@ namespace FenvoDex.USMainPages
             #endregion
             #region 重命名所有子项目
             ////为项目进行重命名，不同页面要求不同名字
-            gridtmpcopy.Name = ppp;
-            RenameForControls(gridtmpcopy.Children, CurrentReport, ppp_);
-            RenameForControls(gridtmpcopy_.Children, CurrentReport, ppp_);
+            gridtmpcopy.Name = pageName;
+            RenameForControls(gridtmpcopy.Children, CurrentReport, pagePrefix);
+            RenameForControls(gridtmpcopy_.Children, CurrentReport, pagePrefix);
             YieldImage(gridtmpcopy.Children, PageImageListDic);
             SetContentForName(gridtmpcopy.Children, CurrentReport);
 
@@ -2808,8 +2804,8 @@ namespace FenvoDex.USMainPages
                 double ww = gridTemp.Width;
                 double hh = gridTemp.Height;
 
-                string ppp = string.Format("page{0}", index);
-                string ppp_ = string.Format("page{0}_", index);
+                string pageName = string.Format("page{0}", index);
+                string pagePrefix = string.Format("page{0}_", index);
                 fixedPagetmp.Width = ww + 4;
                 fixedPagetmp.Height = hh + 4;
 
@@ -2834,7 +2830,7 @@ namespace FenvoDex.USMainPages
                 // Its field values are restored from the JSON when the report is loaded.
                 Grid gridtmpcopy_ = DeeplyCopy(gridTemp2);
 
-                gridtmpcopy_.Name = ppp;
+                gridtmpcopy_.Name = pageName;
 
                 fixedPagetmp_.Children.Add(gridtmpcopy_);
                 PageContent pageContendTmp_ = new PageContent();
@@ -2842,9 +2838,9 @@ namespace FenvoDex.USMainPages
 
                 // The surviving grids are renumbered from 0, so names and pagination match their
                 // new positions.
-                gridTemp.Name = ppp;
-                RenameForControls(gridTemp.Children, CurrentReport, ppp_);
-                RenameForControls(gridtmpcopy_.Children, CurrentReport, ppp_);
+                gridTemp.Name = pageName;
+                RenameForControls(gridTemp.Children, CurrentReport, pagePrefix);
+                RenameForControls(gridtmpcopy_.Children, CurrentReport, pagePrefix);
 
                 reportFixedDocument.FixedDocumentForSave.Pages.Add(pageContendTmp_);
                 YieldImage(gridTemp.Children, PageImageListDic);
@@ -2962,10 +2958,8 @@ namespace FenvoDex.USMainPages
             FixedPage fixedPagetmp_ = new FixedPage();
             Grid gridtmpcopy_ = DeeplyCopy(gridTemp2);
             AddGridForGridList(gridtmpcopy_, reportTemplareIndex);
-            // In this method the names are swapped: ppp_ holds "pageN" and ppp holds the "pageN_"
-            // prefix.
-            string ppp_ = string.Format("page{0}", GridList.Count - 1);
-            string ppp = string.Format("page{0}_", GridList.Count - 1);
+            string pageName = string.Format("page{0}", GridList.Count - 1);
+            string pagePrefix = string.Format("page{0}_", GridList.Count - 1);
 
 
             ////设置Grid的边距等等
@@ -2992,7 +2986,7 @@ namespace FenvoDex.USMainPages
 
             FixedPage fixedPagetmp_2 = new FixedPage();
             Grid gridtmpcopy_2 = DeeplyCopy(gridTemp2);
-            gridtmpcopy_2.Name = ppp_;
+            gridtmpcopy_2.Name = pageName;
             fixedPagetmp_2.Children.Add(gridtmpcopy_2);
             PageContent pageContendTmp_ = new PageContent();
             pageContendTmp_.Child = fixedPagetmp_2;
@@ -3001,9 +2995,9 @@ namespace FenvoDex.USMainPages
             #endregion
             #region 重命名所有子项目
             ////为项目进行重命名，不同页面要求不同名字
-            gridtmpcopy_.Name = ppp_;
-            RenameForControls(gridtmpcopy_.Children, CurrentReport, ppp);
-            RenameForControls(gridtmpcopy_2.Children, CurrentReport, ppp);
+            gridtmpcopy_.Name = pageName;
+            RenameForControls(gridtmpcopy_.Children, CurrentReport, pagePrefix);
+            RenameForControls(gridtmpcopy_2.Children, CurrentReport, pagePrefix);
             YieldImage(gridtmpcopy_.Children, PageImageListDic);
             SetContentForName(gridtmpcopy_.Children, CurrentReport);
 
@@ -3162,7 +3156,7 @@ namespace FenvoDex.USMainPages
 
 
 
-        private void Image_MouseDown_1(object sender, MouseButtonEventArgs e)
+        private void SavedImage_MouseDown(object sender, MouseButtonEventArgs e)
         {
             #region
             if(e.ClickCount != 2)
@@ -3300,11 +3294,10 @@ namespace FenvoDex.USMainPages
 
         private void StackPanel_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            var temp = tvProperty.SelectedItem;
             
         }
 
-        private void HierarchicalDataTemplate_Selected_1(object sender, RoutedEventArgs e)
+        private void TvProperty_Selected(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -86,12 +86,12 @@ namespace FenvoDex.USWindows
         /// A drag starts only when the press lands within the first 100 pixels of the row. A press
         /// further right is left alone.
         /// </summary>
-        private void s_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        private void MoveHandle_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             Grid grid = ((sender as Image).Parent as Grid);
             ContentPresenter contentPresenter = grid.TemplatedParent as ContentPresenter;
             DependencyObject item = contentPresenter.TemplatedParent;
-            object firstItem = DicomFilesListbox.Items[0];
+            object firstItem = ObsOrTipsListBox.Items[0];
             ListBoxItem lbi = item as ListBoxItem;
             if (lbi != null)
             {
@@ -103,12 +103,11 @@ namespace FenvoDex.USWindows
                 }
                 else
                 {
-                    ListBoxItem ss = item as ListBoxItem;
                     // DoDragDrop blocks until the drop finishes, so the row is selected only after
                     // the move.
-                    DragDrop.DoDragDrop(ss, ss.DataContext, DragDropEffects.Move);
+                    DragDrop.DoDragDrop(lbi, lbi.DataContext, DragDropEffects.Move);
 
-                    ss.IsSelected = true;
+                    lbi.IsSelected = true;
                     e.Handled = false;
                 }
             }
@@ -119,13 +118,13 @@ namespace FenvoDex.USWindows
         /// Moves the dragged item onto the target row. Each branch inserts before it removes, so
         /// both indices stay valid.
         /// </summary>
-        private void listbox1_Drop(object sender, DragEventArgs e)
+        private void ListBoxItem_Drop(object sender, DragEventArgs e)
         {
             ObsOrTipsItem inserteditem = e.Data.GetData(typeof(ObsOrTipsItem)) as ObsOrTipsItem;
 
-            ObsOrTipsItem byeitem = (sender as ListBoxItem).DataContext as ObsOrTipsItem;
-            int _targetIndex = DicomFilesListbox.Items.IndexOf(byeitem);
-            int _sourceIndex = DicomFilesListbox.Items.IndexOf(inserteditem);
+            ObsOrTipsItem targetItem = (sender as ListBoxItem).DataContext as ObsOrTipsItem;
+            int _targetIndex = ObsOrTipsListBox.Items.IndexOf(targetItem);
+            int _sourceIndex = ObsOrTipsListBox.Items.IndexOf(inserteditem);
             // Inserting after the source leaves the source index unchanged. With 5 items, dragging
             // index 1 onto index 3 inserts at 4 and removes 1, so the item ends at index 3.
             if (_sourceIndex < _targetIndex)
@@ -157,7 +156,7 @@ namespace FenvoDex.USWindows
             defaultFilefullname = defaultfilepath;
             saveFilefullname = saveFilepath;
             LoadJsonFile(loadfilepath);
-            DicomFilesListbox.ItemsSource = ObsOrTipsItemList;
+            ObsOrTipsListBox.ItemsSource = ObsOrTipsItemList;
         }
 
         public delegate void SaveChangesDelegate();
@@ -269,7 +268,7 @@ namespace FenvoDex.USWindows
             // A fresh GUID gives the new row a key that delete-by-key can find.
             AddItemForObsOrTipsItemList(new ObsOrTipsItem { Key = Guid.NewGuid().ToString(), Content = "" });
             // Once the cap is reached nothing is added, and this scrolls to the existing last row.
-            DicomFilesListbox.ScrollIntoView(ObsOrTipsItemList.Last());
+            ObsOrTipsListBox.ScrollIntoView(ObsOrTipsItemList.Last());
         }
 
         private void DeleteButton_Click(object sender, RoutedEventArgs e)
