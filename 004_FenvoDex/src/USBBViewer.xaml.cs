@@ -596,14 +596,14 @@ namespace FenvoDex
                                     break;
                                 }
                                 bool isJump = true;
-                                foreach (object oruu in MeasureCanvasView.Children)
+                                foreach (object child in MeasureCanvasView.Children)
                                 {
                                     Line movieLine = new Line();
-                                    if (oruu is Line)
+                                    if (child is Line)
                                     {
-                                        movieLine = (Line)(oruu);
+                                        movieLine = (Line)(child);
                                     }
-                                    if (oruu is Line && movieLine.Name.ToString() == "TraceLine")
+                                    if (child is Line && movieLine.Name.ToString() == "TraceLine")
                                     {
                                         isJump = false;
                                         break;
@@ -650,14 +650,14 @@ namespace FenvoDex
                                     break;
                                 }
                                 bool isJump = true;
-                                foreach (object oruu in MeasureCanvasView.Children)
+                                foreach (object child in MeasureCanvasView.Children)
                                 {
                                     Line movieLine = new Line();
-                                    if (oruu is Line)
+                                    if (child is Line)
                                     {
-                                        movieLine = (Line)(oruu);
+                                        movieLine = (Line)(child);
                                     }
-                                    if (oruu is Line && movieLine.Name.ToString() == "TraceLine")
+                                    if (child is Line && movieLine.Name.ToString() == "TraceLine")
                                     {
                                         isJump = false;
                                         break;
@@ -751,7 +751,7 @@ namespace FenvoDex
                 // Measure values then match the pixel size of one scan.
                 USDSCor conver = CurrentDSC;
                 conver.ResetCurrentDSConverter(generalImage);
-                double newPixel = (double)conver.M_dbScalePixel;
+                double newPixel = conver.M_dbScalePixel;
                 MarkView.CreatingMeasure.SetScale(newPixel);
                 MarkView.CurrentMeasureCanvas = MeasureCanvasView;
                 measure.measureInfo.Click += RemoveCurrentMeasure;

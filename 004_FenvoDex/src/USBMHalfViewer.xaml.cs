@@ -859,7 +859,7 @@ namespace FenvoDex
             {
                 int canvasWidth = (int)CanvasLineImage.ActualWidth;
                 // Same 0–100 percentage mapping as UpdateHBRate, for a single slider position.
-                int currentpositionPercent = (int)((currentpositon / (float)canvasWidth) * 100 + 0.5);
+                int currentpositionPercent = (int)((currentpositon / (float)canvasWidth) * USRawBM.COLUMNS + 0.5);
                 return CurrentRawBM.GetTime(currentpositionPercent);
             }
             else
@@ -876,8 +876,8 @@ namespace FenvoDex
                 // Marker positions become a 0–100 percentage of the trace width, the index GetTime
                 // takes. For example, x=200 on an 800 px canvas gives 25. The +0.5 rounds to the
                 // nearest percent.
-                int anchorstartx = (int)((anchorStart.X / (float)canvasWidth) * 100 + 0.5);
-                int anchorendx = (int)((anchorEnd.X / (float)canvasWidth) * 100 + 0.5);
+                int anchorstartx = (int)((anchorStart.X / (float)canvasWidth) * USRawBM.COLUMNS + 0.5);
+                int anchorendx = (int)((anchorEnd.X / (float)canvasWidth) * USRawBM.COLUMNS + 0.5);
                 // Markers can be dragged past each other, so the earlier percentage is ordered
                 // first before the times are read.
                 if (anchorendx < anchorstartx)
@@ -915,7 +915,7 @@ namespace FenvoDex
             int bmLine = rawBM.GetbmRawLines();
             // The baseline covers the recorded part of the trace: GetbmRawLines out of 100
             // columns, counted from the right edge.
-            currentLinename.X1 = canvas.ActualWidth - (canvas.ActualWidth * bmLine) / 100.0D;
+            currentLinename.X1 = canvas.ActualWidth - (canvas.ActualWidth * bmLine) / USRawBM.COLUMNS;
             currentLinename.X2 = canvas.ActualWidth;
             currentLinename.Y1 = canvas.ActualHeight;
             currentLinename.Y2 = canvas.ActualHeight;
@@ -924,7 +924,7 @@ namespace FenvoDex
             currentLinename.StrokeThickness = 1;
             canvas.Children.Add(currentLinename);
             float linecount1 = rawBM.GetbmRawLines();
-            double averlineWid = canvas.ActualWidth / 100.0D;
+            double averlineWid = canvas.ActualWidth / USRawBM.COLUMNS;
             int sec = 1;
             int currenttime = rawBM.GetbmRawLines();
 
@@ -933,9 +933,9 @@ namespace FenvoDex
                 return;
             }
             // With fewer than 100 lines recorded, the scale starts at the oldest recorded column.
-            if (currenttime < 100)
+            if (currenttime < USRawBM.COLUMNS)
             {
-                startDate = CurrentRawBM.GetTime(100 - currenttime + 1);
+                startDate = CurrentRawBM.GetTime(USRawBM.COLUMNS - currenttime + 1);
             }
             DateTime currentDate = startDate;
             double spendtime = 0;
@@ -952,13 +952,13 @@ namespace FenvoDex
             }
             for (int i = 1; i < currenttime; i++)//及时绘制时间线
             {
-                DateTime t_current = CurrentRawBM.GetTime(100 - (currenttime - i));
+                DateTime t_current = CurrentRawBM.GetTime(USRawBM.COLUMNS - (currenttime - i));
 
                 double d = 0;
                 for (int j = 1; i + j <= currenttime; j++)
                 {
-                    DateTime t_next = CurrentRawBM.GetTime(100 - (currenttime - (i + j)));
-                    DateTime t2_previous = CurrentRawBM.GetTime(100 - (currenttime - (i + j) + 1));
+                    DateTime t_next = CurrentRawBM.GetTime(USRawBM.COLUMNS - (currenttime - (i + j)));
+                    DateTime t2_previous = CurrentRawBM.GetTime(USRawBM.COLUMNS - (currenttime - (i + j) + 1));
                     // Each outer step looks for the first column at least one second past the last
                     // tick. It steps back one column when the previous column is closer to the
                     // boundary, then draws five minor ticks with a longer fifth one across that
@@ -1155,8 +1155,8 @@ namespace FenvoDex
                             {
                                 pointList.Add(currentPoint);
                             }
-                            List<Point> lomPoints = pointList.Distinct().ToList();
-                            int cont = lomPoints.Count();
+                            List<Point> distinctPoints = pointList.Distinct().ToList();
+                            int count = distinctPoints.Count();
                             if (currentPoint != startPoint)
                             {
                                 var a = startPoint;
@@ -1165,10 +1165,10 @@ namespace FenvoDex
                                 l1.StrokeThickness = 1;
                                 // A segment needs two distinct points. Until then nothing is
                                 // drawn.
-                                if (cont < 2)
+                                if (count < 2)
                                     return;
-                                l1.X1 = lomPoints[cont - 2].X;
-                                l1.Y1 = lomPoints[cont - 2].Y;
+                                l1.X1 = distinctPoints[count - 2].X;
+                                l1.Y1 = distinctPoints[count - 2].Y;
                                 l1.X2 = currentPoint.X;
                                 l1.Y2 = currentPoint.Y;
                                 // Temporary segments are named "TraceLine" so path_MouseUp can
@@ -1191,7 +1191,6 @@ namespace FenvoDex
                         // The selected anchor's X is passed as a time so time-based measures can
                         // label themselves.
                         MarkView.SelectedMeasure.Draw(MeasureCanvasView, GetTimeSpan(MarkView.SelectedAnchor.positionX));
-                        var q = MarkView.SelectedMeasure;
                     }
                     catch (Exception)
                     {

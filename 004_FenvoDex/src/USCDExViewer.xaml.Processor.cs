@@ -137,7 +137,7 @@ namespace FenvoDex
 
             int Specturm_Width = pw.rawPW.GetWaveBitmap(PWImage.BaseLineIndex).PixelWidth;
             // 90 px on the right are kept for the velocity ruler and its labels.
-            int WidthofCanvas = (int)WaveCanvas.ActualWidth - 90;
+            int WidthofCanvas = (int)WaveCanvas.ActualWidth - NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH;
             int Height_of_4part = (int)(WaveCanvas.ActualHeight);
 
             //绘制第二条水平基线
@@ -677,18 +677,18 @@ namespace FenvoDex
             if (anchor == null) return;
 
             string thistag = ((Image)sender).Name.ToString();
-            double evestPoint = anchor.positionX;
-            double gteatPoint = anchor.positionY;
+            double x = anchor.positionX;
+            double y = anchor.positionY;
             if (thistag == "btnUp")
-                gteatPoint -= MeasureMoveTick;
+                y -= MeasureMoveTick;
             if (thistag == "btnDown")
-                gteatPoint += MeasureMoveTick;
+                y += MeasureMoveTick;
             if (thistag == "btnLeft")
-                evestPoint -= MeasureMoveTick;
+                x -= MeasureMoveTick;
             if (thistag == "btnRight")
-                evestPoint += MeasureMoveTick;
+                x += MeasureMoveTick;
 
-            USPoint rawPoint = CDDsc.ReDSCMap(evestPoint, gteatPoint);
+            USPoint rawPoint = CDDsc.ReDSCMap(x, y);
 
             anchor.Location.DscX = rawPoint.X;
             anchor.Location.DscY = rawPoint.Y;
@@ -708,20 +708,20 @@ namespace FenvoDex
         {
             Anchor anchor = MarkView.SelectedAnchor;
 
-            double evestPoint = anchor.positionX;
-            double gteatPoint = anchor.positionY;
+            double x = anchor.positionX;
+            double y = anchor.positionY;
             // The first repeat comes after 200 ms, and after that the dispatcher repeats as fast
             // as it can.
             timerMoveMeasure.Interval = TimeSpan.FromMilliseconds(1d);
             if (timerMoveMeasure.Tag.ToString() == "btnUp")
-                gteatPoint -= MeasureMoveTick;
+                y -= MeasureMoveTick;
             if (timerMoveMeasure.Tag.ToString() == "btnDown")
-                gteatPoint += MeasureMoveTick;
+                y += MeasureMoveTick;
             if (timerMoveMeasure.Tag.ToString() == "btnLeft")
-                evestPoint -= MeasureMoveTick;
+                x -= MeasureMoveTick;
             if (timerMoveMeasure.Tag.ToString() == "btnRight")
-                evestPoint += MeasureMoveTick;
-            USPoint rawPoint = CDDsc.ReDSCMap(evestPoint, gteatPoint);
+                x += MeasureMoveTick;
+            USPoint rawPoint = CDDsc.ReDSCMap(x, y);
             anchor.Location.DscX = rawPoint.X;
             anchor.Location.DscY = rawPoint.Y;
 
@@ -821,7 +821,7 @@ namespace FenvoDex
                 double singleHeightVelocity = (double)(maxVelocity) / ((double)CanvasLineImage.ActualHeight / 2);    //单像素的速度
                 MarkView.CreatingMeasure.SetScale(singleHeightVelocity);//修改scale
 
-                double width = CanvasLineImage.ActualWidth - 90;
+                double width = CanvasLineImage.ActualWidth - NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH;
 
                 // Each spectrum column is 128 bytes, so this is the column count, and integer
                 // division drops a partial column. 64000 bytes give 500 columns; at wavePRF 100

@@ -316,10 +316,9 @@ namespace FenvoDex
                 generalImage = pw;
                 
                 //将图像显示到测量图像显示画面
-                bool ret = Dispatcher.CheckAccess();
                 // The Invoke branch lets this path run if it is ever entered off the UI thread.
                 // Every WaveCanvas addition below repeats the same check.
-                if (ret)
+                if (Dispatcher.CheckAccess())
                 {
                     this.imageView.Source = img.ToBitmapSource();
                 }
@@ -381,8 +380,7 @@ namespace FenvoDex
                 horizontalLine.Stroke = Brushes.White;
                 horizontalLine.StrokeThickness = 2;
                 
-                bool ret2 = Dispatcher.CheckAccess();
-                if (ret2)
+                if (Dispatcher.CheckAccess())
                 {
                     WaveCanvas.Children.Add(horizontalLine);
                 }
@@ -402,8 +400,7 @@ namespace FenvoDex
                 Canvas.SetTop(unit, Height_of_1part * pw.BaseLineIndex - 24);
                 Canvas.SetLeft(unit, WidthofCanvas + 40);
 
-                bool ret3 = Dispatcher.CheckAccess();
-                if (ret3)
+                if (Dispatcher.CheckAccess())
                 {
                     WaveCanvas.Children.Add(unit);
                 }
@@ -475,8 +472,7 @@ namespace FenvoDex
                     verticalLine_Up.Stroke = Brushes.White;
                     verticalLine_Up.StrokeThickness = 1;
 
-                    bool ret4 = Dispatcher.CheckAccess();
-                    if (ret4)
+                    if (Dispatcher.CheckAccess())
                     {
                         WaveCanvas.Children.Add(verticalLine_Up);
                     }
@@ -500,8 +496,7 @@ namespace FenvoDex
                     verticalLine_Down.Stroke = Brushes.White;
                     verticalLine_Down.StrokeThickness = 1;
 
-                    bool ret5 = Dispatcher.CheckAccess();
-                    if (ret5)
+                    if (Dispatcher.CheckAccess())
                     {
                         WaveCanvas.Children.Add(verticalLine_Down);
                     }
@@ -530,8 +525,7 @@ namespace FenvoDex
                     verticalLine_Down.Stroke = Brushes.White;
                     verticalLine_Down.StrokeThickness = 1;
 
-                    bool ret6 = Dispatcher.CheckAccess();
-                    if (ret6)
+                    if (Dispatcher.CheckAccess())
                     {
                         WaveCanvas.Children.Add(verticalLine_Down);
                     }
@@ -562,8 +556,7 @@ namespace FenvoDex
                     verticalLine_Up.Stroke = Brushes.White;
                     verticalLine_Up.StrokeThickness = 1;
 
-                    bool ret7 = Dispatcher.CheckAccess();
-                    if (ret7)
+                    if (Dispatcher.CheckAccess())
                     {
                         WaveCanvas.Children.Add(verticalLine_Up);
                     }
@@ -582,8 +575,7 @@ namespace FenvoDex
                     Canvas.SetLeft(unit_up, CenterupVerticalLine_x + 20);
                     Canvas.SetTop(unit_up, CenterY - tickY - 14);
 
-                    bool ret8 = Dispatcher.CheckAccess();
-                    if (ret8)
+                    if (Dispatcher.CheckAccess())
                     {
                         WaveCanvas.Children.Add(unit_up);
                     }
@@ -612,8 +604,7 @@ namespace FenvoDex
                     verticalLine_Down.Stroke = Brushes.White;
                     verticalLine_Down.StrokeThickness = 1;
 
-                    bool ret9 = Dispatcher.CheckAccess();
-                    if (ret9)
+                    if (Dispatcher.CheckAccess())
                     {
                         WaveCanvas.Children.Add(verticalLine_Down);
                     }
@@ -633,8 +624,7 @@ namespace FenvoDex
                     Canvas.SetLeft(unit_down, CenterupVerticalLine_x + 20);
                     Canvas.SetTop(unit_down, CenterY + tickY - 14);
 
-                    bool ret10 = Dispatcher.CheckAccess();
-                    if (ret10)
+                    if (Dispatcher.CheckAccess())
                     {
                         WaveCanvas.Children.Add(unit_down);
                     }
@@ -667,8 +657,7 @@ namespace FenvoDex
                 horizontalLine1.Stroke = Brushes.White;
                 horizontalLine1.StrokeThickness = 1;
 
-                bool ret11 = Dispatcher.CheckAccess();
-                if (ret11)
+                if (Dispatcher.CheckAccess())
                 {
                     WaveCanvas.Children.Add(horizontalLine1);
                 }
@@ -701,8 +690,7 @@ namespace FenvoDex
                     time_line.Stroke = Brushes.White;
                     time_line.StrokeThickness = 1;
 
-                    bool ret12 = Dispatcher.CheckAccess();
-                    if (ret12)
+                    if (Dispatcher.CheckAccess())
                     {
                         WaveCanvas.Children.Add(time_line);
                     }
@@ -890,7 +878,7 @@ namespace FenvoDex
             PWCurveHelper.ResolutionRatio = maxVelocity;
 
             int Spectrum_Width = pwImage.rawPW.GetWaveBitmap(pwImage.BaseLineIndex).PixelWidth;
-            int WidthofCanvas = (int)WaveCanvas.ActualWidth - 90;
+            int WidthofCanvas = (int)WaveCanvas.ActualWidth - NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH;
             int Height_of_4part = (int)WaveCanvas.ActualHeight;
 
             //绘制水平基线
@@ -1082,8 +1070,8 @@ namespace FenvoDex
             double xx = (Math.Cos(rad) * tempx) - (Math.Sin(rad) * tempy);
             double yy = (Math.Sin(rad) * tempx) + (Math.Cos(rad) * tempy);
 
-            retPoint.X = xx + (double)ptOrigin.X;
-            retPoint.Y = yy + (double)ptOrigin.Y;
+            retPoint.X = xx + ptOrigin.X;
+            retPoint.Y = yy + ptOrigin.Y;
             
             return retPoint;
         }
@@ -1280,8 +1268,8 @@ namespace FenvoDex
                 // A horizontal drag moves the line by half the pixel delta, and a vertical drag
                 // moves the start sample by the full delta, both relative to the press. 40 px
                 // right and 12 px down give line +20 and start +12.
-                int MovedstAngleRad = (int)(p.X - MovePointmousePoint.X) / 2;
-                int MovedstAngleRad2 = (int)(p.Y - MovePointmousePoint.Y);
+                int distanceX = (int)(p.X - MovePointmousePoint.X) / 2;
+                int distanceY = (int)(p.Y - MovePointmousePoint.Y);
 
                 if (USManager == null)
                 {
@@ -1289,8 +1277,8 @@ namespace FenvoDex
                 }
                 // The probe returns the line and gate range it accepted. Those values, not the
                 // pointer, drive the drawing below.
-                int new_LinePos = OperateProbe.SetBDLinePos(nLinePos + MovedstAngleRad);
-                var (sampStart, sampEnd) = OperateProbe.SetBDStartPoint(nStartPoint + MovedstAngleRad2);
+                int new_LinePos = OperateProbe.SetBDLinePos(nLinePos + distanceX);
+                var (sampStart, sampEnd) = OperateProbe.SetBDStartPoint(nStartPoint + distanceY);
 
                 //设置区域
 

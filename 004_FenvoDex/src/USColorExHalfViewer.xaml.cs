@@ -145,20 +145,20 @@ namespace FenvoDex {
             colorSamplePath.Fill = Brushes.Transparent;
 
             // The three corner rectangles and the resize handle all share this 15×15 size.
-            int Waith = 15;
-            int strokeHigh = 15;
-            rectangle1.Width = Waith;
-            rectangle1.Height = strokeHigh;
+            int width = 15;
+            int height = 15;
+            rectangle1.Width = width;
+            rectangle1.Height = height;
             rectangle1.StrokeThickness = 1;
             rectangle1.Stroke = Brushes.Lime;
-            rectangle2.Width = Waith;
-            rectangle2.Height = strokeHigh;
+            rectangle2.Width = width;
+            rectangle2.Height = height;
             rectangle2.StrokeThickness = 1;
             rectangle2.Stroke = Brushes.Lime;
-            ModifyColorSampleImage.Width = Waith;
-            ModifyColorSampleImage.Height = strokeHigh;
-            rectangle4.Width = Waith;
-            rectangle4.Height = strokeHigh;
+            ModifyColorSampleImage.Width = width;
+            ModifyColorSampleImage.Height = height;
+            rectangle4.Width = width;
+            rectangle4.Height = height;
             rectangle4.StrokeThickness = 1;
             rectangle4.Stroke = Brushes.Lime;
 
@@ -681,8 +681,6 @@ namespace FenvoDex {
                         MarkView.CreatingAnnotate == null && MarkView.CreatingMeasure == null &&
                         StateLabel.Content.ToString() == Properties.Resources.StateLive) {
                         double mouseUp = e.GetPosition(MeasureCanvasView).Y;
-                        double lowy = mousePoint.Y - 30;
-                        double Highy = mousePoint.Y + 30;
 
                     }
                     //条件: 自由轨迹
@@ -706,10 +704,10 @@ namespace FenvoDex {
                                         break;
                                     }
                                     bool IsMarkViewing = true;
-                                    foreach (var childam in MeasureCanvasView.Children) {
+                                    foreach (var child in MeasureCanvasView.Children) {
                                         Line line1 = new Line();
-                                        if (childam is Line)
-                                            if (((Line)childam).Name.ToString() == "TraceLine") {
+                                        if (child is Line)
+                                            if (((Line)child).Name.ToString() == "TraceLine") {
                                                 IsMarkViewing = false;
                                                 break;
                                             }
@@ -754,8 +752,6 @@ namespace FenvoDex {
                         MarkView.CreatingAnnotate == null && MarkView.CreatingMeasure == null &&
                         StateLabel.Content.ToString() == Properties.Resources.StateLive) {
                         double mouseUp = e.GetPosition(MeasureCanvasView).Y;
-                        double lowy = mousePoint.Y - 30;
-                        double Highy = mousePoint.Y + 30;
 
                     }
                     //条件: 自由轨迹
@@ -779,10 +775,10 @@ namespace FenvoDex {
                                         break;
                                     }
                                     bool IsMarkViewing = true;
-                                    foreach (var childam in MeasureCanvasView.Children) {
+                                    foreach (var child in MeasureCanvasView.Children) {
                                         Line line1 = new Line();
-                                        if (childam is Line)
-                                            if (((Line)childam).Name.ToString() == "TraceLine") {
+                                        if (child is Line)
+                                            if (((Line)child).Name.ToString() == "TraceLine") {
                                                 IsMarkViewing = false;
                                                 break;
                                             }
@@ -1063,8 +1059,6 @@ namespace FenvoDex {
                     MarkView.CreatingAnnotate == null && MarkView.CreatingMeasure == null &&
                     StateLabel.Content.ToString() == Properties.Resources.StateLive) {
                     double mouseUp = e.GetPosition(MeasureCanvasView).Y;
-                    double lowy = mousePoint.Y - 30;
-                    double Highy = mousePoint.Y + 30;
                 }
                 //条件: 自由轨迹
                 if (MarkView.CreatingMeasure != null && !((USMark)MarkView.CreatingMeasure).IsCreateYet()) {
@@ -1087,10 +1081,10 @@ namespace FenvoDex {
                                     break;
                                 }
                                 bool IsMarkViewing = true;
-                                foreach (var childam in MeasureCanvasView.Children) {
+                                foreach (var child in MeasureCanvasView.Children) {
                                     Line line1 = new Line();
-                                    if (childam is Line)
-                                        if (((Line)childam).Name.ToString() == "TraceLine") {
+                                    if (child is Line)
+                                        if (((Line)child).Name.ToString() == "TraceLine") {
                                             IsMarkViewing = false;
                                             break;
                                         }
@@ -1272,7 +1266,7 @@ namespace FenvoDex {
                 // The converter is reset to the current image before its pixel scale is read, so
                 // the new measurement matches the ruler.
                 m_dsc.ResetCurrentDSConverter(generalImage);
-                double scale = (double)m_dsc.M_dbScalePixel;
+                double scale = m_dsc.M_dbScalePixel;
                 MarkView.CreatingMeasure.SetScale(scale);
                 ((USMark)MarkView).CurrentMeasureCanvas = MeasureCanvasView;
                 MarkView.CreatingMeasure = (USMeasure)mark;

@@ -1767,23 +1767,23 @@ namespace FenvoDex
 
             if (anchor == null) return;
 
-            var meagureName = ((Image)sender).Name.ToString();
+            var buttonName = ((Image)sender).Name.ToString();
 
             // positionX and positionY are used as canvas coordinates. The shifted point goes back
             // through ReDSCMap before it is written to the anchor's DscX and DscY.
             var nextX = anchor.positionX;
             var nextY = anchor.positionY;
 
-            if (meagureName == "btnUp")
+            if (buttonName == "btnUp")
                 nextY -= MeasureMoveTick;
 
-            if (meagureName == "btnDown")
+            if (buttonName == "btnDown")
                 nextY += MeasureMoveTick;
 
-            if (meagureName == "btnLeft")
+            if (buttonName == "btnLeft")
                 nextX -= MeasureMoveTick;
 
-            if (meagureName == "btnRight")
+            if (buttonName == "btnRight")
                 nextX += MeasureMoveTick;
 
             var point = ColorDsc.ReDSCMap(nextX, nextY);
@@ -1796,7 +1796,7 @@ namespace FenvoDex
             {
                 Interval = TimeSpan.FromMilliseconds(200)
             };
-            timerMoveMeasure.Tag = meagureName;
+            timerMoveMeasure.Tag = buttonName;
             timerMoveMeasure.Tick += MoveMeasure;
             timerMoveMeasure.Start();
 

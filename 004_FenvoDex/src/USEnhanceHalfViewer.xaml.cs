@@ -295,8 +295,8 @@ namespace FenvoDex
                 else if (MarkView.CreatingAnnotate != null && !(MarkView.CreatingAnnotate as USMark).IsCreateYet())
                 {
                     FenvoDex.USMark selectItem = (MarkView as USMark).HitTest(mousePoint);
-                    double x = (double)mousePoint.X;
-                    double y = (double)mousePoint.Y;
+                    double x = mousePoint.X;
+                    double y = mousePoint.Y;
                     // rect is built but not used further in this branch.
                     USRect rect = new USRect(x, y, 100, 50);
                     (MarkView.CreatingAnnotate as USMark).AddAnchor(mousePoint, "0");
@@ -703,7 +703,6 @@ namespace FenvoDex
             markAnchor.Location.DscX = point.X;
             markAnchor.Location.DscY = point.Y;
             double tempPositon = markAnchor.positionX;
-            double maxWidthTemp = MeasureCanvasView.ActualWidth;
             (MarkView as USMark)?.Draw(MeasureCanvasView);
             // Each press creates a fresh timer. The first repeat comes after 200 ms, and
             // MoveMeasure then shortens the interval so holding the button keeps moving the
@@ -754,7 +753,6 @@ namespace FenvoDex
             markAnchor.Location.DscX = point.X;
             markAnchor.Location.DscY = point.Y;
             double tempPositon = markAnchor.positionX;
-            double maxWidthTemp = MeasureCanvasView.ActualWidth;
             (MarkView as USMark)?.Draw(MeasureCanvasView);
         }
 

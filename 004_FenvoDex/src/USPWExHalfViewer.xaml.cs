@@ -823,7 +823,7 @@ namespace FenvoDex
             int waveWidth = pwImage.rawPW.GetWaveBitmap(pwImage.BaseLineIndex).PixelWidth;
             // 90 px on the right are kept for the velocity axis. The scale line sits at width+30,
             // the labels at width+50, and the baseline and unit label reach width+40.
-            int width = (int)WaveCanvas.ActualWidth - 90;
+            int width = (int)WaveCanvas.ActualWidth - NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH;
             int height = (int)WaveCanvas.ActualHeight;
 
             Line lineV = new Line();
@@ -853,18 +853,18 @@ namespace FenvoDex
             // Pixels per cm/s, since half the canvas height covers v. Example: height 200 and v
             // 30.8 give 100 / 30.8 ≈ 3.25 px per cm/s. The full height therefore always covers 2v.
             double max = wid / length;
-            double Txext = 10;
+            double labelStep = 10;
             double interval = 5;
-            double[] cmKeds = new double[] { 5, 10, 20, 50, 100, 200 };
+            double[] labelSteps = new double[] { 5, 10, 20, 50, 100, 200 };
             double[] spans = new double[] { 2.5, 5, 10, 10, 20, 50 };
             // Takes the first labelled step that fits into the range at most three times, together
             // with the minor step at the same index of spans. For v = 30.8: 30.8/5 = 6.2, 30.8/10
             // = 3.08 and 30.8/20 = 1.54. So labels fall every 20 cm/s with minor ticks every 10.
             // Above 600 no entry fits, and the block below takes over.
-            for (int i = 0; i < cmKeds.Length; i++)
+            for (int i = 0; i < labelSteps.Length; i++)
             {
-                Txext = cmKeds[i];
-                if (length / Txext <= 3)
+                labelStep = labelSteps[i];
+                if (length / labelStep <= 3)
                 {
                     interval = spans[i];
                     break;
@@ -875,7 +875,7 @@ namespace FenvoDex
             // quarter of it. Example: v = 750 gives labels every 700 and minor ticks every 175.
             if (length > 600)
             {
-                Txext = interval = ((int)length / 100) * 100;
+                labelStep = interval = ((int)length / 100) * 100;
                 interval = interval / 4;
             }
             #endregion
@@ -919,9 +919,9 @@ namespace FenvoDex
             }
             // Labelled ticks. Values are positive above the baseline and negative below, truncated
             // to whole numbers.
-            for (int i = 1; i <= lengthUp / Txext; i++)
+            for (int i = 1; i <= lengthUp / labelStep; i++)
             {
-                double offset = i * Txext * max;
+                double offset = i * labelStep * max;
                 Line line = new Line();
                 line.X1 = x - 10;
                 line.X2 = x + 10;
@@ -933,15 +933,15 @@ namespace FenvoDex
                 Label textTop = new Label();
                 textTop.FontWeight = FontWeights.Light;
                 textTop.FontSize = 14;
-                textTop.Content = ((int)(i * Txext)).ToString();
+                textTop.Content = ((int)(i * labelStep)).ToString();
                 textTop.Foreground = Brushes.White;
                 Canvas.SetLeft(textTop, x + 20);
                 Canvas.SetTop(textTop, y - offset - 14);
                 canvas.Children.Add(textTop);
             }
-            for (int i = 1; i <= lengthDown / Txext; i++)
+            for (int i = 1; i <= lengthDown / labelStep; i++)
             {
-                double offset = i * Txext * max;
+                double offset = i * labelStep * max;
                 Line line = new Line();
                 line.X1 = x - 10;
                 line.X2 = x + 10;
@@ -952,7 +952,7 @@ namespace FenvoDex
                 Label textBottom = new Label();
                 textBottom.FontWeight = FontWeights.Light;
                 textBottom.FontSize = 14;
-                textBottom.Content = ((int)(-i * Txext)).ToString();
+                textBottom.Content = ((int)(-i * labelStep)).ToString();
                 textBottom.Foreground = Brushes.White;
                 Canvas.SetLeft(textBottom, x + 20);
                 Canvas.SetTop(textBottom, y + offset - 14);
@@ -1021,8 +1021,8 @@ namespace FenvoDex
                 if (!USViewer.IsLive)
                 {
                     pointList.Clear();
-                    SelectedPoint = (Point)mousePoint;
-                    startPoint = new Point((double)mousePoint.X, (double)mousePoint.Y);
+                    SelectedPoint = mousePoint;
+                    startPoint = new Point(mousePoint.X, mousePoint.Y);
                     ((USMark)this.MarkView).Deselect();
                     // Trace measures are left out here because they collect their points while
                     // dragging in path_MouseMove.
@@ -2085,7 +2085,7 @@ namespace FenvoDex
            
 
             int waveWidth = pwImage.rawPW.GetWaveBitmap(pwImage.BaseLineIndex).PixelWidth;
-            int width = (int)WaveCanvas.ActualWidth - 90;
+            int width = (int)WaveCanvas.ActualWidth - NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH;
             int height = (int)WaveCanvas.ActualHeight;
             Line lineV = new Line();
             lineV.X1 = 0;
@@ -2110,20 +2110,20 @@ namespace FenvoDex
             double length = v;
             #region 自动调节刻度间距
             double max = wid / length;
-            double Txext = 10;
+            double labelStep = 10;
             if (length > 300)
             {
-                Txext = 20;
+                labelStep = 20;
             }
             double interval = 5;
             // Steps here go up to 800, further than in DrawWaveTick. Above 600 the block below
             // still overrides them.
-            double[] cmKeds = new double[] { 5, 10, 20, 50, 100, 200, 400, 600, 800 };
+            double[] labelSteps = new double[] { 5, 10, 20, 50, 100, 200, 400, 600, 800 };
             double[] spans = new double[] { 2.5, 5, 10, 10, 20, 50, 100, 150, 200 };
-            for (int i = 0; i < cmKeds.Length; i++)
+            for (int i = 0; i < labelSteps.Length; i++)
             {
-                Txext = cmKeds[i];
-                if (length / Txext <= 3)
+                labelStep = labelSteps[i];
+                if (length / labelStep <= 3)
                 {
                     interval = spans[i];
                     break;
@@ -2132,7 +2132,7 @@ namespace FenvoDex
 
             if (length > 600)
             {
-                interval = Txext = ((int)length / 100) * 100;
+                interval = labelStep = ((int)length / 100) * 100;
                 interval = interval / 4;
             }
             #endregion
@@ -2177,9 +2177,9 @@ namespace FenvoDex
                     canvas.Children.Add(lineTickDown);
                 }
             }
-            for (int i = 1; i <= lengthUp / Txext; i++)
+            for (int i = 1; i <= lengthUp / labelStep; i++)
             {
-                double offset = i * Txext * max;
+                double offset = i * labelStep * max;
                 Line line = new Line();
                 line.X1 = x - 10;
                 line.X2 = x + 10;
@@ -2193,16 +2193,16 @@ namespace FenvoDex
                     Label textTop = new Label();
                     textTop.FontWeight = FontWeights.Light;
                     textTop.FontSize = 14;
-                    textTop.Content = ((int)(i * Txext)).ToString();
+                    textTop.Content = ((int)(i * labelStep)).ToString();
                     textTop.Foreground = Brushes.White;
                     Canvas.SetLeft(textTop, x + 20);
                     Canvas.SetTop(textTop, y - offset - 14);
                     canvas.Children.Add(textTop);
                 }
             }
-            for (int i = 1; i <= lengthDown / Txext; i++)
+            for (int i = 1; i <= lengthDown / labelStep; i++)
             {
-                double offset = i * Txext * max;
+                double offset = i * labelStep * max;
                 Line line = new Line();
                 line.X1 = x - 10;
                 line.X2 = x + 10;
@@ -2216,7 +2216,7 @@ namespace FenvoDex
                     Label textBottom = new Label();
                     textBottom.FontWeight = FontWeights.Light;
                     textBottom.FontSize = 14;
-                    textBottom.Content = ((int)(-i * Txext)).ToString();
+                    textBottom.Content = ((int)(-i * labelStep)).ToString();
                     textBottom.Foreground = Brushes.White;
                     Canvas.SetLeft(textBottom, x + 20);
                     Canvas.SetTop(textBottom, y + offset - 14);

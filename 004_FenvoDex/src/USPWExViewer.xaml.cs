@@ -429,11 +429,11 @@ namespace FenvoDex
         }
         public int nLinePos
         {
-            get => myVar;
-            set => myVar = value;
+            get => _nLinePos;
+            set => _nLinePos = value;
         }
 
-        private int myVar;
+        private int _nLinePos;
 
         protected int nStartPoint;
         protected int nVolume;
@@ -677,7 +677,7 @@ namespace FenvoDex
             double ruler = c * prf / (4 * f0 * angle);
             int wavewidth = pwImage.rawPW.GetWaveBitmap(pwImage.BaseLineIndex).PixelWidth;
 
-            int width = (int)(canvas.ActualWidth) - 90;
+            int width = (int)(canvas.ActualWidth) - NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH;
             int height = (int)(canvas.ActualHeight);
             // BaseLineIndex counts quarters of the canvas height from the top, 0 to 4. With 2 the
             // zero-velocity line sits mid-height.
@@ -700,11 +700,11 @@ namespace FenvoDex
             Canvas.SetLeft(label, width + 40);
             canvas.Children.Add(label);
 
-            double dilution = height / 2.0;
+            double halfHeight = height / 2.0;
             double rValue = ruler;
             // Pixels per cm/s, since half the canvas height stands for rValue. For example, 100 px
             // / 30.8 gives about 3.25.
-            double disRuler = dilution / rValue;
+            double disRuler = halfHeight / rValue;
             double labelValue = 10;
             double whiteValue = 5;
             double[] trueLabelValue = { 5, 10, 20, 50, 100, 200 };
@@ -1352,7 +1352,7 @@ namespace FenvoDex
 
 
                 //横坐标是时间
-                double vRuler = WaveCanvas.ActualWidth - 90;
+                double vRuler = WaveCanvas.ActualWidth - NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH;
                 // Wave columns, 128 samples each. For example, 76800 samples give 600 columns.
                 double vCount = PWImage.rawPW.pwWaveData.Length / 128;
                 double disVRuler = vRuler / vCount;
@@ -1472,7 +1472,7 @@ namespace FenvoDex
             }
             //第一步　计算频谱空间
 
-            var sonogramheight = (double)(measureCanvas.ActualHeight * 0.6);      //  sonogram波形显示高度
+            var sonogramheight = measureCanvas.ActualHeight * 0.6;      //  sonogram波形显示高度
             var canvasMiddleNumber = (int)(-WaveImage.ActualHeight / 2 + (int)(WaveImage.ActualHeight * currentBaselineIndex / 4));       //    canvas中线往上走半个波形高度
             // The switch overrides the value computed just above. Index 4 is placed like index 0
             // (top), and unknown indexes fall back to mid-height.
@@ -1616,7 +1616,7 @@ namespace FenvoDex
                 var wpixel = WaveImage.ActualWidth;
                 var hpixel = WaveImage.ActualHeight;
                 var le = rev.Length / 128;
-                double wpoint = (double)WaveImage.ActualWidth;
+                double wpoint = WaveImage.ActualWidth;
                 double widthPoint = curveData.Length;
                 double widthScale = wpoint / widthPoint;
                 USMeasureTAMAX tamax = MarkView.CreatingMeasure as USMeasureTAMAX;
@@ -1684,7 +1684,7 @@ namespace FenvoDex
                 var wpixel = WaveImage.ActualWidth;
                 var hpixel = WaveImage.ActualHeight;
                 var le = rev.Length / 128;
-                double wpoint = (double)WaveImage.ActualWidth;
+                double wpoint = WaveImage.ActualWidth;
                 double widthPoint = curveData.Length;
                 double widthScale = wpoint / widthPoint;
                 USMeasurePWVessel vessel = MarkView.CreatingMeasure as USMeasurePWVessel;
@@ -1737,7 +1737,7 @@ namespace FenvoDex
             int[] curveData, Int32[] peaks, Int32[] sds)
         {
             //第一步　计算频谱空间
-            var sonogramheight = (double)(measureCanvas.ActualHeight * 0.6);      //  sonogram波形显示高度
+            var sonogramheight = measureCanvas.ActualHeight * 0.6;      //  sonogram波形显示高度
             var canvasMiddleNumber = (int)(-WaveImage.ActualHeight / 2 + (int)(WaveImage.ActualHeight * currentBaselineIndex / 4));       //    canvas中线往上走半个波形高度
             if (currentBaselineIndex == 0)
             {
@@ -1907,7 +1907,7 @@ namespace FenvoDex
             if (extremePoints.Count > 2)
             {
                 int index = extremePoints.Count / 2;
-                double vRuler1 = (double)WaveImage.ActualWidth;
+                double vRuler1 = WaveImage.ActualWidth;
                 double vCount1 = data.Length;
                 double disVRuler1 = vRuler1 / vCount1;
                 double scaleNum = extremePoints[index - 1] * disVRuler1;
@@ -1948,7 +1948,7 @@ namespace FenvoDex
         }
         [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
         // 返回值中的后四个数，是描记出的单侧血管壁内中膜的边界点
-        private (bool discoveryPoint, float angle, int a1, int a2, int a3, int a4)? GetVesselParams()
+        private (bool found, float angle, int x1, int y1, int x2, int y2)? GetVesselParams()
         {
             double grayscale = PWDsc.M_dbScalePixel;
             int lineCount = PWImage.LineCount;
@@ -2053,7 +2053,7 @@ namespace FenvoDex
             roiPointString = nowTheTime.Month.ToString() + nowTheTime.Day.ToString("00") + "_" + nowTheTime.Hour.ToString("00") + nowTheTime.Minute.ToString("00") + nowTheTime.Second.ToString("00") + "_" + nowTheTime.Millisecond.ToString();
             float angle = 0.0f;
             int ret = 0, ret1 = 0, ret2 = 0, ret3 = 0;
-            bool discoveryPoint = false;
+            bool found = false;
             try
             {
                 lock (ROILock)
@@ -2061,7 +2061,7 @@ namespace FenvoDex
                     // SetROI is serialised on its own static lock. It returns whether a wall was
                     // found, the wall angle, and two end points relative to the window's top-left
                     // corner.
-                    discoveryPoint = USTools.VFCalcCore.SetROI(rec, w, h, x, y, ref angle, ref ret, ref ret1, ref ret2, ref ret3);
+                    found = USTools.VFCalcCore.SetROI(rec, w, h, x, y, ref angle, ref ret, ref ret1, ref ret2, ref ret3);
                 }
             }
             catch (Exception e)
@@ -2069,7 +2069,7 @@ namespace FenvoDex
                 // Any failure in the native call is reported as null, the same as "no window".
                 return null;
             }
-            return (discoveryPoint, angle, ret, ret1, ret2, ret3);
+            return (found, angle, ret, ret1, ret2, ret3);
         }
         //在项目中的使用称为求取血管内径
         private void getVesselDia()
@@ -2143,7 +2143,7 @@ namespace FenvoDex
             // is set for the current frame.
             VesselResultParameter = GetVesselParams();
             showSaveReactangleImage = false;
-            if (VesselResultParameter.HasValue == false || VesselResultParameter.Value.discoveryPoint == false)
+            if (VesselResultParameter.HasValue == false || VesselResultParameter.Value.found == false)
             {
                 // When no wall is found, the fallback span is a quarter of the window height on
                 // each side of the gate centre. For example, a 400-px window gives ±100 px.
@@ -2175,11 +2175,11 @@ namespace FenvoDex
             else
             {
                 float angle = VesselResultParameter.Value.angle;
-                int a1 = VesselResultParameter.Value.a1;
-                int a2 = VesselResultParameter.Value.a2;
-                int a3 = VesselResultParameter.Value.a3;
-                int a4 = VesselResultParameter.Value.a4;
-                bool found = VesselResultParameter.Value.discoveryPoint == true;
+                int a1 = VesselResultParameter.Value.x1;
+                int a2 = VesselResultParameter.Value.y1;
+                int a3 = VesselResultParameter.Value.x2;
+                int a4 = VesselResultParameter.Value.y2;
+                bool found = VesselResultParameter.Value.found == true;
                 double topPointY = 0.0;
                 int lp1x = 0;
                 int lp1y = 0;
@@ -2326,7 +2326,7 @@ namespace FenvoDex
             }
             int wavewidth = currentPWImage.rawPW.GetWaveBitmap(PWImage.BaseLineIndex).PixelWidth;
 
-            int width = (int)(canvas.ActualWidth) - 90;
+            int width = (int)(canvas.ActualWidth) - NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH;
             int height = (int)(canvas.ActualHeight);
             double halfheight = (double)height * (double)PWImage.BaseLineIndex / 4.0;
 
@@ -2349,9 +2349,9 @@ namespace FenvoDex
 
             //纵坐标是速度
             //必须是半个高度
-            double dilution = height / 2.0;
+            double halfHeight = height / 2.0;
             double rValue = ruler;
-            double disRuler = dilution / rValue;
+            double disRuler = halfHeight / rValue;
             double labelValue = 10;
             if (rValue > 300)
             {
@@ -2507,22 +2507,22 @@ namespace FenvoDex
                 canvas.Children.Add(vline3);
             }
         }
-        protected override (bool discoveryPoint, float angle, int a1, int a2, int a3, int a4)? VesselResultParameter { get; set; } = null;
+        protected override (bool found, float angle, int x1, int y1, int x2, int y2)? VesselResultParameter { get; set; } = null;
         /// <summary>
         /// 根据描记出的血管壁角度校正取样角度
         /// </summary>
         public void CorrectAngle()
         {
             VesselResultParameter = GetVesselParams();
-            if (VesselResultParameter.HasValue == false || VesselResultParameter.Value.discoveryPoint == false)
+            if (VesselResultParameter.HasValue == false || VesselResultParameter.Value.found == false)
             {
                 return;
             }
-            int A1 = VesselResultParameter.Value.a1;
-            int A2 = VesselResultParameter.Value.a2;
-            int A3 = VesselResultParameter.Value.a3;
-            int A4 = VesselResultParameter.Value.a4;
-            bool found = VesselResultParameter.Value.discoveryPoint == true;
+            int A1 = VesselResultParameter.Value.x1;
+            int A2 = VesselResultParameter.Value.y1;
+            int A3 = VesselResultParameter.Value.x2;
+            int A4 = VesselResultParameter.Value.y2;
+            bool found = VesselResultParameter.Value.found == true;
             int angleCorrecting = 0;
             {
                 USPoint a1 = new USPoint(A1, A2);

@@ -528,7 +528,7 @@ namespace FenvoDex
                 USModels.USPoint samplePt = dsc.SteerDscMap(pt, nSteer);
                 USModels.USPoint SamplePt = new USModels.USPoint((int)samplePt.X, (int)samplePt.Y);
 
-                Point po = (Point)e.GetPosition(CanvasImage);
+                Point po = e.GetPosition(CanvasImage);
                 USModels.USPoint pts = new USModels.USPoint(po.X, po.Y);
                 USModels.USPoint samplePts = dsc.SteerDscMap(pts, nSteer);
 
@@ -629,15 +629,15 @@ namespace FenvoDex
 
             int width = pwImage.rawPW.GetWaveBitmap(pwImage.BaseLineIndex).PixelWidth;
             // Leaves 90 px at the right for the velocity ticks, their labels and the unit text.
-            int RANGEWIDHT = (int)canvas.ActualWidth - 90;
-            int heia = (int)canvas.ActualHeight;
-            double customTick = ((double)heia * pwImage.BaseLineIndex / 4);
+            int rangeWidth = (int)canvas.ActualWidth - USModels.NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH;
+            int height = (int)canvas.ActualHeight;
+            double customTick = ((double)height * pwImage.BaseLineIndex / 4);
 
             Line line = new Line();
             line.X1 = 0;
-            line.X2 = RANGEWIDHT + 40;
-            line.Y1 = heia * pwImage.BaseLineIndex / 4;
-            line.Y2 = heia * pwImage.BaseLineIndex / 4;
+            line.X2 = rangeWidth + 40;
+            line.Y1 = height * pwImage.BaseLineIndex / 4;
+            line.Y2 = height * pwImage.BaseLineIndex / 4;
             line.Stroke = Brushes.White;
             line.StrokeThickness = 2;
             canvas.Children.Add(line);
@@ -647,11 +647,11 @@ namespace FenvoDex
             dir.FontSize = 14;
             dir.Content = "cm/s";
             dir.Foreground = Brushes.White;
-            Canvas.SetTop(dir, heia * pwImage.BaseLineIndex / 4 - 24);
-            Canvas.SetLeft(dir, RANGEWIDHT + 40);
+            Canvas.SetTop(dir, height * pwImage.BaseLineIndex / 4 - 24);
+            Canvas.SetLeft(dir, rangeWidth + 40);
             canvas.Children.Add(dir);
 
-            double midHeight = heia / 2.0;
+            double midHeight = height / 2.0;
             // Pixels per cm/s, chosen so that pwScale fills half the canvas height. With height
             // 400 and pwScale 51.3 that is about 3.9 px per cm/s.
             double yRatio = midHeight / pwScale;
@@ -675,8 +675,8 @@ namespace FenvoDex
                 }
             }
 
-            double x = RANGEWIDHT + 30;
-            double y = (double)heia * pwImage.BaseLineIndex / 4;
+            double x = rangeWidth + 30;
+            double y = (double)height * pwImage.BaseLineIndex / 4;
             // Velocity span above and below the baseline. BaseLineIndex counts quarters of the
             // height from the top. At 2 each side spans pwScale; at 1 the upper side spans
             // pwScale/2 and the lower side 1.5 × pwScale.
@@ -767,14 +767,14 @@ namespace FenvoDex
 
             #region 画刻度线：时间
             //画时间线
-            double tws = (double)RANGEWIDHT / width;
+            double tws = (double)rangeWidth / width;
             double fz = 5000f; //时间线的频率
             double interval = ((1.0F / fz) * PRF) / 16f;
             double countd = width / interval;
             Line yline = new Line();
             yline.X1 = 0;
-            yline.X2 = RANGEWIDHT;
-            yline.Y1 = yline.Y2 = heia;
+            yline.X2 = rangeWidth;
+            yline.Y1 = yline.Y2 = height;
             yline.Stroke = Brushes.White;
             yline.StrokeThickness = 1;
             canvas.Children.Add(yline);
@@ -782,9 +782,8 @@ namespace FenvoDex
             // tall and the others are 10 px.
             for (int i = 0; i < countd; i++)
             {
-                double tma = RANGEWIDHT - i * interval * tws;
-                double st = heia;
-                double mst = tma;
+                double tma = rangeWidth - i * interval * tws;
+                double st = height;
                 double et = st - 10;
                 if (i % 5 == 0)
                 {
@@ -792,7 +791,7 @@ namespace FenvoDex
                 }
                 Line tickLine = new Line();
                 tickLine.X1 = tma;
-                tickLine.X2 = mst;
+                tickLine.X2 = tma;
                 tickLine.Y1 = st;
                 tickLine.Y2 = et;
                 tickLine.Stroke = Brushes.White;

@@ -166,7 +166,7 @@ namespace FenvoDex.USTools
                 Y1Temp = 0;
             }
             else
-                Y1Temp = (double)volumeArr[index - 1] / MaxVolume * 0.4 * canvasHeight;
+                Y1Temp = volumeArr[index - 1] / MaxVolume * 0.4 * canvasHeight;
             double X2Temp = index;
             double Y2Temp = 0.4 * canvasHeight * Volume1Temp;
             // The first sample has no predecessor, so its segment collapses to a single point.

@@ -124,7 +124,7 @@ namespace FenvoDex.USViewers
             get { return Biopsy.GetInstance().HorizontalRevert; }
         }
 
-        protected virtual (bool discoveryPoint, float angle, int a1, int a2, int a3, int a4)? VesselResultParameter { get; set; }
+        protected virtual (bool found, float angle, int x1, int y1, int x2, int y2)? VesselResultParameter { get; set; }
 
         public virtual bool IsSupportBiopsy()
         {
