@@ -56,7 +56,7 @@ internal class USPacsCStore : ViewModelBase
     private USPacsCStore()
     {
         RefreshDicomFiles();
-        LoadDicom1Settings();
+        LoadCStoreSettings();
     }
 
     public static USPacsCStore GetInstance()
@@ -282,26 +282,22 @@ internal class USPacsCStore : ViewModelBase
     /// <summary>
     /// save settings
     /// </summary>
-    private void SaveDicom1Settings()
+    private void SaveCStoreSettings()
     {
     }
 
     /// <summary>
     /// load settings
     /// </summary>
-    private void LoadDicom1Settings()
+    private void LoadCStoreSettings()
     {
-        var aet = preferences.GetString(Pacs_CStore_StudyDate, "");
-        this.StudyDate = aet;
+        this.StudyDate = preferences.GetString(Pacs_CStore_StudyDate, "");
 
-        var aet1 = preferences.GetString(Pacs_CStore_PatientID, "");
-        this.PatientID = aet1;
+        this.PatientID = preferences.GetString(Pacs_CStore_PatientID, "");
 
-        var aet2 = preferences.GetString(Pacs_CStore_PatientName, "");
-        this.PatientName = aet2;
+        this.PatientName = preferences.GetString(Pacs_CStore_PatientName, "");
 
-        var aet3 = preferences.GetString(Pacs_CStore_Physician, "");
-        this.Physician = aet3;
+        this.Physician = preferences.GetString(Pacs_CStore_Physician, "");
     }
 
     /// <summary>

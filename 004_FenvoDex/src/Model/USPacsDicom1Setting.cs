@@ -146,13 +146,10 @@ internal class USPacsDicom1Setting : ViewModelBase
         var aet = preferences.GetString(Pacs_This_AE_Title, "WIRELESSUSG");
         this.ThisAET = aet;
 
-        var aeName = preferences.GetString(Pacs_HostPital_Clinic, "");
-        this.HospitalClinic = aeName;
+        this.HospitalClinic = preferences.GetString(Pacs_HostPital_Clinic, "");
 
-        var aeLoc = preferences.GetString(Pacs_Service, "");
-        this.Service = aeLoc;
+        this.Service = preferences.GetString(Pacs_Service, "");
 
-        var at = preferences.GetString(Pacs_Physician, "");
-        this.Physician = at;
+        this.Physician = preferences.GetString(Pacs_Physician, "");
     }
 }

@@ -99,37 +99,37 @@ namespace FenvoDex.USViewModels
 
         #region 事件
 
-        USCommandBase stroePingCommand;
+        USCommandBase storePingCommand;
         public USCommandBase StorePingCommand
         {
             get
             {
-                return stroePingCommand;
+                return storePingCommand;
             }
             set
             {
-                if(Object.Equals(stroePingCommand, value))
+                if(Object.Equals(storePingCommand, value))
                 {
                     return;
                 }
-                stroePingCommand = value;
+                storePingCommand = value;
                 this.RasiePropertyChanged("StorePingCommand");
             }
         }
-        USCommandBase worklistPingCommnad;
+        USCommandBase worklistPingCommand;
         public USCommandBase WorklistPingCommand
         {
             get
             {
-                return worklistPingCommnad;
+                return worklistPingCommand;
             }
             set
             {
-                if(Object.Equals(worklistPingCommnad, value))
+                if(Object.Equals(worklistPingCommand, value))
                 {
                     return;
                 }
-                worklistPingCommnad = value;
+                worklistPingCommand = value;
                 this.RasiePropertyChanged("WorklistPingCommand");
             }
         }
@@ -239,7 +239,7 @@ namespace FenvoDex.USViewModels
                 string ip = WorklistSetting.WorklistServerIP;
                 int port = int.Parse(WorklistSetting.Port);
                 string scuAet = Dicom1.ThisAET;
-                string aclledAet = WorklistSetting.WorklistAET;
+                string calledAet = WorklistSetting.WorklistAET;
 
                 // The echo runs on the background task, so a failure reaches the catch below
                 // through the await; the association events go to the UI thread themselves.
@@ -263,7 +263,7 @@ namespace FenvoDex.USViewModels
                             verify.AddRequest(new DicomCEchoRequest(dcm));
                         }
 
-                        verify.Send(ip, port, false, scuAet, aclledAet, 1000);
+                        verify.Send(ip, port, false, scuAet, calledAet, 1000);
                     }
 
                 });

@@ -27,8 +27,7 @@ namespace FenvoDex.USViewModels
             {
                 if(o is bool)
                 {
-                    bool b = (bool)o;
-                    return b;
+                    return (bool)o;
                 }
                 return true;
             };
@@ -209,17 +208,17 @@ namespace FenvoDex.USViewModels
                         // Each top-level element is matched by tag and copied into a display
                         // field; fields whose tag is absent stay null, which Select relies on for
                         // its null checks.
-                        foreach (DicomItem diomItem in item)
+                        foreach (DicomItem dicomItem in item)
                         {
                             try
                             {
                                 // Scheduled step details sit in a sequence, and only its first
                                 // item is read; further scheduled steps of the same request are
                                 // not shown.
-                                if (diomItem.Tag == DicomTag.ScheduledProcedureStepSequence)
+                                if (dicomItem.Tag == DicomTag.ScheduledProcedureStepSequence)
                                 {
-                                    diomItem.GetType();
-                                    DicomSequence sequence = (DicomSequence)diomItem;
+                                    dicomItem.GetType();
+                                    DicomSequence sequence = (DicomSequence)dicomItem;
                                     // First() throws on an empty sequence; the per-element catch
                                     // then skips only this element.
                                     var first = sequence.Items.First();
@@ -292,81 +291,81 @@ namespace FenvoDex.USViewModels
                                         }
                                     }
                                 }
-                                else if (diomItem.Tag == DicomTag.AccessionNumber)
+                                else if (dicomItem.Tag == DicomTag.AccessionNumber)
                                 {
-                                    string st = item?.Get<string>(diomItem.Tag, string.Empty);
+                                    string st = item?.Get<string>(dicomItem.Tag, string.Empty);
                                     displayItem.AccessNumber = new USDicomItemDisplay()
                                     {
                                         Title = "AccesNumber",
                                         Content = st
                                     };
                                 }
-                                else if (diomItem.Tag == DicomTag.PatientName)
+                                else if (dicomItem.Tag == DicomTag.PatientName)
                                 {
-                                    string st = item?.Get<string>(diomItem.Tag, string.Empty);
+                                    string st = item?.Get<string>(dicomItem.Tag, string.Empty);
                                     displayItem.PatientName = new USDicomItemDisplay()
                                     {
                                         Title = "PatientName",
                                         Content = st
                                     };
                                 }
-                                else if (diomItem.Tag == DicomTag.PatientID)
+                                else if (dicomItem.Tag == DicomTag.PatientID)
                                 {
-                                    string st = item?.Get<string>(diomItem.Tag, string.Empty);
+                                    string st = item?.Get<string>(dicomItem.Tag, string.Empty);
                                     displayItem.PatientID = new USDicomItemDisplay()
                                     {
                                         Title = "PatientID",
                                         Content = st
                                     };
                                 }
-                                else if (diomItem.Tag == DicomTag.PatientBirthDate)
+                                else if (dicomItem.Tag == DicomTag.PatientBirthDate)
                                 {
-                                    string st = item?.Get<string>(diomItem.Tag, string.Empty);
+                                    string st = item?.Get<string>(dicomItem.Tag, string.Empty);
                                     displayItem.BirthDate = new USDicomItemDisplay()
                                     {
                                         Title = "BirthDate",
                                         Content = st
                                     };
                                 }
-                                else if (diomItem.Tag == DicomTag.PatientSex)
+                                else if (dicomItem.Tag == DicomTag.PatientSex)
                                 {
-                                    string st = item?.Get<string>(diomItem.Tag, string.Empty);
+                                    string st = item?.Get<string>(dicomItem.Tag, string.Empty);
                                     displayItem.Sex = new USDicomItemDisplay()
                                     {
                                         Title = "Sex",
                                         Content = st
                                     };
                                 }
-                                else if (diomItem.Tag == DicomTag.RequestingPhysician)
+                                else if (dicomItem.Tag == DicomTag.RequestingPhysician)
                                 {
-                                    string st = item?.Get<string>(diomItem.Tag, string.Empty);
+                                    string st = item?.Get<string>(dicomItem.Tag, string.Empty);
                                     displayItem.RequestingPhysician = new USDicomItemDisplay()
                                     {
                                         Title = "RequestingPhysician",
                                         Content = st
                                     };
                                 }
-                                else if (diomItem.Tag == DicomTag.MedicalAlerts)
+                                else if (dicomItem.Tag == DicomTag.MedicalAlerts)
                                 {
-                                    string st = item?.Get<string>(diomItem.Tag, string.Empty);
+                                    string st = item?.Get<string>(dicomItem.Tag, string.Empty);
                                     displayItem.MedicalAlerts = new USDicomItemDisplay()
                                     {
                                         Title = "MedicalAlerts",
                                         Content = st
                                     };
                                 }
-                                else if (diomItem.Tag == DicomTag.Allergies)
+                                else if (dicomItem.Tag == DicomTag.Allergies)
                                 {
-                                    string st = item?.Get<string>(diomItem.Tag, string.Empty);
+                                    string st = item?.Get<string>(dicomItem.Tag, string.Empty);
                                     displayItem.Allergies = new USDicomItemDisplay()
                                     {
                                         Title = "Allergies",
                                         Content = st
                                     };
                                 }
-                                else if (diomItem.Tag == DicomTag.StudyInstanceUID)
+                                else if (dicomItem.Tag == DicomTag.StudyInstanceUID)
                                 {
-                                    string st = item?.Get<string>(diomItem.Tag, string.Empty);
+                                    string st = item?.Get<string>(dicomItem.Tag, string.Empty);
                                     displayItem.StudyInstanceUID = new USDicomItemDisplay()
                                     {
                                         Title = "StudyInstanceUID",
@@ -375,13 +374,13 @@ namespace FenvoDex.USViewModels
                                 }
                                 else
                                 {
-                                    string st = item?.Get<string>(diomItem.Tag, string.Empty);
+                                    string st = item?.Get<string>(dicomItem.Tag, string.Empty);
                                 }
                                 // The patient name is kept separately as the row label for the
                                 // list.
-                                if (diomItem.Tag == DicomTag.PatientName)
+                                if (dicomItem.Tag == DicomTag.PatientName)
                                 {
-                                    patientName = item?.Get(diomItem.Tag, string.Empty);
+                                    patientName = item?.Get(dicomItem.Tag, string.Empty);
                                 }
                             }
                             catch (Exception)

@@ -274,10 +274,10 @@ namespace FenvoDex.wirelessusg3
                     ff.Add(DicomTag.PhysicalUnitsXDirection, new ushort[] { pixelUnit });
                     ff.Add(DicomTag.PhysicalUnitsYDirection, new ushort[] { pixelUnit });
                     // 这两个是估计的
-                    double xzorH = 0.0;
+                    double referencePixelPhysicalValue = 0.0;
 
-                    ff.Add(DicomTag.ReferencePixelPhysicalValueX, new double[] { xzorH });
-                    ff.Add(DicomTag.ReferencePixelPhysicalValueY, new double[] { xzorH});
+                    ff.Add(DicomTag.ReferencePixelPhysicalValueX, new double[] { referencePixelPhysicalValue });
+                    ff.Add(DicomTag.ReferencePixelPhysicalValueY, new double[] { referencePixelPhysicalValue});
 
                     // 注意这两个数据的单位都是厘米
                     ff.Add(DicomTag.PhysicalDeltaX, new double[] { magicScalePixel / 10.0 });
@@ -527,10 +527,10 @@ namespace FenvoDex.wirelessusg3
                 ff.Add(DicomTag.PhysicalUnitsXDirection, new ushort[] { pixelUnit });
                 ff.Add(DicomTag.PhysicalUnitsYDirection, new ushort[] { pixelUnit });
                 // 这两个是估计的
-                double xzorH = 0.0;
+                double referencePixelPhysicalValue = 0.0;
 
-                ff.Add(DicomTag.ReferencePixelPhysicalValueX, new double[] { xzorH });
-                ff.Add(DicomTag.ReferencePixelPhysicalValueY, new double[] { xzorH});
+                ff.Add(DicomTag.ReferencePixelPhysicalValueX, new double[] { referencePixelPhysicalValue });
+                ff.Add(DicomTag.ReferencePixelPhysicalValueY, new double[] { referencePixelPhysicalValue});
 
                 ff.Add(DicomTag.PhysicalDeltaX, new double[] { magicScalePixel / 10.0 });
                 ff.Add(DicomTag.PhysicalDeltaY, new double[] { magicScalePixel / 10.0 });
