@@ -312,13 +312,12 @@ namespace FenvoDex.ExtensionMethods
         {
             if (susprobe != null)
             {
-                var probe = susprobe;
-                if (!string.IsNullOrWhiteSpace(probe.ProbeSSID))
+                if (!string.IsNullOrWhiteSpace(susprobe.ProbeSSID))
                 {
                     // Only the first space-separated token of ProbeSSID is matched, so an SSID
                     // such as "PA-2C 1234" counts as PA-2C; a blank or null SSID is rejected
                     // before the split.
-                    var probeType = probe.ProbeSSID.Split(' ').First();
+                    var probeType = susprobe.ProbeSSID.Split(' ').First();
                     if (SupportAICardiacMeasProbes.Contains(probeType))
                     {
                         return true;
@@ -329,18 +328,18 @@ namespace FenvoDex.ExtensionMethods
         }
     }
 
-    static class NKImageMetaRGBAExtensions
+    static class NKImageMetaBGRAExtensions
     {
-        public static System.Windows.Media.Imaging.BitmapSource ToBitmapSource(this USModels.NKImageMetaBGRA metaRGBA)
+        public static System.Windows.Media.Imaging.BitmapSource ToBitmapSource(this USModels.NKImageMetaBGRA metaBGRA)
         {
             // A null meta gives a null bitmap instead of throwing; callers must handle null.
-            if (metaRGBA is null)
+            if (metaBGRA is null)
             {
                 return null;
             }
             // Pixels are passed along with Width and Height as they are, so the buffer is expected
             // to match those dimensions.
-            return FenvoDex.USTools.USBitmapSourceGenerator.makeImageWithData(metaRGBA.Pixels, metaRGBA.Width, metaRGBA.Height);
+            return FenvoDex.USTools.USBitmapSourceGenerator.makeImageWithData(metaBGRA.Pixels, metaBGRA.Width, metaBGRA.Height);
         }
     }
 

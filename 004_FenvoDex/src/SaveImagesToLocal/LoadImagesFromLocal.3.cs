@@ -744,7 +744,7 @@ namespace FenvoDex.SaveImagesToLocal
                                     newUnit.SetScale(MScale);
 
                                     //时间刻度
-                                    double pwWidth = BMWidth / 2d - 90; //PW频谱区域可绘制宽度(去掉左侧一侧坐标轴宽度)
+                                    double pwWidth = BMWidth / 2d - NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH; //PW频谱区域可绘制宽度(去掉左侧一侧坐标轴宽度)
                                     // Each spectrum column holds 128 values, and Length / 128 is
                                     // integer division, so a partial column is dropped. For
                                     // example, 128000 values give 1000 columns.
@@ -776,7 +776,7 @@ namespace FenvoDex.SaveImagesToLocal
                                     newUnit.SetScale(MScale);
 
                                     //时间刻度
-                                    double pwWidth = BMWidth / 2d - 90; //PW频谱区域可绘制宽度(去掉左侧一侧坐标轴宽度)
+                                    double pwWidth = BMWidth / 2d - NKUISizeConstants.PW_VELOCITY_RULLER_WIDTH; //PW频谱区域可绘制宽度(去掉左侧一侧坐标轴宽度)
                                     double pwWaveCount = pwRawImage.rawPW.pwWaveData.Length / 128; //频谱数组长度
                                     double rate = pwWidth / pwWaveCount; //旧代码像素比例(应该一个频谱数据一个像素)
                                     // A wavePRF of zero makes the page count infinite and the time
@@ -1534,7 +1534,7 @@ namespace FenvoDex.SaveImagesToLocal
                                 // A missing "content" key gives empty text.
                                 if (onejson.ContainsKey("content"))
                                 {
-                                    strcontent = (string)onejson["content"].ToString();
+                                    strcontent = onejson["content"].ToString();
                                 }
                                 (double xx, double yy, string anchortype) = GetDSCPoint((JObject)onejson);
                                 ua.AddAnchor(xx, yy, anchortype);
@@ -1561,7 +1561,7 @@ namespace FenvoDex.SaveImagesToLocal
                                 var strcontent = "";
                                 if (onejson.ContainsKey("content"))
                                 {
-                                    strcontent = (string)onejson["content"].ToString();
+                                    strcontent = onejson["content"].ToString();
                                 }
                                 (double xx, double yy, string anchortype) = GetDSCPoint((JObject)onejson);
                                 ua.AddAnchor(xx, yy, anchortype);

@@ -635,8 +635,7 @@ namespace FenvoDex.SaveImagesToLocal
             char[] arr = base64Data.ToCharArray();
             // Decodes the whole string as Base64, and whitespace inside it is ignored. Invalid
             // text throws FormatException.
-            byte[] arrbyt = Convert.FromBase64CharArray(arr, 0, arr.Length);
-            return arrbyt;
+            return Convert.FromBase64CharArray(arr, 0, arr.Length);
         }
 
 
@@ -648,7 +647,7 @@ namespace FenvoDex.SaveImagesToLocal
                 // Rounds the position times 100 to the nearest integer to get a frame index, e.g.
                 // 0.237 gives 23.7 + 0.5 = 24.2, cast to 24. Negative positions truncate toward
                 // zero, so -0.004 still gives 0.
-                int index = (int)(currentpositon * 100 + 0.5);
+                int index = (int)(currentpositon * USRawBM.COLUMNS + 0.5);
                 return bmImage.GetTime(index);
             }
             // With no BM image, the current clock time is returned, so the result is not tied to
