@@ -1,5 +1,5 @@
 // Stand-in for the old probe kit's frame data classes (OldUSKit.dll): plain data that the old
-// driver filled and that 003 rebuilds from saved exams.
+// driver filled and that OldReportLoader rebuilds from saved exams.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 // Stand-in for the old probe kit's per-model probe classes and USProbeFactory (OldUSKit.dll).
 // One class per model that TorriLinConfig.USSupportProbes names. The class name is "USProbe" and
-// the model without its dash, as saved exams name them (003 creates them by that name). Each line
+// the model without its dash, as saved exams name them (OldReportLoader creates them by that name). Each line
 // is the model's table row: its kind (base class), transducer shape ('L' linear, 'C' convex,
 // 'M' micro-convex, 'P' phased, 'E' endocavity), centre frequency in MHz (two of each for the
 // two-transducer probes) and, where true, 5 GHz WiFi. The values are plausible, not the maker's.
