@@ -39,8 +39,7 @@ namespace FenvoDex
             // remaining round issues the switch again.
             Task.Run(() =>
                 {
-                    //等待某段时间后自动恢复到PW模式
-                    if (ColorModeStopwatch.ElapsedMilliseconds > 1500)
+                    void SwitchToPW()
                     {
                         PWAudioPlayer.GetInstance().EnablePlayer(true);
                         OperateProbe?.SetDriverMode(USModels.ProbeMode.NK_MODE_PW);
@@ -48,6 +47,12 @@ namespace FenvoDex
                         {
                             UpdateCommandState();
                         });
+                    }
+
+                    //等待某段时间后自动恢复到PW模式
+                    if (ColorModeStopwatch.ElapsedMilliseconds > 1500)
+                    {
+                        SwitchToPW();
                         return;
                     }
 
@@ -59,13 +64,7 @@ namespace FenvoDex
                         Thread.Sleep(15);
                         if (ColorModeStopwatch.ElapsedMilliseconds > 1500)
                         {
-                            PWAudioPlayer.GetInstance().EnablePlayer(true);
-                            OperateProbe?.SetDriverMode(USModels.ProbeMode.NK_MODE_PW);
-                            this.Dispatcher.Invoke(() =>
-                            {
-                                UpdateCommandState();
-                            });
-
+                            SwitchToPW();
                         }
                     }
                 }
