@@ -115,6 +115,15 @@ namespace CalroLin.Windowing {
                     return;
                 }
 
+                void ShowCannotUse(Exception ex) {
+                    System.Windows.MessageBox.Show(
+                        Window.GetWindow(this),
+                        "The selected folder cannot be used: " + ex.Message,
+                        "CalroLin",
+                        System.Windows.MessageBoxButton.OK,
+                        System.Windows.MessageBoxImage.Exclamation);
+                }
+
                 try {
                     // The first attempt never moves data. Existing files raise
                     // ExistingSaveDataException, so the user is asked before anything is backed
@@ -139,21 +148,11 @@ namespace CalroLin.Windowing {
                             SaveLocationManager.SetSaveFolder(dialog.SelectedPath, true);
                             RefreshPath();
                         } catch (Exception ex) {
-                            System.Windows.MessageBox.Show(
-                                Window.GetWindow(this),
-                                "The selected folder cannot be used: " + ex.Message,
-                                "CalroLin",
-                                System.Windows.MessageBoxButton.OK,
-                                System.Windows.MessageBoxImage.Exclamation);
+                            ShowCannotUse(ex);
                         }
                     }
                 } catch (Exception ex) {
-                    System.Windows.MessageBox.Show(
-                        Window.GetWindow(this),
-                        "The selected folder cannot be used: " + ex.Message,
-                        "CalroLin",
-                        System.Windows.MessageBoxButton.OK,
-                        System.Windows.MessageBoxImage.Exclamation);
+                    ShowCannotUse(ex);
                 }
             }
         }
