@@ -15,6 +15,14 @@ namespace Tests
     {
         private static T Bare<T>() => (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
 
+        private static Anchor At(double x, double y)
+        {
+            Anchor anchor = Bare<Anchor>();
+            anchor.positionX = x;
+            anchor.positionY = y;
+            return anchor;
+        }
+
         private class BPD : USMeasureBPD
         {
             public BPD() : base(null, null, null) { }
@@ -43,14 +51,6 @@ namespace Tests
         {
             public BBResidualUrine() : base(null) { }
 
-            public static Anchor At(double x, double y)
-            {
-                Anchor anchor = Bare<Anchor>();
-                anchor.positionX = x;
-                anchor.positionY = y;
-                return anchor;
-            }
-
             /// <summary>The axes at 0.5 mm a pixel, the anchors placed in AddAnchor's order: short, short, long, long.</summary>
             public (double Short, double Long) Run(double shortPixels, double longPixels)
             {
@@ -65,13 +65,13 @@ namespace Tests
         {
             public PWHeartRate() : base(null, null) { }
             /// <summary>Two markers 200 px apart on a time axis of 100 px a second.</summary>
-            public string Run() { (firstAnchor, secondAnchor, timeScale) = (BBResidualUrine.At(10, 0), BBResidualUrine.At(210, 0), 100); return calcHeartbeat().ToString("0bpm"); }
+            public string Run() { (firstAnchor, secondAnchor, timeScale) = (At(10, 0), At(210, 0), 100); return calcHeartbeat().ToString("0bpm"); }
         }
 
         private class BBPWHeartRate : FenvoDex.wirelessusg3.BBMeasures.USMeasureBBPWHeartRate
         {
             public BBPWHeartRate() : base(null, null) { }
-            public string Run() { (firstAnchor, secondAnchor, timeScale) = (BBResidualUrine.At(10, 0), BBResidualUrine.At(210, 0), 100); return calcPWHeartbeat(null).ToString("0bpm"); }
+            public string Run() { (firstAnchor, secondAnchor, timeScale) = (At(10, 0), At(210, 0), 100); return calcPWHeartbeat(null).ToString("0bpm"); }
         }
 
         [Fact]
