@@ -246,7 +246,7 @@ namespace FenvoDex
         /// </summary>
         public override void UpdateState(ViewerState freeze)
         {
-            if (freeze == ViewerState.Live)
+            if (freeze == ViewerState.Unknown)
             {
                 Panel.SetZIndex(MeasureCanvasView, 100);
                 this.StateLabel.Content = Properties.Resources.SavedImage;
