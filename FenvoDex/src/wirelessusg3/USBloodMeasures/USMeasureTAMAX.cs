@@ -113,13 +113,14 @@ namespace FenvoDex.wirelessusg3.USBloodMeasures
 				double workLength = curveData.Length;
 
 				// Baseline shift in pixels, taken from BaseLineIndex out of BaseLineLevels steps.
-				// Index 0 is given the same shift as index BaseLineLevels, which is +drawHeight/2.
+				// Index 0 is given the same shift as index BaseLineLevels, which is +drawHeight/2;
+				// the baseline that calcTAMAX measures against moves with it.
 				int drawDy = -drawHeight / 2 + (int)(drawHeight * BaseLineIndex / BaseLineLevels);
 				if (BaseLineIndex == 0)
 				{
 					drawDy = -drawHeight / 2 + (int)(drawHeight * BaseLineLevels / BaseLineLevels);
 				}
-				BaselineActualValue = (int)(canvas.ActualHeight / 5 * 3 + drawHeight * BaseLineIndex / BaseLineLevels);
+				BaselineActualValue = (int)(canvas.ActualHeight / 5 * 3 + drawHeight / 2 + drawDy);
 
 				this.CurvePathPointSegmentCollection.Clear();
 
