@@ -59,8 +59,8 @@ namespace FenvoDex.USPages.Magnetism
             try
             {
                 // Fields are parsed and assigned in order. If a parse throws, the later fields
-                // keep their old values and the store is not written, but SaveAction below still
-                // runs.
+                // keep their old values, the store is not written, the user is told and the page
+                // stays open for correction.
                 SelectedNeedleParamsSetDataItem.NeedleLength = double.Parse(NeedleLenghtTextbox.Text);
                 // The display label follows the parsed length, e.g. 150 gives "150mm".
                 SelectedNeedleParamsSetDataItem.Display = $"{SelectedNeedleParamsSetDataItem.NeedleLength}mm";
@@ -82,10 +82,14 @@ namespace FenvoDex.USPages.Magnetism
                 // assigned.
                 NeedleParamsSetDataItemFactory.GetInstance().SaveNeedleSettingParams();
             }
+            catch (FormatException)
+            {
+                MessageBox.Show("参数设置有错误");
+                return;
+            }
             catch (Exception ex)
             {
             }
-            // The caller is notified whether or not the save succeeded.
             SaveAction?.Invoke();
         }
         public Action CancelAction { get; set; }
