@@ -163,7 +163,7 @@ namespace FenvoDex.USViewModels
         /// This validates the storage server address and port, shows a waiting window, and sends
         /// one echo using this station's AE title and the storage AE title.
         /// </summary>
-        private void CStorePing(object o)
+        private async void CStorePing(object o)
         {
             // An invalid address or port returns without opening the waiting window or telling the
             // user anything.
@@ -175,9 +175,9 @@ namespace FenvoDex.USViewModels
             loadingWin.Show();
             try
             {
-                // The Invoke call targets the dispatcher of the calling thread and runs the
-                // delegate synchronously, so an exception from Send reaches the catch below.
-                Dispatcher.CurrentDispatcher.Invoke(() =>
+                // The echo runs on a background task, as the worklist ping's does, so the waiting
+                // window is drawn; an exception from Send reaches the catch below through the await.
+                await Task.Factory.StartNew(() =>
                 {
                     string ip = Dicom2.StoreServerIP;
                     int port = int.Parse(Dicom2.StorePort);
