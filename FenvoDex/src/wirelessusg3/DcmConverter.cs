@@ -75,8 +75,8 @@ namespace FenvoDex.wirelessusg3
             dicFile.FileMetaInfo.Add(DicomVR.OB, DicomTag.FileMetaInformationVersion, new byte[] { 0x01, 0x02 })
                 .Add(DicomTag.MediaStorageSOPClassUID, "1.2.840.10008.5.1.4.1.1.6.1");
 
-            // The first generated value is overwritten on the next line; only the
-            // directory-storage based UID reaches the meta header.
+            // The first generated value is overwritten on the next line; the meta header's
+            // instance UID is set to the data set's SOP instance UID once that is made.
             DicomUID directStorageUID = dicomUid.Generate(DicomUID.Parse("1.2.276.0.7230010.3.1.4.0.335.1589"));
             directStorageUID = dicomUid.Generate(DicomUID.MediaStorageDirectoryStorage);
             DicomDirectory dicomDirectory = new DicomDirectory();
@@ -109,6 +109,7 @@ namespace FenvoDex.wirelessusg3
                 string SOPInstanceUid = GenerateSOPInstanceUID();
                 dicFile.Dataset.Add(DicomTag.SOPClassUID, new string[] { "1.2.840.10008.5.1.4.1.1.6.1" });
                 dicFile.Dataset.Add(DicomTag.SOPInstanceUID, new string[] { SOPInstanceUid });
+                dicFile.FileMetaInfo.AddOrUpdate(DicomTag.MediaStorageSOPInstanceUID, SOPInstanceUid);
                 //#0008 0022 DA 序列图像采集日期
                 dicFile.Dataset.Add(DicomTag.SeriesDate, new string[] { dateTime });
                 //#0008 0032 TM 序列图像采集时间

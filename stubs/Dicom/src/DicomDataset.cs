@@ -150,7 +150,7 @@ namespace Dicom
             items[item.Tag] = item;
         }
 
-        internal void AddOrUpdate<T>(DicomTag tag, params T[] values)
+        public void AddOrUpdate<T>(DicomTag tag, params T[] values)
         {
             AddOrUpdate(CreateItem(tag.VR, tag, values));
         }
