@@ -667,7 +667,7 @@ namespace FenvoDex
                     //根据权重计算最大距离
                     if (((tempDistance * weight1) + (tempHDistance * weight2)) > maxDistance)
                     {
-                        maxDistance = tempDistance;
+                        maxDistance = (tempDistance * weight1) + (tempHDistance * weight2);
                         rectIndex1 = j;
                         rectIndex2 = k;
                     }
