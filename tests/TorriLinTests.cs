@@ -65,6 +65,9 @@ namespace Tests
             // The probe's gain change is saved as the preset (NKManager -> EVRELIOParamsSaveWrapper).
             manager.OperateProbe.SetGain(gain);
             WaitFor(() => USPreferences.GetInstance().GetInt(mark + "_GAIN", 0) == gain);
+            int colorFocus = USPreferences.GetInstance().GetInt(mark + "_COLOR_BC_FOCUS_POS", 3) == 1 ? 2 : 1;
+            manager.OperateProbe.SetBCFocusPos(colorFocus);
+            WaitFor(() => USPreferences.GetInstance().GetInt(mark + "_COLOR_BC_FOCUS_POS", 0) == colorFocus);
 
             manager.StopMonitoring();
             WaitFor(() => !observer.Connected);

@@ -467,7 +467,7 @@ namespace TorriLin.OldUSKit
         }
         public void SetBCFocusPos(int focuspos)
         {
-            NKColorPowerFocusControl nkcolorPowerFocusControl = this.CurrentNKDriver.controlForKey("FOCUS")?.setter() as NKColorPowerFocusControl;
+            NKColorPowerFocusControl nkcolorPowerFocusControl = this.CurrentNKDriver.controlForKey("COLOR_POWER_FOCUS")?.setter() as NKColorPowerFocusControl;
             if (nkcolorPowerFocusControl != null)
             {
                 if (focuspos > nkcolorPowerFocusControl.MaximumFocusIndex())
