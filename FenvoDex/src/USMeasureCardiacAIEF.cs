@@ -665,9 +665,10 @@ namespace FenvoDex
                     double tempDistance = Math.Sqrt(Math.Pow(p2.X - p1.X, 2) + Math.Pow(p2.Y - p1.Y, 2));
                     double tempHDistance = Math.Abs(p2.Y - p1.Y);
                     //根据权重计算最大距离
-                    if (((tempDistance * weight1) + (tempHDistance * weight2)) > maxDistance)
+                    double score = (tempDistance * weight1) + (tempHDistance * weight2);
+                    if (score > maxDistance)
                     {
-                        maxDistance = (tempDistance * weight1) + (tempHDistance * weight2);
+                        maxDistance = score;
                         rectIndex1 = j;
                         rectIndex2 = k;
                     }
