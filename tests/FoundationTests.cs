@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using CalroLin.Windowing;
@@ -79,7 +80,17 @@ namespace Tests
                 {
                     File.WriteAllText(Path.Combine(folder, sensor + ".txt"), sensor + ",0.5\n" + (sensor + 100));
                 }
-                NKIxlaRio.ReloadInsideCalibrationDataFromLocal(ssid);
+                // The files hold dot decimals; a comma-decimal culture reads them the same.
+                CultureInfo culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    NKIxlaRio.ReloadInsideCalibrationDataFromLocal(ssid);
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
                 double[] expected = Enumerable.Range(1, 16).SelectMany(s => new double[] { s, 0.5, s + 100 }).ToArray();
                 Assert.Equal(expected, NKIxlaRio.InsideParas);
                 Assert.Null(NKIxlaRio.ReadDataFromFile(Path.Combine(folder, "missing")));

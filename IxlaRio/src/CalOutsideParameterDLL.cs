@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -38,9 +39,9 @@ namespace IxlaRio
             Directory.CreateDirectory(rotateDir);
             for (int s = 0; s < 16; s++)
             {
-                IEnumerable<string> rows = Enumerable.Range(0, 3).Select(i => string.Join(",", BuiltInPositions.Skip(9 * s + 3 * i).Take(3)));
+                IEnumerable<string> rows = Enumerable.Range(0, 3).Select(i => string.Join(",", BuiltInPositions.Skip(9 * s + 3 * i).Take(3).Select(v => v.ToString(CultureInfo.InvariantCulture))));
                 File.WriteAllText(Path.Combine(positionDir, $"Position{s + 1}.txt"), string.Join(Environment.NewLine, rows) + Environment.NewLine);
-                File.WriteAllText(Path.Combine(rotateDir, $"Rotate{s + 1}.txt"), string.Join(",", BuiltInRotations.Skip(3 * s).Take(3)) + Environment.NewLine);
+                File.WriteAllText(Path.Combine(rotateDir, $"Rotate{s + 1}.txt"), string.Join(",", BuiltInRotations.Skip(3 * s).Take(3).Select(v => v.ToString(CultureInfo.InvariantCulture))) + Environment.NewLine);
             }
             return 0;
         }

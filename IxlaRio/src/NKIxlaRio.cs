@@ -237,9 +237,9 @@ namespace IxlaRio
                 {
                     if (!string.IsNullOrWhiteSpace(current))
                     {
-                        // Parses with the current culture and throws on non-numeric text, which
-                        // aborts the whole load.
-                        data.Add(double.Parse(current));
+                        // Parses dot decimals whatever the machine's culture, and throws on
+                        // non-numeric text, which aborts the whole load.
+                        data.Add(double.Parse(current, System.Globalization.CultureInfo.InvariantCulture));
                     }
                 }
             }
