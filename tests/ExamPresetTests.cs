@@ -26,7 +26,7 @@ namespace Tests
             {
                 return (string)JObject.Parse(File.ReadAllText("customexamination.json")).SelectToken(mark + ".0." + exam + "." + key);
             }
-            catch (IOException)
+            catch (Exception e) when (e is IOException || e is Newtonsoft.Json.JsonReaderException)
             {
                 return null;
             }
@@ -45,6 +45,11 @@ namespace Tests
             try
             {
                 USExamUSManager exams = USExamUSManager.GetInstance();
+                // A half-written settings file is loaded: the save below rewrites it, and it is kept aside.
+                string halfWritten = "{ \"SC-1C\": { \"0\": {";
+                File.WriteAllText("customexamination.json", halfWritten);
+                typeof(USExamUSManager).GetMethod("LoadCustomParameters", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(exams, new object[] { SaveMode.EXAM_TYPE_USERS });
                 TorriLin.NKManager.NKManager.GetInstance().SetsaveDriverParameters(exams.ExaminationModeParameters);
                 if (manager.GetCurrentProbe() == null)
                 {
@@ -59,6 +64,7 @@ namespace Tests
                 WaitFor(() => TorriLin.NKManager.NKManager.GetInstance().USParamsSaveWrapper.GetDefaultGain() == 51);
                 manager.OperateProbe.SetGain(52);
                 WaitFor(() => Saved(probe.ExaminationMark, exam, "gain") == "52");
+                Assert.Equal(halfWritten, File.ReadAllText("customexamination.json.bak"));
 
                 // Loaded again from the file, the examination list carries the saved gain.
                 typeof(USExamUSManager).GetMethod("LoadCustomParameters", BindingFlags.NonPublic | BindingFlags.Instance)

@@ -286,13 +286,17 @@ namespace FenvoDex.Examinations
                 }
                 try
                 {
-                    // If parsing fails, the catch keeps the empty object set above. The next user
-                    // save then overwrites the file with only what has been set since.
+                    // If parsing fails, the catch keeps the empty object set above, and keeps the
+                    // unreadable file aside as customexamination.json.bak, since the next user save
+                    // overwrites the file with only what has been set since.
                     CustomExaminationsParams = JObject.Parse(contentStringBuilder.ToString());
                     return CustomExaminationsParams;
                 }
                 catch (Exception e)
-                { }
+                {
+                    USLog.LogInfo(e.ToString());
+                    File.Copy(path, path + ".bak", true);
+                }
                 return CustomExaminationsParams;
             }
         }
