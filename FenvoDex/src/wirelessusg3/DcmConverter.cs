@@ -49,8 +49,8 @@ namespace FenvoDex.wirelessusg3
         /// <param name="bitmap"></param>
         public static void SaveDICOM(BitmapSource bitmap, EVRELIORawImage rawImage)
         {
-            // Any failure below is only written to the console, so the caller never learns that no
-            // file was saved.
+            // Any failure below is shown in a message box, so the user learns that no file was
+            // saved.
             try
             {
                 FenvoDex.Model.USExamination us = FenvoDex.Model.USExamination.GetInstance();
@@ -131,9 +131,9 @@ namespace FenvoDex.wirelessusg3
                 dicFile.Dataset.Add(DicomTag.PatientID, Encoding.GetEncoding("GB18030"), id);
                 //#0010 1010 DS 病人年龄
                 string age = patient.Age.Remove(0, FenvoDex.Properties.Resources.Age.Length);
-                // Drops the last character of the age text after the label is stripped; an empty
-                // remainder makes Length - 1 negative and throws.
-                String age2 = age.Substring(0, age.Length - 1);
+                // Drops the last character (the year unit) of the age text after the label is
+                // stripped; a patient with no age has no unit, and gives an empty age.
+                String age2 = age.Substring(0, Math.Max(age.Length - 1, 0));
                 dicFile.Dataset.Add(DicomTag.PatientAge, age2);
                 //#0010 0040 CS 病人生理性别
                 if (patient.OnlyGender == FenvoDex.Properties.Resources.Male)
@@ -341,7 +341,7 @@ namespace FenvoDex.wirelessusg3
                     dicFile.Save(dicomFile);
             }
             catch (Exception ex) {
-                Console.WriteLine(ex);
+                MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
