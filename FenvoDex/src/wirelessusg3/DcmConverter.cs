@@ -146,8 +146,9 @@ namespace FenvoDex.wirelessusg3
                 }
                 else
                 {
-                    // Anything other than the localized male or female text is written as "Other".
-                    dicFile.Dataset.Add(DicomTag.PatientSex, new string[] { "Other" });
+                    // Anything other than the localized male or female text is written as "O", the
+                    // code for other.
+                    dicFile.Dataset.Add(DicomTag.PatientSex, new string[] { "O" });
                 }
                 // The builder filled below is never read; only studyDate and studyTime use dt.
                 DateTime dt = DateTime.UtcNow;
