@@ -233,9 +233,9 @@ namespace FenvoDex
 
             double longAxis = CalcLongAxis();
 
-            // The result is the product of the two axis lengths times 0.52. Example: axes of 40.0
-            // and 60.0 give 40 × 60 × 0.52 = 1248.0.
-            double result = shortAxis * longAxis * 0.52f;
+            // The result is short × short × long × 0.52 / 1000, the short axis standing for the
+            // third axis, in mL from mm. Example: axes of 40.0 and 60.0 give 49.9.
+            double result = shortAxis * shortAxis * longAxis * 0.52f / 1000;
 
             // A scale of -1 means the anchors are split between halves, are incomplete, or have no
             // image. In that case a warning is shown instead of numbers. The message says the

@@ -105,9 +105,9 @@ namespace FenvoDex
             // only the short axis is placed.
             double ShortAxis = CalcShortAxis();
             double LongAxis = CalcLongAxis();
-            // Volume = short × long × 0.52, with no third axis; e.g. 40mm × 60mm × 0.52 = 1248.0,
-            // shown with an "mL" suffix.
-            double ResidualVolume = ShortAxis * LongAxis * 0.52f;
+            // Volume = short × short × long × 0.52 / 1000, the short axis standing for the third
+            // axis, in mL from mm; e.g. 40mm × 40mm × 60mm × 0.52 / 1000 = 49.9mL.
+            double ResidualVolume = ShortAxis * ShortAxis * LongAxis * 0.52f / 1000;
             measureInfo.Content = "短轴：" + ShortAxis.ToString(@"0.0mm")
                 + "\r\n长轴：" + LongAxis.ToString(@"0.0mm")
                 + "\r\n残余尿量：" + ResidualVolume.ToString(@"0.0mL");
