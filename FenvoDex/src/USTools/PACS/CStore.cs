@@ -115,10 +115,10 @@ namespace FenvoDex.USTools.PACS
                 MemoryByteBuffer buffer3 = new MemoryByteBuffer(dcmBytes);
                 MemoryByteBuffer buffer4 = new MemoryByteBuffer(dcmBytes);
                 dicomfile.Dataset.Add(DicomTag.PhotometricInterpretation, PhotometricInterpretation.Rgb.Value);
-                // Rows and Columns come from Height and Width, not PixelHeight and PixelWidth used
-                // for the buffer; they agree only when the bitmap is at 96 DPI.
-                dicomfile.Dataset.Add(DicomTag.Rows, (ushort)bitmap.Height);
-                dicomfile.Dataset.Add(DicomTag.Columns, (ushort)bitmap.Width);
+                // Rows and Columns come from PixelHeight and PixelWidth, as the buffer does, so
+                // they agree at any DPI.
+                dicomfile.Dataset.Add(DicomTag.Rows, (ushort)bitmap.PixelHeight);
+                dicomfile.Dataset.Add(DicomTag.Columns, (ushort)bitmap.PixelWidth);
                 dicomfile.Dataset.Add(DicomTag.BitsAllocated, (ushort)8);
 
 
