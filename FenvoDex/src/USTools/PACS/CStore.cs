@@ -57,12 +57,14 @@ namespace FenvoDex.USTools.PACS
 
                 }
 
-                // Meta header and dataset both use SOP Class 1.2.840.10008.5.1.4.1.1.7; the two
-                // must match for the file to be read consistently.
+                // Meta header and dataset both use SOP Class 1.2.840.10008.5.1.4.1.1.7 and a new
+                // instance UID for each image; the two must match for the file to be read
+                // consistently.
+                string sopInstanceUID = DicomUIDGenerator.GenerateDerivedFromUUID().UID;
                 var dicomfile = new DicomFile();
                 dicomfile.FileMetaInfo.Add(DicomVR.OB, DicomTag.FileMetaInformationVersion, new byte[] { 0x01, 0x02 });
                 dicomfile.FileMetaInfo.Add(DicomTag.MediaStorageSOPClassUID, "1.2.840.10008.5.1.4.1.1.7");
-                dicomfile.FileMetaInfo.Add(DicomTag.MediaStorageSOPInstanceUID, "1.2.840.1136190195280574824680000700.3.0.1.19970424140438");
+                dicomfile.FileMetaInfo.Add(DicomTag.MediaStorageSOPInstanceUID, sopInstanceUID);
                 dicomfile.FileMetaInfo.Add(DicomTag.TransferSyntaxUID, DicomUID.ImplicitVRLittleEndian);
 
 
@@ -77,7 +79,7 @@ namespace FenvoDex.USTools.PACS
                 dicomfile.Dataset.Add(DicomTag.Modality, "US");
                 dicomfile.Dataset.Add(DicomTag.ModalitiesInStudy, "US");
                 dicomfile.Dataset.Add(DicomTag.SOPClassUID, "1.2.840.10008.5.1.4.1.1.7");
-                dicomfile.Dataset.Add(DicomTag.SOPInstanceUID, "1.2.124.113532.1.1.1");
+                dicomfile.Dataset.Add(DicomTag.SOPInstanceUID, sopInstanceUID);
                 dicomfile.Dataset.Add(DicomTag.SeriesDate, DateTime.Now);
                 dicomfile.Dataset.Add(DicomTag.SeriesTime, DateTime.Now);
 
@@ -190,7 +192,7 @@ namespace FenvoDex.USTools.PACS
             dataset.Add(DicomTag.Columns, (ushort)input.Width);
             dataset.Add(DicomTag.BitsAllocated, (ushort)8);
             dataset.Add(DicomTag.SOPClassUID, "1.2.840.10008.5.1.4.1.1.2");
-            dataset.Add(DicomTag.SOPInstanceUID, "1.2.840.10008.5.1.4.1.1.2.20181120090837121314");
+            dataset.Add(DicomTag.SOPInstanceUID, DicomUIDGenerator.GenerateDerivedFromUUID().UID);
 
             DicomPixelData pixelData = DicomPixelData.Create(dataset, true);
             pixelData.BitsStored = 8;
