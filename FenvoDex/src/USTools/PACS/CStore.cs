@@ -90,9 +90,9 @@ namespace FenvoDex.USTools.PACS
                 dicomfile.Dataset.Add(DicomTag.PatientSex, "M");
 
                 string StudyInstanceUIDbase = "2.25.24750964081129669684893010538051714816";
-                // Hour, minute and second are appended without padding, so 1:23:04 and 12:30:4 can
-                // both give "12304", and the same suffix repeats every day.
-                var StudyInstanceUIDi = StudyInstanceUIDbase + DateTime.Now.Hour.ToString() + DateTime.Now.Minute.ToString() + DateTime.Now.Second.ToString();
+                // The date and the padded time are appended, so studies saved at different times
+                // or on different days get different UIDs.
+                var StudyInstanceUIDi = StudyInstanceUIDbase + DateTime.Now.ToString("yyyyMMddHHmmss");
 
                 dicomfile.Dataset.Add(DicomTag.StudyInstanceUID, StudyInstanceUIDi);
                 dicomfile.Dataset.Add(DicomTag.ImagesInSeriesRETIRED, "498765");
