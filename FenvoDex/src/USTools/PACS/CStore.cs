@@ -100,7 +100,8 @@ namespace FenvoDex.USTools.PACS
                 float pixelSpace = 0.363382f;
                 dicomfile.Dataset.Add(DicomTag.ImagerPixelSpacing, pixelSpace + "\\" + pixelSpace);
                 dicomfile.Dataset.Add(DicomTag.PixelSpacing, pixelSpace + "\\" + pixelSpace);
-                dicomfile.Dataset.Add(DicomTag.PatientBirthDate, DateTime.Now);
+                // The patient's birthday without dashes, so "1990-01-02" becomes "19900102".
+                dicomfile.Dataset.Add(DicomTag.PatientBirthDate, patient.Birthday.Replace("-", ""));
                 dicomfile.Dataset.Add(DicomTag.StudyDate, DateTime.Now);
                 dicomfile.Dataset.Add(DicomTag.StudyTime, DateTime.Now);
 
