@@ -87,7 +87,7 @@ namespace FenvoDex.USTools.PACS
                 Patient patient = Patient.GetInstance();
                 dicomfile.Dataset.Add(DicomTag.PatientName, System.Text.Encoding.GetEncoding("GB18030"), patient.Name);
                 dicomfile.Dataset.Add(DicomTag.PatientID, System.Text.Encoding.GetEncoding("GB18030"), patient.UserId);
-                dicomfile.Dataset.Add(DicomTag.PatientSex, "M");
+                dicomfile.Dataset.Add(DicomTag.PatientSex, patient.OnlyGender == Properties.Resources.Male ? "M" : patient.OnlyGender == Properties.Resources.Female ? "F" : "O");
 
                 string StudyInstanceUIDbase = "2.25.24750964081129669684893010538051714816";
                 // The date and the padded time are appended, so studies saved at different times
