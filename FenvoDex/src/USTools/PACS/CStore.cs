@@ -201,9 +201,9 @@ namespace FenvoDex.USTools.PACS
             pixelData.HighBit = 7;
             pixelData.PixelRepresentation = PixelRepresentation.Unsigned;
             pixelData.PlanarConfiguration = PlanarConfiguration.Interleaved;
-            // NumberOfFrames is set to 4 to match the four AddFrame calls below, each adding the
-            // same buffer.
-            pixelData.NumberOfFrames = 4;
+            // NumberOfFrames starts at 0: each of the four AddFrame calls below, each adding the
+            // same buffer, counts one frame, so it ends at 4.
+            pixelData.NumberOfFrames = 0;
             pixelData.AddFrame(buffer);
             pixelData.AddFrame(buffer);
             pixelData.AddFrame(buffer);
