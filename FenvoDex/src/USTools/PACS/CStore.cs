@@ -210,7 +210,8 @@ namespace FenvoDex.USTools.PACS
             pixelData.AddFrame(buffer);
 
             var file1 = new DicomFile(dataset);
-            file1.Save("d:\\dicomfile.dcm");
+            // Written beside the imported picture, under its name: a.png gives a.dcm.
+            file1.Save(Path.ChangeExtension(file, ".dcm"));
         }
 
         public static byte[] GetPixels(Bitmap bitmap)
