@@ -32,6 +32,13 @@ namespace Tests
             }
         }
 
+        /// <summary>Loads customexamination.json again, as the program does at start in the users' mode.</summary>
+        private static void LoadCustomParameters(USExamUSManager exams)
+        {
+            typeof(USExamUSManager).GetMethod("LoadCustomParameters", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(exams, new object[] { SaveMode.EXAM_TYPE_USERS });
+        }
+
         [Fact]
         public void GainChangedOnTheProbeIsSavedForTheExaminationAndReadBack()
         {
@@ -48,8 +55,7 @@ namespace Tests
                 // A half-written settings file is loaded: the save below rewrites it, and it is kept aside.
                 string halfWritten = "{ \"SC-1C\": { \"0\": {";
                 File.WriteAllText("customexamination.json", halfWritten);
-                typeof(USExamUSManager).GetMethod("LoadCustomParameters", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(exams, new object[] { SaveMode.EXAM_TYPE_USERS });
+                LoadCustomParameters(exams);
                 TorriLin.NKManager.NKManager.GetInstance().SetsaveDriverParameters(exams.ExaminationModeParameters);
                 if (manager.GetCurrentProbe() == null)
                 {
@@ -67,8 +73,7 @@ namespace Tests
                 Assert.Equal(halfWritten, File.ReadAllText("customexamination.json.bak"));
 
                 // Loaded again from the file, the examination list carries the saved gain.
-                typeof(USExamUSManager).GetMethod("LoadCustomParameters", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(exams, new object[] { SaveMode.EXAM_TYPE_USERS });
+                LoadCustomParameters(exams);
                 var examinations = exams.MakeExaminationSettings(probe.ExaminationMark, probe.IsLinear);
                 Assert.Equal(exam, examinations[0].examinationName);
                 Assert.Equal("52", (string)examinations[0].getExaminationSettings()["gain"]);
@@ -98,8 +103,7 @@ namespace Tests
             {
                 USExamUSManager exams = USExamUSManager.GetInstance();
                 typeof(USExamUSManager).GetMethod("LoadDefaultParameters", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(exams, null);
-                typeof(USExamUSManager).GetMethod("LoadCustomParameters", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(exams, new object[] { SaveMode.EXAM_TYPE_USERS });
+                LoadCustomParameters(exams);
                 kit.SetsaveDriverParameters(exams.ExaminationModeParameters);
                 if (manager.GetCurrentProbe() == null)
                 {
