@@ -92,7 +92,7 @@ namespace FenvoDex.USTools.PACS
                 string StudyInstanceUIDbase = "2.25.24750964081129669684893010538051714816";
                 // The date and the padded time are appended, so studies saved at different times
                 // or on different days get different UIDs.
-                var StudyInstanceUIDi = StudyInstanceUIDbase + DateTime.Now.ToString("yyyyMMddHHmmss");
+                var StudyInstanceUIDi = StudyInstanceUIDbase + currentTime.ToString("yyyyMMddHHmmss");
 
                 dicomfile.Dataset.Add(DicomTag.StudyInstanceUID, StudyInstanceUIDi);
                 dicomfile.Dataset.Add(DicomTag.ImagesInSeriesRETIRED, "498765");
