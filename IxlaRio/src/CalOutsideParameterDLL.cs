@@ -37,11 +37,13 @@ namespace IxlaRio
             string rotateDir = Path.Combine(NKIxlaRio.basedirectory, "Rotate");
             Directory.CreateDirectory(positionDir);
             Directory.CreateDirectory(rotateDir);
+            // Dot decimals whatever the machine's culture, as NKIxlaRio.ReadDataFromFile reads them.
+            string Row(IEnumerable<double> values) => string.Join(",", values.Select(v => v.ToString(CultureInfo.InvariantCulture)));
             for (int s = 0; s < 16; s++)
             {
-                IEnumerable<string> rows = Enumerable.Range(0, 3).Select(i => string.Join(",", BuiltInPositions.Skip(9 * s + 3 * i).Take(3).Select(v => v.ToString(CultureInfo.InvariantCulture))));
+                IEnumerable<string> rows = Enumerable.Range(0, 3).Select(i => Row(BuiltInPositions.Skip(9 * s + 3 * i).Take(3)));
                 File.WriteAllText(Path.Combine(positionDir, $"Position{s + 1}.txt"), string.Join(Environment.NewLine, rows) + Environment.NewLine);
-                File.WriteAllText(Path.Combine(rotateDir, $"Rotate{s + 1}.txt"), string.Join(",", BuiltInRotations.Skip(3 * s).Take(3).Select(v => v.ToString(CultureInfo.InvariantCulture))) + Environment.NewLine);
+                File.WriteAllText(Path.Combine(rotateDir, $"Rotate{s + 1}.txt"), Row(BuiltInRotations.Skip(3 * s).Take(3)) + Environment.NewLine);
             }
             return 0;
         }
